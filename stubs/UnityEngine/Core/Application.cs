@@ -1,0 +1,71 @@
+// Part of the stand-in for the Unity engine: Application, with its paths and version from settings
+// (UNITY_DATA_PATH, UNITY_PERSISTENT_DATA_PATH, UNITY_APP_VERSION); Quit ends the player.
+using System;
+using System.IO;
+
+namespace UnityEngine {
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum SystemLanguage { English = 10, Unknown = 42 }
+	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+
+	public static class Application {
+		static string Setting(string name, string fallback) {
+			string v = Environment.GetEnvironmentVariable(name);
+			return string.IsNullOrEmpty(v) ? fallback : v;
+		}
+		public static string dataPath => Setting("UNITY_DATA_PATH", Path.Combine(Environment.CurrentDirectory, "Data")).Replace('\\', '/');
+		public static string persistentDataPath {
+			get {
+				string p = Setting("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", companyName, productName)).Replace('\\', '/');
+				Directory.CreateDirectory(p);
+				return p;
+			}
+		}
+		public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+		public static string temporaryCachePath => Path.GetTempPath().TrimEnd('/');
+		public static string version => Setting("UNITY_APP_VERSION", "1.0");
+		public static string unityVersion => "2019.4.0f1";
+		public static string productName => Setting("UNITY_PRODUCT_NAME", "MechWarrior 3");
+		public static string companyName => Setting("UNITY_COMPANY_NAME", "DefaultCompany");
+		public static string identifier => "com." + companyName + "." + productName;
+		public static bool isPlaying => true;
+		public static bool isEditor => false;
+		public static bool isFocused => true;
+		public static bool isBatchMode => false;
+		public static bool runInBackground { get; set; } = true;
+		public static int targetFrameRate { get; set; } = -1;
+		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+		public static SystemLanguage systemLanguage => SystemLanguage.English;
+		public static ThreadPriority backgroundLoadingPriority { get; set; }
+		public static string absoluteURL => "";
+		public static event Action quitting;
+		public static event Func<bool> wantsToQuit;
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		public static event LogCallback logMessageReceived;
+		internal static void RaiseLog(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
+		public static void Quit() => Quit(0);
+		public static void Quit(int exitCode) {
+			if (wantsToQuit != null) foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
+			quitting?.Invoke();
+			EngineLoop.quitRequested = true;
+			EngineLoop.exitCode = exitCode;
+		}
+		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+	}
+}
+
+namespace UnityEngine {
+	public static class SystemInfo {
+		// A stable id of this machine (UNITY_DEVICE_ID overrides it, so two players on one machine can differ).
+		public static string deviceUniqueIdentifier {
+			get {
+				string id = System.Environment.GetEnvironmentVariable("UNITY_DEVICE_ID");
+				if (string.IsNullOrEmpty(id)) id = File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : System.Environment.MachineName;
+				using var sha = System.Security.Cryptography.SHA1.Create();
+				return System.BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(id))).Replace("-", "").ToLowerInvariant();
+			}
+		}
+		public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
+		public static int systemMemorySize => 24576;
+	}
+}

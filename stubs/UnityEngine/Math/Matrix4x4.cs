@@ -1,0 +1,224 @@
+// Part of the stand-in for the Unity engine: Matrix4x4, a column-major 4x4 transformation matrix.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
+    {
+        public float m00, m10, m20, m30;
+        public float m01, m11, m21, m31;
+        public float m02, m12, m22, m32;
+        public float m03, m13, m23, m33;
+
+        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+        {
+            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
+            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
+            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
+            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
+        }
+
+        public float this[int row, int column]
+        {
+            get => this[row + column * 4];
+            set => this[row + column * 4] = value;
+        }
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
+                    case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
+                    case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
+                    case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
+                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
+                    case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
+                    case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
+                    case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                }
+            }
+        }
+
+        public static Matrix4x4 zero => new Matrix4x4();
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
+
+        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
+        public void SetColumn(int index, Vector4 column)
+        {
+            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
+        }
+        public void SetRow(int index, Vector4 row)
+        {
+            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
+        }
+        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
+
+        public static Matrix4x4 Translate(Vector3 vector)
+        {
+            Matrix4x4 m = identity;
+            m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
+            return m;
+        }
+        public static Matrix4x4 Scale(Vector3 vector) => new Matrix4x4 { m00 = vector.x, m11 = vector.y, m22 = vector.z, m33 = 1f };
+        public static Matrix4x4 Rotate(Quaternion q)
+        {
+            float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
+            float xx = q.x * x, yy = q.y * y, zz = q.z * z;
+            float xy = q.x * y, xz = q.x * z, yz = q.y * z;
+            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
+            Matrix4x4 m;
+            m.m00 = 1f - (yy + zz); m.m10 = xy + wz; m.m20 = xz - wy; m.m30 = 0f;
+            m.m01 = xy - wz; m.m11 = 1f - (xx + zz); m.m21 = yz + wx; m.m31 = 0f;
+            m.m02 = xz + wy; m.m12 = yz - wx; m.m22 = 1f - (xx + yy); m.m32 = 0f;
+            m.m03 = 0f; m.m13 = 0f; m.m23 = 0f; m.m33 = 1f;
+            return m;
+        }
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            Matrix4x4 m = Rotate(q);
+            m.m00 *= s.x; m.m10 *= s.x; m.m20 *= s.x;
+            m.m01 *= s.y; m.m11 *= s.y; m.m21 *= s.y;
+            m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
+            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
+            return m;
+        }
+        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
+
+        public Quaternion rotation
+        {
+            get
+            {
+                Vector3 c0 = new Vector3(m00, m10, m20).normalized, c1 = new Vector3(m01, m11, m21).normalized, c2 = new Vector3(m02, m12, m22).normalized;
+                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f) c0 = -c0;
+                return Quaternion.FromMatrix(c0.x, c1.x, c2.x, c0.y, c1.y, c2.y, c0.z, c1.z, c2.z);
+            }
+        }
+        public Vector3 lossyScale
+        {
+            get
+            {
+                Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
+                float sx = c0.magnitude;
+                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f) sx = -sx;
+                return new Vector3(sx, c1.magnitude, c2.magnitude);
+            }
+        }
+        public bool isIdentity => this == identity;
+
+        public float determinant =>
+            m00 * Det3(m11, m12, m13, m21, m22, m23, m31, m32, m33) - m01 * Det3(m10, m12, m13, m20, m22, m23, m30, m32, m33)
+            + m02 * Det3(m10, m11, m13, m20, m21, m23, m30, m31, m33) - m03 * Det3(m10, m11, m12, m20, m21, m22, m30, m31, m32);
+        static float Det3(float a, float b, float c, float d, float e, float f, float g, float h, float i) =>
+            a * (e * i - f * h) - b * (d * i - f * g) + c * (d * h - e * g);
+        public static float Determinant(Matrix4x4 m) => m.determinant;
+
+        public Matrix4x4 transpose
+        {
+            get
+            {
+                Matrix4x4 r;
+                r.m00 = m00; r.m01 = m10; r.m02 = m20; r.m03 = m30;
+                r.m10 = m01; r.m11 = m11; r.m12 = m21; r.m13 = m31;
+                r.m20 = m02; r.m21 = m12; r.m22 = m22; r.m23 = m32;
+                r.m30 = m03; r.m31 = m13; r.m32 = m23; r.m33 = m33;
+                return r;
+            }
+        }
+        public static Matrix4x4 Transpose(Matrix4x4 m) => m.transpose;
+
+        public Matrix4x4 inverse
+        {
+            get
+            {
+                float[] a = new float[16], inv = new float[16];
+                for (int i = 0; i < 16; i++) a[i] = this[i % 4, i / 4];
+                inv[0] = a[5] * a[10] * a[15] - a[5] * a[11] * a[14] - a[9] * a[6] * a[15] + a[9] * a[7] * a[14] + a[13] * a[6] * a[11] - a[13] * a[7] * a[10];
+                inv[4] = -a[4] * a[10] * a[15] + a[4] * a[11] * a[14] + a[8] * a[6] * a[15] - a[8] * a[7] * a[14] - a[12] * a[6] * a[11] + a[12] * a[7] * a[10];
+                inv[8] = a[4] * a[9] * a[15] - a[4] * a[11] * a[13] - a[8] * a[5] * a[15] + a[8] * a[7] * a[13] + a[12] * a[5] * a[11] - a[12] * a[7] * a[9];
+                inv[12] = -a[4] * a[9] * a[14] + a[4] * a[10] * a[13] + a[8] * a[5] * a[14] - a[8] * a[6] * a[13] - a[12] * a[5] * a[10] + a[12] * a[6] * a[9];
+                inv[1] = -a[1] * a[10] * a[15] + a[1] * a[11] * a[14] + a[9] * a[2] * a[15] - a[9] * a[3] * a[14] - a[13] * a[2] * a[11] + a[13] * a[3] * a[10];
+                inv[5] = a[0] * a[10] * a[15] - a[0] * a[11] * a[14] - a[8] * a[2] * a[15] + a[8] * a[3] * a[14] + a[12] * a[2] * a[11] - a[12] * a[3] * a[10];
+                inv[9] = -a[0] * a[9] * a[15] + a[0] * a[11] * a[13] + a[8] * a[1] * a[15] - a[8] * a[3] * a[13] - a[12] * a[1] * a[11] + a[12] * a[3] * a[9];
+                inv[13] = a[0] * a[9] * a[14] - a[0] * a[10] * a[13] - a[8] * a[1] * a[14] + a[8] * a[2] * a[13] + a[12] * a[1] * a[10] - a[12] * a[2] * a[9];
+                inv[2] = a[1] * a[6] * a[15] - a[1] * a[7] * a[14] - a[5] * a[2] * a[15] + a[5] * a[3] * a[14] + a[13] * a[2] * a[7] - a[13] * a[3] * a[6];
+                inv[6] = -a[0] * a[6] * a[15] + a[0] * a[7] * a[14] + a[4] * a[2] * a[15] - a[4] * a[3] * a[14] - a[12] * a[2] * a[7] + a[12] * a[3] * a[6];
+                inv[10] = a[0] * a[5] * a[15] - a[0] * a[7] * a[13] - a[4] * a[1] * a[15] + a[4] * a[3] * a[13] + a[12] * a[1] * a[7] - a[12] * a[3] * a[5];
+                inv[14] = -a[0] * a[5] * a[14] + a[0] * a[6] * a[13] + a[4] * a[1] * a[14] - a[4] * a[2] * a[13] - a[12] * a[1] * a[6] + a[12] * a[2] * a[5];
+                inv[3] = -a[1] * a[6] * a[11] + a[1] * a[7] * a[10] + a[5] * a[2] * a[11] - a[5] * a[3] * a[10] - a[9] * a[2] * a[7] + a[9] * a[3] * a[6];
+                inv[7] = a[0] * a[6] * a[11] - a[0] * a[7] * a[10] - a[4] * a[2] * a[11] + a[4] * a[3] * a[10] + a[8] * a[2] * a[7] - a[8] * a[3] * a[6];
+                inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
+                inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
+                float det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
+                if (det == 0f) return zero;
+                Matrix4x4 r = new Matrix4x4();
+                for (int i = 0; i < 16; i++) r[i % 4, i / 4] = inv[i] / det;
+                return r;
+            }
+        }
+        public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
+
+        public Vector3 MultiplyPoint(Vector3 p)
+        {
+            Vector3 r = MultiplyPoint3x4(p);
+            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
+            w = 1f / w;
+            return new Vector3(r.x * w, r.y * w, r.z * w);
+        }
+        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
+            m00 * p.x + m01 * p.y + m02 * p.z + m03,
+            m10 * p.x + m11 * p.y + m12 * p.z + m13,
+            m20 * p.x + m21 * p.y + m22 * p.z + m23);
+        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
+            m00 * v.x + m01 * v.y + m02 * v.z,
+            m10 * v.x + m11 * v.y + m12 * v.z,
+            m20 * v.x + m21 * v.y + m22 * v.z);
+
+        public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
+        {
+            Matrix4x4 r = new Matrix4x4();
+            for (int row = 0; row < 4; row++)
+                for (int col = 0; col < 4; col++)
+                    r[row, col] = lhs[row, 0] * rhs[0, col] + lhs[row, 1] * rhs[1, col] + lhs[row, 2] * rhs[2, col] + lhs[row, 3] * rhs[3, col];
+            return r;
+        }
+        public static Vector4 operator *(Matrix4x4 lhs, Vector4 v) => new Vector4(
+            lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
+            lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
+            lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
+            lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
+        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) =>
+            lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) && lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
+        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
+
+        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
+        public bool Equals(Matrix4x4 other) =>
+            GetColumn(0).Equals(other.GetColumn(0)) && GetColumn(1).Equals(other.GetColumn(1)) && GetColumn(2).Equals(other.GetColumn(2)) && GetColumn(3).Equals(other.GetColumn(3));
+        public override int GetHashCode() =>
+            GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format)) format = "F5";
+            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+            var sb = new System.Text.StringBuilder();
+            for (int row = 0; row < 4; row++)
+                sb.Append(string.Join("\t", this[row, 0].ToString(format, formatProvider), this[row, 1].ToString(format, formatProvider),
+                    this[row, 2].ToString(format, formatProvider), this[row, 3].ToString(format, formatProvider))).Append('\n');
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,110 @@
+// Stand-in for Unity's player (the host's part): `UnityPlayer <Scene> [args]` creates the scene's root object
+// (Game: Main, NetBench: NetBench), runs the frame loop until Application.Quit or the end of its input, and reads
+// one command a line from standard input in place of the screen, keyboard and mouse (see the README).
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program {
+	static readonly Dictionary<string, string> sceneRoots = new Dictionary<string, string> { { "Game", "Main" }, { "NetBench", "NetBench" } };
+	// Values the scenes' root objects hold in place of their script defaults (the server scene logs its events).
+	static readonly Dictionary<string, Dictionary<string, object>> sceneValues = new Dictionary<string, Dictionary<string, object>> {
+		{ "NetBench", new Dictionary<string, object> { { "logEvents", true } } } };
+	static readonly Assembly game = Assembly.Load("Assembly-CSharp");
+	static readonly BlockingCollection<string> commands = new BlockingCollection<string>();
+
+	static int Main(string[] args) {
+		string scene = args.Length > 0 ? args[0] : "Game";
+		if (!sceneRoots.ContainsKey(scene)) {
+			Console.Error.WriteLine("usage: UnityPlayer <" + string.Join("|", sceneRoots.Keys) + "> [args]");
+			return 2;
+		}
+		new Thread(() => {
+			string line;
+			while ((line = Console.ReadLine()) != null) commands.Add(line);
+			commands.CompleteAdding();
+		}) { IsBackground = true }.Start();
+
+		RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+		SceneManager.SetStartScene(scene);
+		EngineLoop.sceneLoader = LoadScene;
+		LoadScene(scene);
+		RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+
+		int waitFrames = 0;
+		var clock = Stopwatch.StartNew();
+		double frameSeconds = Time.unscaledDeltaTime, next = 0;
+		while (!EngineLoop.quitRequested) {
+			while (waitFrames == 0 && commands.TryTake(out string line)) {
+				waitFrames = Execute(line.Trim());
+				if (EngineLoop.quitRequested) break;
+			}
+			if (EngineLoop.quitRequested || (waitFrames == 0 && commands.IsCompleted)) break;
+			EngineLoop.Frame();
+			if (GUI.pendingClick != null) { Console.WriteLine("click: nothing named '" + GUI.pendingClick + "' on the screen"); GUI.pendingClick = null; }
+			if (waitFrames > 0) waitFrames--;
+			next += frameSeconds;
+			double ahead = next - clock.Elapsed.TotalSeconds;
+			if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+		}
+		EngineLoop.Shutdown();
+		return EngineLoop.exitCode;
+	}
+
+	static void LoadScene(string scene) {
+		string root = sceneRoots.TryGetValue(scene, out string r) ? r : scene;
+		Type type = game.GetType(root) ?? throw new InvalidOperationException("No class " + root + " in Assembly-CSharp");
+		var go = new GameObject(root);
+		go.SetActive(false);
+		Component c = go.AddComponent(type);
+		if (sceneValues.TryGetValue(scene, out var values))
+			foreach (var v in values) type.GetField(v.Key).SetValue(c, v.Value);
+		go.SetActive(true);
+	}
+
+	static void RunInitializers(RuntimeInitializeLoadType when) {
+		foreach (Type t in game.GetTypes())
+			foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a
+					&& (a.loadType == when || (when == RuntimeInitializeLoadType.BeforeSceneLoad && a.loadType > RuntimeInitializeLoadType.AfterSceneLoad)))
+					m.Invoke(null, null);
+	}
+
+	// One command of the player's input; answers how many frames to run before the next command.
+	static int Execute(string line) {
+		if (line.Length == 0 || line.StartsWith("#")) return 0;
+		string[] parts = line.Split(new[] { ' ' }, 2);
+		string rest = parts.Length > 1 ? parts[1].Trim() : "";
+		switch (parts[0]) {
+			case "wait":
+				return int.TryParse(rest, out int n) && n > 0 ? n : 1;
+			case "click":
+				GUI.pendingClick = rest;
+				return 1;
+			case "type": {
+				string[] a = rest.Split(new[] { ' ' }, 2);
+				GUI.pendingTypeLabel = a[0].Replace('_', ' ');
+				GUI.pendingTypeText = a.Length > 1 ? a[1] : "";
+				return 1;
+			}
+			case "screen":
+				Console.WriteLine("--- screen ---");
+				foreach (string s in GUI.Screen) Console.WriteLine(s);
+				Console.WriteLine("--------------");
+				return 0;
+			case "quit":
+				Application.Quit();
+				return 0;
+			default:
+				Console.WriteLine("unknown command: " + line);
+				return 0;
+		}
+	}
+}
