@@ -1,0 +1,156 @@
+// Stand-in for Mech3DotNet.Types.Nodes (+ .Mw, .Pm, .Rc): the scene-graph nodes of a gamez or a mechlib model.
+using System;
+using System.Collections.Generic;
+
+namespace Mech3DotNet.Types.Nodes
+{
+    public struct BoundingBox { public Vec3 a; public Vec3 b; }
+    public struct AreaPartition { public int x; public int y; }
+    public struct Area { public float left; public float top; public float right; public float bottom; }
+
+    public sealed class NodeFlags
+    {
+        public bool active, altitudeSurface, intersectSurface, intersectBbox, landmark, unk08, hasMesh, unk10,
+            terrain, canModify, clipTo, treeValid, idZoneCheck, unk25, unk28;
+    }
+
+    public sealed class Transformation { public Vec3 rotation; public Vec3 translation; }
+
+    public sealed class Empty
+    {
+        public string name;
+        public NodeFlags flags;
+        public int parent = -1;
+        public uint zoneId;
+        public AreaPartition? areaPartition;
+        public BoundingBox unk116, unk140, unk164;
+    }
+
+    public sealed class Object3d
+    {
+        public string name;
+        public NodeFlags flags;
+        public int parent = -1;
+        public List<int> children;
+        public int meshIndex = -1;
+        public Transformation transformation;
+        public uint matrixSigns;
+        public uint zoneId;
+        public AreaPartition? areaPartition;
+        public BoundingBox unk116, unk140, unk164;
+    }
+
+    public sealed class Lod
+    {
+        public string name;
+        public NodeFlags flags;
+        public int parent = -1;
+        public List<int> children;
+        public bool level;
+        public Range range;
+        public float unk60;
+        public uint zoneId;
+    }
+
+    public sealed class Light
+    {
+        public string name;
+        public Vec3 direction;
+        public float diffuse;
+        public float ambient;
+        public Color color;
+        public Range range;
+    }
+
+    public sealed class World
+    {
+        public string name;
+        public Area area;
+        public Color fogColor;
+        public Range fogRange;
+        public Range fogAltitude;
+        public List<int> children;
+    }
+
+    public sealed class Camera { public string name; public Range clip; public Range fov; }
+    public sealed class Display { public string name; public uint resolutionX; public uint resolutionY; public Color clearColor; }
+    public sealed class Window { public string name; public uint resolutionX; public uint resolutionY; }
+}
+
+namespace Mech3DotNet.Types.Nodes.Mw
+{
+    public sealed class NodeMw : IUnion
+    {
+        public enum Variants
+        {
+            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
+            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
+            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
+        }
+        Variants variant; object value;
+        public Variants Variant { get { return variant; } }
+        public Camera AsCamera() { return Union.As<Camera>(this, Variants.Camera); }
+        public Display AsDisplay() { return Union.As<Display>(this, Variants.Display); }
+        public Empty AsEmpty() { return Union.As<Empty>(this, Variants.Empty); }
+        public Light AsLight() { return Union.As<Light>(this, Variants.Light); }
+        public Lod AsLod() { return Union.As<Lod>(this, Variants.Lod); }
+        public Object3d AsObject3d() { return Union.As<Object3d>(this, Variants.Object3d); }
+        public Window AsWindow() { return Union.As<Window>(this, Variants.Window); }
+        public World AsWorld() { return Union.As<World>(this, Variants.World); }
+        Enum IUnion.Variant { get { return variant; } }
+        object IUnion.Value { get { return value; } }
+        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+    }
+}
+
+namespace Mech3DotNet.Types.Nodes.Pm
+{
+    public sealed class NodePm : IUnion
+    {
+        public enum Variants
+        {
+            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
+            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
+            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
+        }
+        Variants variant; object value;
+        public Variants Variant { get { return variant; } }
+        public Camera AsCamera() { return Union.As<Camera>(this, Variants.Camera); }
+        public Display AsDisplay() { return Union.As<Display>(this, Variants.Display); }
+        public Empty AsEmpty() { return Union.As<Empty>(this, Variants.Empty); }
+        public Light AsLight() { return Union.As<Light>(this, Variants.Light); }
+        public Lod AsLod() { return Union.As<Lod>(this, Variants.Lod); }
+        public Object3d AsObject3d() { return Union.As<Object3d>(this, Variants.Object3d); }
+        public Window AsWindow() { return Union.As<Window>(this, Variants.Window); }
+        public World AsWorld() { return Union.As<World>(this, Variants.World); }
+        Enum IUnion.Variant { get { return variant; } }
+        object IUnion.Value { get { return value; } }
+        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+    }
+}
+
+namespace Mech3DotNet.Types.Nodes.Rc
+{
+    public sealed class NodeRc : IUnion
+    {
+        public enum Variants
+        {
+            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
+            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
+            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
+        }
+        Variants variant; object value;
+        public Variants Variant { get { return variant; } }
+        public Camera AsCamera() { return Union.As<Camera>(this, Variants.Camera); }
+        public Display AsDisplay() { return Union.As<Display>(this, Variants.Display); }
+        public Empty AsEmpty() { return Union.As<Empty>(this, Variants.Empty); }
+        public Light AsLight() { return Union.As<Light>(this, Variants.Light); }
+        public Lod AsLod() { return Union.As<Lod>(this, Variants.Lod); }
+        public Object3d AsObject3d() { return Union.As<Object3d>(this, Variants.Object3d); }
+        public Window AsWindow() { return Union.As<Window>(this, Variants.Window); }
+        public World AsWorld() { return Union.As<World>(this, Variants.World); }
+        Enum IUnion.Variant { get { return variant; } }
+        object IUnion.Value { get { return value; } }
+        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+    }
+}
