@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 static class Program {
 	static readonly Dictionary<string, string> sceneRoots = new Dictionary<string, string> { { "Game", "Main" }, { "NetBench", "NetBench" } };
@@ -86,16 +87,25 @@ static class Program {
 			case "wait":
 				return int.TryParse(rest, out int n) && n > 0 ? n : 1;
 			case "click":
-				GUI.pendingClick = rest;
+				if (!UIHost.Click(rest)) GUI.pendingClick = rest;
 				return 1;
 			case "type": {
 				string[] a = rest.Split(new[] { ' ' }, 2);
-				GUI.pendingTypeLabel = a[0].Replace('_', ' ');
-				GUI.pendingTypeText = a.Length > 1 ? a[1] : "";
+				string path = a[0].Replace('_', ' '), text = a.Length > 1 ? a[1] : "";
+				if (!UIHost.Type(path, text)) { GUI.pendingTypeLabel = path; GUI.pendingTypeText = text; }
+				return 1;
+			}
+			case "select":
+			case "slide": {
+				int at = rest.LastIndexOf(' ');
+				string path = at < 0 ? rest : rest.Substring(0, at).Replace('_', ' ');
+				float.TryParse(at < 0 ? "" : rest.Substring(at + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float value);
+				if (!(parts[0] == "select" ? UIHost.Select(path, (int)value) : UIHost.Slide(path, value))) Console.WriteLine(parts[0] + ": nothing named '" + path + "' on the screen");
 				return 1;
 			}
 			case "screen":
 				Console.WriteLine("--- screen ---");
+				foreach (string s in UIHost.ScreenTexts()) Console.WriteLine(s);
 				foreach (string s in GUI.Screen) Console.WriteLine(s);
 				Console.WriteLine("--------------");
 				return 0;

@@ -11,7 +11,7 @@ namespace UnityEngine {
 	public sealed class GameObject : Object {
 		internal static readonly List<GameObject> all = new List<GameObject>();
 		internal readonly List<Component> components = new List<Component>();
-		internal bool dontDestroy;
+		internal bool dontDestroy, isAsset;
 		bool _activeSelf = true;
 		public int layer;
 		public string tag = "Untagged";
@@ -30,7 +30,7 @@ namespace UnityEngine {
 		public Transform transform => (Transform)components[0];
 		public GameObject gameObject => this;
 		public bool activeSelf => _activeSelf;
-		public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+		public bool activeInHierarchy => !destroyed && !isAsset && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		public bool isStatic { get; set; }
 
 		public void SetActive(bool value) {

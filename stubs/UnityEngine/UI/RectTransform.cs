@@ -1,4 +1,6 @@
 // Part of the stand-in for the Unity engine: RectTransform holding its layout values; rect follows from the parent's.
+using System.Linq;
+
 namespace UnityEngine {
 	public sealed class RectTransform : Transform {
 		public enum Edge { Left, Right, Top, Bottom }
@@ -37,5 +39,8 @@ namespace UnityEngine {
 		public static int width = 1280, height = 720;
 		public static bool fullScreen;
 		public static float dpi = 96f;
+		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+		public static Resolution[] resolutions => new[] { (1024, 768), (1280, 720), (1280, 1024), (1366, 768), (1600, 900), (1920, 1080) }
+			.Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();
 	}
 }

@@ -1,0 +1,326 @@
+// Part of the stand-in for the Unity engine: legacy animation. Clips record their curves; the Animation component
+// advances its states each frame, blends them by layer and weight, writes the Transform curves and sends clip events.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine {
+	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
+	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
+	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
+
+	public sealed class AnimationEvent {
+		public float time;
+		public string functionName = "";
+		public string stringParameter = "";
+		public float floatParameter;
+		public int intParameter;
+		public Object objectReferenceParameter;
+		public SendMessageOptions messageOptions = SendMessageOptions.RequireReceiver;
+		public AnimationState animationState { get; internal set; }
+		public AnimationEvent() { }
+	}
+
+	public sealed class AnimationClip : Object {
+		internal sealed class Binding { public string path, property; public Type type; public AnimationCurve curve; }
+		List<Binding> bindings = new List<Binding>();
+		List<AnimationEvent> _events = new List<AnimationEvent>();
+		float? _length;
+		public float frameRate { get; set; } = 60f;
+		public WrapMode wrapMode { get; set; }
+		public bool legacy { get; set; }
+		public Bounds localBounds { get; set; }
+		public bool empty => bindings.Count == 0;
+		public AnimationClip() { name = ""; }
+		// The last key time of its curves (and events), as Unity computes it.
+		public float length {
+			get {
+				if (_length.HasValue) return _length.Value;
+				float l = 0f;
+				foreach (Binding b in bindings) { Keyframe[] k = b.curve.keys; if (k.Length > 0) l = Math.Max(l, k[k.Length - 1].time); }
+				return (_length = l).Value;
+			}
+		}
+		public AnimationEvent[] events { get => _events.ToArray(); set { _events = (value ?? new AnimationEvent[0]).OrderBy(e => e.time).ToList(); } }
+		public void AddEvent(AnimationEvent evt) { _events.Add(evt); _events = _events.OrderBy(e => e.time).ToList(); }
+		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
+			bindings.RemoveAll(b => b.path == relativePath && b.type == type && b.property == propertyName);
+			if (curve != null) bindings.Add(new Binding { path = relativePath ?? "", type = type, property = propertyName, curve = curve });
+			_length = null;
+		}
+		public void ClearCurves() { bindings.Clear(); _length = null; }
+		// Flips rotation keys that take the long way round, so that blended quaternions stay on one hemisphere.
+		public void EnsureQuaternionContinuity() {
+			foreach (var g in bindings.Where(b => b.property.StartsWith("localRotation.") || b.property.StartsWith("m_LocalRotation.")).GroupBy(b => b.path)) {
+				Binding[] q = new Binding[4];
+				foreach (Binding b in g) q["xyzw".IndexOf(b.property[b.property.Length - 1])] = b;
+				if (q.Any(b => b == null)) continue;
+				Keyframe[][] keys = q.Select(b => b.curve.keys).ToArray();
+				int n = keys.Min(k => k.Length);
+				for (int i = 1; i < n; i++) {
+					float dot = 0f;
+					for (int c = 0; c < 4; c++) dot += keys[c][i - 1].value * keys[c][i].value;
+					if (dot < 0f) for (int c = 0; c < 4; c++) { keys[c][i].value = -keys[c][i].value; keys[c][i].inTangent = -keys[c][i].inTangent; keys[c][i].outTangent = -keys[c][i].outTangent; }
+				}
+				for (int c = 0; c < 4; c++) q[c].curve.keys = keys[c];
+			}
+		}
+		public void SampleAnimation(GameObject go, float time) {
+			var acc = new Animation.Pose();
+			acc.Add(this, go.transform, Mathf.Clamp(time, 0f, length), 1f, null);
+			acc.Apply();
+		}
+		internal IEnumerable<Binding> Bindings => bindings;
+		internal override Object ShallowCopy() {
+			var c = (AnimationClip)base.ShallowCopy();
+			c.bindings = bindings.Select(b => new Binding { path = b.path, property = b.property, type = b.type, curve = new AnimationCurve(b.curve.keys) }).ToList();
+			c._events = new List<AnimationEvent>(_events);
+			return c;
+		}
+	}
+
+	public sealed class AnimationState {
+		internal Animation owner;
+		internal float targetWeight, fadeSpeed;
+		internal bool stopWhenFaded, fading;
+		internal readonly List<(Transform t, bool recursive)> mixing = new List<(Transform, bool)>();
+		public AnimationClip clip { get; internal set; }
+		public string name { get; set; }
+		public bool enabled { get; set; }
+		public float weight { get; set; }
+		public WrapMode wrapMode { get; set; }
+		public float time { get; set; }
+		public float speed { get; set; } = 1f;
+		public int layer { get; set; }
+		public AnimationBlendMode blendMode { get; set; }
+		public float length => clip != null ? clip.length : 0f;
+		public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
+		public float normalizedSpeed { get => length > 0f ? speed / length : 0f; set => speed = value * length; }
+		public void AddMixingTransform(Transform mix) => AddMixingTransform(mix, true);
+		public void AddMixingTransform(Transform mix, bool recursive) { mixing.RemoveAll(m => m.t == mix); mixing.Add((mix, recursive)); }
+		public void RemoveMixingTransform(Transform mix) => mixing.RemoveAll(m => m.t == mix);
+		internal WrapMode EffectiveWrap => wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner != null && owner.wrapMode != WrapMode.Default ? owner.wrapMode : WrapMode.Once;
+		internal float SampleTime {
+			get {
+				float l = length;
+				if (l <= 0f) return 0f;
+				switch (EffectiveWrap) {
+					case WrapMode.Loop: return ((time % l) + l) % l;
+					case WrapMode.PingPong: { float p = ((time % (2 * l)) + 2 * l) % (2 * l); return p > l ? 2 * l - p : p; }
+					default: return Mathf.Clamp(time, 0f, l);
+				}
+			}
+		}
+		internal bool Affects(Transform target) => mixing.Count == 0 || mixing.Any(m => m.t == target || (m.recursive && m.t != null && target.IsChildOf(m.t)));
+	}
+
+	public sealed class Animation : Behaviour, IEnumerable {
+		static readonly List<Animation> active = new List<Animation>();
+		List<AnimationState> states = new List<AnimationState>();
+		public AnimationClip clip { get; set; }
+		public bool playAutomatically { get; set; } = true;
+		public WrapMode wrapMode { get; set; }
+		public bool animatePhysics { get; set; }
+		public AnimationCullingType cullingType { get; set; }
+		public Bounds localBounds { get; set; }
+
+		public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
+		public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
+		public int GetClipCount() => states.Count;
+		public AnimationClip GetClip(string name) => this[name]?.clip;
+		public bool isPlaying => states.Any(s => s.enabled);
+		public bool IsPlaying(string name) => this[name]?.enabled ?? false;
+
+		public void AddClip(AnimationClip clip, string newName) {
+			if (clip == null) return;
+			AnimationState s = this[newName];
+			if (s == null) { s = new AnimationState { owner = this, name = newName }; states.Add(s); }
+			s.clip = clip;
+		}
+		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
+		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) => AddClip(clip, newName);
+		public void RemoveClip(string clipName) => states.RemoveAll(s => s.name == clipName);
+		public void RemoveClip(AnimationClip clip) => states.RemoveAll(s => s.clip == clip);
+		AnimationState Default => clip == null ? null : states.FirstOrDefault(s => s.clip == clip) ?? AddDefault();
+		AnimationState AddDefault() { AddClip(clip, clip.name); return this[clip.name]; }
+
+		void StopOthers(AnimationState keep, PlayMode mode) {
+			foreach (AnimationState s in states) if (s != keep && (mode == PlayMode.StopAll || s.layer == keep.layer)) Stop(s);
+		}
+		static void Stop(AnimationState s) { s.enabled = false; s.time = 0f; s.weight = 0f; s.fading = false; s.stopWhenFaded = false; }
+		public bool Play() => Play(PlayMode.StopSameLayer);
+		public bool Play(PlayMode mode) { AnimationState s = Default; return s != null && Play(s.name, mode); }
+		public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
+		public bool Play(string animation, PlayMode mode) {
+			AnimationState s = this[animation];
+			if (s == null || !isActiveAndEnabled) return false;
+			StopOthers(s, mode);
+			if (!s.enabled) s.time = 0f;
+			s.enabled = true; s.weight = 1f; s.fading = false; s.stopWhenFaded = false;
+			return true;
+		}
+		public void CrossFade(string animation) => CrossFade(animation, 0.3f, PlayMode.StopSameLayer);
+		public void CrossFade(string animation, float fadeLength) => CrossFade(animation, fadeLength, PlayMode.StopSameLayer);
+		public void CrossFade(string animation, float fadeLength, PlayMode mode) {
+			AnimationState s = this[animation];
+			if (s == null) return;
+			foreach (AnimationState o in states) if (o != s && o.enabled && (mode == PlayMode.StopAll || o.layer == s.layer)) Fade(o, 0f, fadeLength, true);
+			if (!s.enabled) { s.enabled = true; s.time = 0f; }
+			Fade(s, 1f, fadeLength, false);
+		}
+		public void Blend(string animation) => Blend(animation, 1f, 0.3f);
+		public void Blend(string animation, float targetWeight) => Blend(animation, targetWeight, 0.3f);
+		public void Blend(string animation, float targetWeight, float fadeLength) {
+			AnimationState s = this[animation];
+			if (s == null) return;
+			if (!s.enabled) { s.enabled = true; s.time = 0f; }
+			Fade(s, targetWeight, fadeLength, false);
+		}
+		static void Fade(AnimationState s, float target, float length, bool stop) {
+			if (length <= 0f) { s.weight = target; s.fading = false; if (stop && target <= 0f) Stop(s); return; }
+			s.targetWeight = target; s.fadeSpeed = Math.Abs(target - s.weight) / length; s.fading = true; s.stopWhenFaded = stop;
+		}
+		public void Stop() { foreach (AnimationState s in states) Stop(s); }
+		public void Stop(string name) { AnimationState s = this[name]; if (s != null) Stop(s); }
+		public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
+		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
+		// Writes the blended pose of the enabled states at their current times.
+		public void Sample() {
+			var pose = new Pose();
+			var byLayer = states.Where(s => s.enabled && s.weight > 0f && s.clip != null).GroupBy(s => s.layer).OrderByDescending(g => g.Key).ToList();
+			float remaining = 1f;
+			for (int i = 0; i < byLayer.Count && remaining > 1e-6f; i++) {
+				float sum = byLayer[i].Sum(s => s.weight);
+				bool last = i == byLayer.Count - 1;
+				float factor = last || sum >= 1f ? remaining / sum : remaining;
+				foreach (AnimationState s in byLayer[i]) pose.Add(s.clip, transform, s.SampleTime, s.weight * factor, s);
+				remaining -= last || sum >= 1f ? remaining : sum * remaining;
+			}
+			pose.Apply();
+		}
+
+		// The frame step: time advances on enabled states, fades move, clip events fire, ended Once clips stop.
+		void Step(float dt) {
+			foreach (AnimationState s in states.ToArray()) {
+				if (!s.enabled) continue;
+				if (s.fading) {
+					s.weight = Mathf.MoveTowards(s.weight, s.targetWeight, s.fadeSpeed * dt);
+					if (s.weight == s.targetWeight) { s.fading = false; if (s.stopWhenFaded) { Stop(s); continue; } }
+				}
+				float before = s.time;
+				s.time += dt * s.speed;
+				Events(s, before, s.time);
+			}
+			if (isPlaying) Sample();
+			foreach (AnimationState s in states) {
+				WrapMode w = s.EffectiveWrap;
+				if (s.enabled && (w == WrapMode.Once || w == WrapMode.Default) && s.length > 0f && (s.speed >= 0f ? s.time >= s.length : s.time <= 0f)) Stop(s);
+			}
+		}
+		void Events(AnimationState s, float from, float to) {
+			AnimationEvent[] evs = s.clip?.events;
+			if (evs == null || evs.Length == 0 || s.length <= 0f || to <= from) return;
+			float l = s.length;
+			bool loop = s.EffectiveWrap == WrapMode.Loop;
+			for (float cycle = loop ? Mathf.Floor(from / l) * l : 0f; cycle <= to; cycle += l) {
+				foreach (AnimationEvent e in evs) {
+					float at = cycle + e.time;
+					if (at > from && at <= to || (from == 0f && at == 0f)) Fire(s, e);
+				}
+				if (!loop) break;
+			}
+		}
+		void Fire(AnimationState s, AnimationEvent e) {
+			e.animationState = s;
+			foreach (Component c in gameObject.components.ToArray()) {
+				if (!(c is MonoBehaviour m) || !m.isActiveAndEnabled) continue;
+				var method = EngineLoop.Find(m.GetType(), e.functionName, 1);
+				if (method == null) { EngineLoop.Call(m, e.functionName); continue; }
+				Type p = method.GetParameters()[0].ParameterType;
+				object arg = p == typeof(float) ? e.floatParameter : p == typeof(int) ? e.intParameter : p == typeof(string) ? e.stringParameter : p == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter;
+				EngineLoop.Call(m, e.functionName, arg);
+			}
+		}
+		internal override void ActiveStateChanged(bool goActive) {
+			bool was = isEnabledNow;
+			base.ActiveStateChanged(goActive);
+			if (was == isEnabledNow) return;
+			active.Remove(this);
+			if (isEnabledNow && !destroyed) { active.Add(this); if (playAutomatically && clip != null && !isPlaying) Play(); }
+		}
+		internal override Object ShallowCopy() {
+			var a = (Animation)base.ShallowCopy();
+			a.states = states.Select(s => {
+				var c = new AnimationState { owner = a, clip = s.clip, name = s.name, enabled = s.enabled, weight = s.weight, wrapMode = s.wrapMode, time = s.time, speed = s.speed, layer = s.layer, blendMode = s.blendMode };
+				c.mixing.AddRange(s.mixing);
+				return c;
+			}).ToList();
+			return a;
+		}
+		internal static void StepAll(float dt) {
+			foreach (Animation a in active.ToArray()) if (a && a.isActiveAndEnabled) a.Step(dt);
+			active.RemoveAll(a => !a);
+		}
+
+		// A blended pose: per transform and property, the weighted sum of the clips' values.
+		internal sealed class Pose {
+			readonly Dictionary<(Transform, string), (float sum, float weight)> values = new Dictionary<(Transform, string), (float, float)>();
+			readonly Dictionary<Transform, Quaternion> firstRotation = new Dictionary<Transform, Quaternion>();
+			static readonly Dictionary<string, string> aliases = new Dictionary<string, string> {
+				{ "m_LocalPosition", "localPosition" }, { "m_LocalRotation", "localRotation" }, { "m_LocalScale", "localScale" },
+				{ "localEulerAnglesRaw", "localEulerAngles" }, { "m_LocalEulerAngles", "localEulerAngles" }, { "localEulerAnglesBaked", "localEulerAngles" } };
+			public void Add(AnimationClip clip, Transform root, float time, float weight, AnimationState state) {
+				foreach (var group in clip.Bindings.Where(b => b.type == typeof(Transform) || b.type == null).GroupBy(b => b.path)) {
+					Transform t = string.IsNullOrEmpty(group.Key) ? root : root.Find(group.Key);
+					if (t == null || (state != null && !state.Affects(t))) continue;
+					var rot = new Dictionary<char, float>();
+					foreach (AnimationClip.Binding b in group) {
+						int dot = b.property.LastIndexOf('.');
+						if (dot < 0) continue;
+						string prop = b.property.Substring(0, dot);
+						if (aliases.TryGetValue(prop, out string alias)) prop = alias;
+						float v = b.curve.Evaluate(time);
+						if (prop == "localRotation") rot[b.property[dot + 1]] = v;
+						else Accumulate(t, prop + b.property.Substring(dot), v, weight);
+					}
+					if (rot.Count > 0) {
+						Quaternion cur = t.localRotation;
+						var q = new Quaternion(rot.TryGetValue('x', out float x) ? x : cur.x, rot.TryGetValue('y', out float y) ? y : cur.y, rot.TryGetValue('z', out float z) ? z : cur.z, rot.TryGetValue('w', out float w) ? w : cur.w);
+						if (firstRotation.TryGetValue(t, out Quaternion first)) { if (Quaternion.Dot(first, q) < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w); }
+						else firstRotation[t] = q;
+						Accumulate(t, "localRotation.x", q.x, weight); Accumulate(t, "localRotation.y", q.y, weight);
+						Accumulate(t, "localRotation.z", q.z, weight); Accumulate(t, "localRotation.w", q.w, weight);
+					}
+				}
+			}
+			void Accumulate(Transform t, string key, float v, float w) {
+				values.TryGetValue((t, key), out var a);
+				values[(t, key)] = (a.sum + v * w, a.weight + w);
+			}
+			bool Get(Transform t, string key, out float v) {
+				if (values.TryGetValue((t, key), out var a) && a.weight > 0f) { v = a.sum / a.weight; return true; }
+				v = 0f; return false;
+			}
+			Vector3 Vec(Transform t, string prop, Vector3 cur) =>
+				new Vector3(Get(t, prop + ".x", out float x) ? x : cur.x, Get(t, prop + ".y", out float y) ? y : cur.y, Get(t, prop + ".z", out float z) ? z : cur.z);
+			public void Apply() {
+				foreach (Transform t in values.Keys.Select(k => k.Item1).Distinct().ToArray()) {
+					if (!t) continue;
+					string[] props = values.Keys.Where(k => k.Item1 == t).Select(k => k.Item2.Substring(0, k.Item2.LastIndexOf('.'))).Distinct().ToArray();
+					if (props.Contains("localPosition")) t.localPosition = Vec(t, "localPosition", t.localPosition);
+					if (props.Contains("localScale")) t.localScale = Vec(t, "localScale", t.localScale);
+					if (props.Contains("localEulerAngles")) t.localEulerAngles = Vec(t, "localEulerAngles", t.localEulerAngles);
+					if (props.Contains("localRotation")) {
+						Quaternion cur = t.localRotation;
+						var q = new Quaternion(Get(t, "localRotation.x", out float x) ? x : cur.x, Get(t, "localRotation.y", out float y) ? y : cur.y, Get(t, "localRotation.z", out float z) ? z : cur.z, Get(t, "localRotation.w", out float w) ? w : cur.w);
+						float m = Mathf.Sqrt(Quaternion.Dot(q, q));
+						if (m > 1e-6f) t.localRotation = new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
+					}
+				}
+			}
+		}
+	}
+}

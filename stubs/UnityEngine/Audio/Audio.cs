@@ -1,0 +1,163 @@
+// Part of the stand-in for the Unity engine: audio is silent; clips hold their samples and sources keep their
+// play state on the player's frame clock (Time.unscaledTime, as Unity's audio ignores timeScale) and record what they played.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Audio {
+	public class AudioMixer : Object {
+		readonly Dictionary<string, float> values = new Dictionary<string, float>();
+		public AudioMixerGroup outputAudioMixerGroup { get; set; }
+		public bool SetFloat(string name, float value) { values[name] = value; return true; }
+		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
+		public bool ClearFloat(string name) => values.Remove(name);
+		public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
+	}
+	public class AudioMixerGroup : Object {
+		public AudioMixer audioMixer { get; internal set; }
+	}
+}
+
+namespace UnityEngine {
+	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+	public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
+	public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
+
+	public sealed class AudioClip : Object {
+		float[] data = new float[0];
+		public int samples { get; private set; }
+		public int channels { get; private set; } = 1;
+		public int frequency { get; private set; } = 44100;
+		public float length => frequency > 0 ? (float)samples / frequency : 0f;
+		public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
+		public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
+		public bool preloadAudioData => true;
+		AudioClip() { }
+		public delegate void PCMReaderCallback(float[] data);
+		public delegate void PCMSetPositionCallback(int position);
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => Create(name, lengthSamples, channels, frequency, stream, null, null);
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) => Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback) {
+			if (channels <= 0 || frequency <= 0 || lengthSamples <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
+			var clip = new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+			pcmreadercallback?.Invoke(clip.data);
+			return clip;
+		}
+		public bool SetData(float[] data, int offsetSamples) {
+			int start = offsetSamples * channels;
+			if (start < 0 || start > this.data.Length) return false;
+			Array.Copy(data, 0, this.data, start, Math.Min(data.Length, this.data.Length - start));
+			return true;
+		}
+		public bool GetData(float[] data, int offsetSamples) {
+			int start = offsetSamples * channels;
+			if (start < 0 || start > this.data.Length) return false;
+			Array.Copy(this.data, start, data, 0, Math.Min(data.Length, this.data.Length - start));
+			return true;
+		}
+		public bool LoadAudioData() => true;
+		public bool UnloadAudioData() => true;
+		internal override Object ShallowCopy() { var c = (AudioClip)base.ShallowCopy(); c.data = (float[])data.Clone(); return c; }
+	}
+
+	public sealed class AudioListener : Behaviour {
+		public static float volume { get; set; } = 1f;
+		public static bool pause { get; set; }
+	}
+
+	public sealed class AudioSource : Behaviour {
+		// Every Play/PlayOneShot/PlayClipAtPoint, as "clip name" (the player and tests read it).
+		public static readonly List<string> playLog = new List<string>();
+		public AudioClip clip { get; set; }
+		public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
+		float _volume = 1f;
+		public float pitch { get; set; } = 1f;
+		public bool loop { get; set; }
+		public bool mute { get; set; }
+		public bool playOnAwake { get; set; } = true;
+		public float spatialBlend { get; set; }
+		public float dopplerLevel { get; set; } = 1f;
+		public float spread { get; set; }
+		public float panStereo { get; set; }
+		public int priority { get; set; } = 128;
+		public float minDistance { get; set; } = 1f;
+		public float maxDistance { get; set; } = 500f;
+		public float reverbZoneMix { get; set; } = 1f;
+		public bool bypassEffects { get; set; }
+		public bool bypassListenerEffects { get; set; }
+		public bool bypassReverbZones { get; set; }
+		public bool ignoreListenerVolume { get; set; }
+		public bool ignoreListenerPause { get; set; }
+		public AudioRolloffMode rolloffMode { get; set; }
+		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+		bool playing, paused;
+		float startAt, offset, pausedAt;
+		List<float> oneShotsUntil = new List<float>();
+		static float Now => Time.unscaledTime;
+		float Rate => Math.Abs(pitch) < 1e-6f ? 1e-6f : Math.Abs(pitch);
+
+		float Position {
+			get {
+				if (clip == null) return 0f;
+				float p = offset + (Now - startAt) * Rate;
+				if (p < 0f) return 0f;
+				return loop && clip.length > 0f ? p % clip.length : Math.Min(p, clip.length);
+			}
+		}
+		bool ClipSounding => playing && clip != null && (loop || offset + (Now - startAt) * Rate < clip.length);
+		public bool isPlaying {
+			get {
+				if (!isActiveAndEnabled) return false;
+				oneShotsUntil.RemoveAll(t => t <= Now);
+				return ClipSounding || oneShotsUntil.Count > 0;
+			}
+		}
+		public bool isVirtual => false;
+		public float time {
+			get => paused ? pausedAt : playing ? Position : offset;
+			set { if (paused) pausedAt = value; else { offset = value; startAt = Now; } }
+		}
+		public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
+
+		public void Play() => PlayDelayed(0f);
+		// The delay is in samples at 44100 Hz, as in Unity.
+		public void Play(ulong delay) => PlayDelayed(delay / 44100f);
+		public void PlayDelayed(float delay) {
+			if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
+			if (clip == null) return;
+			playing = true; paused = false; offset = 0f; startAt = Now + delay;
+			playLog.Add(clip.name);
+		}
+		public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+		public void PlayOneShot(AudioClip clip, float volumeScale) {
+			if (clip == null || !isActiveAndEnabled) return;
+			oneShotsUntil.Add(Now + clip.length / Rate);
+			playLog.Add(clip.name);
+		}
+		public void Stop() { playing = false; paused = false; offset = 0f; oneShotsUntil.Clear(); }
+		public void Pause() { if (!playing) return; pausedAt = Position; paused = true; playing = false; }
+		public void UnPause() { if (!paused) return; paused = false; playing = true; offset = pausedAt; startAt = Now; }
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) {
+			if (clip == null) return;
+			var go = new GameObject("One shot audio");
+			go.transform.position = position;
+			AudioSource source = go.AddComponent<AudioSource>();
+			source.clip = clip; source.spatialBlend = 1f; source.volume = volume;
+			source.Play();
+			Destroy(go, clip.length * (Time.timeScale < 0.01f ? 0.01f : Time.timeScale));
+		}
+		internal override void ActiveStateChanged(bool goActive) {
+			bool was = isEnabledNow;
+			base.ActiveStateChanged(goActive);
+			if (was == isEnabledNow) return;
+			if (!isEnabledNow) Stop();
+			else if (playOnAwake && clip != null) Play();
+		}
+		internal override Object ShallowCopy() {
+			var s = (AudioSource)base.ShallowCopy();
+			s.oneShotsUntil = new List<float>(); s.playing = false; s.paused = false;
+			return s;
+		}
+	}
+}

@@ -1,0 +1,287 @@
+// Part of the stand-in for the Unity engine: colliders with their shapes in world space (bounds, closest point, ray tests) and Rigidbody.
+using System;
+
+namespace UnityEngine {
+	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126 }
+	public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+	public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+
+	public class PhysicMaterial : Object {
+		public float dynamicFriction { get; set; } = 0.6f;
+		public float staticFriction { get; set; } = 0.6f;
+		public float bounciness { get; set; }
+	}
+
+	public class Collider : Component {
+		public bool enabled { get; set; } = true;
+		public bool isTrigger { get; set; }
+		public float contactOffset { get; set; } = 0.01f;
+		public PhysicMaterial sharedMaterial { get; set; }
+		public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
+		public Rigidbody attachedRigidbody => gameObject == null ? null : GetComponentInParent<Rigidbody>();
+		public Bounds bounds => gameObject == null ? default : WorldBounds();
+		internal bool live => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
+
+		// As in Unity, a collider added to an object with a mesh is fitted to it (done on first use of its shape).
+		bool fitted;
+		internal void Fit() {
+			if (fitted || gameObject == null) return;
+			fitted = true;
+			Mesh m = GetComponent<MeshFilter>()?.sharedMesh;
+			if (m != null) FitTo(m);
+		}
+		internal virtual void FitTo(Mesh mesh) { }
+		internal virtual Bounds WorldBounds() => new Bounds(transform.position, Vector3.zero);
+		// Ray test against the shape; distance along the (unit) ray direction.
+		internal virtual bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
+			distance = 0f; normal = Vector3.zero;
+			return WorldBounds().IntersectRay(ray, out distance) && distance >= 0f && distance <= maxDistance;
+		}
+		public Vector3 ClosestPoint(Vector3 position) => ClosestPointShape(position);
+		internal virtual Vector3 ClosestPointShape(Vector3 position) => WorldBounds().ClosestPoint(position);
+		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
+			hitInfo = default;
+			if (!live || !RaycastShape(ray, maxDistance, out float d, out Vector3 n)) return false;
+			hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = this };
+			return true;
+		}
+
+		// Ray tests in the shape's own space: the local ray keeps the world distance as its parameter.
+		internal (Ray ray, Vector3 dir) ToLocal(Ray ray) {
+			Matrix4x4 w2l = transform.worldToLocalMatrix;
+			Vector3 o = w2l.MultiplyPoint3x4(ray.origin), d = w2l.MultiplyVector(ray.direction);
+			return (new Ray(o, d), d);
+		}
+		internal Vector3 NormalToWorld(Vector3 localNormal) => transform.worldToLocalMatrix.transpose.MultiplyVector(localNormal).normalized;
+		internal static bool RayBox(Vector3 o, Vector3 d, Vector3 lo, Vector3 hi, out float t, out Vector3 n) {
+			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity; int axis = -1; float sign = 0f;
+			t = 0f; n = Vector3.zero;
+			for (int i = 0; i < 3; i++) {
+				if (Math.Abs(d[i]) < 1e-12f) { if (o[i] < lo[i] || o[i] > hi[i]) return false; continue; }
+				float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+				float s = -1f;
+				if (t1 > t2) { float tt = t1; t1 = t2; t2 = tt; s = 1f; }
+				if (t1 > tmin) { tmin = t1; axis = i; sign = s; }
+				if (t2 < tmax) tmax = t2;
+				if (tmin > tmax) return false;
+			}
+			if (tmin < 0f || axis < 0) return false;
+			t = tmin; Vector3 nn = Vector3.zero; nn[axis] = sign; n = nn;
+			return true;
+		}
+	}
+
+	public class BoxCollider : Collider {
+		Vector3 _center, _size = Vector3.one;
+		public Vector3 center { get { Fit(); return _center; } set { Fit(); _center = value; } }
+		public Vector3 size { get { Fit(); return _size; } set { Fit(); _size = value; } }
+		internal override void FitTo(Mesh mesh) { _center = mesh.bounds.center; _size = mesh.bounds.size; }
+		internal override Bounds WorldBounds() => Physics.WorldBounds(new Bounds(center, size), transform.localToWorldMatrix);
+		internal override bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
+			var (local, dir) = ToLocal(ray);
+			Vector3 h = new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)) * 0.5f;
+			bool hit = RayBox(local.origin, dir, center - h, center + h, out distance, out Vector3 n);
+			normal = hit ? NormalToWorld(n) : Vector3.zero;
+			return hit && distance <= maxDistance;
+		}
+		internal override Vector3 ClosestPointShape(Vector3 position) {
+			Vector3 p = transform.InverseTransformPoint(position), h = size * 0.5f;
+			Vector3 q = new Vector3(Mathf.Clamp(p.x, center.x - Math.Abs(h.x), center.x + Math.Abs(h.x)), Mathf.Clamp(p.y, center.y - Math.Abs(h.y), center.y + Math.Abs(h.y)), Mathf.Clamp(p.z, center.z - Math.Abs(h.z), center.z + Math.Abs(h.z)));
+			return q == p ? position : transform.TransformPoint(q);
+		}
+	}
+
+	public class SphereCollider : Collider {
+		Vector3 _center; float _radius = 0.5f;
+		public Vector3 center { get { Fit(); return _center; } set { Fit(); _center = value; } }
+		public float radius { get { Fit(); return _radius; } set { Fit(); _radius = value; } }
+		internal override void FitTo(Mesh mesh) { Vector3 e = mesh.bounds.extents; _center = mesh.bounds.center; _radius = Math.Max(e.x, Math.Max(e.y, e.z)); }
+		internal Vector3 worldCenter => transform.TransformPoint(center);
+		internal float worldRadius { get { Vector3 s = transform.lossyScale; return Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
+		internal override Bounds WorldBounds() => new Bounds(worldCenter, Vector3.one * worldRadius * 2f);
+		internal override bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
+			distance = 0f; normal = Vector3.zero;
+			Vector3 c = worldCenter, oc = ray.origin - c; float r = worldRadius;
+			float b = Vector3.Dot(oc, ray.direction), cc = oc.sqrMagnitude - r * r;
+			if (cc <= 0f) return false;
+			float disc = b * b - cc;
+			if (disc < 0f) return false;
+			float t = -b - (float)Math.Sqrt(disc);
+			if (t < 0f || t > maxDistance) return false;
+			distance = t; normal = (ray.GetPoint(t) - c).normalized;
+			return true;
+		}
+		internal override Vector3 ClosestPointShape(Vector3 position) {
+			Vector3 c = worldCenter, d = position - c; float r = worldRadius;
+			return d.magnitude <= r ? position : c + d.normalized * r;
+		}
+	}
+
+	public class CapsuleCollider : Collider {
+		Vector3 _center; float _radius = 0.5f, _height = 2f; int _direction = 1;
+		public Vector3 center { get { Fit(); return _center; } set { Fit(); _center = value; } }
+		public float radius { get { Fit(); return _radius; } set { Fit(); _radius = value; } }
+		public float height { get { Fit(); return _height; } set { Fit(); _height = value; } }
+		public int direction { get { Fit(); return _direction; } set { Fit(); _direction = value; } }
+		internal override void FitTo(Mesh mesh) {
+			Vector3 e = mesh.bounds.extents;
+			_direction = e.y >= e.x && e.y >= e.z ? 1 : e.x >= e.z ? 0 : 2;
+			_center = mesh.bounds.center; _height = e[_direction] * 2f; _radius = Math.Max(e[(_direction + 1) % 3], e[(_direction + 2) % 3]);
+		}
+		// The world segment between the two cap centres, and the world radius.
+		internal void Segment(out Vector3 a, out Vector3 b, out float r) {
+			Vector3 s = transform.lossyScale;
+			float sa = Math.Abs(s[direction]), so = Math.Max(Math.Abs(s[(direction + 1) % 3]), Math.Abs(s[(direction + 2) % 3]));
+			r = Math.Abs(radius) * so;
+			float half = Math.Max(0f, Math.Abs(height) * sa * 0.5f - r);
+			Vector3 axis = Vector3.zero; axis[direction] = 1f;
+			Vector3 c = transform.TransformPoint(center), wa = (transform.rotation * axis).normalized;
+			a = c - wa * half; b = c + wa * half;
+		}
+		internal override Bounds WorldBounds() {
+			Segment(out Vector3 a, out Vector3 b, out float r);
+			var bb = new Bounds(); bb.SetMinMax(Vector3.Min(a, b) - Vector3.one * r, Vector3.Max(a, b) + Vector3.one * r);
+			return bb;
+		}
+		static Vector3 OnSegment(Vector3 a, Vector3 b, Vector3 p) {
+			Vector3 ab = b - a; float l = ab.sqrMagnitude;
+			return l < 1e-12f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l);
+		}
+		internal override Vector3 ClosestPointShape(Vector3 position) {
+			Segment(out Vector3 a, out Vector3 b, out float r);
+			Vector3 q = OnSegment(a, b, position), d = position - q;
+			return d.magnitude <= r ? position : q + d.normalized * r;
+		}
+		internal override bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
+			distance = 0f; normal = Vector3.zero;
+			Segment(out Vector3 a, out Vector3 b, out float r);
+			Vector3 ro = ray.origin, rd = ray.direction;
+			if ((ro - OnSegment(a, b, ro)).magnitude <= r) return false;
+			Vector3 ba = b - a, oa = ro - a;
+			float baba = Vector3.Dot(ba, ba), bard = Vector3.Dot(ba, rd), baoa = Vector3.Dot(ba, oa), rdoa = Vector3.Dot(rd, oa), oaoa = Vector3.Dot(oa, oa);
+			float qa = baba - bard * bard, qb = baba * rdoa - baoa * bard, qc = baba * oaoa - baoa * baoa - r * r * baba;
+			float h = qb * qb - qa * qc, t = -1f;
+			if (h >= 0f && qa > 1e-12f) {
+				float tc = (-qb - (float)Math.Sqrt(h)) / qa, y = baoa + tc * bard;
+				if (y > 0f && y < baba) t = tc;
+			}
+			if (t < 0f) {
+				foreach (Vector3 c in new[] { a, b }) {
+					Vector3 oc = ro - c; float sb = Vector3.Dot(oc, rd), sc = oc.sqrMagnitude - r * r, disc = sb * sb - sc;
+					if (disc < 0f) continue;
+					float ts = -sb - (float)Math.Sqrt(disc);
+					if (ts >= 0f && (t < 0f || ts < t)) t = ts;
+				}
+			}
+			if (t < 0f || t > maxDistance) return false;
+			distance = t;
+			Vector3 p = ray.GetPoint(t);
+			normal = (p - OnSegment(a, b, p)).normalized;
+			return true;
+		}
+	}
+
+	// Ray tests hit the mesh's triangles from either side; other queries use its bounds.
+	public class MeshCollider : Collider {
+		Mesh _mesh;
+		public Mesh sharedMesh { get { Fit(); return _mesh; } set { Fit(); _mesh = value; } }
+		internal override void FitTo(Mesh mesh) => _mesh = mesh;
+		public bool convex { get; set; }
+		internal override Bounds WorldBounds() => sharedMesh == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(sharedMesh.bounds, transform.localToWorldMatrix);
+		internal override bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
+			distance = 0f; normal = Vector3.zero;
+			if (sharedMesh == null) return false;
+			if (!WorldBounds().IntersectRay(ray, out float enter) || enter > maxDistance) return false;
+			var (local, dir) = ToLocal(ray);
+			Vector3 o = local.origin;
+			Vector3[] v = sharedMesh.verticesInternal;
+			float best = maxDistance; bool hit = false; Vector3 bestN = Vector3.zero;
+			foreach (int[] tris in sharedMesh.subMeshesInternal)
+				for (int i = 0; i + 2 < tris.Length; i += 3) {
+					Vector3 v0 = v[tris[i]], e1 = v[tris[i + 1]] - v0, e2 = v[tris[i + 2]] - v0;
+					Vector3 p = Vector3.Cross(dir, e2); float det = Vector3.Dot(e1, p);
+					if (Math.Abs(det) < 1e-12f) continue;
+					float inv = 1f / det; Vector3 s = o - v0;
+					float u = Vector3.Dot(s, p) * inv; if (u < 0f || u > 1f) continue;
+					Vector3 q = Vector3.Cross(s, e1);
+					float w = Vector3.Dot(dir, q) * inv; if (w < 0f || u + w > 1f) continue;
+					float t = Vector3.Dot(e2, q) * inv;
+					if (t < 0f || t > best) continue;
+					best = t; hit = true; bestN = Vector3.Cross(e1, e2);
+				}
+			if (!hit) return false;
+			distance = best;
+			normal = NormalToWorld(bestN);
+			if (Vector3.Dot(normal, ray.direction) > 0f) normal = -normal;
+			return true;
+		}
+	}
+
+	public class Rigidbody : Component {
+		internal Vector3 force, acceleration;
+		public Vector3 velocity { get; set; }
+		public Vector3 angularVelocity { get; set; }
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
+		public bool useGravity { get; set; } = true;
+		public bool isKinematic { get; set; }
+		public bool detectCollisions { get; set; } = true;
+		public RigidbodyConstraints constraints { get; set; }
+		public bool freezeRotation {
+			get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
+			set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
+		}
+		public RigidbodyInterpolation interpolation { get; set; }
+		public CollisionDetectionMode collisionDetectionMode { get; set; }
+		public float maxAngularVelocity { get; set; } = 7f;
+		public Vector3 centerOfMass { get; set; }
+		public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+		public Vector3 position { get => transform.position; set => transform.position = value; }
+		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+		public void MovePosition(Vector3 position) => transform.position = position;
+		public void MoveRotation(Quaternion rot) => transform.rotation = rot;
+		public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
+		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+		public void AddForce(Vector3 force, ForceMode mode) {
+			if (isKinematic) return;
+			switch (mode) {
+				case ForceMode.Force: this.force += force; break;
+				case ForceMode.Acceleration: acceleration += force; break;
+				case ForceMode.Impulse: velocity += force / mass; break;
+				case ForceMode.VelocityChange: velocity += force; break;
+			}
+		}
+		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
+		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) {
+			if (isKinematic) return;
+			float dt = mode == ForceMode.Force || mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f;
+			angularVelocity += (mode == ForceMode.Force || mode == ForceMode.Impulse ? torque / mass : torque) * dt;
+		}
+		public bool IsSleeping() => false;
+		public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+		public void WakeUp() { }
+
+		// One simulation step: forces and gravity, drag, the frozen axes, then the move.
+		internal void Integrate(float dt) {
+			if (isKinematic) { force = acceleration = Vector3.zero; return; }
+			Vector3 v = velocity + (force / mass + acceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
+			force = acceleration = Vector3.zero;
+			v *= float.IsInfinity(drag) ? 0f : 1f / (1f + drag * dt);
+			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
+			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
+			if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
+			velocity = v;
+			Vector3 w = angularVelocity * (float.IsInfinity(angularDrag) ? 0f : 1f / (1f + angularDrag * dt));
+			if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0f;
+			if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0f;
+			if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0f;
+			if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
+			angularVelocity = w;
+			if (v != Vector3.zero) transform.position += v * dt;
+			if (w != Vector3.zero) transform.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized) * transform.rotation;
+		}
+	}
+}

@@ -1,0 +1,214 @@
+// Part of the stand-in for the Unity engine: physics queries against the colliders' shapes, layers, and the fixed
+// step that moves rigidbodies and sends trigger and collision messages (tested on the colliders' shapes and world bounds).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine {
+	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+
+	public struct LayerMask {
+		int m_Mask;
+		// Unity's built-in layers, then the game's own as its code uses them (10 units, 13 C3, 14 regions, 15 2D paths).
+		static readonly string[] names = {
+			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+			"", "", "Mech", "", "Projectile", "C3", "Region", "2DPath",
+			"", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+		public int value { get => m_Mask; set => m_Mask = value; }
+		public static implicit operator int(LayerMask mask) => mask.m_Mask;
+		public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
+		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
+		public static int GetMask(params string[] layerNames) {
+			int mask = 0;
+			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
+			return mask;
+		}
+		public override string ToString() => m_Mask.ToString();
+	}
+
+	public struct RaycastHit {
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider { get; internal set; }
+		public Transform transform => collider != null ? collider.transform : null;
+		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+		public int triangleIndex => -1;
+	}
+
+	public struct ContactPoint {
+		public Vector3 point { get; internal set; }
+		public Vector3 normal { get; internal set; }
+		public Collider thisCollider { get; internal set; }
+		public Collider otherCollider { get; internal set; }
+		public float separation { get; internal set; }
+	}
+
+	public class Collision {
+		public Collider collider { get; internal set; }
+		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+		public GameObject gameObject => collider != null ? collider.gameObject : null;
+		public Transform transform => collider != null ? collider.transform : null;
+		public Vector3 relativeVelocity { get; internal set; }
+		public Vector3 impulse => Vector3.zero;
+		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
+		public int contactCount => contacts.Length;
+		public ContactPoint GetContact(int index) => contacts[index];
+	}
+
+	public static class Physics {
+		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = -5, AllLayers = -1;
+		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+		public static bool queriesHitTriggers { get; set; } = true;
+		public static bool queriesHitBackfaces { get; set; }
+		public static bool autoSimulation { get; set; } = true;
+		public static bool autoSyncTransforms { get; set; }
+		public static float defaultContactOffset { get; set; } = 0.01f;
+		static readonly int[] layerCollisionMasks = Enumerable.Repeat(-1, 32).ToArray();
+		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
+
+		internal static Bounds WorldBounds(Bounds local, Matrix4x4 m) {
+			Vector3 c = m.MultiplyPoint3x4(local.center), e = local.extents;
+			Vector3 x = m.MultiplyVector(new Vector3(e.x, 0, 0)), y = m.MultiplyVector(new Vector3(0, e.y, 0)), z = m.MultiplyVector(new Vector3(0, 0, e.z));
+			Vector3 ext = new Vector3(Math.Abs(x.x) + Math.Abs(y.x) + Math.Abs(z.x), Math.Abs(x.y) + Math.Abs(y.y) + Math.Abs(z.y), Math.Abs(x.z) + Math.Abs(y.z) + Math.Abs(z.z));
+			return new Bounds(c, ext * 2f);
+		}
+
+		// The colliders in the scene: on active objects, enabled.
+		internal static List<T> Live<T>() where T : Component {
+			var list = new List<T>();
+			foreach (GameObject go in GameObject.all)
+				if (go.activeInHierarchy)
+					foreach (Component c in go.components)
+						if (c is T t && !c.destroyed && (!(c is Collider col) || col.enabled) && (!(c is Collider2D c2) || c2.enabled)) list.Add(t);
+			return list;
+		}
+		static bool Queryable(Collider c, int layerMask, QueryTriggerInteraction q) =>
+			(layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || (q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)));
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, queryTriggerInteraction);
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Raycast(ray, out _, maxDistance, layerMask, queryTriggerInteraction);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
+			hitInfo = default;
+			bool any = false;
+			foreach (RaycastHit h in Hits(ray, maxDistance, layerMask, queryTriggerInteraction))
+				if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
+			return any;
+		}
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Hits(ray, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
+		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Linecast(start, end, out _, layerMask, queryTriggerInteraction);
+		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
+		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q) {
+			var hits = new List<RaycastHit>();
+			if (ray.direction == Vector3.zero) return hits;
+			foreach (Collider c in Live<Collider>())
+				if (Queryable(c, layerMask, q) && c.RaycastShape(ray, maxDistance, out float d, out Vector3 n))
+					hits.Add(new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = c });
+			return hits;
+		}
+
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			Live<Collider>().Where(c => Queryable(c, layerMask, queryTriggerInteraction) && (c.ClosestPointShape(position) - position).sqrMagnitude <= radius * radius).ToArray();
+		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+			OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
+		// The box is tested against each collider's world bounds, in the box's own frame.
+		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
+			if (orientation.x == 0f && orientation.y == 0f && orientation.z == 0f && orientation.w == 0f) orientation = Quaternion.identity;
+			Matrix4x4 toBox = Matrix4x4.TRS(center, orientation, Vector3.one).inverse;
+			var box = new Bounds(Vector3.zero, halfExtents * 2f);
+			return Live<Collider>().Where(c => Queryable(c, layerMask, queryTriggerInteraction) && box.Intersects(WorldBounds(c.WorldBounds(), toBox))).ToArray();
+		}
+		public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) {
+			Matrix4x4 now = Matrix4x4.TRS(collider.transform.position, collider.transform.rotation, Vector3.one), then = Matrix4x4.TRS(position, rotation, Vector3.one);
+			return then.MultiplyPoint3x4(now.inverse.MultiplyPoint3x4(collider.ClosestPoint(now.MultiplyPoint3x4(then.inverse.MultiplyPoint3x4(point)))));
+		}
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
+			if (ignore) { layerCollisionMasks[layer1] &= ~(1 << layer2); layerCollisionMasks[layer2] &= ~(1 << layer1); }
+			else { layerCollisionMasks[layer1] |= 1 << layer2; layerCollisionMasks[layer2] |= 1 << layer1; }
+		}
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (layerCollisionMasks[layer1] & (1 << layer2)) == 0;
+		static (Collider, Collider) Key(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) {
+			if (ignore) ignoredPairs.Add(Key(collider1, collider2)); else ignoredPairs.Remove(Key(collider1, collider2));
+		}
+		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => ignoredPairs.Contains(Key(collider1, collider2));
+		public static void SyncTransforms() { }
+
+		// Shapes overlap: a sphere against the other's closest point, anything else by world bounds.
+		static bool Overlaps(Collider a, Bounds ab, Collider b, Bounds bb) {
+			if (!ab.Intersects(bb)) return false;
+			if (a is SphereCollider sa) { Vector3 c = sa.worldCenter; return (b.ClosestPointShape(c) - c).magnitude <= sa.worldRadius; }
+			if (b is SphereCollider sb) { Vector3 c = sb.worldCenter; return (a.ClosestPointShape(c) - c).magnitude <= sb.worldRadius; }
+			return true;
+		}
+
+		static Dictionary<(Collider, Collider), bool> contacts = new Dictionary<(Collider, Collider), bool>();
+		// One physics step: rigidbodies move, then pairs touching now are compared with the last step's to send
+		// OnTriggerEnter/Stay/Exit(Collider) and OnCollisionEnter/Stay/Exit(Collision). As in Unity, a pair needs a
+		// Rigidbody on one side; a collision (no trigger) needs a non-kinematic one; no Exit is sent for a collider
+		// that was disabled or destroyed.
+		public static void Simulate(float step) {
+			foreach (Rigidbody rb in Live<Rigidbody>()) rb.Integrate(step);
+			List<Collider> all = Live<Collider>();
+			var bounds = all.ToDictionary(c => c, c => c.WorldBounds());
+			var bodies = all.ToDictionary(c => c, c => c.attachedRigidbody);
+			var now = new Dictionary<(Collider, Collider), bool>();
+			foreach (Collider a in all) {
+				Rigidbody ra = bodies[a];
+				if (ra == null || !ra.detectCollisions) continue;
+				foreach (Collider b in all) {
+					if (a == b) continue;
+					Rigidbody rb = bodies[b];
+					if (rb == ra) continue;
+					if (rb != null && rb.detectCollisions && b.GetInstanceID() < a.GetInstanceID()) continue;
+					bool trigger = a.isTrigger || b.isTrigger;
+					if (!trigger && ra.isKinematic && (rb == null || rb.isKinematic)) continue;
+					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || ignoredPairs.Contains(Key(a, b))) continue;
+					if (Overlaps(a, bounds[a], b, bounds[b])) now[Key(a, b)] = trigger;
+				}
+			}
+			var before = contacts;
+			contacts = now;
+			foreach (var pair in now) Send(pair.Key.Item1, pair.Key.Item2, pair.Value, before.ContainsKey(pair.Key) ? "Stay" : "Enter");
+			foreach (var pair in before)
+				if (!now.ContainsKey(pair.Key) && pair.Key.Item1.live && pair.Key.Item2.live) Send(pair.Key.Item1, pair.Key.Item2, pair.Value, "Exit");
+		}
+		static void Send(Collider a, Collider b, bool trigger, string phase) {
+			if (trigger) { Message(a, "OnTrigger" + phase, b); Message(b, "OnTrigger" + phase, a); return; }
+			Message(a, "OnCollision" + phase, MakeCollision(a, b));
+			Message(b, "OnCollision" + phase, MakeCollision(b, a));
+		}
+		static Collision MakeCollision(Collider self, Collider other) {
+			Vector3 p = other.ClosestPointShape(self.bounds.center), n = (self.bounds.center - p).normalized;
+			Vector3 vs = self.attachedRigidbody?.velocity ?? Vector3.zero, vo = other.attachedRigidbody?.velocity ?? Vector3.zero;
+			return new Collision { collider = other, relativeVelocity = vo - vs, contacts = new[] { new ContactPoint { point = p, normal = n, thisCollider = self, otherCollider = other } } };
+		}
+		// To every MonoBehaviour of the collider's object, and of its Rigidbody's object when that is another one.
+		internal static void Message(Component target, string method, object arg) {
+			if (!target || !target.gameObject) return;
+			var objects = new List<GameObject> { target.gameObject };
+			GameObject body = (target as Collider)?.attachedRigidbody?.gameObject ?? (target as Collider2D)?.attachedRigidbody?.gameObject;
+			if (body != null && body != target.gameObject) objects.Add(body);
+			foreach (GameObject go in objects)
+				foreach (Component c in go.components.ToArray())
+					if (c is MonoBehaviour m && !m.destroyed && EngineLoop.Find(m.GetType(), method, 1) != null) EngineLoop.Call(m, method, arg);
+		}
+
+		// What the player loop runs after each FixedUpdate: the 3D and 2D physics steps.
+		internal static void FixedStep() {
+			if (autoSimulation) Simulate(Time.fixedDeltaTime);
+			if (Physics2D.autoSimulation) Physics2D.Simulate(Time.fixedDeltaTime);
+		}
+	}
+}

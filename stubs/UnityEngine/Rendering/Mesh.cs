@@ -1,0 +1,161 @@
+// Part of the stand-in for the Unity engine: Mesh holds its geometry (bounds and normals computed for real), MeshFilter, primitives.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine {
+	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+	namespace Rendering { public enum IndexFormat { UInt16 = 0, UInt32 = 1 } }
+
+	public sealed class Mesh : Object {
+		Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+		Vector4[] _tangents = new Vector4[0];
+		Vector2[] _uv = new Vector2[0], _uv2 = new Vector2[0];
+		Color[] _colors = new Color[0];
+		List<int[]> subMeshes = new List<int[]> { new int[0] };
+		public Bounds bounds { get; set; }
+		public Rendering.IndexFormat indexFormat { get; set; }
+		public bool isReadable => true;
+		public Mesh() { name = ""; }
+
+		static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
+		public Vector3[] vertices { get => Copy(_vertices); set { _vertices = Copy(value); RecalculateBounds(); } }
+		public int vertexCount => _vertices.Length;
+		public Vector3[] normals { get => Copy(_normals); set => _normals = Copy(value); }
+		public Vector4[] tangents { get => Copy(_tangents); set => _tangents = Copy(value); }
+		public Vector2[] uv { get => Copy(_uv); set => _uv = Copy(value); }
+		public Vector2[] uv2 { get => Copy(_uv2); set => _uv2 = Copy(value); }
+		public Color[] colors { get => Copy(_colors); set => _colors = Copy(value); }
+		public Color32[] colors32 { get => _colors.Select(c => (Color32)c).ToArray(); set => _colors = value == null ? new Color[0] : value.Select(c => (Color)c).ToArray(); }
+		public int[] triangles {
+			get => subMeshes.SelectMany(s => s).ToArray();
+			set { subMeshes = new List<int[]> { Copy(value) }; }
+		}
+		public int subMeshCount {
+			get => subMeshes.Count;
+			set { while (subMeshes.Count < value) subMeshes.Add(new int[0]); if (value >= 0 && subMeshes.Count > value) subMeshes.RemoveRange(value, subMeshes.Count - value); }
+		}
+		public int[] GetTriangles(int submesh) => Copy(subMeshes[submesh]);
+		public int[] GetIndices(int submesh) => GetTriangles(submesh);
+		public void SetTriangles(int[] triangles, int submesh) => SetTriangles(triangles, submesh, true);
+		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) {
+			if (submesh >= subMeshes.Count) subMeshCount = submesh + 1;
+			subMeshes[submesh] = Copy(triangles);
+			if (calculateBounds) RecalculateBounds();
+		}
+		public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
+		public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetTriangles(indices, submesh);
+		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+		public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
+		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); }
+		public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
+		public void GetVertices(List<Vector3> list) { list.Clear(); list.AddRange(_vertices); }
+
+		public void Clear() => Clear(true);
+		public void Clear(bool keepVertexLayout) {
+			_vertices = new Vector3[0]; _normals = new Vector3[0]; _tangents = new Vector4[0]; _uv = new Vector2[0]; _uv2 = new Vector2[0]; _colors = new Color[0];
+			subMeshes = new List<int[]> { new int[0] }; bounds = default;
+		}
+		public void RecalculateBounds() {
+			if (_vertices.Length == 0) { bounds = default; return; }
+			Vector3 lo = _vertices[0], hi = _vertices[0];
+			foreach (Vector3 v in _vertices) { lo = Vector3.Min(lo, v); hi = Vector3.Max(hi, v); }
+			var b = new Bounds(); b.SetMinMax(lo, hi); bounds = b;
+		}
+		// Area-weighted face normals summed at each vertex (vertices are not merged, as in Unity).
+		public void RecalculateNormals() {
+			var n = new Vector3[_vertices.Length];
+			foreach (int[] tris in subMeshes)
+				for (int i = 0; i + 2 < tris.Length; i += 3) {
+					int a = tris[i], b = tris[i + 1], c = tris[i + 2];
+					Vector3 f = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
+					n[a] += f; n[b] += f; n[c] += f;
+				}
+			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+			_normals = n;
+		}
+		public void RecalculateTangents() { _tangents = new Vector4[_vertices.Length]; }
+		public void Optimize() { }
+		public void MarkDynamic() { }
+		public void UploadMeshData(bool markNoLongerReadable) { }
+		internal override Object ShallowCopy() {
+			var m = (Mesh)base.ShallowCopy();
+			m.subMeshes = subMeshes.Select(s => (int[])s.Clone()).ToList();
+			return m;
+		}
+		internal Vector3[] verticesInternal => _vertices;
+		internal IEnumerable<int[]> subMeshesInternal => subMeshes;
+
+		// Built-in primitive meshes (GameObject.CreatePrimitive), in Unity's sizes.
+		static readonly Dictionary<PrimitiveType, Mesh> primitives = new Dictionary<PrimitiveType, Mesh>();
+		internal static Mesh Primitive(PrimitiveType type) {
+			if (primitives.TryGetValue(type, out Mesh cached) && cached) return cached;
+			var verts = new List<Vector3>(); var uvs = new List<Vector2>(); var tris = new List<int>();
+			void Quad(Vector3 o, Vector3 u, Vector3 v) {
+				int i = verts.Count;
+				verts.Add(o); verts.Add(o + u); verts.Add(o + u + v); verts.Add(o + v);
+				uvs.Add(new Vector2(0, 0)); uvs.Add(new Vector2(1, 0)); uvs.Add(new Vector2(1, 1)); uvs.Add(new Vector2(0, 1));
+				tris.AddRange(new[] { i, i + 2, i + 1, i, i + 3, i + 2 });
+			}
+			void Lathe(Func<float, float> radius, Func<float, float> height, int rings, int segments) {
+				for (int r = 0; r <= rings; r++)
+					for (int s = 0; s <= segments; s++) {
+						float t = (float)r / rings, a = 2f * Mathf.PI * s / segments;
+						verts.Add(new Vector3(Mathf.Cos(a) * radius(t), height(t), Mathf.Sin(a) * radius(t)));
+						uvs.Add(new Vector2((float)s / segments, t));
+					}
+				for (int r = 0; r < rings; r++)
+					for (int s = 0; s < segments; s++) {
+						int i = r * (segments + 1) + s, j = i + segments + 1;
+						tris.AddRange(new[] { i, j, i + 1, i + 1, j, j + 1 });
+					}
+			}
+			switch (type) {
+				case PrimitiveType.Cube:
+					Vector3 h = Vector3.one * 0.5f;
+					Quad(new Vector3(-h.x, -h.y, -h.z), Vector3.right, Vector3.up); Quad(new Vector3(h.x, -h.y, h.z), Vector3.left, Vector3.up);
+					Quad(new Vector3(h.x, -h.y, -h.z), Vector3.forward, Vector3.up); Quad(new Vector3(-h.x, -h.y, h.z), Vector3.back, Vector3.up);
+					Quad(new Vector3(-h.x, h.y, -h.z), Vector3.right, Vector3.forward); Quad(new Vector3(-h.x, -h.y, h.z), Vector3.right, Vector3.back);
+					break;
+				case PrimitiveType.Plane: Quad(new Vector3(-5, 0, -5), Vector3.forward * 10, Vector3.right * 10); break;
+				case PrimitiveType.Quad: Quad(new Vector3(-0.5f, -0.5f, 0), Vector3.right, Vector3.up); break;
+				case PrimitiveType.Sphere: Lathe(t => 0.5f * Mathf.Sin(t * Mathf.PI), t => -0.5f * Mathf.Cos(t * Mathf.PI), 12, 24); break;
+				case PrimitiveType.Capsule: Lathe(t => 0.5f * Mathf.Sin(t * Mathf.PI), t => -0.5f * Mathf.Cos(t * Mathf.PI) + (t < 0.5f ? -0.5f : t > 0.5f ? 0.5f : 0f), 13, 24); break;
+				case PrimitiveType.Cylinder: Lathe(t => 0.5f, t => t * 2f - 1f, 1, 24); break;
+			}
+			var mesh = new Mesh { name = type.ToString(), vertices = verts.ToArray(), uv = uvs.ToArray(), triangles = tris.ToArray() };
+			mesh.RecalculateNormals();
+			mesh.RecalculateBounds();
+			return primitives[type] = mesh;
+		}
+		// What GameObject.CreatePrimitive makes: the mesh, a MeshRenderer with the default material, and the matching collider.
+		internal static GameObject CreatePrimitive(PrimitiveType type) {
+			var go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>().sharedMesh = Primitive(type);
+			go.AddComponent<MeshRenderer>().sharedMaterial = Material.defaultMaterial;
+			switch (type) {
+				case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
+				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+				case PrimitiveType.Capsule: case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
+				default: go.AddComponent<MeshCollider>(); break;
+			}
+			return go;
+		}
+	}
+
+	public sealed class MeshFilter : Component {
+		Mesh _mesh;
+		bool instanced;
+		public Mesh sharedMesh { get => _mesh; set { _mesh = value; instanced = false; } }
+		// As in Unity, reading mesh gives this filter its own copy of the shared mesh.
+		public Mesh mesh {
+			get {
+				if (_mesh != null && !instanced) { string n = _mesh.name; _mesh = (Mesh)Instantiate(_mesh); _mesh.name = n + " Instance"; instanced = true; }
+				if (_mesh == null) { _mesh = new Mesh(); instanced = true; }
+				return _mesh;
+			}
+			set { _mesh = value; instanced = value != null; }
+		}
+	}
+}

@@ -1,0 +1,59 @@
+// Part of the stand-in for the Unity engine: the EventSystem, pointer event data, handler interfaces and EventTrigger.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.EventSystems {
+	public interface IEventSystemHandler { }
+	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+
+	public class BaseEventData {
+		internal readonly EventSystem eventSystem;
+		public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
+	}
+	public class PointerEventData : BaseEventData {
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+	}
+
+	public abstract class UIBehaviour : MonoBehaviour {
+		// uGUI components live on a RectTransform (Unity's RequireComponent): a plain Transform becomes one when they are added.
+		internal virtual bool needsRect => true;
+		internal override void ActiveStateChanged(bool goActive) {
+			if (needsRect && gameObject != null && !(gameObject.transform is RectTransform)) gameObject.AddComponent(typeof(RectTransform));
+			base.ActiveStateChanged(goActive);
+		}
+		internal bool IsActive() => isActiveAndEnabled;
+	}
+
+	public class EventSystem : UIBehaviour {
+		static readonly List<EventSystem> systems = new List<EventSystem>();
+		internal override bool needsRect => false;
+		// The scene's EventSystem: when no object holds one, the first use makes it, as the scene would have held it.
+		public static EventSystem current {
+			get {
+				systems.RemoveAll(s => !s);
+				if (systems.Count == 0) new GameObject("EventSystem").AddComponent<EventSystem>();
+				return systems[systems.Count - 1];
+			}
+		}
+		internal GameObject selected;
+		void OnEnable() { systems.Remove(this); systems.Add(this); }
+		void OnDisable() => systems.Remove(this);
+		public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
+	}
+
+	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4, Drag = 5, Drop = 6, Scroll = 7, UpdateSelected = 8, Select = 9, Deselect = 10, Move = 11, InitializePotentialDrag = 12, BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16 }
+	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {
+		[Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
+		[Serializable] public class Entry { public EventTriggerType eventID = EventTriggerType.PointerClick; public TriggerEvent callback = new TriggerEvent(); }
+		public List<Entry> triggers = new List<Entry>();
+		void Execute(EventTriggerType id, BaseEventData eventData) {
+			foreach (Entry e in triggers.ToArray()) if (e.eventID == id) e.callback?.Invoke(eventData);
+		}
+		public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
+		public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
+		public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
+	}
+}

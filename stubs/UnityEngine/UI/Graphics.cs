@@ -1,0 +1,88 @@
+// Part of the stand-in for the Unity engine: uGUI graphics (Text, Image, RawImage), effects, mask and canvas; they hold their data and draw nothing.
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine {
+	public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
+	public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
+	public enum StandaloneRenderResize { Enabled = 0, Disabled = 1 }
+
+	public sealed class Canvas : Behaviour {
+		public delegate void WillRenderCanvases();
+		// Unity keeps this event's private backing field under this name; the game reaches it by reflection.
+		public static event WillRenderCanvases willRenderCanvases;
+		public bool overrideSorting;
+		public int sortingOrder;
+		public StandaloneRenderResize updateRectTransformForStandalone;
+		internal override void ActiveStateChanged(bool goActive) {
+			if (gameObject != null && !(gameObject.transform is RectTransform)) gameObject.AddComponent(typeof(RectTransform));
+			base.ActiveStateChanged(goActive);
+		}
+	}
+}
+
+namespace UnityEngine.UI {
+	public abstract class Graphic : UIBehaviour {
+		static Material s_DefaultUI;
+		public Color color = Color.white;
+		public bool raycastTarget = true;
+		Material m_Material;
+		public RectTransform rectTransform => transform as RectTransform;
+		public virtual Material material {
+			get => m_Material != null ? m_Material : s_DefaultUI != null ? s_DefaultUI : s_DefaultUI = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
+			set => m_Material = value;
+		}
+		public virtual Texture mainTexture => Texture2D.whiteTexture;
+	}
+
+	public class Text : Graphic {
+		string m_Text = "";
+		public string text { get => m_Text; set => m_Text = value ?? ""; }
+		public Font font;
+		public int fontSize = 14;
+		public TextAnchor alignment;
+		public bool supportRichText = true;
+		public HorizontalWrapMode horizontalOverflow;
+		public VerticalWrapMode verticalOverflow;
+		internal string plainText => supportRichText ? Regex.Replace(m_Text, "</?(b|i|size|color|material|quad)(=[^>]*)?>", "") : m_Text;
+		// No glyphs are laid out: the preferred size is estimated from the characters and the font size.
+		internal static float Width(string s, int size) => (s ?? "").Split('\n').Max(l => l.Length) * size * 0.5f;
+		internal static float Height(string s, int size) => (s ?? "").Split('\n').Length * size * 1.15f;
+		public float preferredWidth => Width(plainText, fontSize);
+		public float preferredHeight => Height(plainText, fontSize);
+	}
+
+	public class Image : Graphic {
+		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
+		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
+		float m_FillAmount = 1f;
+		public Sprite sprite;
+		public Type type;
+		public FillMethod fillMethod = FillMethod.Radial360;
+		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
+		public override Texture mainTexture => sprite != null && sprite.texture != null ? sprite.texture : base.mainTexture;
+	}
+
+	public class RawImage : Graphic {
+		public Texture texture;
+		public override Texture mainTexture => texture != null ? texture : base.mainTexture;
+	}
+
+	public class Shadow : UIBehaviour {
+		public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
+		public Vector2 effectDistance = new Vector2(1f, -1f);
+	}
+	public class Outline : Shadow { }
+
+	public class Mask : UIBehaviour {
+		public bool showMaskGraphic = true;
+	}
+
+	public class CanvasScaler : UIBehaviour {
+		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+		public ScaleMode uiScaleMode;
+		public Vector2 referenceResolution = new Vector2(800f, 600f);
+	}
+}

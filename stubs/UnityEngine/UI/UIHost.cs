@@ -1,0 +1,107 @@
+// Part of the stand-in for the Unity engine: what the player does with the uGUI (click, type, select, slide) and what it reads off it (screen).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI {
+	public static class UIHost {
+		// Every live object in hierarchy order (roots in creation order, then children in sibling order).
+		static IEnumerable<GameObject> Hierarchy() {
+			foreach (GameObject root in GameObject.all.Where(g => g && g.transform.parent == null).ToArray())
+				foreach (GameObject g in Walk(root)) yield return g;
+		}
+		static IEnumerable<GameObject> Walk(GameObject g) {
+			yield return g;
+			foreach (Transform c in g.transform.children.ToArray())
+				foreach (GameObject d in Walk(c.gameObject)) yield return d;
+		}
+		static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
+		static string Norm(string s) => (s ?? "").Trim().TrimEnd(':').Trim().ToLowerInvariant();
+		static bool Shown(Graphic t) => t && t.IsActive();
+		static IEnumerable<Text> TextsIn(Component c) => c.GetComponentsInChildren<Text>().Where(Shown);
+		static string Label(Component c) => string.Join(" ", TextsIn(c).Select(t => t.plainText).Where(s => s.Length > 0));
+
+		// The words of a control: its own texts; for fields, also the label laid out just before it (a sibling that is no control).
+		static IEnumerable<string> Labels(Component c, bool beside) {
+			foreach (Text t in TextsIn(c)) yield return t.plainText;
+			Transform p = c.transform.parent;
+			int i = c.transform.GetSiblingIndex();
+			if (!beside || p == null || i == 0) yield break;
+			Transform before = p.GetChild(i - 1);
+			if (before.gameObject.activeInHierarchy && before.GetComponentInChildren<Selectable>() == null)
+				foreach (Text t in before.GetComponentsInChildren<Text>().Where(Shown)) yield return t.plainText;
+		}
+
+		static T Find<T>(string key, Func<T, bool> usable, bool isButton) where T : Selectable {
+			if (string.IsNullOrEmpty(key)) return null;
+			T[] live = Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).Where(c => c.IsActive() && c.IsInteractable() && usable(c)).ToArray();
+			string path = key.TrimStart('/');
+			Func<T, bool> byPath = c => Path(c.gameObject) == path || c.name == key;
+			Func<T, bool> byLabel = c => Labels(c, !isButton).Any(l => l == key);
+			Func<T, bool> byNorm = c => Labels(c, !isButton).Any(l => Norm(l) == Norm(key)) || Norm(c.name) == Norm(key);
+			return (isButton ? live.FirstOrDefault(byLabel) ?? live.FirstOrDefault(byPath) : live.FirstOrDefault(byPath) ?? live.FirstOrDefault(byLabel)) ?? live.FirstOrDefault(byNorm);
+		}
+
+		// Clicks an active, interactable Button or Toggle by its label, its object path from the root, or its name.
+		public static bool Click(string labelOrPath) {
+			Selectable target = Find<Selectable>(labelOrPath, c => c is Button || c is Toggle, true);
+			if (target == null) return false;
+			var data = new PointerEventData(EventSystem.current);
+			foreach (Component c in target.GetComponents<Component>())
+				if (c is IPointerClickHandler h && (!(c is Behaviour b) || b.isActiveAndEnabled)) h.OnPointerClick(data);
+			return true;
+		}
+		// Types into an active InputField found by path, name, placeholder or label; then ends the edit and submits.
+		public static bool Type(string path, string text) {
+			InputField field = Find<InputField>(path, f => !f.readOnly, false);
+			if (field == null) return false;
+			field.Enter(text ?? "");
+			return true;
+		}
+		public static bool Select(string path, int index) {
+			Dropdown d = Find<Dropdown>(path, _ => true, false);
+			if (d == null) return false;
+			d.value = index;
+			return true;
+		}
+		public static bool Slide(string path, float value) {
+			Slider s = Find<Slider>(path, _ => true, false);
+			if (s == null) return false;
+			s.value = value;
+			return true;
+		}
+
+		// The screen: every shown text in hierarchy order; controls as "[label]", "[x] label", "name=<value>".
+		// When the scene holds a Canvas, only what lies under an enabled one is on screen (templates kept elsewhere are not).
+		public static IEnumerable<string> ScreenTexts() {
+			var lines = new List<string>();
+			var done = new HashSet<GameObject>();
+			bool canvases = Hierarchy().Any(g => g.activeInHierarchy && g.GetComponent<Canvas>() is Canvas cv && cv.enabled);
+			foreach (GameObject root in GameObject.all.Where(g => g && g.transform.parent == null && g.activeInHierarchy).ToArray())
+				Read(root, !canvases, lines, done);
+			return lines;
+		}
+		static void Read(GameObject g, bool onCanvas, List<string> lines, HashSet<GameObject> done) {
+			if (!g.activeInHierarchy) return;
+			if (g.GetComponent<Canvas>() is Canvas cv) { if (!cv.enabled) return; onCanvas = true; }
+			if (onCanvas && !done.Contains(g)) {
+				string line = null;
+				Selectable s = g.GetComponents<Selectable>().FirstOrDefault(x => x.IsActive());
+				switch (s) {
+					case Button b: string l = Label(b); line = "[" + (l.Length > 0 ? l : b.name) + "]"; break;
+					case Toggle t: line = (t.isOn ? "[x] " : "[ ] ") + Label(t); break;
+					case InputField f: line = f.name + "=<" + (f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text) + ">"; break;
+					case Dropdown d: line = d.name + "=<" + (d.value < d.options.Count ? d.options[d.value].text : "") + " v>"; break;
+					case Slider sl: line = sl.name + "=<" + sl.value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + ">"; break;
+				}
+				if (line != null) {
+					lines.Add(line.Replace("\n", " ").Trim());
+					foreach (Transform d in g.GetComponentsInChildren<Transform>(true)) done.Add(d.gameObject);
+				} else if (g.GetComponent<Text>() is Text tx && Shown(tx) && tx.text.Length > 0)
+					lines.AddRange(tx.plainText.Split('\n'));
+			}
+			foreach (Transform c in g.transform.children.ToArray()) Read(c.gameObject, onCanvas, lines, done);
+		}
+	}
+}
