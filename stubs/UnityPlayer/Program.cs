@@ -12,6 +12,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityEngine.InputSystem;
 
 static class Program {
 	static readonly Dictionary<string, string> sceneRoots = new Dictionary<string, string> { { "Game", "Main" }, { "NetBench", "NetBench" } };
@@ -33,6 +34,7 @@ static class Program {
 			commands.CompleteAdding();
 		}) { IsBackground = true }.Start();
 
+		InputHost.Install();
 		RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
 		SceneManager.SetStartScene(scene);
 		EngineLoop.sceneLoader = LoadScene;
@@ -102,6 +104,18 @@ static class Program {
 				float.TryParse(at < 0 ? "" : rest.Substring(at + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float value);
 				if (!(parts[0] == "select" ? UIHost.Select(path, (int)value) : UIHost.Slide(path, value))) Console.WriteLine(parts[0] + ": nothing named '" + path + "' on the screen");
 				return 1;
+			}
+			case "key":
+			case "hold":
+			case "release":
+				try {
+					if (parts[0] == "key") InputHost.Press(rest); else if (parts[0] == "hold") InputHost.Hold(rest); else InputHost.Release(rest);
+				} catch (ArgumentException e) { Console.WriteLine(e.Message); }
+				return parts[0] == "key" ? 1 : 0;
+			case "mouse": {
+				string[] xy = rest.Split(' ');
+				InputHost.MoveMouse(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+				return 0;
 			}
 			case "screen":
 				Console.WriteLine("--- screen ---");

@@ -1,5 +1,4 @@
-// Part of the stand-in for the Unity engine: legacy animation. Clips record their curves; the Animation component
-// advances its states each frame, blends them by layer and weight, writes the Transform curves and sends clip events.
+// Part of the stand-in for the Unity engine: legacy animation; clips record curves, Animation advances and blends states, writes Transform curves, sends events.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
-// Part of the stand-in for the Unity engine: audio is silent; clips hold their samples and sources keep their
-// play state on the player's frame clock (Time.unscaledTime, as Unity's audio ignores timeScale) and record what they played.
+// Part of the stand-in for the Unity engine: silent audio; clips hold samples, sources keep play state on the frame clock and log what they played.
 using System;
 using System.Collections.Generic;
 
@@ -93,6 +92,7 @@ namespace UnityEngine {
 		bool playing, paused;
 		float startAt, offset, pausedAt;
 		List<float> oneShotsUntil = new List<float>();
+		// Audio runs on the player's frame clock, unscaled, as Unity's audio ignores timeScale.
 		static float Now => Time.unscaledTime;
 		float Rate => Math.Abs(pitch) < 1e-6f ? 1e-6f : Math.Abs(pitch);
 

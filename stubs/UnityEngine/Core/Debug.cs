@@ -33,3 +33,9 @@ namespace UnityEngine {
 	public interface ILogger { bool logEnabled { get; set; } }
 	class Logger : ILogger { public bool logEnabled { get; set; } = true; }
 }
+
+namespace UnityEngine.Assertions {
+	public static class Assert {
+		public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed: " + message); }
+	}
+}

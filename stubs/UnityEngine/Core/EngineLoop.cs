@@ -98,6 +98,7 @@ namespace UnityEngine {
 				Time.fixedTime += Time.fixedDeltaTime;
 				Time.inFixed = true;
 				Each("FixedUpdate");
+				EngineSystems.AfterFixedUpdate();
 				Time.inFixed = false;
 				StepCoroutines(Phase.FixedUpdate);
 			}
@@ -110,6 +111,7 @@ namespace UnityEngine {
 				t.action();
 			}
 			StepCoroutines(Phase.Update);
+			EngineSystems.AfterUpdate();
 			Each("LateUpdate");
 			GUI.BeginFrame();
 			foreach (MonoBehaviour m in Live()) if (m && m.isActiveAndEnabled && Find(m.GetType(), "OnGUI") != null) { GUI.BeginScript(); Call(m, "OnGUI"); }

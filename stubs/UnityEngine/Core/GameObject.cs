@@ -123,6 +123,8 @@ namespace UnityEngine {
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
 		public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
+		public static GameObject CreatePrimitive(PrimitiveType type) => Mesh.CreatePrimitive(type);
+
 		internal override void DestroyNow() {
 			if (destroyed) return;
 			foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyNow();

@@ -1,5 +1,4 @@
-// Part of the stand-in for the Unity engine: particle systems keep their settings and a count of live particles
-// (emitted by rate over time and distance, aged by lifetime) each frame; they draw nothing.
+// Part of the stand-in for the Unity engine: particle systems keep their settings and a count of live particles each frame; they draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;

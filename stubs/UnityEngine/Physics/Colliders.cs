@@ -183,7 +183,7 @@ namespace UnityEngine {
 		}
 	}
 
-	// Ray tests hit the mesh's triangles from either side; other queries use its bounds.
+	// Ray tests hit the mesh's front faces (both sides with Physics.queriesHitBackfaces), as in Unity; other queries use its bounds.
 	public class MeshCollider : Collider {
 		Mesh _mesh;
 		public Mesh sharedMesh { get { Fit(); return _mesh; } set { Fit(); _mesh = value; } }
@@ -202,7 +202,7 @@ namespace UnityEngine {
 				for (int i = 0; i + 2 < tris.Length; i += 3) {
 					Vector3 v0 = v[tris[i]], e1 = v[tris[i + 1]] - v0, e2 = v[tris[i + 2]] - v0;
 					Vector3 p = Vector3.Cross(dir, e2); float det = Vector3.Dot(e1, p);
-					if (Math.Abs(det) < 1e-12f) continue;
+					if (Math.Abs(det) < 1e-12f || (det < 0f && !Physics.queriesHitBackfaces)) continue;
 					float inv = 1f / det; Vector3 s = o - v0;
 					float u = Vector3.Dot(s, p) * inv; if (u < 0f || u > 1f) continue;
 					Vector3 q = Vector3.Cross(s, e1);

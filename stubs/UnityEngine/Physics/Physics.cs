@@ -1,5 +1,4 @@
-// Part of the stand-in for the Unity engine: physics queries against the colliders' shapes, layers, and the fixed
-// step that moves rigidbodies and sends trigger and collision messages (tested on the colliders' shapes and world bounds).
+// Part of the stand-in for the Unity engine: physics queries on the colliders' shapes, layers, and the fixed step (rigidbodies, trigger/collision messages).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -202,7 +201,7 @@ namespace UnityEngine {
 			if (body != null && body != target.gameObject) objects.Add(body);
 			foreach (GameObject go in objects)
 				foreach (Component c in go.components.ToArray())
-					if (c is MonoBehaviour m && !m.destroyed && EngineLoop.Find(m.GetType(), method, 1) != null) EngineLoop.Call(m, method, arg);
+					if (c is MonoBehaviour m && !m.destroyed && EngineLoop.Find(m.GetType(), method, arg == null ? 0 : 1) != null) EngineLoop.Call(m, method, arg);
 		}
 
 		// What the player loop runs after each FixedUpdate: the 3D and 2D physics steps.

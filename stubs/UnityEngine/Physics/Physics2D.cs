@@ -1,5 +1,4 @@
-// Part of the stand-in for the Unity engine: 2D colliders (circle, box, polygon) in the XY plane of their transforms,
-// and the 2D step that sends OnTriggerEnter2D/Stay2D/Exit2D(Collider2D) on their true shapes.
+// Part of the stand-in for the Unity engine: 2D colliders in their transforms' XY plane and the 2D step sending OnTrigger*2D on their shapes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

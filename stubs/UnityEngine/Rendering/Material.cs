@@ -39,6 +39,7 @@ namespace UnityEngine {
 		public Shader shader { get; set; }
 		static Material _default;
 		internal static Material defaultMaterial => _default ? _default : _default = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+		Material() { name = ""; }
 		public Material(Shader shader) { this.shader = shader; name = ""; }
 		public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); }
 		public int renderQueue { get => _renderQueue >= 0 ? _renderQueue : shader != null ? shader.renderQueue : 2000; set => _renderQueue = value; }

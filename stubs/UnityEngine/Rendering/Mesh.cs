@@ -118,7 +118,7 @@ namespace UnityEngine {
 					Quad(new Vector3(h.x, -h.y, -h.z), Vector3.forward, Vector3.up); Quad(new Vector3(-h.x, -h.y, h.z), Vector3.back, Vector3.up);
 					Quad(new Vector3(-h.x, h.y, -h.z), Vector3.right, Vector3.forward); Quad(new Vector3(-h.x, -h.y, h.z), Vector3.right, Vector3.back);
 					break;
-				case PrimitiveType.Plane: Quad(new Vector3(-5, 0, -5), Vector3.forward * 10, Vector3.right * 10); break;
+				case PrimitiveType.Plane: Quad(new Vector3(-5, 0, -5), Vector3.right * 10, Vector3.forward * 10); break;
 				case PrimitiveType.Quad: Quad(new Vector3(-0.5f, -0.5f, 0), Vector3.right, Vector3.up); break;
 				case PrimitiveType.Sphere: Lathe(t => 0.5f * Mathf.Sin(t * Mathf.PI), t => -0.5f * Mathf.Cos(t * Mathf.PI), 12, 24); break;
 				case PrimitiveType.Capsule: Lathe(t => 0.5f * Mathf.Sin(t * Mathf.PI), t => -0.5f * Mathf.Cos(t * Mathf.PI) + (t < 0.5f ? -0.5f : t > 0.5f ? 0.5f : 0f), 13, 24); break;
