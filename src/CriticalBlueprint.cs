@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ZeroAPI;
 using MUI = MainUI.MechLab;
 
 public class CriticalBlueprint
@@ -15,7 +14,9 @@ public class CriticalBlueprint
         Engine, Gyro, Cockpit, LifeSupport, Sensor, Actuator, JumpJet, HeatSink, TargetingComputer, BAP, ECM, C3Master, C3Slave, ArtemisFCS, MASC, CASE, AMS,                //Equipment
         BallisticAmmo, MissileAmmo, PlasmaAmmo, AMSAmmo,
         ModularInternal, ModularArmor,
-        NARC, TAG, Special
+        NARC, TAG, Special,
+        TorsoMountWeapon, SplitWeapon, Ammo, BAPodSpace, BombBayDoors, BombBay, AmmoBallistic, AmmoMissile, AmmoPlasma, LRM, SRM, Arm_AC, Torso_AC,
+        StreakLauncher, FlamingWeapon, MGArray, MGEquipment, DirectFireEnergyWeapon, FlamerWeapon, PPCapacitor, ImprovedJumpJet
     }
     public SpecificType specificType;
 
@@ -174,7 +175,7 @@ public class CriticalBlueprint
     }
     public enum WeaponType
     {
-        None, Energy, Plasma, Ballistic, Missile
+        None, Energy, Plasma, Ballistic, Missile, Artillery
     }
     public WeaponType weaponType
     {
@@ -209,7 +210,7 @@ public class CriticalBlueprint
     #region Equipment
     public enum EquipmentType
     {
-        None, Electronic, Engine, Gyro
+        None, Electronic, Engine, Gyro, All
     }
     public EquipmentType equipmentType
     {
@@ -581,7 +582,7 @@ public class CriticalBlueprint
     #region Blueprint & Placement Types
     public enum PlacementType
     {
-        Free, SemiFixed, Fixed
+        Free, SemiFixed, Fixed, SplitStatic, SplitModularCustomizable
     }
     public PlacementType placementType
     {

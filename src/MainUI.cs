@@ -1,4 +1,3 @@
-using Ookii.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -41,7 +40,11 @@ public partial class MainUI : MonoBehaviour
         Options_BackToMain,
         Pause,
         MultiplayerSetup_BackToMain,
-        InGameHighLight
+        InGameHighLight,
+        Intro_PlayScene,
+        Intro_PlayScene_1,
+        Intro_PlayScene_2,
+        Intro_PlayScene_3
     }
 
 

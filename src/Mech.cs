@@ -2,14 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
-using SimpleJSON2;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Mech3DotNet.Types.Gamez;
 using Mech3DotNet.Types.Gamez.Mechlib;
-using Mech3DotNet.Types.Gamez.Tmlib;
-using Mech3DotNet.Types;
 using Mech3AxInterop;
 
 using Input = UnityEngine.Input;
@@ -580,7 +577,7 @@ public partial class Mech : MonoBehaviour {
 			}
 		}
 		foreach (ZSound sound in sounds){
-			betty.Play(sound, 0, interrupt: c > 0);
+			betty.Play(sound, 0, toQue: c > 0);
 			c += 1;
 		}
 		changeGroupSay_rutine = null;

@@ -608,14 +608,14 @@ public class NetWrapper : MonoBehaviour
                                                     cArea = (CustomAreaData)o;
                                                     bool oldLaunch = cArea.launched;
                                                     bool oldHidden = cArea.hidden;
-                                                    object o2 = netBench.DeserializeData(cArea.pdu.data0);
+                                                    object o2 = netBench.DeserializeData(pdu.data0);
                                                     if (o2 != null)
                                                     {
                                                         if (o2 is CustomAreaData)
                                                         {
                                                             UI_CustomAreaRemove(cArea.ID);
                                                             CustomAreaData cAreaN = o2 as CustomAreaData;
-                                                            cAreaN.pdu = cArea.pdu;
+                                                            cAreaN.pdu = pdu;
                                                             UI_CustomAreaAdd(cAreaN.ID, cAreaN);
                                                             cArea = cAreaN;
                                                         }

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using AStar;
 using System.Threading.Tasks;
 using System;
 using UnityEngine.Networking;
@@ -501,10 +500,6 @@ public partial class Mech : MonoBehaviour
             }
         }
     }
-    enum LastPacketType
-    {
-        Movement, Rotation, Torso, Coordinates, Aim, Heat, VerticalSpeed, TurnSpeedStick
-    }
     LastPacketType _lastPacketType;
     private List<NetBenchPacket> _spacedReliablePackets = new List<NetBenchPacket>();
     public NetBenchPacket Network_VariantHeader(int destiny = -2)
@@ -849,12 +844,6 @@ public partial class Mech : MonoBehaviour
     private ZMechDFN _mechDfn;
     public Chassis chassis;
     State _state = State.Standby;
-    public enum State
-    {
-        Standby,
-        Deactivated,
-        Destroyed
-    }
     public MovementNode mNode;
     public CustomAnimator myAnimator;
     [Space]
@@ -881,10 +870,6 @@ public partial class Mech : MonoBehaviour
 
     float _footR_stepDown, _footL_stepDown;
     Quaternion footL_plantedRot, footR_plantedRot;
-    public enum CameraMode
-    {
-        NORMAL, TORSO_UNLOCKED
-    }
     CameraMode _cameraMode = CameraMode.NORMAL;
     Vector2 _torsoLock_mousePosition = Vector2.zero;
 
@@ -935,7 +920,6 @@ public partial class Mech : MonoBehaviour
 
     bool _began;
     bool _mascEngaged = false;
-    bool _inDeletionProcess = false;
     float oldThrottleStick;
     Vector3 legAutoReturnDirection;
     Coroutine legAutoRet_rutine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ReticleDefinitions;
 
 public class ReticleZoom : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using System.Collections.Generic;
 using System.Linq;
-using NetBench;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ReticleDefinitions;
 
 
 public class Projectile : MonoBehaviour

@@ -1,4 +1,3 @@
-using Ookii.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +11,7 @@ using UnityEngine.Networking;
 public partial class MainUI : MonoBehaviour
 {	
 	// Mechlab
-	public class MechLab
+	public partial class MechLab
 	{
 		Dictionary<Mech.Chassis, GameObject> mechVisuals = new Dictionary<Mech.Chassis, GameObject>();
 

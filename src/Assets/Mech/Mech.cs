@@ -1281,7 +1281,7 @@ public partial class Mech:MonoBehaviour
             {
                 case ChassisGame.UnMech3:
                     {
-                        DFN mDFN = reader.GetNewMechDFN(chassis);
+                        NewMechDFN mDFN = reader.GetNewMechDFN(chassis);
                         return mDFN.torsoLimits;
                     }
             }

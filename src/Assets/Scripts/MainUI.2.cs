@@ -392,13 +392,13 @@ public partial class MainUI : MonoBehaviour {
         }
 
         public void Destroy() {
-            Destroy(tapeFrame.gameObject);
+            UnityEngine.Object.Destroy(tapeFrame.gameObject);
             if(mainUI != null) {
                 if(mainUI.compassUI == this) {
                     mainUI.compassUI = null;
                 }
             }
-            Destroy(mainMat);
+            UnityEngine.Object.Destroy(mainMat);
         }
     }
 

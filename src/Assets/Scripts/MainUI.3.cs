@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using Ookii.Dialogs;
 using UnityEngine.InputSystem;
 
 public partial class MainUI : MonoBehaviour 

@@ -10,8 +10,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
-using Unity.Mathematics;
 
 public partial class MainUI : MonoBehaviour
 {

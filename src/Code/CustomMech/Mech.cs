@@ -2,10 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Collections;
-using NetBenchStuff;
 using System.IO;
-using NetBench.Framework;
-using Nebula.SkyboxGeneration;
 
 public partial class Mech : MonoBehaviour
 {
@@ -155,9 +152,9 @@ public partial class Mech : MonoBehaviour
         }
     }
 
-    private void NetworkUpdate(bool forceUpdate = false) // update autonomous mech game objects everyone can see
+    private void NetworkUpdate(bool slow = false) // update autonomous mech game objects everyone can see
     {
-        SendMainStateBundle(-2, forceUpdate);
+        SendMainStateBundle(-2, slow);
     }
 
     public void SendMainStateBundle(int destiny = -2, bool forceUpdate = false)
@@ -610,7 +607,7 @@ public partial class Mech : MonoBehaviour
 
     private IEnumerator MissileLocked()
     {
-        cockpitSounds.Play(cockpitSounds.snd_weaponLocked, weaponLocked: true);
+        cockpitSounds.Play(cockpitSounds.snd_weaponLocked, loop: true);
         yield return new WaitForSeconds(4f);
         cockpitSounds.Stop();
         missileLockCoroutine = null;
@@ -619,7 +616,7 @@ public partial class Mech : MonoBehaviour
 
     private IEnumerator MissileLocking()
     {
-        cockpitSounds.Play(cockpitSounds.snd_weaponLocking, weaponLocked: true);
+        cockpitSounds.Play(cockpitSounds.snd_weaponLocking, loop: true);
         yield return new WaitForSeconds(2f);
         if (cockpitSounds.source.isPlaying)
         {
@@ -632,34 +629,6 @@ public partial class Mech : MonoBehaviour
         yield return null;
     }
 
-    public enum Chassis
-    {
-        Avatar,
-        Blackhawk,
-        Bushwacker,
-        Cauldron,
-        Champion,
-        Daishi,
-        Madcat,
-        Atlas,
-        Puma,
-        Firefly,
-        Orion,
-        Owens,
-        Shadowcat,
-        Strider,
-        Sunder,
-        Supernova,
-        Thor,
-        Vulture,
-        Awesome,
-        Clint,
-        Masakari,
-        Ryoken,
-        Loki,
-        Centurion,
-        Catapult
-    }
     public MainUI.RadarIcon radarIcon
     {
         get { return unit.radarIcon; }

@@ -475,4 +475,19 @@ public partial class MainUI : MonoBehaviour
         else
             Destroy(gameObject);
     }
+
+    void FillMissionDropDown(Dropdown dropDownMission)
+    {
+        dropDownMission.ClearOptions();
+        List<Dropdown.OptionData> missionOptions = new List<Dropdown.OptionData>();
+        string worldDir = reader.mech3GameLocation + "/zbd/" + reader.quickSettings.map;
+        if (Directory.Exists(worldDir))
+        {
+            string[] missionFiles = Directory.GetFiles(worldDir, "readerm*.zbd");
+            Array.Sort(missionFiles);
+            foreach (string missionFile in missionFiles)
+                missionOptions.Add(new Dropdown.OptionData(Path.GetFileNameWithoutExtension(missionFile)));
+        }
+        dropDownMission.AddOptions(missionOptions);
+    }
 }

@@ -14,7 +14,8 @@ public partial class MainUI : MonoBehaviour
             Ammo,
             Equipment,
             Armor,
-            Groups
+            Groups,
+            Layout
         }
         public enum ItemDisplayType
         {
@@ -23,6 +24,7 @@ public partial class MainUI : MonoBehaviour
             Equipment,
             Armor,
             Generic,
+            None,
         }
     }
 

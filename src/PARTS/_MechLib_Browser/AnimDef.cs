@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Ookii.Dialogs;
 using UnityEngine;
-using System.Windows.Forms;
 using System.IO;
 using Mech3DotNet;
-using Mech3DotNet.Decoders;
 using Mech3DotNet.Types.Anim;
 using Mech3DotNet.Types.Anim.Events;
 using SimpleJSON;
@@ -3637,7 +3634,10 @@ public class AnimDef
         CollideHit = 0x00000002,
         WeaponOrCollideHit = 0x00000004,
         OnCall = 0x00000008,
-        OnStartup = 0x00000010
+        OnStartup = 0x00000010,
+        ActionedThenIdle = 0x00000020,
+        Call = WeaponHit | WeaponOrCollideHit | ActionedThenIdle,
+        HitLauncher = CollideHit | WeaponOrCollideHit
     }
     public enum SeqActivation
     {

@@ -1,4 +1,3 @@
-using Dora;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

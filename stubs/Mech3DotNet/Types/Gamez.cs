@@ -1,4 +1,4 @@
-// Stand-in for Mech3DotNet.Types.Gamez (+ .Materials, .Mesh.Mw/.Ng/.Rc, .Mechlib, .Tmlib): the content of gamez and mechlib archives.
+// Stand-in for Mech3DotNet.Types.Gamez (+ .Materials, .Mesh.Mw/.Ng/.Rc, .Mechlib): the content of gamez and mechlib archives.
 using System;
 using System.Collections.Generic;
 using Mech3DotNet.Types.Gamez.Materials;
@@ -96,10 +96,4 @@ namespace Mech3DotNet.Types.Gamez.Mechlib
 {
     public sealed class ModelMw { public List<NodeMw> nodes; public List<MeshMw> meshes; }
     public sealed class ModelPm { public List<NodePm> nodes; public List<MeshNg> meshes; }
-}
-
-namespace Mech3DotNet.Types.Gamez.Tmlib
-{
-    // The callers import this namespace but use none of its types.
-    internal static class NamespaceAnchor { }
 }

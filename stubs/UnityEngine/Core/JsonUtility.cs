@@ -81,7 +81,7 @@ namespace UnityEngine {
 		static object Value(JsonNode node, Type t, object existing, int depth) {
 			if (t == typeof(string)) return node is JsonValue sv ? sv.ToString() : null;
 			if (t == typeof(bool)) return node.GetValueKind() == JsonValueKind.True || (node.GetValueKind() == JsonValueKind.Number && node.GetValue<double>() != 0);
-			if (t.IsEnum) return Enum.ToObject(t, Number(node));
+			if (t.IsEnum) return Enum.ToObject(t, (long)Number(node));
 			if (t.IsPrimitive) return Convert.ChangeType(t == typeof(float) || t == typeof(double) ? Number(node) : Math.Round(Number(node)), t, CultureInfo.InvariantCulture);
 			if (typeof(Object).IsAssignableFrom(t)) return null;
 			if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))) {

@@ -21,7 +21,8 @@ public partial class Mech : MonoBehaviour
         {
             EngageAtWill,
             Escort,
-            FullEngage
+            FullEngage,
+            Patrol
         }
 
         public UnitEntity mTarget
@@ -823,7 +824,7 @@ public partial class Mech : MonoBehaviour
     public static Dictionary<string, ZSound> cachedSounds = new Dictionary<string, ZSound>();
 
 
-    public class CockpitSounds
+    public partial class CockpitSounds
     {
         public Mech owner;
 

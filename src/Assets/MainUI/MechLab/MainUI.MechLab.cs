@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using cakeslice;
 using System.IO;
 using UnityEngine.Events;
-using MyBox;
 using UnityEngine.InputSystem;
 using UnityEngine.EventSystems;
 

@@ -129,7 +129,8 @@ public partial class Mech : MonoBehaviour
 	{
 		Mech3,
 		PM,
-		UnMech3
+		UnMech3,
+		PirateMoon = PM
 	}
 
 	public enum CameraMode
@@ -137,7 +138,9 @@ public partial class Mech : MonoBehaviour
 		First,
 		ThirdSide,
 		ThirdHigh,
-		Ejected
+		Ejected,
+		Chase,
+		NORMAL
 	}
 
 	public enum State
@@ -145,7 +148,9 @@ public partial class Mech : MonoBehaviour
 		Motion,
 		Fallen,
 		GetUp,
-		Destroyed
+		Destroyed,
+		Walk,
+		Standby
 	}
 
 	private enum LastPacketType

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.InputSystem;
-using Ookii.Dialogs;
 using Mech3AxInterop;
 using SimpleJSON;
 

@@ -1,10 +1,7 @@
-using Mech3DotNet.Helpers;
-using Mech3DotNet.Types.Mech;
 using Mech3DotNet.Types.Motion;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.UI;
 using Quaternion = UnityEngine.Quaternion;
 using Vector3 = UnityEngine.Vector3;

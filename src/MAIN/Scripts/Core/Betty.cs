@@ -103,13 +103,13 @@ public class Betty: MonoBehaviour
 			return _soundQue;
 		}
 	}
-	public void Play( ZSound z, ulong delay = 0, bool toQue = true )
+	public void Play( ZSound z, ulong delay = 0, bool toQue = true, bool forcedPriority = false, bool flush = false )
 	{
 		if( owner != null )
 		{
 			if( owner.controlMode == UnitEntity.ControlMode.Player && owner.state != Mech.State.Destroyed )
 			{
-				if( !toQue )
+				if( !toQue || flush )
 				{
 					if( soundQue.Count > 0 ) soundQue.Clear();
 					if( source.isPlaying ) source.Stop();
@@ -125,7 +125,7 @@ public class Betty: MonoBehaviour
 						if( soundQue[soundQue.Count - 1] == z ) found = true;
 					}
 
-					if( !found ) soundQue.Add( z );
+					if( !found ) soundQue.Insert( forcedPriority ? 0 : soundQue.Count, z );
 				}
 			}
 		}

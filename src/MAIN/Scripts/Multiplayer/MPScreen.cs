@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
-using Ookii.Dialogs;
 
 public class MPScreen:MonoBehaviour
 {

@@ -22,7 +22,9 @@ public class UnitEntity : MonoBehaviour
     {
         Linked,
         Single,
-        Group
+        Group,
+        OneClick,
+        Swap
     }
 
     public enum UnitType

@@ -2896,7 +2896,7 @@ public class NetBench : MonoBehaviour {
                                                     if (!relayOnForceBig) {
                                                         Send(packet, chan, other.id);
                                                     } else {
-                                                        other.forcedRelayQue.AddFirst(packet);
+                                                        other.forcedRelayQue.AddFirst(packet.MakeCopy());
                                                     }
                                                 }
                                                 relayActivity++;

@@ -336,6 +336,7 @@ public partial class MainUI : MonoBehaviour
                     if (stage == Stage.Pause)
                     {
                         stage = Stage.Options_Goto;
+                        stage_returnFromOptions = Stage.InGame;
                         OptionsMenu.SetOccludables(true);
                         optionsMenu.TabChange(OptionsMenu.Section.Controls);
                     }
@@ -600,6 +601,12 @@ public partial class MainUI : MonoBehaviour
     void LateUpdate()
     {
         ReticleUpdate();
+    }
+    public void ReturnFromOptions()
+    {
+        stage = stage_returnFromOptions;
+        stage_returnFromOptions = Stage.Options_BackToMain;
+        OptionsMenu.SetOccludables(false);
     }
     void ReticleUpdate()
     {

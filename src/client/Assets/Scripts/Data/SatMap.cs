@@ -1,8 +1,6 @@
 using Mech3DotNet.Reader.Structs;
 using Mech3DotNet.Zbd;
 using System.Collections.Generic;
-using GMat4 = Mech3DotNet.Reader.Structs.Mat4;
-using GVertex = Mech3DotNet.Reader.Structs.Vertex;
 using UnityEngine;
 using UnityEngine.UI;
 

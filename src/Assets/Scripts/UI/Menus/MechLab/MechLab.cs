@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Mech;
+using static Mech;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -14,7 +14,6 @@ public partial class MainUI : MonoBehaviour
 {
     public partial class MechLab
     {
-        public delegate bool MultiDelegate();
         public MultiDelegate CloseDelegate;
 
         private GameObject mechPoseStage;
@@ -62,15 +61,6 @@ public partial class MainUI : MonoBehaviour
 
 
         Page _page = Page.Overview;
-
-        public enum Page
-        {
-            Overview,
-            Weapons,
-            Ammo,
-            Equipment,
-            Groups
-        }
 
         public Page page
         {
@@ -185,7 +175,7 @@ public partial class MainUI : MonoBehaviour
 
         static Dictionary<Chassis, Dictionary<string, Variant>> _allVariants = new Dictionary<Chassis, Dictionary<string, Variant>>();
 
-        private Chassis _workingVoidChassis = null;
+        private Chassis _workingVoidChassis;
 
         bool _updatingLanceIcons;
 

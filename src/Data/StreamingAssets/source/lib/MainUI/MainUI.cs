@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Collections.Generic;
 using Mech3DotNet;
-using UsingJSON;
 
 public partial class MainUI : MonoBehaviour {
   public GameObject[] prefabs;
@@ -119,16 +118,7 @@ public partial class MainUI : MonoBehaviour {
   public float timer = 0;
   ZSound takeOff;
   
-  public enum Stage {
-    undefined,
-    disclaimer,
-    StartupLoading1,
-    NIOS,
-    DummyMenu
-    
-  }
-  
-  Stage _stage = Stage.DummyMenu;
+  Stage _stage = Stage.Splash;
   
   
   public enum P_PREFABS {
@@ -617,4 +607,553 @@ public partial class MainUI : MonoBehaviour {
   Sprite _sprite_hud_target_other_sm;
   Sprite _sprite_hud_target_enemy_sm;
   Sprite _sprite_hud_target_ally_sm;
+  public Stage stage {
+    get {
+      return _stage;
+    }
+    set {
+      _stage = value;
+    }
+  }
+  public Main reader {
+    get {
+      return Main.reader;
+    }
+  }
+  public Dictionary<string, ZFont> fonts {
+    get {
+      if(_fonts == null) {
+        _fonts = ZFont.GetAllFonts();
+      }
+      return _fonts;
+    }
+  }
+  public MainUI.TargetingTriangle targeting {
+    get {
+      if(_targeting == null && Main.reader.playerMech != null) {
+        _targeting = new TargetingTriangle(Main.reader.playerMech);
+      }
+      return _targeting;
+    }
+    set {
+      _targeting = value;
+    }
+  }
+  public MainUI.HeatBar heatBar {
+    get {
+      if(_heatBar == null && Main.reader.playerMech != null) {
+        _heatBar = new HeatBar(Main.reader.playerMech);
+      }
+      return _heatBar;
+    }
+    set {
+      _heatBar = value;
+    }
+  }
+  public ReticleZoom retZoom {
+    get {
+      if(_retZoom == null) {
+        _retZoom = new GameObject("Zoom Lens").AddComponent<ReticleZoom>();
+      }
+      return _retZoom;
+    }
+  }
+  public static Texture2D bogus {
+    get {
+      if(_bogus == null) {
+        _bogus = new Texture2D(2, 2);
+      }
+      return _bogus;
+    }
+  }
+  public Material radarMat {
+    get {
+      if(_radarMat == null) {
+        _radarMat = new Material(Shader.Find("UnMech3/UI/Radar"));
+      }
+      return _radarMat;
+    }
+  }
+  public Material radarMaskMat {
+    get {
+      if(_radarMaskMat == null) {
+        _radarMaskMat = new Material(Shader.Find("UnMech3/UI/RadarMask"));
+      }
+      return _radarMaskMat;
+    }
+  }
+  public Material targetingTriangleMat {
+    get {
+      if(_targetingTriangleMat == null) {
+        _targetingTriangleMat = new Material(Shader.Find("UnMech3/UI/TargetingTriangle"));
+      }
+      return _targetingTriangleMat;
+    }
+  }
+  public Sprite hud_compass {
+    get {
+      if(_hud_compass == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_compass");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _hud_compass = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _hud_compass;
+    }
+  }
+  public Sprite hud_compassMask {
+    get {
+      if(_hud_compassMask == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_compass_mask");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _hud_compassMask = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _hud_compassMask;
+    }
+  }
+  public Sprite main_line1 {
+    get {
+      if(_main_line1 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "main_line1");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _main_line1 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _main_line1;
+    }
+  }
+  public Sprite lab_arrow_left {
+    get {
+      if(_lab_arrow_left == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_arrow_left");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _lab_arrow_left = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _lab_arrow_left;
+    }
+  }
+  public Sprite lab_arrow_right {
+    get {
+      if(_lab_arrow_right == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_arrow_right");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _lab_arrow_right = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _lab_arrow_right;
+    }
+  }
+  public Sprite sprite_dropDownGraphic1 {
+    get {
+      if(_dropDownGraphic1 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "dropdown_graphic1");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _dropDownGraphic1 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _dropDownGraphic1;
+    }
+  }
+  public Sprite sprite_dropDownGraphic2 {
+    get {
+      if(_dropDownGraphic2 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "dropdown_graphic2");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _dropDownGraphic2 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _dropDownGraphic2;
+    }
+  }
+  public Sprite sprite_MainUIButton {
+    get {
+      if(_sprite_MainUIButton == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mainui_button");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_MainUIButton = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_MainUIButton;
+    }
+  }
+  public Sprite sprite_progressFilled {
+    get {
+      if(_sprite_progressFilled == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "progress_filled");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_progressFilled = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_progressFilled;
+    }
+  }
+  public Sprite sprite_progressUnfilled {
+    get {
+      if(_sprite_progress == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "progress_unfilled");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_progress = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_progress;
+    }
+  }
+  public Sprite sprite_Mechlab_AcceptGreen {
+    get {
+      if(_sprite_Mechlab_AcceptGreen == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_accept_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_AcceptGreen = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_AcceptGreen;
+    }
+  }
+  public Sprite sprite_Mechlab_AcceptRed {
+    get {
+      if(_sprite_Mechlab_AcceptRed == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_accept_red");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_AcceptRed = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_AcceptRed;
+    }
+  }
+  public Sprite sprite_Mechlab_Groups_green {
+    get {
+      if(_sprite_Mechlab_Groups_green == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_groups_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_Groups_green = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_Groups_green;
+    }
+  }
+  public Sprite sprite_Mechlab_Groups_red {
+    get {
+      if(_sprite_Mechlab_Groups_red == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_groups_red");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_Groups_red = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_Groups_red;
+    }
+  }
+  public Sprite sprite_Mechlab_mainEdit_green {
+    get {
+      if(_sprite_Mechlab_mainEdit_green == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_mainedit_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_mainEdit_green = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_mainEdit_green;
+    }
+  }
+  public Sprite sprite_Mechlab_mainEdit_red {
+    get {
+      if(_sprite_Mechlab_mainEdit_red == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_mainedit_red");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_mainEdit_red = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_mainEdit_red;
+    }
+  }
+  public Sprite sprite_Mechlab_overview_green {
+    get {
+      if(_sprite_Mechlab_overview_green == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_overview_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_overview_green = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_overview_green;
+    }
+  }
+  public Sprite sprite_Mechlab_overview_red {
+    get {
+      if(_sprite_Mechlab_overview_red == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_overview_red");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_overview_red = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_overview_red;
+    }
+  }
+  public Sprite sprite_Mechlab_glow {
+    get {
+      if(_sprite_Mechlab_glow == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "mechlab_glow");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_Mechlab_glow = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_Mechlab_glow;
+    }
+  }
+  public Sprite sprite_HUD_enArrowUp {
+    get {
+      if(_sprite_HUD_enArrowUp == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_enarrow_up");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_enArrowUp = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_enArrowUp;
+    }
+  }
+  public Sprite sprite_HUD_enArrowLeft {
+    get {
+      if(_sprite_HUD_enArrowLeft == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_enarrow_left");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_enArrowLeft = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_enArrowLeft;
+    }
+  }
+  public Sprite sprite_HUD_enArrowRight {
+    get {
+      if(_sprite_HUD_enArrowRight == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_enarrow_right");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_enArrowRight = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_enArrowRight;
+    }
+  }
+  public Sprite sprite_HUD_allyArrowLeft {
+    get {
+      if(_sprite_HUD_allyArrowLeft == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_allyarrow_left");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_allyArrowLeft = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_allyArrowLeft;
+    }
+  }
+  public Sprite sprite_HUD_allyArrowRight {
+    get {
+      if(_sprite_HUD_allyArrowRight == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_allyarrow_right");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_allyArrowRight = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_allyArrowRight;
+    }
+  }
+  public Sprite sprite_HUD_reticleBlue {
+    get {
+      if(_sprite_HUD_reticleBlue == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_reticle_blue");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_reticleBlue = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_reticleBlue;
+    }
+  }
+  public Sprite sprite_HUD_reticleGreen {
+    get {
+      if(_sprite_HUD_reticleGreen == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_reticle_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_reticleGreen = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_reticleGreen;
+    }
+  }
+  public Sprite sprite_HUD_reticleYellow {
+    get {
+      if(_sprite_HUD_reticleYellow == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_reticle_yellow");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_reticleYellow = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_reticleYellow;
+    }
+  }
+  public Sprite sprite_HUD_reticleRed {
+    get {
+      if(_sprite_HUD_reticleRed == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_reticle_red");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_HUD_reticleRed = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_HUD_reticleRed;
+    }
+  }
+  public Sprite sprite_UI_cursorOrange {
+    get {
+      if(_sprite_UI_cursorOrange == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "ui_cursor_orange");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_UI_cursorOrange = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_UI_cursorOrange;
+    }
+  }
+  public Sprite sprite_hud_weapon_chain {
+    get {
+      if(_sprite_hud_weapon_chain == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_weapon_chain");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_hud_weapon_chain = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_hud_weapon_chain;
+    }
+  }
+  public Sprite sprite_lab_togglel_green {
+    get {
+      if(_sprite_lab_togglel_green == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_togglel_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_lab_togglel_green = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_lab_togglel_green;
+    }
+  }
+  public Sprite sprite_lab_toggler_green {
+    get {
+      if(_sprite_lab_toggler_green == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_toggler_green");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_lab_toggler_green = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_lab_toggler_green;
+    }
+  }
+  public Sprite sprite_arrowdnmp_normal {
+    get {
+      if(_sprite_arrowdnmp_normal == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "arrowdnmp_normal");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_arrowdnmp_normal = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_arrowdnmp_normal;
+    }
+  }
+  public Sprite sprite_hud_veh_enemy_sm {
+    get {
+      if(_sprite_hud_veh_enemy_sm == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_veh_enemy_sm");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_hud_veh_enemy_sm = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_hud_veh_enemy_sm;
+    }
+  }
+  public Sprite sprite_hud_veh_ally_sm {
+    get {
+      if(_sprite_hud_veh_ally_sm == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_veh_ally_sm");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_hud_veh_ally_sm = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_hud_veh_ally_sm;
+    }
+  }
+  public Sprite sprite_hud_target_other_sm {
+    get {
+      if(_sprite_hud_target_other_sm == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_target_other_sm");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_hud_target_other_sm = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_hud_target_other_sm;
+    }
+  }
+  public Sprite sprite_hud_target_enemy_sm {
+    get {
+      if(_sprite_hud_target_enemy_sm == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_target_enemy_sm");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_hud_target_enemy_sm = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_hud_target_enemy_sm;
+    }
+  }
+  public Sprite sprite_hud_target_ally_sm {
+    get {
+      if(_sprite_hud_target_ally_sm == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "hud_target_ally_sm");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _sprite_hud_target_ally_sm = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _sprite_hud_target_ally_sm;
+    }
+  }
+  Sprite _mLabContainer1;
+  public Sprite mLabContainer1 {
+    get {
+      if(_mLabContainer1 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_container1");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _mLabContainer1 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _mLabContainer1;
+    }
+  }
+  Sprite _mLabContainer2;
+  public Sprite mLabContainer2 {
+    get {
+      if(_mLabContainer2 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_container2");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _mLabContainer2 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _mLabContainer2;
+    }
+  }
+  Sprite _mLabContainer3;
+  public Sprite mLabContainer3 {
+    get {
+      if(_mLabContainer3 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_container3");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _mLabContainer3 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _mLabContainer3;
+    }
+  }
+  Sprite _mLabContainer4;
+  public Sprite mLabContainer4 {
+    get {
+      if(_mLabContainer4 == null) {
+        Texture2D temp = ZTexture.GetTexture(mainUI.rimageTextures, "lab_container4");
+        temp.wrapMode = TextureWrapMode.Clamp;
+        
+        _mLabContainer4 = Sprite.Create(temp, new Rect(0, 0, temp.width, temp.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.FullRect);
+      }
+      return _mLabContainer4;
+    }
+  }
 }
