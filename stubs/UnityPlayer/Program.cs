@@ -46,7 +46,11 @@ static class Program {
 		double frameSeconds = Time.unscaledDeltaTime, next = 0;
 		while (!EngineLoop.quitRequested) {
 			while (waitFrames == 0 && commands.TryTake(out string line)) {
-				waitFrames = Execute(line.Trim());
+				try {
+					waitFrames = Execute(line.Trim());
+				} catch (Exception e) {
+					UnityEngine.Debug.LogException(e);
+				}
 				if (EngineLoop.quitRequested) break;
 			}
 			if (EngineLoop.quitRequested || (waitFrames == 0 && commands.IsCompleted)) break;

@@ -169,6 +169,7 @@ public class Main : MonoBehaviour
 
 		inputs = new GameObject("PlayerInput").AddComponent<PlayerInput>();
 		inputs.actions = InputActionAsset.FromJson(Resources.Load<TextAsset>("InputActions").text);
+		new GameObject("Main Camera", typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
 		new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
 		ui = new GameObject("MainUI", typeof(Canvas), typeof(CanvasScaler)).AddComponent<MainUI>();
 		LoadSceneLists();

@@ -18,6 +18,8 @@ namespace UnityEngine {
 		public StandaloneRenderResize updateRectTransformForStandalone;
 		internal override void ActiveStateChanged(bool goActive) {
 			if (gameObject != null && !(gameObject.transform is RectTransform)) gameObject.AddComponent(typeof(RectTransform));
+			// A root canvas covers the screen.
+			if (gameObject != null && transform.parent == null) ((RectTransform)transform).sizeDelta = new Vector2(Screen.width, Screen.height);
 			base.ActiveStateChanged(goActive);
 		}
 	}

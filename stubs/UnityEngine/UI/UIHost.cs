@@ -82,10 +82,19 @@ namespace UnityEngine.UI {
 				Read(root, !canvases, lines, done);
 			return lines;
 		}
+		// What lies outside the root canvas (a page slid off to the side) is not on the screen.
+		static bool OnScreen(GameObject g) {
+			Transform root = g.transform.root, t = g.transform;
+			while (t.parent != null && t.parent.GetComponent<LayoutGroup>() != null) t = t.parent; // a layout group places its children
+			if (!(t is RectTransform rt) || !(root is RectTransform canvas) || root.GetComponent<Canvas>() == null) return true;
+			Vector3 c = canvas.InverseTransformPoint(rt.TransformPoint(rt.rect.center));
+			Vector2 half = canvas.sizeDelta / 2f + Vector2.one;
+			return Mathf.Abs(c.x) <= half.x && Mathf.Abs(c.y) <= half.y;
+		}
 		static void Read(GameObject g, bool onCanvas, List<string> lines, HashSet<GameObject> done) {
 			if (!g.activeInHierarchy) return;
 			if (g.GetComponent<Canvas>() is Canvas cv) { if (!cv.enabled) return; onCanvas = true; }
-			if (onCanvas && !done.Contains(g)) {
+			if (onCanvas && !done.Contains(g) && OnScreen(g)) {
 				string line = null;
 				Selectable s = g.GetComponents<Selectable>().FirstOrDefault(x => x.IsActive());
 				switch (s) {
