@@ -166,6 +166,16 @@ public class Main : MonoBehaviour
 		variantSelection ??= new Variant[4];
 		VariantSelectionClamp();
 		inputAxes = new InputAxes();
+		if (IFF.teams.Count == 0)
+		{
+			// the banners a player can fly, each at war with the others
+			IFF[] banners = { new IFF("Clan Wolf", "Wolf", "wolf", IFF.TeamType.Clan), new IFF("Clan Jade Falcon", "Jade Falcon", "jadefalcon", IFF.TeamType.Clan),
+				new IFF("ComStar", "ComStar", "comstar", IFF.TeamType.InnerSphere), new IFF("Wolf's Dragoons", "Dragoon", "dragoons", IFF.TeamType.Mercenary) };
+			foreach (IFF a in banners)
+				foreach (IFF b in banners)
+					if (a != b)
+						a.SetBelligerance(b, IFF.Belligerance.Enemy);
+		}
 
 		inputs = new GameObject("PlayerInput").AddComponent<PlayerInput>();
 		inputs.actions = InputActionAsset.FromJson(Resources.Load<TextAsset>("InputActions").text);

@@ -171,7 +171,7 @@ namespace UnityEngine {
 					object v = f.GetValue(c);
 					if (v == null) continue;
 					if (v is Object && map.TryGetValue(v, out object nv)) f.SetValue(c, nv);
-					else if (v is Events.UnityEventBase) f.SetValue(c, Activator.CreateInstance(v.GetType()));
+					else if (v is Events.UnityEventBase ev) f.SetValue(c, ev.CloneWith(o => o != null && map.TryGetValue(o, out object no) ? no : o));
 					else if (v is Array arr) {
 						var copy = (Array)arr.Clone();
 						for (int i = 0; i < copy.Length; i++) if (copy.GetValue(i) is object e && map.TryGetValue(e, out object ne)) copy.SetValue(ne, i);
