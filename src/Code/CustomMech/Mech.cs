@@ -426,6 +426,8 @@ public partial class Mech : MonoBehaviour
             else
             {
                 Firepoint.RecursiveSearch(base.transform, unit);
+                foreach (Firepoint fp in GetComponentsInChildren<Firepoint>(true))
+                    if (fp.part == sPart) { fp.owner = unit; firePointsList.AddLast(fp); }
             }
         }
     }

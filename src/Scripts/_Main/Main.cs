@@ -331,11 +331,20 @@ public class Main : MonoBehaviour
 	public static Dictionary<string, ZTexture> LoadTextures(string zbdDir, string world, string archive)
 	{
 		Dictionary<string, ZTexture> textures = new Dictionary<string, ZTexture>();
+		string path = zbdDir + "/" + (world != null ? world + "/" : "") + archive;
+		if (File.Exists(path))
+		{
+			foreach (TextureInfo t in TextureArchive.Read(path).textures)
+			{
+				textures[t.name.ToLowerInvariant()] = new ZTexture() { name = t.name, alpha = t.alpha == TextureAlpha.Full ? ZTexture.AlphaMode.Full : ZTexture.AlphaMode.None, texture = new Texture2D(t.width, t.height) { name = t.name } };
+			}
+		}
 		if (world != null)
 		{
 			foreach (string name in GamezTextures(zbdDir + "/" + world + "/gamez.zbd"))
 			{
-				textures[name.ToLowerInvariant()] = new ZTexture() { name = name, texture = new Texture2D(4, 4) { name = name } };
+				if (!textures.ContainsKey(name.ToLowerInvariant()))
+					textures[name.ToLowerInvariant()] = new ZTexture() { name = name, texture = new Texture2D(4, 4) { name = name } };
 			}
 		}
 		return textures;

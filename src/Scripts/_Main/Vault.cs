@@ -64,7 +64,7 @@ public class Vault
 		string[] names = path.Split('.');
 		for (int i = 0; i < names.Length; i++)
 		{
-			FieldInfo f = target.GetType().GetField(names[i]);
+			FieldInfo f = target.GetType().GetField(names[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 			PropertyInfo p = f == null ? target.GetType().GetProperty(names[i]) : null;
 			Type t = f != null ? f.FieldType : p.PropertyType;
 			object v;

@@ -94,6 +94,15 @@ namespace Mech3DotNet.Zbd
         public static MechlibArchivePm Read(string path) { return Rendition.Read<MechlibArchivePm>(path, GameType.PM); }
     }
 
+    // A texture archive (rimage.zbd, rmechtex.zbd, a world's rtexture.zbd): each texture's name, size and alpha; no pixels.
+    public enum TextureAlpha { None, Simple, Full }
+    public sealed class TextureInfo { public string name; public int width; public int height; public TextureAlpha alpha; }
+    public sealed class TextureArchive
+    {
+        public List<TextureInfo> textures = new List<TextureInfo>();
+        public static TextureArchive Read(string path) { return Rendition.Read<TextureArchive>(path); }
+    }
+
     // A reader archive: entry name -> the entry's JSON text. GetSatMaps reads the entry named "satmaps" (any folder or extension).
     public abstract class ReaderArchive
     {

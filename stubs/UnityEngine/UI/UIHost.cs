@@ -25,6 +25,7 @@ namespace UnityEngine.UI {
 		// The words of a control: its own texts; for fields, also the label laid out just before it (a sibling that is no control).
 		static IEnumerable<string> Labels(Component c, bool beside) {
 			foreach (Text t in TextsIn(c)) yield return t.plainText;
+			yield return Label(c);
 			Transform p = c.transform.parent;
 			int i = c.transform.GetSiblingIndex();
 			if (!beside || p == null || i == 0) yield break;
@@ -40,7 +41,9 @@ namespace UnityEngine.UI {
 			Func<T, bool> byPath = c => Path(c.gameObject) == path || c.name == key;
 			Func<T, bool> byLabel = c => Labels(c, !isButton).Any(l => l == key);
 			Func<T, bool> byNorm = c => Labels(c, !isButton).Any(l => Norm(l) == Norm(key)) || Norm(c.name) == Norm(key);
-			return (isButton ? live.FirstOrDefault(byLabel) ?? live.FirstOrDefault(byPath) : live.FirstOrDefault(byPath) ?? live.FirstOrDefault(byLabel)) ?? live.FirstOrDefault(byNorm);
+			// last, a control whose only words are hidden (a tooltip that shows on hover)
+			Func<T, bool> byHidden = c => c.GetComponentsInChildren<Text>(true).Any(t => Norm(t.plainText) == Norm(key));
+			return (isButton ? live.FirstOrDefault(byLabel) ?? live.FirstOrDefault(byPath) : live.FirstOrDefault(byPath) ?? live.FirstOrDefault(byLabel)) ?? live.FirstOrDefault(byNorm) ?? live.FirstOrDefault(byHidden);
 		}
 
 		// Clicks an active, interactable Button or Toggle by its label, its object path from the root, or its name.

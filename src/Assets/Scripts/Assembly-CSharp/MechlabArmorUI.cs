@@ -379,6 +379,7 @@ public class MechlabArmorUI : MonoBehaviour
 		if (labVariant != null)
 		{
 			armorTons -= 0.5f;
+			RefreshPointsSliders();
 			if (MainUI.mainUI.mechLab != null)
 			{
 				MainUI.mainUI.mechLab.OverviewText();
