@@ -843,7 +843,7 @@ public partial class Mech : MonoBehaviour
 
     private ZMechDFN _mechDfn;
     public Chassis chassis;
-    State _state = State.Standby;
+    State _state = State.Motion;
     public MovementNode mNode;
     public CustomAnimator myAnimator;
     [Space]

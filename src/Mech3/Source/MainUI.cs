@@ -480,7 +480,7 @@ public partial class MainUI : MonoBehaviour
     {
         dropDownMission.ClearOptions();
         List<Dropdown.OptionData> missionOptions = new List<Dropdown.OptionData>();
-        string worldDir = reader.mech3GameLocation + "/zbd/" + reader.quickSettings.map;
+        string worldDir = reader.mech3GameLocation + "/zbd/" + reader.cWorld;
         if (Directory.Exists(worldDir))
         {
             string[] missionFiles = Directory.GetFiles(worldDir, "readerm*.zbd");

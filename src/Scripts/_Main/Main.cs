@@ -163,6 +163,7 @@ public class Main : MonoBehaviour
 
 		vault ??= new Vault();
 		engines ??= new EnginesReader();
+		MainUI.MechLab.ReadAllVariants();
 		variantSelection ??= new Variant[4];
 		VariantSelectionClamp();
 		inputAxes = new InputAxes();

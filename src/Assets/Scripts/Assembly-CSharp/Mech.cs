@@ -149,8 +149,7 @@ public partial class Mech : MonoBehaviour
 		Fallen,
 		GetUp,
 		Destroyed,
-		Walk,
-		Standby
+		Walk
 	}
 
 	private enum LastPacketType
