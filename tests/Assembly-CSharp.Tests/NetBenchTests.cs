@@ -6,7 +6,7 @@ using Xunit;
 
 namespace AssemblyCSharp.Tests {
 	public class NetBenchTests {
-		static int FreePort() {
+		internal static int FreePort() {
 			using var s = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 			return ((IPEndPoint)s.Client.LocalEndPoint).Port;
 		}

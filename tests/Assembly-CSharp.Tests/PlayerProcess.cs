@@ -11,6 +11,13 @@ namespace AssemblyCSharp.Tests {
 		readonly Process process;
 		readonly List<string> output = new List<string>();
 		public readonly string dataDir;
+		// The folder holding Assembly-CSharp.csproj.
+		public static readonly string RepoRoot = FindRepoRoot();
+		static string FindRepoRoot() {
+			for (string d = AppContext.BaseDirectory; d != null; d = Path.GetDirectoryName(d))
+				if (File.Exists(Path.Combine(d, "Assembly-CSharp.csproj"))) return d;
+			throw new DirectoryNotFoundException("No Assembly-CSharp.csproj above " + AppContext.BaseDirectory);
+		}
 
 		public PlayerProcess(string scene, string dataDir = null, params string[] args) {
 			this.dataDir = dataDir ?? Directory.CreateTempSubdirectory("player").FullName;
@@ -19,7 +26,8 @@ namespace AssemblyCSharp.Tests {
 			info.ArgumentList.Add(player);
 			info.ArgumentList.Add(scene);
 			foreach (string a in args) info.ArgumentList.Add(a);
-			info.Environment["UNITY_DATA_PATH"] = Path.Combine(this.dataDir, "Data");
+			// The game reads the sample MW3 folder (its default mech3GameLocation is dataPath + "/..").
+			info.Environment["UNITY_DATA_PATH"] = scene == "Game" ? Path.Combine(RepoRoot, "stubs", "mech3", "Data") : Path.Combine(this.dataDir, "Data");
 			info.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(this.dataDir, "persistent");
 			info.Environment["UNITY_DEVICE_ID"] = Path.GetFileName(this.dataDir);
 			process = Process.Start(info);
@@ -56,8 +64,9 @@ namespace AssemblyCSharp.Tests {
 			}
 			return screen;
 		}
-		public bool WaitForExit(int seconds) {
-			try { process.StandardInput.Close(); } catch (IOException) { }
+		// Ends the input (as its end ends the player) unless it is to end by itself.
+		public bool WaitForExit(int seconds, bool closeInput = true) {
+			if (closeInput) try { process.StandardInput.Close(); } catch (IOException) { }
 			return process.WaitForExit(seconds * 1000);
 		}
 		public int ExitCode => process.ExitCode;

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+namespace AssemblyCSharp.Tests {
+	// Issue 4, the rules the game plays by, run in the game started in this process (GameFixture).
+	// Jobs 16 and 31: a Variant's armour allocation and the damage it takes.
+	[Collection("Game")]
+	public class VariantArmourTests {
+		static readonly Critical.ArmorPointLocation[] locations = Enumerable.Range(1, 11).Select(i => (Critical.ArmorPointLocation)i).ToArray();
+		static readonly Critical.ArmorPointLocation[] rear = { Critical.ArmorPointLocation.TorsoL_B, Critical.ArmorPointLocation.TorsoC_B, Critical.ArmorPointLocation.TorsoR_B };
+
+		// Armour points are 2 x tons x 8 (standard armour); the head takes 9, a location twice its structure, and the front and
+		// rear of a torso share theirs; what no location holds is the pool. Fewer tons take points back, more go to the pool.
+		[Fact]
+		public void ArmourStaysWithinLocationLimitsAndTheTonnagePool() {
+			var v = new Variant(Mech.Chassis.Annihilator, true);
+			Assert.Equal(9, v.MaxAllowedArmorPoints(Critical.ArmorPointLocation.Head));
+			Assert.Equal(62, v.MaxAllowedArmorPoints(Critical.ArmorPointLocation.TorsoC_B));
+			Assert.Equal(34, v.MaxAllowedArmorPoints(Critical.ArmorPointLocation.ArmR));
+
+			v.armorTons = 25f;
+			v.AutoDistributeArmorPoints();
+			Assert.All(locations, l => Assert.InRange(v.GetArmor_Total(l), 1f, v.MaxAllowedArmorPoints(l)));
+			Assert.All(rear, l => Assert.Equal(v.MaxAllowedArmorPoints(l), v.GetArmor_Total(l) + v.GetArmor_Total(Variant.WhichRearFrontTorso(l))));
+			Assert.Equal(400f - 307f, v.GetArmor_Total(Critical.ArmorPointLocation.None)); // 307: every location's limit
+
+			v.armorTons = 5f;
+			Assert.Equal(80, v.totalArmorPoints);
+			Assert.All(locations.Prepend(Critical.ArmorPointLocation.None), l => Assert.True(v.GetArmor_Total(l) >= 0f));
+			v.AutoDistributeArmorPoints();
+			Assert.Equal(0f, v.GetArmor_Total(Critical.ArmorPointLocation.None));
+			Assert.Equal(80f, locations.Sum(l => v.GetArmor_Total(l)));
+		}
+
+		// A hit fills the location's armour, the rest goes into its structure (unless it may not); a leg whose structure is
+		// gone is blown off and passes the rest to its side torso, which takes its arm along and passes on to the center.
+		[Fact]
+		public void DamageFillsArmourThenStructureAndPassesInwardFromALostPart() {
+			var v = new Variant(Mech.Chassis.Annihilator, false);
+			Critical shoulder = Critical.Add(v, Main.vault.GetFromID(640), Critical.MechPart.None);
+			Assert.Equal(Critical.MechPart.ArmL, shoulder.mechPart);
+			v.SetArmor_Total(Critical.ArmorPointLocation.LegL, 42f);
+
+			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 30f, true);
+			Assert.Equal(30f, v.GetDamage_Total(Critical.ArmorPointLocation.LegL));
+			Assert.Equal(0, v.GetInternals_Damage(Critical.MechPart.LegL));
+			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 20f, true);
+			Assert.Equal(42f, v.GetDamage_Total(Critical.ArmorPointLocation.LegL));
+			Assert.Equal(8, v.GetInternals_Damage(Critical.MechPart.LegL));
+			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 20f, false);
+			Assert.Equal(8, v.GetInternals_Damage(Critical.MechPart.LegL));
+			Assert.False(v.legLblownOff);
+
+			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 40f, true);
+			Assert.Equal(21, v.GetInternals_Damage(Critical.MechPart.LegL));
+			Assert.True(v.legLblownOff);
+			Assert.Equal(21, v.GetInternals_Damage(Critical.MechPart.TorsoL));
+			Assert.True(shoulder.blownOff);
+			Assert.Equal(6, v.GetInternals_Damage(Critical.MechPart.TorsoC));
+			Assert.False(v.legRblownOff);
+		}
+	}
+
+	// Job 12: items go in through the mechlab's stockpile (CriticalLabItem, Stockpile branch) onto the selected part of the
+	// lab's variant, a fresh stock Annihilator (100 t, engine 200).
+	[Collection("Game")]
+	public class MechLabInstallTests : IDisposable {
+		readonly MainUI.MechLab lab;
+		Variant v => lab.diagram.variant;
+
+		public MechLabInstallTests() {
+			Main.lastMechlabVariant = null;
+			Assert.True(UIHost.Click("M E C H L A B"), "no main menu on the screen");
+			lab = MainUI.mainUI.mechLab;
+		}
+		public void Dispose() {
+			foreach (MessageBox box in UnityEngine.Object.FindObjectsOfType<MessageBox>()) UnityEngine.Object.Destroy(box.gameObject);
+			InputHost.Press("Escape");
+			GameFixture.Frames(2);
+			Assert.Null(MainUI.mainUI.mechLab);
+		}
+
+		// Selects the part as its diagram title does, clicks the item in the stockpile; answers what went in (or null).
+		Critical Install(Critical.MechPart part, int id) {
+			MainUI.MLDiagramPart panel = new[] { lab.diagram.head, lab.diagram.torsoC, lab.diagram.torsoL, lab.diagram.torsoR, lab.diagram.armL, lab.diagram.armR, lab.diagram.legL, lab.diagram.legR }.Single(p => p.part == part);
+			panel.underTitle.GetComponent<Button>().onClick.Invoke();
+			List<Critical> before = v.criticals.ToList();
+			lab.stockpileUI.items.Single(i => i.blueprint != null && i.blueprint.id == id).main.GetComponent<Button>().onClick.Invoke();
+			return v.criticals.Except(before).SingleOrDefault(c => c.blueprint.id == id);
+		}
+		static string LastMessage() => UnityEngine.Object.FindObjectsOfType<MessageBox>().LastOrDefault()?.messageText;
+
+		// A weapon never goes into a leg; a part takes what its free critical slots hold, to the last slot.
+		[Fact]
+		public void WeaponsStayOutOfLegsAndAPartHoldsOnlyItsFreeSlots() {
+			Assert.Null(Install(Critical.MechPart.LegL, 51));
+			Assert.Equal(8, Critical.AvailableCriticalSpaceOnPart(v, Critical.MechPart.ArmL));
+			Assert.Equal(Critical.MechPart.ArmL, Install(Critical.MechPart.ArmL, 150)?.mechPart);
+			Assert.Null(Install(Critical.MechPart.ArmL, 53));
+			Assert.NotNull(Install(Critical.MechPart.ArmL, 51));
+			Assert.Equal(0, Critical.AvailableCriticalSpaceOnPart(v, Critical.MechPart.ArmL));
+		}
+
+		// An engine needs a gyro and jump jets need an engine (each refusal says so); a mech has one gyro; life support
+		// goes in beside the cockpit it belongs to, once.
+		[Fact]
+		public void EngineNeedsGyroJumpJetsNeedEngineAndLifeSupportPairsWithItsCockpit() {
+			v.engine.owner = null;
+			v.gyro.owner = null;
+			Assert.Null(Install(Critical.MechPart.LegL, 402));
+			Assert.Equal("An engine should go in before\ninstalling jumpjets.", LastMessage());
+			Assert.Null(Install(Critical.MechPart.TorsoC, 600));
+			Assert.Equal("You need to install a gyro first.", LastMessage());
+			Assert.NotNull(Install(Critical.MechPart.TorsoC, 610));
+			Assert.Null(Install(Critical.MechPart.TorsoC, 611));
+			Assert.NotNull(Install(Critical.MechPart.TorsoC, 600));
+			Assert.Equal(200, v.engine.engineRate);
+
+			v.lifeSupport.owner = null;
+			Assert.Equal(Critical.MechPart.Head, Install(Critical.MechPart.Head, 625)?.mechPart);
+			Assert.Null(Install(Critical.MechPart.Head, 625));
+		}
+
+		// Jump jets: the kind made for the mech's weight, in the torso or legs only, no more than engine rating / tonnage.
+		[Fact]
+		public void JumpJetsFitTheWeightClassStayOutOfArmsAndStayWithinTheEngineRating() {
+			Assert.Equal(2, v.maxAllowedJumpJets);
+			Assert.Null(Install(Critical.MechPart.LegL, 400));
+			Assert.Null(Install(Critical.MechPart.ArmL, 402));
+			Assert.NotNull(Install(Critical.MechPart.LegL, 402));
+			Assert.NotNull(Install(Critical.MechPart.LegL, 402));
+			Assert.Null(Install(Critical.MechPart.LegR, 402));
+			Assert.Equal(2, Critical.AvailableCriticalSpaceOnPart(v, Critical.MechPart.LegR));
+		}
+	}
+
+	// Jobs 27 and 20, the receiving side: the game joined to a NetBench server (a player process) with a second game (another
+	// player process) in the lobby; what that player sends reaches NetWrapper.Update's receive path.
+	[Collection("Game")]
+	public class NetWrapperReceiveTests {
+		// The packets a mech sends for its variant (Mech.Network_VariantHeader / _SendVariantCriticals / _VariantArmor),
+		// as NetBench hands them on to NetWrapper: a Data packet from the sending client, to this one.
+		static NetBenchPacket Packet(int from, NetWrapper.DataType type, Action<BinaryWriter> write) {
+			var ms = new MemoryStream();
+			using (var w = new BinaryWriter(ms)) write(w);
+			var data = new NBPCustomData { dType = type, subID = -1, data = ms.ToArray() };
+			return new NetBenchPacket { msgType = NetBenchPacket.MessageType.Data, from = from, to = Main.reader.network.myClientID, data1 = data.sequenced };
+		}
+		static readonly Critical.ArmorPointLocation[] armourOrder = { Critical.ArmorPointLocation.Head, Critical.ArmorPointLocation.TorsoC, Critical.ArmorPointLocation.TorsoC_B,
+			Critical.ArmorPointLocation.TorsoL, Critical.ArmorPointLocation.TorsoL_B, Critical.ArmorPointLocation.TorsoR, Critical.ArmorPointLocation.TorsoR_B,
+			Critical.ArmorPointLocation.ArmL, Critical.ArmorPointLocation.LegL, Critical.ArmorPointLocation.ArmR, Critical.ArmorPointLocation.LegR };
+
+		[Fact]
+		public void AVariantAndAChatLineFromAnotherPlayerArriveAsSent() {
+			string port = NetBenchTests.FreePort().ToString();
+			using var server = new PlayerProcess("NetBench");
+			server.Send("type Host_port: " + port, "click Host server");
+			Assert.Contains("Hosting on port " + port, server.ScreenUntil(x => x.Contains("Hosting on port " + port)));
+			NetBench net = Main.reader.network;
+			try {
+				Assert.True(UIHost.Click("M U L T I P L A Y E R"), "no main menu on the screen");
+				GameFixture.Frames(30);
+				Assert.True(UIHost.Type("ServerAddress", "127.0.0.1") && UIHost.Type("ServerPort", port) && UIHost.Click("CONNECT"));
+				Assert.True(GameFixture.Until(() => MainUI.mainUI.stage == MainUI.Stage.MultiplayerLobby));
+				using var other = new PlayerProcess("Game");
+				other.Send("wait 100", "click M U L T I P L A Y E R", "wait 30", "type PlayerName Kerensky", "type ServerAddress 127.0.0.1", "type ServerPort " + port, "click CONNECT");
+				Assert.True(GameFixture.Until(() => net.clients.Values.Any(c => c.clientName == "Kerensky")));
+				int from = net.clients.Values.Single(c => c.clientName == "Kerensky").id;
+
+				Assert.Contains("ChatInput=<", other.ScreenUntil(x => x.Contains("ChatInput=<")));
+				other.Send("type ChatInput Hello from the Dragoons");
+				Assert.True(GameFixture.Until(() => MPScreen.main.chatLog.text.Contains("Dragoons")));
+				Assert.EndsWith("\n< Kerensky to all > \nHello from the Dragoons", MPScreen.main.chatLog.text);
+				Assert.Contains(MainUI.mainUI.HUDdock.lineEntries, t => t.text == "Kerensky to all > Hello from the Dragoons");
+
+				var sent = new Variant(Mech.Chassis.Madcat, true) { skin = 2 };
+				Critical laser = Critical.Add(sent, Main.vault.GetFromID(55), Critical.MechPart.ArmR);
+				laser.group = Critical.Group.Group3;
+				sent.armorTons = 12f;
+				sent.SetArmor_Total(Critical.ArmorPointLocation.TorsoC_B, 5f);
+				net.dataPackets.Add(Packet(from, NetWrapper.DataType.VariantData, w => { w.Write(10); w.Write((int)sent.chassis); w.Write(sent.skin); }));
+				foreach (Critical c in sent.criticals)
+					net.dataPackets.Add(Packet(from, NetWrapper.DataType.VariantData, w => {
+						w.Write(11); w.Write(c.blueprint.id); w.Write((int)c.mechPart); w.Write(c.customInt1); w.Write((int)c.group);
+						w.Write(c.customFlag1); w.Write(c.customFlag2); w.Write(c.customFlag3); w.Write(c.customFloat1); w.Write(c.customFloat2);
+					}));
+				net.dataPackets.Add(Packet(from, NetWrapper.DataType.VariantArmor, w => { w.Write(sent.armorTons); foreach (var l in armourOrder) w.Write(sent.GetArmor_Total(l)); }));
+				GameFixture.Frames(1);
+
+				Variant got = Main.reader.netBenchWrapper.incomingVariants[from][-1];
+				Assert.Equal((Mech.Chassis.Madcat, 2), (got.chassis, got.skin));
+				Func<Critical, string> crit = c => string.Join(",", c.blueprint.id, c.mechPart, c.group, c.customInt1, c.customFlag1, c.customFlag2, c.customFlag3, c.customFloat1, c.customFloat2);
+				Assert.Equal(sent.criticals.Select(crit), got.criticals.Select(crit));
+				Assert.Equal(sent.engine.engineRate, got.engine.engineRate);
+				Assert.Equal(12f, got.armorTons);
+				Assert.Equal(armourOrder.Select(sent.GetArmor_Total), armourOrder.Select(got.GetArmor_Total));
+				Assert.Equal(sent.GetArmor_Total(Critical.ArmorPointLocation.None), got.GetArmor_Total(Critical.ArmorPointLocation.None));
+			} finally {
+				if (MPScreen.main != null) {
+					MPScreen.main.backButton.onClick.Invoke();
+					GameFixture.Until(() => MainUI.mainUI.stage == MainUI.Stage.Main && !net.running);
+				}
+			}
+		}
+	}
+}
