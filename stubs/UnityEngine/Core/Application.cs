@@ -13,7 +13,14 @@ namespace UnityEngine {
 			string v = Environment.GetEnvironmentVariable(name);
 			return string.IsNullOrEmpty(v) ? fallback : v;
 		}
-		public static string dataPath => Setting("UNITY_DATA_PATH", Path.Combine(Environment.CurrentDirectory, "Data")).Replace('\\', '/');
+		// A player's data folder is always there.
+		public static string dataPath {
+			get {
+				string p = Setting("UNITY_DATA_PATH", Path.Combine(Environment.CurrentDirectory, "Data")).Replace('\\', '/');
+				Directory.CreateDirectory(p);
+				return p;
+			}
+		}
 		public static string persistentDataPath {
 			get {
 				string p = Setting("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", companyName, productName)).Replace('\\', '/');
