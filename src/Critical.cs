@@ -1579,6 +1579,7 @@ public class Critical {
 			this._owner = value;
 			if ( modified ) {
 				if ( this.ownerVariant != null ) {
+					this.ownerVariant.CheckModifiedML();
 					if ( this.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator ) {
 						this.ownerVariant.AddActuatorToLists(this);
 					}

@@ -654,6 +654,7 @@ public partial class MainUI : MonoBehaviour
 
                                 switch (blueprint.specificType)
                                 {
+                                    case CriticalBlueprint.SpecificType.Laser: case CriticalBlueprint.SpecificType.ParticleCannon: case CriticalBlueprint.SpecificType.PlasmaCannon: case CriticalBlueprint.SpecificType.GaussCannon: case CriticalBlueprint.SpecificType.BulletCannon:
                                     case CriticalBlueprint.SpecificType.DirectFireEnergyWeapon:
                                     case CriticalBlueprint.SpecificType.FlamerWeapon:
                                     case CriticalBlueprint.SpecificType.MissileLauncher:

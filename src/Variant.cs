@@ -28,7 +28,15 @@ public class Variant {
 
 	public List<Critical> criticals = new List<Critical>();
 	public Dictionary<int,Weapon> weapons = new Dictionary<int,Weapon>();
-	public Weapon currentWeapon;
+	// The selected weapon: the first mounted one until NextWeapon or the network chooses another.
+	public Weapon currentWeapon {
+		get {
+			if ( this._currentWeapon == null ) foreach ( Weapon w in this.weapons.Values ) { this._currentWeapon = w; break; }
+			return this._currentWeapon;
+		}
+		set { this._currentWeapon = value; }
+	}
+	private Weapon _currentWeapon;
 	public Dictionary<Critical.ArmorPointLocation,ArmorSlider> armor = new Dictionary<Critical.ArmorPointLocation,ArmorSlider>();
 
 	private float _armorTons;

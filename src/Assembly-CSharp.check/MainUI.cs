@@ -389,6 +389,7 @@ public partial class MainUI : MonoBehaviour
 													EngineJJRemoval(true);
 												}
                                                 break;
+                                                case CriticalBlueprint.SpecificType.BallisticAmmo: case CriticalBlueprint.SpecificType.MissileAmmo: case CriticalBlueprint.SpecificType.PlasmaAmmo:
                                                 case CriticalBlueprint.SpecificType.Ammo:
                                                 case CriticalBlueprint.SpecificType.BAPodSpace:
                                                 case CriticalBlueprint.SpecificType.BombBayDoors:

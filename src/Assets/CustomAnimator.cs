@@ -42,6 +42,26 @@ public class CustomAnimator
             {
                 _state = value;
                 customTimer = 0f;
+                // the mech falls with its animation, and stands again when the get-up has played out
+                if (owner != null)
+                {
+                    switch (value)
+                    {
+                        case State.FallenForward:
+                        case State.FallenBackward:
+                            if (owner.state == Mech.State.Motion)
+                            {
+                                owner.state = Mech.State.Fallen;
+                            }
+                            break;
+                        case State.Motion:
+                            if (owner.state == Mech.State.GetUp)
+                            {
+                                owner.state = Mech.State.Motion;
+                            }
+                            break;
+                    }
+                }
             }
         }
     }

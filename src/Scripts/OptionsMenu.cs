@@ -489,6 +489,7 @@ public class OptionsMenu : MonoBehaviour
                                     }
                                     rau.actionReference.action.Disable();
                                     action.ApplyBindingOverride(inputSystemIsTerrible, "");
+                                    action.Enable();
                                 });
                                 RectTransformToolTip.Create("Clear this binding", resize.rectTransform);
                                 

@@ -106,7 +106,8 @@ static class Program {
 				int at = rest.LastIndexOf(' ');
 				string path = at < 0 ? rest : rest.Substring(0, at).Replace('_', ' ');
 				float.TryParse(at < 0 ? "" : rest.Substring(at + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float value);
-				if (!(parts[0] == "select" ? UIHost.Select(path, (int)value) : UIHost.Slide(path, value))) Console.WriteLine(parts[0] + ": nothing named '" + path + "' on the screen");
+				string raw = at < 0 ? rest : rest.Substring(0, at); // an object path keeps its underscores (page_Main)
+				if (!(parts[0] == "select" ? UIHost.Select(path, (int)value) || UIHost.Select(raw, (int)value) : UIHost.Slide(path, value) || UIHost.Slide(raw, value))) Console.WriteLine(parts[0] + ": nothing named '" + path + "' on the screen");
 				return 1;
 			}
 			case "key":

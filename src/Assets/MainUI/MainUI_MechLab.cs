@@ -290,6 +290,7 @@ public partial class MainUI : MonoBehaviour
 						VariantMini vm = (VariantMini)newVariant;
 						string filePath = varDir + "/" + iField.text + ".json";
 						File.WriteAllText(filePath, JsonUtility.ToJson(vm, true));
+						newVariant.filename = filePath;
 
 						// Add to the list of variants
 						Dictionary<string, Variant> mekEntry = null;
@@ -343,7 +344,6 @@ public partial class MainUI : MonoBehaviour
 										}
 
 										VariantMini vm = (VariantMini)diagram.variant;
-										diagram.variant = (Variant)vm;
 
 										string filePath = varDir + "/" + item.Key + ".json";
 										File.WriteAllText(filePath, JsonUtility.ToJson(vm, true));

@@ -834,7 +834,7 @@ public partial class Mech:MonoBehaviour
             #region Jump jets
             bool jumpjetsOn = false;
             bool jumpAction = false;
-            if(controlMode==ControlMode.Empty||networkedLocalPlayer)//Uni local (new)
+            if(controlMode==ControlMode.Player||networkedLocalPlayer)//Uni local (new)
             {
                 jumpAction = InputNeedButton("Jump");
             }

@@ -386,9 +386,9 @@ public partial class MainUI : MonoBehaviour
 									bool isAvailable = true;
 									switch (c.blueprint.specificType)
 									{
-									case CriticalBlueprint.SpecificType.AmmoBallistic:
-									case CriticalBlueprint.SpecificType.AmmoMissile:
-									case CriticalBlueprint.SpecificType.AmmoPlasma:
+									case CriticalBlueprint.SpecificType.BallisticAmmo:
+									case CriticalBlueprint.SpecificType.MissileAmmo:
+									case CriticalBlueprint.SpecificType.PlasmaAmmo:
 										{
 											isAmmo = true;
 											isAvailable = false;

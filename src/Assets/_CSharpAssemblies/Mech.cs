@@ -197,6 +197,7 @@ public partial class Mech : MonoBehaviour
     {
         switch (fireMode)
         {
+            case UnitEntity.FireMode.Linked:
             case UnitEntity.FireMode.OneClick:
             case UnitEntity.FireMode.Swap:
                 NextWeapon();
@@ -333,6 +334,7 @@ public partial class Mech : MonoBehaviour
         bool r = false;
         switch (fireMode)
         {
+            case UnitEntity.FireMode.Linked:
             case UnitEntity.FireMode.OneClick:
             case UnitEntity.FireMode.Swap:
                 if (currentWeapon != null)

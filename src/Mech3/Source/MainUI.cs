@@ -489,5 +489,8 @@ public partial class MainUI : MonoBehaviour
                 missionOptions.Add(new Dropdown.OptionData(Path.GetFileNameWithoutExtension(missionFile)));
         }
         dropDownMission.AddOptions(missionOptions);
+        // the mission shown is the one launched: the chosen one if this world has it, else its first
+        dropDownMission.SetValueWithoutNotify(Mathf.Max(missionOptions.FindIndex(o => o.text == reader.quickSettings.mission), 0));
+        reader.cMap = missionOptions.Count > 0 ? missionOptions[dropDownMission.value].text : null;
     }
 }

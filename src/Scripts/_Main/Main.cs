@@ -138,7 +138,7 @@ public class Main : MonoBehaviour
 		mech3ZbdLocation = mech3GameLocation + "/zbd";
 		PMZbdLocation = quickSettings.pmLocation + "/zbd";
 		usePMData = quickSettings.usePMData;
-		cWorld = quickSettings.map ?? cWorld;
+		cWorld = string.IsNullOrEmpty(quickSettings.map) ? cWorld : quickSettings.map; // JsonUtility saves a null string as ""
 		cMap = quickSettings.mission;
 
 		network = new GameObject("NetBench").AddComponent<NetBench>();
@@ -183,6 +183,7 @@ public class Main : MonoBehaviour
 		new GameObject("Main Camera", typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
 		new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
 		ui = new GameObject("MainUI", typeof(Canvas), typeof(CanvasScaler)).AddComponent<MainUI>();
+		Instantiate(Resources.Load<GameObject>("MainUI/AllebexStuff"), ui.transform); // the older tuning panel on the canvas (F12)
 		LoadSceneLists();
 	}
 
@@ -646,6 +647,7 @@ public class Main : MonoBehaviour
 		yield return null;
 		temperature = networked ? cCustomArea.temperature : 24f;
 		SpawnPlayerMech();
+		MainUI.MechLab.ReadAllVariants(); // the mechlab reads only the chassis it shows; the mission's AI mechs pick from all
 		world.LoadAIVehiclesAndMechs();
 		if (networked)
 		{
@@ -699,6 +701,7 @@ public class Main : MonoBehaviour
 		foreach (Mech m in mechs.ToArray())
 		{
 			m.Del(immediate);
+			m.enabled = false; // its object goes at the end of the frame; till then it must not drive on the world taken down
 		}
 		foreach (UnitEntity u in units.ToArray())
 		{
@@ -783,10 +786,11 @@ public class Main : MonoBehaviour
 		return (value - from1) / (to1 - from1) * (to2 - from2) + from2;
 	}
 
-	// The angle (degrees) from a to b, signed by the turn about axis.
+	// The angle (degrees) from a to b, positive counter-clockwise about axis: a point to the right is negative
+	// (SteerTowardsPoint turns right below -faceAngle, AI_Aim twists to -angle, the compass adds the torso twist).
 	public static float SignedVectorAngle(Vector3 a, Vector3 b, Vector3 axis)
 	{
-		return Vector3.SignedAngle(a, b, axis);
+		return -Vector3.SignedAngle(a, b, axis);
 	}
 
 	// The rotation as seen in a mirror across the plane of that normal.

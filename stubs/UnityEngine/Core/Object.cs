@@ -42,7 +42,9 @@ namespace UnityEngine {
 		internal virtual void DestroyNow() { destroyed = true; }
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-			if (go != null) go.transform.root.gameObject.dontDestroy = true;
+			// as in Unity, only a root object is kept; for a child it warns and does nothing
+			if (go != null && go.transform.parent == null) go.dontDestroy = true;
+			else if (go != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
 		}
 
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));

@@ -36,10 +36,14 @@ namespace UnityEngine {
 		}
 	}
 	public static class Screen {
-		public static int width = 1280, height = 720;
+		// the player keeps the chosen resolution in its prefs, as Unity's standalone player does
+		public static int width = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1280), height = PlayerPrefs.GetInt("Screenmanager Resolution Height", 720);
 		public static bool fullScreen;
 		public static float dpi = 96f;
-		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+		public static void SetResolution(int width, int height, bool fullscreen) {
+			Screen.width = width; Screen.height = height; fullScreen = fullscreen;
+			PlayerPrefs.SetInt("Screenmanager Resolution Width", width); PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
+		}
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 		public static Resolution[] resolutions => new[] { (1024, 768), (1280, 720), (1280, 1024), (1366, 768), (1600, 900), (1920, 1080) }
 			.Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();

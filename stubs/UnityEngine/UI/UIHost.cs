@@ -17,9 +17,19 @@ namespace UnityEngine.UI {
 				foreach (GameObject d in Walk(c.gameObject)) yield return d;
 		}
 		static string Path(GameObject g) => g.transform.parent == null ? g.name : Path(g.transform.parent.gameObject) + "/" + g.name;
+		// A path whose segment "name[N]" names the N-th (from 0) of the same-named siblings: rows laid out alike differ only so.
+		static bool PathIs(Transform t, string[] seg) {
+			for (int i = seg.Length - 1; i >= 0; i--, t = t.parent) {
+				int b = seg[i].EndsWith("]") ? seg[i].LastIndexOf('[') : -1;
+				if (t == null || !(b > 0 && int.TryParse(seg[i].Substring(b + 1, seg[i].Length - b - 2), out int n) ? t.name == seg[i].Substring(0, b) && SameNamed(t) == n : t.name == seg[i])) return false;
+			}
+			return t == null;
+		}
+		static int SameNamed(Transform t) => t.parent == null ? 0 : t.parent.children.Take(t.GetSiblingIndex()).Count(s => s.name == t.name);
 		static string Norm(string s) => (s ?? "").Trim().TrimEnd(':').Trim().ToLowerInvariant();
 		static bool Shown(Graphic t) => t && t.IsActive();
-		static IEnumerable<Text> TextsIn(Component c) => c.GetComponentsInChildren<Text>().Where(Shown);
+		static IEnumerable<Text> TextsIn(Component c) => c.GetComponentsInChildren<Text>().Where(t => Shown(t) && Owns(c, t));
+		static bool Owns(Component c, Component part) => part.GetComponentInParent<Selectable>()?.gameObject == c.gameObject; // what lies in a nested control is that control's
 		static string Label(Component c) => string.Join(" ", TextsIn(c).Select(t => t.plainText).Where(s => s.Length > 0));
 
 		// The words of a control: its own texts; for fields, also the label laid out just before it (a sibling that is no control).
@@ -36,9 +46,9 @@ namespace UnityEngine.UI {
 
 		static T Find<T>(string key, Func<T, bool> usable, bool isButton) where T : Selectable {
 			if (string.IsNullOrEmpty(key)) return null;
-			T[] live = Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).Where(c => c.IsActive() && c.IsInteractable() && usable(c)).ToArray();
+			T[] live = Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).Where(c => c.IsActive() && c.IsInteractable() && usable(c)).OrderBy(c => OnScreen(c.gameObject) && c.GetComponentInParent<Canvas>() != null ? 0 : 1).ToArray(); // what the player sees (on a canvas) comes first
 			string path = key.TrimStart('/');
-			Func<T, bool> byPath = c => Path(c.gameObject) == path || c.name == key;
+			Func<T, bool> byPath = c => Path(c.gameObject) == path || PathIs(c.transform, path.Split('/')) || c.name == key;
 			Func<T, bool> byLabel = c => Labels(c, !isButton).Any(l => l == key);
 			Func<T, bool> byNorm = c => Labels(c, !isButton).Any(l => Norm(l) == Norm(key)) || Norm(c.name) == Norm(key);
 			// last, a control whose only words are hidden (a tooltip that shows on hover)
@@ -46,11 +56,18 @@ namespace UnityEngine.UI {
 			return (isButton ? live.FirstOrDefault(byLabel) ?? live.FirstOrDefault(byPath) : live.FirstOrDefault(byPath) ?? live.FirstOrDefault(byLabel)) ?? live.FirstOrDefault(byNorm) ?? live.FirstOrDefault(byHidden);
 		}
 
+		static Selectable hovered; // the control the pointer rests on since it clicked it
 		// Clicks an active, interactable Button or Toggle by its label, its object path from the root, or its name.
+		// The pointer goes there first: the control it leaves gets pointer-exit, the clicked one pointer-enter.
 		public static bool Click(string labelOrPath) {
 			Selectable target = Find<Selectable>(labelOrPath, c => c is Button || c is Toggle, true);
 			if (target == null) return false;
 			var data = new PointerEventData(EventSystem.current);
+			if (hovered != target) {
+				if (hovered) foreach (Component c in hovered.GetComponents<Component>()) if (c is IPointerExitHandler x) x.OnPointerExit(data);
+				foreach (Component c in target.GetComponents<Component>()) if (c is IPointerEnterHandler e) e.OnPointerEnter(data);
+				hovered = target;
+			}
 			foreach (Component c in target.GetComponents<Component>())
 				if (c is IPointerClickHandler h && (!(c is Behaviour b) || b.isActiveAndEnabled)) h.OnPointerClick(data);
 			return true;
@@ -88,6 +105,7 @@ namespace UnityEngine.UI {
 		// What lies outside the root canvas (a page slid off to the side) is not on the screen.
 		static bool OnScreen(GameObject g) {
 			Transform root = g.transform.root, t = g.transform;
+			for (Transform a = t; a.parent != null; a = a.parent) if (a.parent.GetComponent<LayoutGroup>() != null) t = a; // the outermost object a layout group places
 			while (t.parent != null && t.parent.GetComponent<LayoutGroup>() != null) t = t.parent; // a layout group places its children
 			if (!(t is RectTransform rt) || !(root is RectTransform canvas) || root.GetComponent<Canvas>() == null) return true;
 			Vector3 c = canvas.InverseTransformPoint(rt.TransformPoint(rt.rect.center));
@@ -109,7 +127,7 @@ namespace UnityEngine.UI {
 				}
 				if (line != null) {
 					lines.Add(line.Replace("\n", " ").Trim());
-					foreach (Transform d in g.GetComponentsInChildren<Transform>(true)) done.Add(d.gameObject);
+					foreach (Transform d in g.GetComponentsInChildren<Transform>(true)) if (Owns(s, d)) done.Add(d.gameObject);
 				} else if (g.GetComponent<Text>() is Text tx && Shown(tx) && tx.text.Length > 0)
 					lines.AddRange(tx.plainText.Split('\n'));
 			}

@@ -102,6 +102,7 @@ public partial class MainUI : MonoBehaviour
                 vMini = v;
                 string fileName = fileFolder + "/" + iField.text + ".json";
                 File.WriteAllText(fileName, JsonUtility.ToJson(vMini, true));
+                v.filename = fileName;
                 allVariants.TryGetValue(workingChassis, out var thisDict);
                 if (thisDict == null)
                 {

@@ -149,7 +149,7 @@ public partial class Mech : MonoBehaviour
 		Fallen,
 		GetUp,
 		Destroyed,
-		Walk
+		Walk = Motion
 	}
 
 	private enum LastPacketType

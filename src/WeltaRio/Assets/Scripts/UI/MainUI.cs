@@ -233,6 +233,7 @@ public partial class MainUI : MonoBehaviour
 
                 //Put the new results into the dropdown!
                 MPScreen.main.worlds.options = toSuperSort;
+                MPScreen.main.worlds.onValueChanged.RemoveAllListeners();
                 MPScreen.main.worlds.onValueChanged.AddListener((int a) =>
                 {
                     MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[MPScreen.main.worlds.value]];
