@@ -21,18 +21,28 @@ namespace Mech3DotNet
 
     internal static class Union
     {
-        public static Type PayloadType(Type unionType, Enum variant)
+        public static Type PayloadType(Enum variant)
         {
             FieldInfo f = variant.GetType().GetField(variant.ToString(), BindingFlags.Public | BindingFlags.Static);
             PayloadAttribute p = f == null ? null : f.GetCustomAttribute<PayloadAttribute>();
             return p == null ? null : p.type;
         }
 
-        public static T As<T>(IUnion u, Enum variant)
+    }
+
+    // A union's state: its variant and the value that variant holds, which the As...() accessors read.
+    public abstract class UnionBase<V> : IUnion where V : struct, Enum
+    {
+        V variant; object value;
+        public V Variant { get { return variant; } }
+        protected T As<T>(V v)
         {
-            if (!u.Variant.Equals(variant))
-                throw new InvalidOperationException("Variant is " + u.Variant + ", not " + variant);
-            return (T)u.Value;
+            if (!variant.Equals(v))
+                throw new InvalidOperationException("Variant is " + variant + ", not " + v);
+            return (T)value;
         }
+        Enum IUnion.Variant { get { return variant; } }
+        object IUnion.Value { get { return value; } }
+        void IUnion.Set(Enum v, object o) { variant = (V)v; value = o; }
     }
 }

@@ -328,8 +328,8 @@ public class Main : MonoBehaviour
 		}
 	}
 
-	// The textures of an archive (zbdDir[/world]/archive) by lower-case name. The stand-in reads no texture archive: the
-	// textures are blank, named after those a world's gamez lists; an archive outside a world gives none.
+	// The textures of an archive (zbdDir[/world]/archive) by lower-case name: blank textures of the listed sizes; a missing
+	// archive gives none.
 	public static Dictionary<string, ZTexture> LoadTextures(string zbdDir, string world, string archive)
 	{
 		Dictionary<string, ZTexture> textures = new Dictionary<string, ZTexture>();
@@ -341,25 +341,7 @@ public class Main : MonoBehaviour
 				textures[t.name.ToLowerInvariant()] = new ZTexture() { name = t.name, alpha = t.alpha == TextureAlpha.Full ? ZTexture.AlphaMode.Full : ZTexture.AlphaMode.None, texture = new Texture2D(t.width, t.height) { name = t.name } };
 			}
 		}
-		if (world != null)
-		{
-			foreach (string name in GamezTextures(zbdDir + "/" + world + "/gamez.zbd"))
-			{
-				if (!textures.ContainsKey(name.ToLowerInvariant()))
-					textures[name.ToLowerInvariant()] = new ZTexture() { name = name, texture = new Texture2D(4, 4) { name = name } };
-			}
-		}
 		return textures;
-	}
-
-	static List<string> GamezTextures(string path)
-	{
-		try { return GameZMw.Read(path).textures; }
-		catch
-		{
-			try { return GameZPm.Read(path).textures; }
-			catch { return GameZRc.Read(path).textures; }
-		}
 	}
 
 	public static ZMaterial[] MaterialsFromDotNet(List<DotNetMaterial> materials, Dictionary<string, ZTexture> textures)
@@ -409,20 +391,10 @@ public class Main : MonoBehaviour
 		return holder;
 	}
 
-	static object Payload(NodeMw n) => n.Variant switch
+	static object Payload(N.Node n) => n.Variant switch
 	{
-		NodeMw.Variants.Object3d => n.AsObject3d(), NodeMw.Variants.Empty => n.AsEmpty(), NodeMw.Variants.Lod => n.AsLod(), NodeMw.Variants.World => n.AsWorld(),
-		NodeMw.Variants.Light => n.AsLight(), NodeMw.Variants.Camera => n.AsCamera(), NodeMw.Variants.Display => n.AsDisplay(), _ => n.AsWindow(),
-	};
-	static object Payload(NodePm n) => n.Variant switch
-	{
-		NodePm.Variants.Object3d => n.AsObject3d(), NodePm.Variants.Empty => n.AsEmpty(), NodePm.Variants.Lod => n.AsLod(), NodePm.Variants.World => n.AsWorld(),
-		NodePm.Variants.Light => n.AsLight(), NodePm.Variants.Camera => n.AsCamera(), NodePm.Variants.Display => n.AsDisplay(), _ => n.AsWindow(),
-	};
-	static object Payload(NodeRc n) => n.Variant switch
-	{
-		NodeRc.Variants.Object3d => n.AsObject3d(), NodeRc.Variants.Empty => n.AsEmpty(), NodeRc.Variants.Lod => n.AsLod(), NodeRc.Variants.World => n.AsWorld(),
-		NodeRc.Variants.Light => n.AsLight(), NodeRc.Variants.Camera => n.AsCamera(), NodeRc.Variants.Display => n.AsDisplay(), _ => n.AsWindow(),
+		N.Node.Variants.Object3d => n.AsObject3d(), N.Node.Variants.Empty => n.AsEmpty(), N.Node.Variants.Lod => n.AsLod(), N.Node.Variants.World => n.AsWorld(),
+		N.Node.Variants.Light => n.AsLight(), N.Node.Variants.Camera => n.AsCamera(), N.Node.Variants.Display => n.AsDisplay(), _ => n.AsWindow(),
 	};
 
 	// Nodes to GameObjects, each with its ZNode (ZNodeInstance): parented as the nodes (a World's children under it), placed by

@@ -145,7 +145,8 @@ namespace Mech3DotNet.Exchange
 
         object ReadUnion(Type type)
         {
-            Type variants = type.GetNestedType("Variants");
+            IUnion u = (IUnion)Activator.CreateInstance(type, true);
+            Type variants = u.Variant.GetType();
             string name;
             JsonElement payload = default;
             if (current.ValueKind == JsonValueKind.String) name = current.GetString();
@@ -159,7 +160,7 @@ namespace Mech3DotNet.Exchange
             else throw Expected("a " + type.Name + " variant (a name, or an object with one variant name)");
             if (!Enum.IsDefined(variants, name)) throw new UnknownFieldException(type.Name, name);
             Enum variant = (Enum)Enum.Parse(variants, name);
-            Type pt = Union.PayloadType(type, variant);
+            Type pt = Union.PayloadType(variant);
             object value = null;
             if (pt != null)
             {
@@ -169,7 +170,6 @@ namespace Mech3DotNet.Exchange
             }
             else if (payload.ValueKind != JsonValueKind.Undefined && payload.ValueKind != JsonValueKind.Null)
                 throw Expected(type.Name + "." + name + " without a value");
-            IUnion u = (IUnion)Activator.CreateInstance(type, true);
             u.Set(variant, value);
             return u;
         }

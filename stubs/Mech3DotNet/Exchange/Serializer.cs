@@ -81,7 +81,7 @@ namespace Mech3DotNet.Exchange
                 case IConvertible c when type.IsPrimitive:
                     writer.WriteNumberValue(c.ToInt64(CultureInfo.InvariantCulture)); Done(); return;
                 case IUnion u:
-                    Type payload = Union.PayloadType(type, u.Variant);
+                    Type payload = Union.PayloadType(u.Variant);
                     if (payload == null) { writer.WriteStringValue(u.Variant.ToString()); Done(); return; }
                     Begin(false);
                     writer.WritePropertyName(u.Variant.ToString());

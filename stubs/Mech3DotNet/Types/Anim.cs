@@ -30,32 +30,22 @@ namespace Mech3DotNet.Types.Anim
     public enum AnimActivation { WeaponHit, CollideHit, WeaponOrCollideHit, OnCall, OnStartup }
     public enum SeqActivation { Initial, OnCall }
 
-    public sealed class Execution : IUnion
+    public sealed class Execution : UnionBase<Execution.Variants>
     {
         public enum Variants { [Payload(typeof(Range))] ByRange, ByZone, None }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public Range AsByRange() { return Union.As<Range>(this, Variants.ByRange); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public Range AsByRange() { return As<Range>(Variants.ByRange); }
     }
 
     public sealed class PrereqAnimation { public string name; }
     public sealed class PrereqObject { public string name; }
     public sealed class PrereqParent { public string name; }
 
-    public sealed class ActivationPrereq : IUnion
+    public sealed class ActivationPrereq : UnionBase<ActivationPrereq.Variants>
     {
         public enum Variants { [Payload(typeof(PrereqAnimation))] Animation, [Payload(typeof(PrereqObject))] Object, [Payload(typeof(PrereqParent))] Parent }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public PrereqAnimation AsAnimation() { return Union.As<PrereqAnimation>(this, Variants.Animation); }
-        public PrereqObject AsObject() { return Union.As<PrereqObject>(this, Variants.Object); }
-        public PrereqParent AsParent() { return Union.As<PrereqParent>(this, Variants.Parent); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public PrereqAnimation AsAnimation() { return As<PrereqAnimation>(Variants.Animation); }
+        public PrereqObject AsObject() { return As<PrereqObject>(Variants.Object); }
+        public PrereqParent AsParent() { return As<PrereqParent>(Variants.Parent); }
     }
 
     public sealed class ResetState { public List<Event> events; }

@@ -13,7 +13,7 @@ namespace Mech3DotNet.Types.Anim.Events
     public enum StartOffset { Animation, Sequence, Event }
     public struct EventStart { public StartOffset offset; public float time; }
 
-    public sealed class EventData : IUnion
+    public sealed class EventData : UnionBase<EventData.Variants>
     {
         public enum Variants
         {
@@ -48,38 +48,33 @@ namespace Mech3DotNet.Types.Anim.Events
             EndIf,
         }
 
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public Sound AsSound() { return Union.As<Sound>(this, Variants.Sound); }
-        public SoundNode AsSoundNode() { return Union.As<SoundNode>(this, Variants.SoundNode); }
-        public LightState AsLightState() { return Union.As<LightState>(this, Variants.LightState); }
-        public LightAnimation AsLightAnimation() { return Union.As<LightAnimation>(this, Variants.LightAnimation); }
-        public ObjectActiveState AsObjectActiveState() { return Union.As<ObjectActiveState>(this, Variants.ObjectActiveState); }
-        public ObjectTranslateState AsObjectTranslateState() { return Union.As<ObjectTranslateState>(this, Variants.ObjectTranslateState); }
-        public ObjectScaleState AsObjectScaleState() { return Union.As<ObjectScaleState>(this, Variants.ObjectScaleState); }
-        public ObjectRotateState AsObjectRotateState() { return Union.As<ObjectRotateState>(this, Variants.ObjectRotateState); }
-        public ObjectMotion AsObjectMotion() { return Union.As<ObjectMotion>(this, Variants.ObjectMotion); }
-        public ObjectMotionFromTo AsObjectMotionFromTo() { return Union.As<ObjectMotionFromTo>(this, Variants.ObjectMotionFromTo); }
-        public ObjectMotionSiScript AsObjectMotionSIScript() { return Union.As<ObjectMotionSiScript>(this, Variants.ObjectMotionSIScript); }
-        public ObjectOpacityState AsObjectOpacityState() { return Union.As<ObjectOpacityState>(this, Variants.ObjectOpacityState); }
-        public ObjectOpacityFromTo AsObjectOpacityFromTo() { return Union.As<ObjectOpacityFromTo>(this, Variants.ObjectOpacityFromTo); }
-        public ObjectAddChild AsObjectAddChild() { return Union.As<ObjectAddChild>(this, Variants.ObjectAddChild); }
-        public ObjectConnector AsObjectConnector() { return Union.As<ObjectConnector>(this, Variants.ObjectConnector); }
-        public CallObjectConnector AsCallObjectConnector() { return Union.As<CallObjectConnector>(this, Variants.CallObjectConnector); }
-        public PufferState AsPufferState() { return Union.As<PufferState>(this, Variants.PufferState); }
-        public CallSequence AsCallSequence() { return Union.As<CallSequence>(this, Variants.CallSequence); }
-        public StopSequence AsStopSequence() { return Union.As<StopSequence>(this, Variants.StopSequence); }
-        public CallAnimation AsCallAnimation() { return Union.As<CallAnimation>(this, Variants.CallAnimation); }
-        public StopAnimation AsStopAnimation() { return Union.As<StopAnimation>(this, Variants.StopAnimation); }
-        public ResetAnimation AsResetAnimation() { return Union.As<ResetAnimation>(this, Variants.ResetAnimation); }
-        public InvalidateAnimation AsInvalidateAnimation() { return Union.As<InvalidateAnimation>(this, Variants.InvalidateAnimation); }
-        public FogState AsFogState() { return Union.As<FogState>(this, Variants.FogState); }
-        public Loop AsLoop() { return Union.As<Loop>(this, Variants.Loop); }
-        public If AsIf() { return Union.As<If>(this, Variants.If); }
-        public ElseIf AsElif() { return Union.As<ElseIf>(this, Variants.Elif); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public Sound AsSound() { return As<Sound>(Variants.Sound); }
+        public SoundNode AsSoundNode() { return As<SoundNode>(Variants.SoundNode); }
+        public LightState AsLightState() { return As<LightState>(Variants.LightState); }
+        public LightAnimation AsLightAnimation() { return As<LightAnimation>(Variants.LightAnimation); }
+        public ObjectActiveState AsObjectActiveState() { return As<ObjectActiveState>(Variants.ObjectActiveState); }
+        public ObjectTranslateState AsObjectTranslateState() { return As<ObjectTranslateState>(Variants.ObjectTranslateState); }
+        public ObjectScaleState AsObjectScaleState() { return As<ObjectScaleState>(Variants.ObjectScaleState); }
+        public ObjectRotateState AsObjectRotateState() { return As<ObjectRotateState>(Variants.ObjectRotateState); }
+        public ObjectMotion AsObjectMotion() { return As<ObjectMotion>(Variants.ObjectMotion); }
+        public ObjectMotionFromTo AsObjectMotionFromTo() { return As<ObjectMotionFromTo>(Variants.ObjectMotionFromTo); }
+        public ObjectMotionSiScript AsObjectMotionSIScript() { return As<ObjectMotionSiScript>(Variants.ObjectMotionSIScript); }
+        public ObjectOpacityState AsObjectOpacityState() { return As<ObjectOpacityState>(Variants.ObjectOpacityState); }
+        public ObjectOpacityFromTo AsObjectOpacityFromTo() { return As<ObjectOpacityFromTo>(Variants.ObjectOpacityFromTo); }
+        public ObjectAddChild AsObjectAddChild() { return As<ObjectAddChild>(Variants.ObjectAddChild); }
+        public ObjectConnector AsObjectConnector() { return As<ObjectConnector>(Variants.ObjectConnector); }
+        public CallObjectConnector AsCallObjectConnector() { return As<CallObjectConnector>(Variants.CallObjectConnector); }
+        public PufferState AsPufferState() { return As<PufferState>(Variants.PufferState); }
+        public CallSequence AsCallSequence() { return As<CallSequence>(Variants.CallSequence); }
+        public StopSequence AsStopSequence() { return As<StopSequence>(Variants.StopSequence); }
+        public CallAnimation AsCallAnimation() { return As<CallAnimation>(Variants.CallAnimation); }
+        public StopAnimation AsStopAnimation() { return As<StopAnimation>(Variants.StopAnimation); }
+        public ResetAnimation AsResetAnimation() { return As<ResetAnimation>(Variants.ResetAnimation); }
+        public InvalidateAnimation AsInvalidateAnimation() { return As<InvalidateAnimation>(Variants.InvalidateAnimation); }
+        public FogState AsFogState() { return As<FogState>(Variants.FogState); }
+        public Loop AsLoop() { return As<Loop>(Variants.Loop); }
+        public If AsIf() { return As<If>(Variants.If); }
+        public ElseIf AsElif() { return As<ElseIf>(Variants.Elif); }
     }
 
     public sealed class AtNode { public string node; public Vec3 translation; }
@@ -108,15 +103,10 @@ namespace Mech3DotNet.Types.Anim.Events
     public sealed class ObjectScaleState { public string node; public Vec3 scale; }
     public sealed class ObjectRotateState { public string node; public RotateState rotate; }
 
-    public sealed class RotateState : IUnion
+    public sealed class RotateState : UnionBase<RotateState.Variants>
     {
         public enum Variants { [Payload(typeof(Vec3))] Absolute, AtNodeXYZ, AtNodeMatrix }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public Vec3 AsAbsolute() { return Union.As<Vec3>(this, Variants.Absolute); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public Vec3 AsAbsolute() { return As<Vec3>(Variants.Absolute); }
     }
 
     public sealed class ObjectMotion
@@ -143,18 +133,13 @@ namespace Mech3DotNet.Types.Anim.Events
     public sealed class ForwardRotationTime { public float v1; public float v2; }
     public sealed class ForwardRotationDistance { public float v1; }
 
-    public sealed class ForwardRotation : IUnion
+    public sealed class ForwardRotation : UnionBase<ForwardRotation.Variants>
     {
         public enum Variants { [Payload(typeof(ForwardRotationTime))] Time, [Payload(typeof(ForwardRotationDistance))] Distance }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public bool IsTime() { return variant == Variants.Time; }
-        public bool IsDistance() { return variant == Variants.Distance; }
-        public ForwardRotationTime AsTime() { return Union.As<ForwardRotationTime>(this, Variants.Time); }
-        public ForwardRotationDistance AsDistance() { return Union.As<ForwardRotationDistance>(this, Variants.Distance); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public bool IsTime() { return Variant == Variants.Time; }
+        public bool IsDistance() { return Variant == Variants.Distance; }
+        public ForwardRotationTime AsTime() { return As<ForwardRotationTime>(Variants.Time); }
+        public ForwardRotationDistance AsDistance() { return As<ForwardRotationDistance>(Variants.Distance); }
     }
 
     public sealed class FloatFromTo { public float from; public float to; public float delta; }
@@ -217,17 +202,12 @@ namespace Mech3DotNet.Types.Anim.Events
     public sealed class CallAnimationAtNode { public string node; public Vec3 translation; }
     public sealed class CallAnimationTargetNode { public string operandNode; }
 
-    public sealed class CallAnimationParameters : IUnion
+    public sealed class CallAnimationParameters : UnionBase<CallAnimationParameters.Variants>
     {
         public enum Variants { [Payload(typeof(CallAnimationAtNode))] AtNode, [Payload(typeof(CallAnimationTargetNode))] TargetNode, [Payload(typeof(string))] String, NoParameters }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public CallAnimationAtNode AsAtNode() { return Union.As<CallAnimationAtNode>(this, Variants.AtNode); }
-        public CallAnimationTargetNode AsTargetNode() { return Union.As<CallAnimationTargetNode>(this, Variants.TargetNode); }
-        public string AsString() { return Union.As<string>(this, Variants.String); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public CallAnimationAtNode AsAtNode() { return As<CallAnimationAtNode>(Variants.AtNode); }
+        public CallAnimationTargetNode AsTargetNode() { return As<CallAnimationTargetNode>(Variants.TargetNode); }
+        public string AsString() { return As<string>(Variants.String); }
     }
 
     public sealed class CallAnimation { public string name; public ushort? waitForCompletion; public CallAnimationParameters parameters; }
@@ -243,7 +223,8 @@ namespace Mech3DotNet.Types.Anim.Events
     public sealed class HwRenderCond { public bool value; }
     public sealed class PlayerFirstPersonCond { public bool value; }
 
-    public sealed class If : IUnion
+    // The conditions of If and ElseIf events.
+    public abstract class Condition : UnionBase<Condition.Variants>
     {
         public enum Variants
         {
@@ -251,35 +232,13 @@ namespace Mech3DotNet.Types.Anim.Events
             [Payload(typeof(AnimationLodCond))] AnimationLod, [Payload(typeof(HwRenderCond))] HwRender,
             [Payload(typeof(PlayerFirstPersonCond))] PlayerFirstPerson,
         }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public RandomWeightCond AsRandomWeight() { return Union.As<RandomWeightCond>(this, Variants.RandomWeight); }
-        public PlayerRangeCond AsPlayerRange() { return Union.As<PlayerRangeCond>(this, Variants.PlayerRange); }
-        public AnimationLodCond AsAnimationLod() { return Union.As<AnimationLodCond>(this, Variants.AnimationLod); }
-        public HwRenderCond AsHwRender() { return Union.As<HwRenderCond>(this, Variants.HwRender); }
-        public PlayerFirstPersonCond AsPlayerFirstPerson() { return Union.As<PlayerFirstPersonCond>(this, Variants.PlayerFirstPerson); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public RandomWeightCond AsRandomWeight() { return As<RandomWeightCond>(Variants.RandomWeight); }
+        public PlayerRangeCond AsPlayerRange() { return As<PlayerRangeCond>(Variants.PlayerRange); }
+        public AnimationLodCond AsAnimationLod() { return As<AnimationLodCond>(Variants.AnimationLod); }
+        public HwRenderCond AsHwRender() { return As<HwRenderCond>(Variants.HwRender); }
+        public PlayerFirstPersonCond AsPlayerFirstPerson() { return As<PlayerFirstPersonCond>(Variants.PlayerFirstPerson); }
     }
 
-    public sealed class ElseIf : IUnion
-    {
-        public enum Variants
-        {
-            [Payload(typeof(RandomWeightCond))] RandomWeight, [Payload(typeof(PlayerRangeCond))] PlayerRange,
-            [Payload(typeof(AnimationLodCond))] AnimationLod, [Payload(typeof(HwRenderCond))] HwRender,
-            [Payload(typeof(PlayerFirstPersonCond))] PlayerFirstPerson,
-        }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public RandomWeightCond AsRandomWeight() { return Union.As<RandomWeightCond>(this, Variants.RandomWeight); }
-        public PlayerRangeCond AsPlayerRange() { return Union.As<PlayerRangeCond>(this, Variants.PlayerRange); }
-        public AnimationLodCond AsAnimationLod() { return Union.As<AnimationLodCond>(this, Variants.AnimationLod); }
-        public HwRenderCond AsHwRender() { return Union.As<HwRenderCond>(this, Variants.HwRender); }
-        public PlayerFirstPersonCond AsPlayerFirstPerson() { return Union.As<PlayerFirstPersonCond>(this, Variants.PlayerFirstPerson); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
-    }
+    public sealed class If : Condition { }
+    public sealed class ElseIf : Condition { }
 }

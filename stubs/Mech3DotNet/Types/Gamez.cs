@@ -56,16 +56,11 @@ namespace Mech3DotNet.Types.Gamez.Materials
 
     public sealed class ColoredMaterial { public Color color; public byte alpha; public uint soil; }
 
-    public sealed class Material : IUnion
+    public sealed class Material : UnionBase<Material.Variants>
     {
         public enum Variants { [Payload(typeof(TexturedMaterial))] Textured, [Payload(typeof(ColoredMaterial))] Colored }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public TexturedMaterial AsTextured() { return Union.As<TexturedMaterial>(this, Variants.Textured); }
-        public ColoredMaterial AsColored() { return Union.As<ColoredMaterial>(this, Variants.Colored); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
+        public TexturedMaterial AsTextured() { return As<TexturedMaterial>(Variants.Textured); }
+        public ColoredMaterial AsColored() { return As<ColoredMaterial>(Variants.Colored); }
     }
 }
 

@@ -75,82 +75,38 @@ namespace Mech3DotNet.Types.Nodes
     public sealed class Camera { public string name; public Range clip; public Range fov; }
     public sealed class Display { public string name; public uint resolutionX; public uint resolutionY; public Color clearColor; }
     public sealed class Window { public string name; public uint resolutionX; public uint resolutionY; }
+
+    // The node kinds of every game's gamez and mechlib; NodeMw, NodePm and NodeRc hold the same variants.
+    public abstract class Node : UnionBase<Node.Variants>
+    {
+        public enum Variants
+        {
+            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
+            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
+            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
+        }
+        public Camera AsCamera() { return As<Camera>(Variants.Camera); }
+        public Display AsDisplay() { return As<Display>(Variants.Display); }
+        public Empty AsEmpty() { return As<Empty>(Variants.Empty); }
+        public Light AsLight() { return As<Light>(Variants.Light); }
+        public Lod AsLod() { return As<Lod>(Variants.Lod); }
+        public Object3d AsObject3d() { return As<Object3d>(Variants.Object3d); }
+        public Window AsWindow() { return As<Window>(Variants.Window); }
+        public World AsWorld() { return As<World>(Variants.World); }
+    }
 }
 
 namespace Mech3DotNet.Types.Nodes.Mw
 {
-    public sealed class NodeMw : IUnion
-    {
-        public enum Variants
-        {
-            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
-            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
-            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
-        }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public Camera AsCamera() { return Union.As<Camera>(this, Variants.Camera); }
-        public Display AsDisplay() { return Union.As<Display>(this, Variants.Display); }
-        public Empty AsEmpty() { return Union.As<Empty>(this, Variants.Empty); }
-        public Light AsLight() { return Union.As<Light>(this, Variants.Light); }
-        public Lod AsLod() { return Union.As<Lod>(this, Variants.Lod); }
-        public Object3d AsObject3d() { return Union.As<Object3d>(this, Variants.Object3d); }
-        public Window AsWindow() { return Union.As<Window>(this, Variants.Window); }
-        public World AsWorld() { return Union.As<World>(this, Variants.World); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
-    }
+    public sealed class NodeMw : Node { }
 }
 
 namespace Mech3DotNet.Types.Nodes.Pm
 {
-    public sealed class NodePm : IUnion
-    {
-        public enum Variants
-        {
-            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
-            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
-            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
-        }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public Camera AsCamera() { return Union.As<Camera>(this, Variants.Camera); }
-        public Display AsDisplay() { return Union.As<Display>(this, Variants.Display); }
-        public Empty AsEmpty() { return Union.As<Empty>(this, Variants.Empty); }
-        public Light AsLight() { return Union.As<Light>(this, Variants.Light); }
-        public Lod AsLod() { return Union.As<Lod>(this, Variants.Lod); }
-        public Object3d AsObject3d() { return Union.As<Object3d>(this, Variants.Object3d); }
-        public Window AsWindow() { return Union.As<Window>(this, Variants.Window); }
-        public World AsWorld() { return Union.As<World>(this, Variants.World); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
-    }
+    public sealed class NodePm : Node { }
 }
 
 namespace Mech3DotNet.Types.Nodes.Rc
 {
-    public sealed class NodeRc : IUnion
-    {
-        public enum Variants
-        {
-            [Payload(typeof(Camera))] Camera, [Payload(typeof(Display))] Display, [Payload(typeof(Empty))] Empty,
-            [Payload(typeof(Light))] Light, [Payload(typeof(Lod))] Lod, [Payload(typeof(Object3d))] Object3d,
-            [Payload(typeof(Window))] Window, [Payload(typeof(World))] World,
-        }
-        Variants variant; object value;
-        public Variants Variant { get { return variant; } }
-        public Camera AsCamera() { return Union.As<Camera>(this, Variants.Camera); }
-        public Display AsDisplay() { return Union.As<Display>(this, Variants.Display); }
-        public Empty AsEmpty() { return Union.As<Empty>(this, Variants.Empty); }
-        public Light AsLight() { return Union.As<Light>(this, Variants.Light); }
-        public Lod AsLod() { return Union.As<Lod>(this, Variants.Lod); }
-        public Object3d AsObject3d() { return Union.As<Object3d>(this, Variants.Object3d); }
-        public Window AsWindow() { return Union.As<Window>(this, Variants.Window); }
-        public World AsWorld() { return Union.As<World>(this, Variants.World); }
-        Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
-        void IUnion.Set(Enum v, object o) { variant = (Variants)v; value = o; }
-    }
+    public sealed class NodeRc : Node { }
 }
