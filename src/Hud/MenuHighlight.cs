@@ -54,6 +54,7 @@ public class HighlightScreenUI : MonoBehaviour
     public void End()
     {
         ui.stage = MainUI.Stage.BackToMain;
+        enabled = false;
         Destroy(gameObject);
         if (ui.highLightScreen == this)
         {

@@ -344,6 +344,8 @@ public partial class MainUI : MonoBehaviour
 										}
 
 										VariantMini vm = (VariantMini)diagram.variant;
+										diagram.variant = (Variant)vm;
+										diagram.variant.filename = item.Value.filename;
 
 										string filePath = varDir + "/" + item.Key + ".json";
 										File.WriteAllText(filePath, JsonUtility.ToJson(vm, true));

@@ -165,6 +165,7 @@ public class Main : MonoBehaviour
 		engines ??= new EnginesReader();
 		MainUI.MechLab.ReadAllVariants();
 		variantSelection ??= new Variant[4];
+		ReadUserMechs();
 		VariantSelectionClamp();
 		inputAxes = new InputAxes();
 		if (IFF.teams.Count == 0)
@@ -274,6 +275,24 @@ public class Main : MonoBehaviour
 		}
 	}
 
+	// The lance MPScreen saved (usermechs.json): each entry found among the mechlab's variants takes its slot.
+	static void ReadUserMechs()
+	{
+		string path = Application.persistentDataPath + "/usermechs.json";
+		if (!File.Exists(path))
+		{
+			return;
+		}
+		UserMechListEntry[] saved = JsonUtility.FromJson<UserMechList>(File.ReadAllText(path)).variants;
+		for (int i = 0; i < saved.Length && i < variantSelection.Length; i++)
+		{
+			if (MainUI.MechLab.allVariants.TryGetValue(saved[i].mech, out var variants) && variants.TryGetValue(saved[i].variant, out var v))
+			{
+				variantSelection[i] = v;
+			}
+		}
+	}
+
 	public static void VariantSelectionEmptySet()
 	{
 		for (int i = 0; i < variantSelection.Length; i++)
@@ -301,7 +320,7 @@ public class Main : MonoBehaviour
 
 	#region MW3 data
 	public GameZDataMw LoadGamezMw(string world) { return GameZMw.Read(mech3ZbdLocation + "/" + world + "/gamez.zbd"); }
-	public GameZDataPm LoadGamezPm(string world) { return GameZPm.Read(mech3ZbdLocation + "/" + world + "/gamez.zbd"); }
+	public GameZDataPm LoadGamezPm(string world) { return GameZPm.Read(PMZbdLocation + "/" + world + "/gamez.zbd"); }
 	public GameZDataRc LoadGamezRc(string world) { return GameZRc.Read(mech3ZbdLocation + "/" + world + "/gamez.zbd"); }
 
 	public MechlibArchivePm LoadMechlibPM(string zbdDir)
@@ -354,7 +373,10 @@ public class Main : MonoBehaviour
 			{
 				TexturedMaterial t = materials[i].AsTextured();
 				ZTexture tex;
-				textures.TryGetValue(t.texture.ToLowerInvariant(), out tex);
+				if (!textures.TryGetValue(t.texture.ToLowerInvariant(), out tex))
+				{
+					tex = new ZTexture() { name = t.texture, texture = ZTexture.GetTexture(textures, t.texture) };
+				}
 				result[i].textured = new ZTextured() { zTex = tex, cycle = t.cycle, flag = t.flag, pointer = t.pointer, terrainType = t.soil };
 				result[i].specular = t.specular;
 			}
@@ -591,7 +613,7 @@ public class Main : MonoBehaviour
 		world.abbreviatedMissionName = cMap?.Replace("reader", "");
 		if (world.zTextures == null)
 		{
-			world.zTextures = LoadTextures(mech3ZbdLocation, cWorld, "rtexture.zbd");
+			world.zTextures = LoadTextures(world.worldType == GameType.PM ? PMZbdLocation : mech3ZbdLocation, cWorld, "rtexture.zbd");
 		}
 		world.materials = MaterialsFromDotNet(world.materialsDotNet, world.zTextures);
 		Progress(0.25f);

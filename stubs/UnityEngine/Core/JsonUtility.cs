@@ -96,7 +96,8 @@ namespace UnityEngine {
 				foreach (object o in items) l.Add(o);
 				return l;
 			}
-			object target = existing ?? Activator.CreateInstance(t, true);
+			// a type without a parameterless constructor is made without running one, as Unity does
+			object target = existing ?? (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t));
 			if (node is JsonObject jo) Read(jo, target, depth + 1);
 			return target;
 		}
