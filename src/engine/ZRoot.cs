@@ -832,7 +832,7 @@ public class ZRoot
     public AnimDef WorldAnimation_FirstOf(string name)
     {
         object result;
-        if (worldAnimation.TryGetValue(name, out result))
+        if (worldAnimation != null && worldAnimation.TryGetValue(name, out result))
         {
             if (result is AnimDef)
             {
