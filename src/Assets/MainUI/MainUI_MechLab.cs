@@ -357,7 +357,8 @@ public partial class MainUI : MonoBehaviour
                                         Main.variantSelection[editingIndex] = diagram.variant;
 										Main.lastMechlabVariant = diagram.variant;
 
-										ResetVariantDiagram(diagram.variant);
+										diagram.variant = item.Value; // its panels still hold the open copy's criticals: build them anew for the saved one
+										ResetVariantDiagram(mekEntry[item.Key]);
 										VarlistRefill(workingChassis, false);
 										break;
 									}
