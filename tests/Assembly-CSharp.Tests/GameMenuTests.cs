@@ -152,6 +152,44 @@ namespace AssemblyCSharp.Tests {
 		}
 	}
 
+	public class MechlabGroupsAndRemovalTests {
+		// Job 15: on the Groups page of a cloned Owens Jumper the LRM 5 goes from group 2 to group 3; Save writes the group
+		// bits into the variant's file and the saved copy shows them again. Job 13, on the saved copy: with the left torso
+		// chosen, the two engine heat sinks that the 210 engine cannot hold move there while a locked one stays, the engine
+		// stays in a side torso, and pulling the gyro takes the engine, its heat sinks and the jump jets along.
+		[Fact]
+		public void GroupsAreSavedWithTheVariantAndTheGyroTakesTheEngineAndJumpJets() {
+			using var game = new PlayerProcess("Game");
+			game.Send("wait 100", "click M E C H L A B", "wait 60", "click Owens 35", "wait 10", "click Jumper", "wait 10", "click Clone", "wait 10",
+				"type InputField(Clone) Hopper", "wait 10", "click Customize", "wait 10", "click Weapon grouping", "wait 30");
+			Assert.Contains("[LRM 5]\n[ ] 1\n[x] 2\n[ ] 3\n", game.ScreenUntil(x => x.Contains("[LRM 5]\n[ ] 1"), 60));
+			game.Send("click 3", "click 2", "wait 5"); // the first toggles 3 and 2 on the screen are the LRM 5's
+			const string regrouped = "[LRM 5]\n[ ] 1\n[ ] 2\n[x] 3\n";
+			Assert.Contains(regrouped, game.ScreenUntil(x => x.Contains(regrouped)));
+			game.Send("click Chassis and overview", "wait 10", "click Save", "wait 10");
+			Assert.Contains("[Variant Hopper saved]", game.ScreenUntil(x => x.Contains("Variant Hopper saved")));
+			using var saved = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(game.dataDir, "persistent", "variants", "Owens", "Hopper.json")));
+			Assert.Equal(new[] { "55:1", "55:1", "258:2", "250:4" }, saved.RootElement.GetProperty("criticals").EnumerateArray()
+				.Where(c => c.GetProperty("group").GetInt32() != 0).Select(c => c.GetProperty("id") + ":" + c.GetProperty("group")));
+			game.Send("click Customize", "wait 10", "click Weapon grouping", "wait 30");
+			Assert.Contains(regrouped, game.ScreenUntil(x => x.Contains(regrouped)));
+
+			game.Send("click Customize", "wait 30", "click Left torso 7/12", "wait 5", "click Engine Heat Sink", "wait 5", "click Engine Heat Sink", "wait 5",
+				"click Engine Heat Sink", "wait 5", "click XL Fusion Engine I.S. 0 4.5 3", "wait 30");
+			string s = game.ScreenUntil(x => x.Contains("[Left torso 9/12]"));
+			Assert.Contains("[Center torso 10/12]", s);
+			Assert.Contains("[Left torso 9/12]\n[XL Fusion Engine I.S. 0 4.5 3]\n[Beagle Active Probe I.S. 0 1.5 2]\n[LRM 5 I.S. 0 2 1]\n[LRM Ammo I.S. 0 1 1]\n"
+				+ "[Engine Heat Sink All 0 1]\n[Engine Heat Sink All 0 1]\n[Right torso 7/12]", s);
+			Assert.Equal(10, s.Split('\n').Count(l => l.StartsWith("[Engine Heat Sink")));
+			game.Send("click Gyro All 0 3 4", "wait 30");
+			s = game.ScreenUntil(x => x.Contains("Removing a gyro"));
+			Assert.Contains("[Removing a gyro also removes the engine and every other component bound to it.]", s);
+			Assert.Contains("Engine not installed\nGyro not installed", s);
+			Assert.Contains("[Center torso 0/12]\n[Standard All 0 3.5 1]\n[Standard Armor All 0 0 1]\n[Left torso 4/12]", s);
+			foreach (string gone in new[] { "[XL Fusion Engine", "[Engine Heat Sink", "[Jump Jet" }) Assert.DoesNotContain(gone, s);
+		}
+	}
+
 	public class OptionsTests {
 		// Jobs 17 and 18: the Betty toggle shows its new state and is saved in quicksettings.json; rebinding DevConsole to
 		// F9 shows the new key, and back at the menu F9 opens the console while Backquote no longer does.
