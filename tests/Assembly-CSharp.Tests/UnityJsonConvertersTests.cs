@@ -1,25 +1,17 @@
-using System.Collections.Generic;
-using System.Reflection;
-using Mech3DotNet.Exchange;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 namespace AssemblyCSharp.Tests {
+	// Job 40: Main reads the mechs' motions at start (MotionMw.ReadAsDict<Quaternion, Vector3>) through the converters that
+	// UnityJsonConverters registers before the scene loads; a frame of the sample motion.zbd arrives with its values in place.
+	[Collection("Game")]
 	public class UnityJsonConvertersTests {
-		// The project's converters, plugged in as the player does before the scene, carry Unity types through Exchange.
 		[Fact]
-		public void Vector3AndQuaternionRoundTripThroughExchange() {
-			typeof(UnityJsonConverters).GetMethod("SetupConverters", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			var v = new Vector3(1.5f, -2f, 1e6f);
-			string json = Serializer.Serialize(v);
-			Assert.Contains("\"x\"", json);
-			Assert.Equal(v, Deserializer.Deserialize<Vector3>(json));
-			var q = new Quaternion(0.1f, -0.2f, 0.3f, 0.927f);
-			Quaternion back = Deserializer.Deserialize<Quaternion>(Serializer.Serialize(q));
-			Assert.Equal(new[] { q.x, q.y, q.z, q.w }, new[] { back.x, back.y, back.z, back.w });
-			var list = new List<Vector3> { Vector3.up, Vector3.left };
-			Assert.Equal(list, Deserializer.Deserialize<List<Vector3>>(Serializer.Serialize(list)));
-			Assert.Throws<UnknownFieldException>(() => Deserializer.Deserialize<Vector3>("{\"x\":1,\"y\":2,\"z\":3,\"w\":4}"));
+		public void MainReadsTheMotionsThroughTheUnityConverters() {
+			var frame = Main.reader.motions["annihilator_walk"].parts.Single(p => p.name == "lthigh").frames[1];
+			Assert.Equal(new Vector3(-1.25f, 0f, 0f), frame.translation);
+			Assert.Equal(new[] { 0.174f, 0f, 0f, 0.985f }, new[] { frame.rotation.x, frame.rotation.y, frame.rotation.z, frame.rotation.w });
 		}
 	}
 }

@@ -131,6 +131,8 @@ namespace Mech3DotNet.Exchange
                 foreach (JsonProperty p in current.EnumerateObject()) { current = p.Value; dict[p.Name] = Read(vt); }
                 return dict;
             }
+            // a type of the caller's (Unity's Vector3, Quaternion) is read only through a converter it registered
+            if (type.Assembly != typeof(Deserializer).Assembly) throw new InvalidDataException("No converter for " + type.Name + " in Options.DefaultConverters");
             if (current.ValueKind != JsonValueKind.Object) throw Expected("a " + type.Name + " object");
             object obj = Activator.CreateInstance(type, true);
             foreach (JsonProperty p in current.EnumerateObject())
