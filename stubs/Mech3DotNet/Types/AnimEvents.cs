@@ -62,8 +62,6 @@ namespace Mech3DotNet.Types.Anim.Events
         public ObjectOpacityState AsObjectOpacityState() { return As<ObjectOpacityState>(Variants.ObjectOpacityState); }
         public ObjectOpacityFromTo AsObjectOpacityFromTo() { return As<ObjectOpacityFromTo>(Variants.ObjectOpacityFromTo); }
         public ObjectAddChild AsObjectAddChild() { return As<ObjectAddChild>(Variants.ObjectAddChild); }
-        public ObjectConnector AsObjectConnector() { return As<ObjectConnector>(Variants.ObjectConnector); }
-        public CallObjectConnector AsCallObjectConnector() { return As<CallObjectConnector>(Variants.CallObjectConnector); }
         public PufferState AsPufferState() { return As<PufferState>(Variants.PufferState); }
         public CallSequence AsCallSequence() { return As<CallSequence>(Variants.CallSequence); }
         public StopSequence AsStopSequence() { return As<StopSequence>(Variants.StopSequence); }
@@ -207,7 +205,6 @@ namespace Mech3DotNet.Types.Anim.Events
         public enum Variants { [Payload(typeof(CallAnimationAtNode))] AtNode, [Payload(typeof(CallAnimationTargetNode))] TargetNode, [Payload(typeof(string))] String, NoParameters }
         public CallAnimationAtNode AsAtNode() { return As<CallAnimationAtNode>(Variants.AtNode); }
         public CallAnimationTargetNode AsTargetNode() { return As<CallAnimationTargetNode>(Variants.TargetNode); }
-        public string AsString() { return As<string>(Variants.String); }
     }
 
     public sealed class CallAnimation { public string name; public ushort? waitForCompletion; public CallAnimationParameters parameters; }

@@ -1,7 +1,7 @@
 // Stand-in for Mech3DotNet's basic types (Mech3DotNet.GameType, Mech3DotNet.Types: Vec3, Quaternion, Range, Color).
 namespace Mech3DotNet
 {
-    public enum GameType { MW, PM, RC, CS }
+    public enum GameType { MW, PM, RC }
 }
 
 namespace Mech3DotNet.Types
@@ -15,7 +15,6 @@ namespace Mech3DotNet.Types
     public struct Quaternion
     {
         public float x, y, z, w;
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     }
 
     public struct Range
@@ -27,6 +26,5 @@ namespace Mech3DotNet.Types
     public struct Color
     {
         public float r, g, b;
-        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; }
     }
 }

@@ -15,7 +15,6 @@ namespace Mech3DotNet.Types.Gamez
     public sealed class GameZDataMw
     {
         public GameType game;
-        public List<string> textures;
         public List<Material> materials;
         public List<MeshMw> meshes;
         public List<NodeMw> nodes;
@@ -24,7 +23,6 @@ namespace Mech3DotNet.Types.Gamez
     public sealed class GameZDataPm
     {
         public GameType game;
-        public List<string> textures;
         public List<Material> materials;
         public List<MeshNg> meshes;
         public List<NodePm> nodes;
@@ -33,7 +31,6 @@ namespace Mech3DotNet.Types.Gamez
     public sealed class GameZDataRc
     {
         public GameType game;
-        public List<string> textures;
         public List<Material> materials;
         public List<MeshRc> meshes;
         public List<NodeRc> nodes;
@@ -42,7 +39,7 @@ namespace Mech3DotNet.Types.Gamez
 
 namespace Mech3DotNet.Types.Gamez.Materials
 {
-    public sealed class CycleData { public List<string> textures; public bool unk00; public uint unk04; public float unk08; public float unk12; }
+    public sealed class CycleData { }
 
     public sealed class TexturedMaterial
     {
@@ -54,7 +51,7 @@ namespace Mech3DotNet.Types.Gamez.Materials
         public uint soil;
     }
 
-    public sealed class ColoredMaterial { public Color color; public byte alpha; public uint soil; }
+    public sealed class ColoredMaterial { public Color color; public byte alpha; }
 
     public sealed class Material : UnionBase<Material.Variants>
     {
@@ -71,20 +68,20 @@ namespace Mech3DotNet.Types.Gamez.Mesh
 
 namespace Mech3DotNet.Types.Gamez.Mesh.Mw
 {
-    public sealed class PolygonMw { public List<int> vertexIndices; public List<int> normalIndices; public List<UvCoord> uvCoords; public List<Color> vertexColors; public int materialIndex; }
-    public sealed class MeshMw { public List<Vec3> vertices; public List<Vec3> normals; public List<PolygonMw> polygons; }
+    public sealed class PolygonMw { public List<int> vertexIndices; public List<UvCoord> uvCoords; public int materialIndex; }
+    public sealed class MeshMw { public List<Vec3> vertices; public List<PolygonMw> polygons; }
 }
 
 namespace Mech3DotNet.Types.Gamez.Mesh.Ng
 {
-    public sealed class PolygonNg { public List<int> vertexIndices; public List<int> normalIndices; public List<UvCoord> uvCoords; public List<Color> vertexColors; public int materialIndex; }
-    public sealed class MeshNg { public List<Vec3> vertices; public List<Vec3> normals; public List<PolygonNg> polygons; }
+    public sealed class PolygonNg { public List<int> vertexIndices; public List<UvCoord> uvCoords; public int materialIndex; }
+    public sealed class MeshNg { public List<Vec3> vertices; public List<PolygonNg> polygons; }
 }
 
 namespace Mech3DotNet.Types.Gamez.Mesh.Rc
 {
-    public sealed class PolygonRc { public List<int> vertexIndices; public List<int> normalIndices; public List<UvCoord> uvCoords; public List<Color> vertexColors; public int materialIndex; }
-    public sealed class MeshRc { public List<Vec3> vertices; public List<Vec3> normals; public List<PolygonRc> polygons; }
+    public sealed class PolygonRc { public List<int> vertexIndices; public List<UvCoord> uvCoords; public int materialIndex; }
+    public sealed class MeshRc { public List<Vec3> vertices; public List<PolygonRc> polygons; }
 }
 
 namespace Mech3DotNet.Types.Gamez.Mechlib

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace Mech3DotNet.Types.Nodes
 {
     public struct BoundingBox { public Vec3 a; public Vec3 b; }
-    public struct AreaPartition { public int x; public int y; }
     public struct Area { public float left; public float top; public float right; public float bottom; }
 
     public sealed class NodeFlags
@@ -22,7 +21,6 @@ namespace Mech3DotNet.Types.Nodes
         public NodeFlags flags;
         public int parent = -1;
         public uint zoneId;
-        public AreaPartition? areaPartition;
         public BoundingBox unk116, unk140, unk164;
     }
 
@@ -31,12 +29,9 @@ namespace Mech3DotNet.Types.Nodes
         public string name;
         public NodeFlags flags;
         public int parent = -1;
-        public List<int> children;
         public int meshIndex = -1;
         public Transformation transformation;
-        public uint matrixSigns;
         public uint zoneId;
-        public AreaPartition? areaPartition;
         public BoundingBox unk116, unk140, unk164;
     }
 
@@ -45,7 +40,6 @@ namespace Mech3DotNet.Types.Nodes
         public string name;
         public NodeFlags flags;
         public int parent = -1;
-        public List<int> children;
         public bool level;
         public Range range;
         public float unk60;
@@ -54,7 +48,6 @@ namespace Mech3DotNet.Types.Nodes
 
     public sealed class Light
     {
-        public string name;
         public Vec3 direction;
         public float diffuse;
         public float ambient;
@@ -72,9 +65,9 @@ namespace Mech3DotNet.Types.Nodes
         public List<int> children;
     }
 
-    public sealed class Camera { public string name; public Range clip; public Range fov; }
-    public sealed class Display { public string name; public uint resolutionX; public uint resolutionY; public Color clearColor; }
-    public sealed class Window { public string name; public uint resolutionX; public uint resolutionY; }
+    public sealed class Camera { public Range clip; public Range fov; }
+    public sealed class Display { public uint resolutionX; public uint resolutionY; public Color clearColor; }
+    public sealed class Window { }
 
     // The node kinds of every game's gamez and mechlib; NodeMw, NodePm and NodeRc hold the same variants.
     public abstract class Node : UnionBase<Node.Variants>

@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4 }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-	public enum AnimationBlendMode { Blend = 0, Additive = 1 }
-	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
+	public enum AnimationBlendMode { Blend = 0 }
 
 	public sealed class AnimationEvent {
 		public float time;
@@ -18,7 +16,6 @@ namespace UnityEngine {
 		public float floatParameter;
 		public int intParameter;
 		public Object objectReferenceParameter;
-		public SendMessageOptions messageOptions = SendMessageOptions.RequireReceiver;
 		public AnimationState animationState { get; internal set; }
 		public AnimationEvent() { }
 	}
@@ -28,11 +25,8 @@ namespace UnityEngine {
 		List<Binding> bindings = new List<Binding>();
 		List<AnimationEvent> _events = new List<AnimationEvent>();
 		float? _length;
-		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; }
 		public bool legacy { get; set; }
-		public Bounds localBounds { get; set; }
-		public bool empty => bindings.Count == 0;
 		public AnimationClip() { name = ""; }
 		// The last key time of its curves (and events), as Unity computes it.
 		public float length {
@@ -44,13 +38,11 @@ namespace UnityEngine {
 			}
 		}
 		public AnimationEvent[] events { get => _events.ToArray(); set { _events = (value ?? new AnimationEvent[0]).OrderBy(e => e.time).ToList(); } }
-		public void AddEvent(AnimationEvent evt) { _events.Add(evt); _events = _events.OrderBy(e => e.time).ToList(); }
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
 			bindings.RemoveAll(b => b.path == relativePath && b.type == type && b.property == propertyName);
 			if (curve != null) bindings.Add(new Binding { path = relativePath ?? "", type = type, property = propertyName, curve = curve });
 			_length = null;
 		}
-		public void ClearCurves() { bindings.Clear(); _length = null; }
 		// Flips rotation keys that take the long way round, so that blended quaternions stay on one hemisphere.
 		public void EnsureQuaternionContinuity() {
 			foreach (var g in bindings.Where(b => b.property.StartsWith("localRotation.") || b.property.StartsWith("m_LocalRotation.")).GroupBy(b => b.path)) {
@@ -66,11 +58,6 @@ namespace UnityEngine {
 				}
 				for (int c = 0; c < 4; c++) q[c].curve.keys = keys[c];
 			}
-		}
-		public void SampleAnimation(GameObject go, float time) {
-			var acc = new Animation.Pose();
-			acc.Add(this, go.transform, Mathf.Clamp(time, 0f, length), 1f, null);
-			acc.Apply();
 		}
 		internal IEnumerable<Binding> Bindings => bindings;
 		internal override Object ShallowCopy() {
@@ -97,10 +84,6 @@ namespace UnityEngine {
 		public AnimationBlendMode blendMode { get; set; }
 		public float length => clip != null ? clip.length : 0f;
 		public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
-		public float normalizedSpeed { get => length > 0f ? speed / length : 0f; set => speed = value * length; }
-		public void AddMixingTransform(Transform mix) => AddMixingTransform(mix, true);
-		public void AddMixingTransform(Transform mix, bool recursive) { mixing.RemoveAll(m => m.t == mix); mixing.Add((mix, recursive)); }
-		public void RemoveMixingTransform(Transform mix) => mixing.RemoveAll(m => m.t == mix);
 		internal WrapMode EffectiveWrap => wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner != null && owner.wrapMode != WrapMode.Default ? owner.wrapMode : WrapMode.Once;
 		internal float SampleTime {
 			get {
@@ -122,16 +105,10 @@ namespace UnityEngine {
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
-		public bool animatePhysics { get; set; }
-		public AnimationCullingType cullingType { get; set; }
-		public Bounds localBounds { get; set; }
 
 		public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
 		public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
-		public int GetClipCount() => states.Count;
-		public AnimationClip GetClip(string name) => this[name]?.clip;
 		public bool isPlaying => states.Any(s => s.enabled);
-		public bool IsPlaying(string name) => this[name]?.enabled ?? false;
 
 		public void AddClip(AnimationClip clip, string newName) {
 			if (clip == null) return;
@@ -139,10 +116,6 @@ namespace UnityEngine {
 			if (s == null) { s = new AnimationState { owner = this, name = newName }; states.Add(s); }
 			s.clip = clip;
 		}
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) => AddClip(clip, newName);
-		public void RemoveClip(string clipName) => states.RemoveAll(s => s.name == clipName);
-		public void RemoveClip(AnimationClip clip) => states.RemoveAll(s => s.clip == clip);
 		AnimationState Default => clip == null ? null : states.FirstOrDefault(s => s.clip == clip) ?? AddDefault();
 		AnimationState AddDefault() { AddClip(clip, clip.name); return this[clip.name]; }
 
@@ -161,31 +134,6 @@ namespace UnityEngine {
 			s.enabled = true; s.weight = 1f; s.fading = false; s.stopWhenFaded = false;
 			return true;
 		}
-		public void CrossFade(string animation) => CrossFade(animation, 0.3f, PlayMode.StopSameLayer);
-		public void CrossFade(string animation, float fadeLength) => CrossFade(animation, fadeLength, PlayMode.StopSameLayer);
-		public void CrossFade(string animation, float fadeLength, PlayMode mode) {
-			AnimationState s = this[animation];
-			if (s == null) return;
-			foreach (AnimationState o in states) if (o != s && o.enabled && (mode == PlayMode.StopAll || o.layer == s.layer)) Fade(o, 0f, fadeLength, true);
-			if (!s.enabled) { s.enabled = true; s.time = 0f; }
-			Fade(s, 1f, fadeLength, false);
-		}
-		public void Blend(string animation) => Blend(animation, 1f, 0.3f);
-		public void Blend(string animation, float targetWeight) => Blend(animation, targetWeight, 0.3f);
-		public void Blend(string animation, float targetWeight, float fadeLength) {
-			AnimationState s = this[animation];
-			if (s == null) return;
-			if (!s.enabled) { s.enabled = true; s.time = 0f; }
-			Fade(s, targetWeight, fadeLength, false);
-		}
-		static void Fade(AnimationState s, float target, float length, bool stop) {
-			if (length <= 0f) { s.weight = target; s.fading = false; if (stop && target <= 0f) Stop(s); return; }
-			s.targetWeight = target; s.fadeSpeed = Math.Abs(target - s.weight) / length; s.fading = true; s.stopWhenFaded = stop;
-		}
-		public void Stop() { foreach (AnimationState s in states) Stop(s); }
-		public void Stop(string name) { AnimationState s = this[name]; if (s != null) Stop(s); }
-		public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
-		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 		// Writes the blended pose of the enabled states at their current times.
 		public void Sample() {
 			var pose = new Pose();

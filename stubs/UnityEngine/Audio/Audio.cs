@@ -4,22 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Audio {
 	public class AudioMixer : Object {
-		readonly Dictionary<string, float> values = new Dictionary<string, float>();
-		public AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public bool SetFloat(string name, float value) { values[name] = value; return true; }
-		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-		public bool ClearFloat(string name) => values.Remove(name);
-		public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
-	}
-	public class AudioMixerGroup : Object {
-		public AudioMixer audioMixer { get; internal set; }
 	}
 }
 
 namespace UnityEngine {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-	public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
-	public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
+	public enum AudioRolloffMode { Logarithmic = 0 }
 
 	public sealed class AudioClip : Object {
 		float[] data = new float[0];
@@ -27,14 +16,10 @@ namespace UnityEngine {
 		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 		public float length => frequency > 0 ? (float)samples / frequency : 0f;
-		public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-		public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-		public bool preloadAudioData => true;
 		AudioClip() { }
 		public delegate void PCMReaderCallback(float[] data);
 		public delegate void PCMSetPositionCallback(int position);
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => Create(name, lengthSamples, channels, frequency, stream, null, null);
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) => Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback) {
 			if (channels <= 0 || frequency <= 0 || lengthSamples <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
 			var clip = new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
@@ -47,20 +32,10 @@ namespace UnityEngine {
 			Array.Copy(data, 0, this.data, start, Math.Min(data.Length, this.data.Length - start));
 			return true;
 		}
-		public bool GetData(float[] data, int offsetSamples) {
-			int start = offsetSamples * channels;
-			if (start < 0 || start > this.data.Length) return false;
-			Array.Copy(this.data, start, data, 0, Math.Min(data.Length, this.data.Length - start));
-			return true;
-		}
-		public bool LoadAudioData() => true;
-		public bool UnloadAudioData() => true;
 		internal override Object ShallowCopy() { var c = (AudioClip)base.ShallowCopy(); c.data = (float[])data.Clone(); return c; }
 	}
 
 	public sealed class AudioListener : Behaviour {
-		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 	}
 
 	public sealed class AudioSource : Behaviour {
@@ -71,23 +46,11 @@ namespace UnityEngine {
 		float _volume = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public float spatialBlend { get; set; }
 		public float dopplerLevel { get; set; } = 1f;
-		public float spread { get; set; }
-		public float panStereo { get; set; }
-		public int priority { get; set; } = 128;
-		public float minDistance { get; set; } = 1f;
-		public float maxDistance { get; set; } = 500f;
-		public float reverbZoneMix { get; set; } = 1f;
 		public bool bypassEffects { get; set; }
-		public bool bypassListenerEffects { get; set; }
-		public bool bypassReverbZones { get; set; }
-		public bool ignoreListenerVolume { get; set; }
-		public bool ignoreListenerPause { get; set; }
 		public AudioRolloffMode rolloffMode { get; set; }
-		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		bool playing, paused;
 		float startAt, offset, pausedAt;
@@ -112,12 +75,10 @@ namespace UnityEngine {
 				return ClipSounding || oneShotsUntil.Count > 0;
 			}
 		}
-		public bool isVirtual => false;
 		public float time {
 			get => paused ? pausedAt : playing ? Position : offset;
 			set { if (paused) pausedAt = value; else { offset = value; startAt = Now; } }
 		}
-		public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
 
 		public void Play() => PlayDelayed(0f);
 		// The delay is in samples at 44100 Hz, as in Unity.
@@ -135,9 +96,6 @@ namespace UnityEngine {
 			playLog.Add(clip.name);
 		}
 		public void Stop() { playing = false; paused = false; offset = 0f; oneShotsUntil.Clear(); }
-		public void Pause() { if (!playing) return; pausedAt = Position; paused = true; playing = false; }
-		public void UnPause() { if (!paused) return; paused = false; playing = true; offset = pausedAt; startAt = Now; }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) {
 			if (clip == null) return;
 			var go = new GameObject("One shot audio");

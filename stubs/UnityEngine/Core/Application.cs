@@ -4,9 +4,7 @@ using System;
 using System.IO;
 
 namespace UnityEngine {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum SystemLanguage { English = 10, Unknown = 42 }
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum RuntimePlatform { LinuxPlayer = 13 }
 
 	public static class Application {
 		static string Setting(string name, string fallback) {
@@ -28,23 +26,13 @@ namespace UnityEngine {
 				return p;
 			}
 		}
-		public static string streamingAssetsPath => dataPath + "/StreamingAssets";
-		public static string temporaryCachePath => Path.GetTempPath().TrimEnd('/');
 		public static string version => Setting("UNITY_APP_VERSION", "1.0");
-		public static string unityVersion => "2019.4.0f1";
 		public static string productName => Setting("UNITY_PRODUCT_NAME", "MechWarrior 3");
 		public static string companyName => Setting("UNITY_COMPANY_NAME", "DefaultCompany");
-		public static string identifier => "com." + companyName + "." + productName;
-		public static bool isPlaying => true;
-		public static bool isEditor => false;
 		public static bool isFocused => true;
 		public static bool isBatchMode => false;
-		public static bool runInBackground { get; set; } = true;
 		public static int targetFrameRate { get; set; } = -1;
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static ThreadPriority backgroundLoadingPriority { get; set; }
-		public static string absoluteURL => "";
 		public static event Action quitting;
 		public static event Func<bool> wantsToQuit;
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -57,7 +45,6 @@ namespace UnityEngine {
 			EngineLoop.quitRequested = true;
 			EngineLoop.exitCode = exitCode;
 		}
-		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 	}
 }
 
@@ -72,7 +59,5 @@ namespace UnityEngine {
 				return System.BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(id))).Replace("-", "").ToLowerInvariant();
 			}
 		}
-		public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
-		public static int systemMemorySize => 24576;
 	}
 }

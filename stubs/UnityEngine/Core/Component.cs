@@ -8,27 +8,13 @@ namespace UnityEngine {
 	public class Component : Object {
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
-		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 		public override string name { get => gameObject != null ? gameObject.name : base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => gameObject.GetComponent(type);
-		public Component GetComponent(string type) => gameObject.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-		public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
-		public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
 		public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-		public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type) => gameObject.GetComponentInChildren(type);
 		public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-		public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, parameter, options);
 		internal override void DestroyNow() {
 			if (destroyed) return;
 			if (this is Transform) { gameObject.DestroyNow(); return; }
@@ -65,7 +51,6 @@ namespace UnityEngine {
 		internal bool started;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
 		internal List<EngineLoop.Timer> invokes = new List<EngineLoop.Timer>();
-		public bool useGUILayout = true;
 		internal void ResetRuntimeState() {
 			started = false;
 			coroutines = new List<Coroutine>();
@@ -83,22 +68,9 @@ namespace UnityEngine {
 			co.Step(EngineLoop.Phase.Immediate);
 			return co;
 		}
-		public Coroutine StartCoroutine(string methodName, object value = null) => StartCoroutine((IEnumerator)EngineLoop.Call(this, methodName, value));
 		public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.Where(c => c.Runs(routine)).ToArray()) StopCoroutine(c); }
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in coroutines.Where(c => c.methodName == methodName).ToArray()) StopCoroutine(c); }
 		public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) StopCoroutine(c); }
 
 		public void Invoke(string methodName, float time) => invokes.Add(EngineLoop.Schedule(Time.time + time, () => { EngineLoop.Call(this, methodName); }, this, methodName));
-		public void InvokeRepeating(string methodName, float time, float repeatRate) {
-			EngineLoop.Timer timer = null;
-			timer = EngineLoop.Schedule(Time.time + time, () => { timer.at += repeatRate; EngineLoop.Call(this, methodName); }, this, methodName, repeatRate);
-			invokes.Add(timer);
-		}
-		public void CancelInvoke() { foreach (var t in invokes) t.cancelled = true; invokes.Clear(); }
-		public void CancelInvoke(string methodName) { foreach (var t in invokes.Where(t => t.method == methodName).ToArray()) { t.cancelled = true; invokes.Remove(t); } }
-		public bool IsInvoking() => invokes.Any(t => !t.cancelled);
-		public bool IsInvoking(string methodName) => invokes.Any(t => !t.cancelled && t.method == methodName);
-		public static void print(object message) => Debug.Log(message);
 	}
 }

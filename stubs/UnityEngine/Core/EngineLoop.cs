@@ -148,32 +148,8 @@ namespace UnityEngine {
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public abstract class CustomYieldInstruction : IEnumerator {
-		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public void Reset() { }
-	}
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction {
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < until;
-	}
-	public sealed class WaitUntil : CustomYieldInstruction {
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => !predicate();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction {
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
-	}
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone = true;
-		public float progress = 1f;
-		public bool allowSceneActivation = true;
-		public event Action<AsyncOperation> completed { add { value(this); } remove { } }
 	}
 
 	public sealed class Coroutine : YieldInstruction {
@@ -189,7 +165,6 @@ namespace UnityEngine {
 			stack.Push(routine);
 			methodName = routine.GetType().Name.Split('>')[0].TrimStart('<');
 		}
-		internal bool Runs(IEnumerator routine) => stack.Contains(routine);
 
 		bool Ready(EngineLoop.Phase phase) {
 			switch (waiting) {

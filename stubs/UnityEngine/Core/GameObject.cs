@@ -6,8 +6,6 @@ using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
 	public sealed class GameObject : Object {
 		internal static readonly List<GameObject> all = new List<GameObject>();
 		internal readonly List<Component> components = new List<Component>();
@@ -29,9 +27,7 @@ namespace UnityEngine {
 
 		public Transform transform => (Transform)components[0];
 		public GameObject gameObject => this;
-		public bool activeSelf => _activeSelf;
 		public bool activeInHierarchy => !destroyed && !isAsset && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-		public bool isStatic { get; set; }
 
 		public void SetActive(bool value) {
 			if (_activeSelf == value) return;
@@ -64,18 +60,12 @@ namespace UnityEngine {
 		}
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-		public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed);
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
 		public Component[] GetComponents(Type type) => components.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-		public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-		public Component GetComponentInChildren(Type type, bool includeInactive) => GetComponentsInChildren(type, includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) {
 			var found = new List<Component>();
 			Collect(type, includeInactive, found);
@@ -87,8 +77,6 @@ namespace UnityEngine {
 			foreach (Transform child in transform.children) child.gameObject.Collect(type, includeInactive, found);
 		}
 		public T GetComponentInParent<T>() => GetComponentsInParent<T>(false).FirstOrDefault();
-		public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-		public Component GetComponentInParent(Type type) => GetComponentsInParent(type).FirstOrDefault();
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
 		public Component[] GetComponentsInParent(Type type, bool includeInactive = false) {
 			var found = new List<Component>();
@@ -98,31 +86,6 @@ namespace UnityEngine {
 		}
 		public bool CompareTag(string tag) => this.tag == tag;
 
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-		public void SendMessage(string methodName, object value, SendMessageOptions options) {
-			foreach (Component c in components.ToArray()) if (c is MonoBehaviour) EngineLoop.Call(c, methodName, value);
-		}
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			SendMessage(methodName, parameter, options);
-			foreach (Transform child in transform.children.ToArray()) child.gameObject.BroadcastMessage(methodName, parameter, options);
-		}
-
-		public static GameObject Find(string name) {
-			if (name.Contains("/")) {
-				string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-				foreach (GameObject root in all.Where(g => g.transform.parent == null && g.activeInHierarchy && g.name == parts[0]).ToArray()) {
-					Transform t = root.transform.Find(parts[1]);
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				return null;
-			}
-			return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 		public static GameObject CreatePrimitive(PrimitiveType type) => Mesh.CreatePrimitive(type);
 
 		internal override void DestroyNow() {

@@ -24,10 +24,6 @@ namespace UnityEngine {
 			Read(JsonNode.Parse(json) as JsonObject ?? throw new ArgumentException("JSON parse error: Invalid value."), target);
 			return target;
 		}
-		public static void FromJsonOverwrite(string json, object objectToOverwrite) {
-			if (string.IsNullOrEmpty(json)) return;
-			Read(JsonNode.Parse(json) as JsonObject ?? throw new ArgumentException("JSON parse error: Invalid value."), objectToOverwrite);
-		}
 
 		static IEnumerable<FieldInfo> Fields(Type t) {
 			var chain = new List<Type>();

@@ -5,15 +5,12 @@ using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
 	public class Object {
 		static int nextId;
 		internal int instanceId = ++nextId;
 		internal bool destroyed;
 		string _name = "";
 		public virtual string name { get => _name; set => _name = value; }
-		public HideFlags hideFlags;
 
 		public int GetInstanceID() => instanceId;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -47,13 +44,7 @@ namespace UnityEngine {
 			else if (go != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
 		}
 
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-		public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
-		public static Object FindObjectOfType(Type type, bool includeInactive) => FindObjectsOfType(type, includeInactive).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T), false).Cast<T>().ToArray();
-		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-		public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
 		public static Object[] FindObjectsOfType(Type type, bool includeInactive) {
 			var found = new List<Object>();
 			foreach (GameObject go in GameObject.all.ToArray()) {
@@ -70,13 +61,7 @@ namespace UnityEngine {
 		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
 		public static Object Instantiate(Object original) => Clone(original, null, true, null, null);
-		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, position, rotation);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, position, rotation);
 
 		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) {
 			if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");

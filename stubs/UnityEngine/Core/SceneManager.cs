@@ -1,24 +1,19 @@
 // Part of the stand-in for the Unity engine: SceneManager; a scene is loaded by the player creating its root object.
 namespace UnityEngine.SceneManagement {
-	public enum LoadSceneMode { Single = 0, Additive = 1 }
+	public enum LoadSceneMode { Single = 0 }
 	public struct Scene {
 		public string name { get; internal set; }
 		public int buildIndex { get; internal set; }
-		public bool isLoaded => true;
-		public bool IsValid() => name != null;
 	}
 	public static class SceneManager {
 		static Scene active = new Scene { name = "", buildIndex = 0 };
 		public static Scene GetActiveScene() => active;
-		public static int sceneCount => 1;
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode) {
 			if (mode == LoadSceneMode.Single) EngineLoop.UnloadScene();
 			active = new Scene { name = sceneName, buildIndex = active.buildIndex };
 			EngineLoop.sceneLoader?.Invoke(sceneName);
 		}
-		public static void LoadScene(int sceneBuildIndex) => LoadScene(active.name);
-		public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(); }
 		/// <summary>The player names the scene it starts.</summary>
 		public static void SetStartScene(string sceneName) => active = new Scene { name = sceneName, buildIndex = 0 };
 	}

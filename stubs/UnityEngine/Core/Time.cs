@@ -4,24 +4,17 @@ using System.Diagnostics;
 
 namespace UnityEngine {
 	public static class Time {
-		static readonly Stopwatch clock = Stopwatch.StartNew();
 		static readonly float step = float.TryParse(Environment.GetEnvironmentVariable("UNITY_FRAME_STEP"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float s) && s > 0 ? s : 1f / 60f;
 		static float _time, _unscaledTime;
 		internal static bool inFixed;
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
-		public static float maximumDeltaTime = 0.3333333f;
 		public static int frameCount { get; private set; }
 		public static float fixedTime { get; internal set; }
 		public static float time => inFixed ? fixedTime : _time;
 		public static float deltaTime => inFixed ? fixedDeltaTime : step * timeScale;
-		public static float smoothDeltaTime => deltaTime;
 		public static float unscaledDeltaTime => step;
 		public static float unscaledTime => _unscaledTime;
-		public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-		public static float timeSinceLevelLoad => _time;
-		public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-		public static double timeAsDouble => _time;
 		internal static void BeginFrame() {
 			frameCount++;
 			_time += step * timeScale;

@@ -7,39 +7,23 @@ using System.Text;
 namespace UnityEngine {
 	public class GUIStyleState { public Color textColor = Color.black; public Texture2D background; }
 	public class GUIStyle {
-		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState();
+		public GUIStyleState normal = new GUIStyleState();
 		public string name = "";
-		public int fontSize;
-		public Font font;
-		public bool wordWrap;
-		public TextAnchor alignment;
-		public FontStyle fontStyle;
 		public GUIStyle() { }
-		public GUIStyle(GUIStyle other) { normal = other.normal; name = other.name; fontSize = other.fontSize; font = other.font; wordWrap = other.wordWrap; alignment = other.alignment; fontStyle = other.fontStyle; }
 		public static implicit operator GUIStyle(string str) => GUI.skin.customStyles.FirstOrDefault(s => s.name == str) ?? new GUIStyle { name = str };
 	}
 	public class GUISkin : ScriptableObject {
-		public GUIStyle box = new GUIStyle { name = "box" }, label = new GUIStyle { name = "label" }, button = new GUIStyle { name = "button" }, textField = new GUIStyle { name = "textfield" }, toggle = new GUIStyle { name = "toggle" };
+		public GUIStyle box = new GUIStyle { name = "box" };
 		public GUIStyle[] customStyles = { new GUIStyle(), new GUIStyle(), new GUIStyle(), new GUIStyle() };
 		public Font font;
-	}
-	public class GUIContent {
-		public string text = "", tooltip = "";
-		public Texture image;
-		public GUIContent() { }
-		public GUIContent(string text) { this.text = text; }
-		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-		public static GUIContent none => new GUIContent();
 	}
 	public sealed class GUILayoutOption { internal GUILayoutOption() { } }
 
 	public static class GUI {
 		static GUISkin _skin;
 		public static GUISkin skin { get => _skin ??= new GUISkin(); set => _skin = value; }
-		public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+		public static Color backgroundColor = Color.white;
 		public static bool enabled = true, changed;
-		public static int depth;
-		public static Matrix4x4 matrix = Matrix4x4.identity;
 
 		// The screen as the last frame's OnGUI passes recorded it, one line a layout row.
 		static readonly List<string> lines = new List<string>();
@@ -84,37 +68,16 @@ namespace UnityEngine {
 			lastLabel = null;
 			return text;
 		}
-
-		public static void Label(Rect position, string text) => RecordLabel(text);
-		public static void Label(Rect position, string text, GUIStyle style) => RecordLabel(text);
-		public static void Label(Rect position, GUIContent content) => RecordLabel(content.text);
-		public static void Box(Rect position, string text) => RecordLabel(text);
-		public static void Box(Rect position, string text, GUIStyle style) => RecordLabel(text);
-		public static bool Button(Rect position, string text) => RecordButton(text);
-		public static bool Button(Rect position, string text, GUIStyle style) => RecordButton(text);
-		public static string TextField(Rect position, string text) => RecordField(text, false);
-		public static bool Toggle(Rect position, bool value, string text) => RecordToggle(value, text);
-		public static void DrawTexture(Rect position, Texture image) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
 	}
-	public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
 	public static class GUILayout {
 		public static GUILayoutOption Width(float width) => new GUILayoutOption();
-		public static GUILayoutOption Height(float height) => new GUILayoutOption();
 		public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption();
 		public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption();
-		public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption();
-		public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption();
-		public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
-		public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption();
 
 		public static void Label(string text, params GUILayoutOption[] options) => GUI.RecordLabel(text);
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.RecordLabel(text);
-		public static void Label(GUIContent content, params GUILayoutOption[] options) => GUI.RecordLabel(content.text);
-		public static void Box(string text, params GUILayoutOption[] options) => GUI.RecordLabel(text);
 		public static bool Button(string text, params GUILayoutOption[] options) => GUI.RecordButton(text);
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.RecordButton(text);
 		public static string TextField(string text, params GUILayoutOption[] options) => GUI.RecordField(text, false);
 		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) => GUI.RecordField(text, false);
 		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.RecordField(text, false);
@@ -124,7 +87,6 @@ namespace UnityEngine {
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) => GUI.BeginGroup(true);
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) => GUI.BeginGroup(true);
 		public static void EndHorizontal() => GUI.EndGroup();
 		public static void BeginVertical(params GUILayoutOption[] options) => GUI.BeginGroup(false);
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) => GUI.BeginGroup(false);

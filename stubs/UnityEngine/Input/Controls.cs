@@ -28,7 +28,6 @@ namespace UnityEngine.InputSystem.Controls {
 		int downFrame = -1, upFrame = -1;
 		public bool isPressed => value >= 0.5f;
 		public bool wasPressedThisFrame => isPressed && downFrame == InputHost.frame;
-		public bool wasReleasedThisFrame => !isPressed && upFrame == InputHost.frame;
 		internal override void Set(float v) => Set(v >= 0.5f);
 		internal void Set(bool down) {
 			if (down == isPressed) return;

@@ -36,9 +36,6 @@ namespace UnityEngine.InputSystem {
 		public ButtonControl shiftKey { get; }
 		public ButtonControl ctrlKey { get; }
 		public ButtonControl altKey { get; }
-		public KeyControl escapeKey => this[Key.Escape];
-		public KeyControl spaceKey => this[Key.Space];
-		public KeyControl enterKey => this[Key.Enter];
 		public KeyControl this[Key key] => key > Key.None && (int)key < keys.Length ? keys[(int)key] : throw new ArgumentOutOfRangeException(nameof(key));
 
 		internal Keyboard() : base("Keyboard") {

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem {
-	public enum InputActionType { Value, Button, PassThrough }
+	public enum InputActionType { Value, Button }
 	public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
 	public struct InputBinding {
@@ -46,8 +46,6 @@ namespace UnityEngine.InputSystem {
 		public IReadOnlyList<InputBinding> bindings => Array.AsReadOnly(bindingArray);
 		public bool enabled { get; private set; }
 		public InputActionPhase phase { get; private set; }
-		public InputControl activeControl => active;
-		public bool triggered => enabled && performFrame == InputHost.frame;
 		public event Action<CallbackContext> started, performed, canceled;
 
 		public void Enable() {
@@ -73,8 +71,6 @@ namespace UnityEngine.InputSystem {
 		}
 		public bool IsPressed() => enabled && pressed;
 		public bool WasPressedThisFrame() => enabled && pressFrame == InputHost.frame;
-		public bool WasReleasedThisFrame() => enabled && releaseFrame == InputHost.frame;
-		public bool WasPerformedThisFrame() => triggered;
 		public override string ToString() => (actionMap != null ? actionMap.name + "/" : "") + name;
 
 		internal void SetOverride(int bindingIndex, string path) {
@@ -201,14 +197,6 @@ namespace UnityEngine.InputSystem {
 			readonly InputActionPhase p;
 			readonly InputControl c;
 			internal CallbackContext(InputAction action, InputActionPhase phase, InputControl control) { owner = action; p = phase; c = control; }
-			public InputAction action => owner;
-			public InputActionPhase phase => p;
-			public InputControl control => c;
-			public bool started => p == InputActionPhase.Started;
-			public bool performed => p == InputActionPhase.Performed;
-			public bool canceled => p == InputActionPhase.Canceled;
-			public TValue ReadValue<TValue>() where TValue : struct => owner.ReadValue<TValue>();
-			public bool ReadValueAsButton() => owner.magnitude >= pressPoint;
 		}
 	}
 }

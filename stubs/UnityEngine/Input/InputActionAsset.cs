@@ -10,8 +10,6 @@ namespace UnityEngine.InputSystem {
 		public Guid id { get; internal set; }
 		public InputActionAsset asset { get; internal set; }
 		public IReadOnlyList<InputAction> actions => list.AsReadOnly();
-		public bool enabled => list.Exists(a => a.enabled);
-		public InputAction this[string actionNameOrId] => FindAction(actionNameOrId) ?? throw new KeyNotFoundException("Cannot find action '" + actionNameOrId + "' in map '" + name + "'");
 		public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) {
 			InputAction a = list.Find(x => string.Equals(x.name, actionNameOrId, StringComparison.OrdinalIgnoreCase))
 				?? (Guid.TryParse(actionNameOrId, out Guid g) ? list.Find(x => x.id == g) : null);
@@ -25,8 +23,6 @@ namespace UnityEngine.InputSystem {
 
 	public class InputActionAsset : ScriptableObject {
 		internal readonly List<InputActionMap> maps = new List<InputActionMap>();
-		public IReadOnlyList<InputActionMap> actionMaps => maps.AsReadOnly();
-		public bool enabled => maps.Exists(m => m.enabled);
 		public InputAction this[string actionNameOrId] => FindAction(actionNameOrId) ?? throw new KeyNotFoundException("Cannot find action '" + actionNameOrId + "' in '" + name + "'");
 
 		public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) {
@@ -43,8 +39,6 @@ namespace UnityEngine.InputSystem {
 			if (a == null && throwIfNotFound) throw new ArgumentException("No action '" + actionNameOrId + "' in '" + name + "'", nameof(actionNameOrId));
 			return a;
 		}
-		public void Enable() { foreach (InputActionMap m in maps) m.Enable(); }
-		public void Disable() { foreach (InputActionMap m in maps) m.Disable(); }
 
 		// Unity's .inputactions format: {name, maps[{name, id, actions[{name, type, id, expectedControlType, processors}], bindings[{name, id, path,
 		// interactions, processors, groups, action, isComposite, isPartOfComposite}]}]}; a binding joins the action of its map named by "action".

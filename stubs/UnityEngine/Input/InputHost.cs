@@ -32,7 +32,6 @@ namespace UnityEngine.InputSystem {
 			mouse.delta.Set(new Vector2(d.x + x - p.x, d.y + y - p.y));
 			mouse.position.Set(new Vector2(x, y));
 		});
-		public static void Scroll(float x, float y) => queue.Add(() => { Vector2 s = mouse.scroll.ReadValue(); mouse.scroll.Set(new Vector2(s.x + x, s.y + y)); });
 
 		// Key names ("Escape", "Space", "A", "Digit1" or "1", "F1"...), mouse buttons ("leftButton", "mouse0"...) or a control path ("<Keyboard>/space").
 		public static ButtonControl Find(string name) {

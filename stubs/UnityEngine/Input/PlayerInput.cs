@@ -7,7 +7,6 @@ namespace UnityEngine.InputSystem {
 
 		// Left empty, the first map of the asset is the default (Unity's inspector fills it in so).
 		public string defaultActionMap { get; set; }
-		public bool inputIsActive => m_InputActive;
 		public InputActionAsset actions {
 			get => m_Actions;
 			set {
@@ -23,11 +22,6 @@ namespace UnityEngine.InputSystem {
 			set { InputActionMap old = m_CurrentActionMap; m_CurrentActionMap = null; old?.Disable(); m_CurrentActionMap = value; m_CurrentActionMap?.Enable(); }
 		}
 
-		public void SwitchCurrentActionMap(string mapNameOrId) {
-			InputActionMap map = m_Actions?.FindActionMap(mapNameOrId);
-			if (map == null) { Debug.LogError("Cannot find action map '" + mapNameOrId + "' in actions '" + m_Actions + "'"); return; }
-			currentActionMap = map;
-		}
 		public void ActivateInput() {
 			m_InputActive = true;
 			if (m_CurrentActionMap == null && m_Actions != null && m_Actions.maps.Count > 0)

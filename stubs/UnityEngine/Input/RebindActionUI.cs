@@ -16,7 +16,6 @@ namespace UnityEngine.InputSystem.Samples.RebindUI {
 		public Text bindingText { get => m_BindingText; set { m_BindingText = value; UpdateBindingDisplay(); } }
 		public Text rebindPrompt { get => m_RebindText; set => m_RebindText = value; }
 		public GameObject rebindOverlay { get => m_RebindOverlay; set => m_RebindOverlay = value; }
-		public InputActionRebindingExtensions.RebindingOperation ongoingRebind => m_RebindOperation;
 
 		public bool ResolveActionAndBinding(out InputAction action, out int bindingIndex) {
 			bindingIndex = -1;

@@ -7,16 +7,7 @@ namespace UnityEngine.InputSystem {
 	public static class InputActionRebindingExtensions {
 		public static void ApplyBindingOverride(this InputAction action, int bindingIndex, string path) => action.SetOverride(bindingIndex, path);
 		public static void RemoveBindingOverride(this InputAction action, int bindingIndex) => action.SetOverride(bindingIndex, null);
-		public static void RemoveAllBindingOverrides(this InputAction action) {
-			for (int i = 0; i < action.bindingArray.Length; i++) if (action.bindingArray[i].overridePath != null) action.SetOverride(i, null);
-		}
 
-		public static string GetBindingDisplayString(this InputAction action) {
-			var parts = new List<string>();
-			for (int i = 0; i < action.bindingArray.Length; i++)
-				if (!action.bindingArray[i].isPartOfComposite) { string s = action.GetBindingDisplayString(i); if (s.Length > 0) parts.Add(s); }
-			return string.Join(" | ", parts);
-		}
 		public static string GetBindingDisplayString(this InputAction action, int bindingIndex) {
 			InputBinding[] b = action.bindingArray;
 			if (bindingIndex < 0 || bindingIndex >= b.Length) throw new ArgumentOutOfRangeException(nameof(bindingIndex));

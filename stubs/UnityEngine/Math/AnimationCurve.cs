@@ -34,8 +34,6 @@ namespace UnityEngine
                 m_Curve.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-        public int length => m_Curve.Count;
-        public Keyframe this[int index] => m_Curve[index];
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key)
@@ -46,13 +44,6 @@ namespace UnityEngine
             m_Curve.Insert(i, key);
             return i;
         }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Curve.RemoveAt(index);
-            int i = AddKey(key);
-            return i;
-        }
-        public void RemoveKey(int index) => m_Curve.RemoveAt(index);
 
         public float Evaluate(float time)
         {
@@ -71,12 +62,6 @@ namespace UnityEngine
             return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * m0 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * m1;
         }
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float tangent = timeStart == timeEnd ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             timeStart == timeEnd ? new AnimationCurve(new Keyframe(timeStart, valueStart))
                 : new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));

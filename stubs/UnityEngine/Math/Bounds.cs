@@ -18,14 +18,6 @@ namespace UnityEngine
         public Vector3 max { get => m_Center + m_Extent; set => SetMinMax(min, value); }
 
         public void SetMinMax(Vector3 min, Vector3 max) { m_Extent = (max - min) * 0.5f; m_Center = min + m_Extent; }
-        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.m_Center - bounds.m_Extent);
-            Encapsulate(bounds.m_Center + bounds.m_Extent);
-        }
-        public void Expand(float amount) { amount *= 0.5f; m_Extent += new Vector3(amount, amount, amount); }
-        public void Expand(Vector3 amount) { m_Extent += amount * 0.5f; }
 
         public bool Contains(Vector3 point)
         {
@@ -42,8 +34,6 @@ namespace UnityEngine
             Vector3 lo = min, hi = max;
             return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
         }
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
         // Slab test; distance is where the ray enters the box (negative when its origin lies inside).
         public bool IntersectRay(Ray ray, out float distance)
         {
@@ -67,13 +57,10 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.m_Center == rhs.m_Center && lhs.m_Extent == rhs.m_Extent;
-        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
         public override bool Equals(object other) => other is Bounds b && Equals(b);
         public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extent.Equals(other.m_Extent);
         public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extent.GetHashCode() << 2);
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F2";

@@ -46,22 +46,5 @@ namespace UnityEngine
             }
         }
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = Range(0f, 2f * Mathf.PI), r = (float)Math.Sqrt(value);
-                return new Vector2(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle));
-            }
-        }
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value, u2 = Range(0f, 2f * Mathf.PI), u3 = Range(0f, 2f * Mathf.PI);
-                float a = (float)Math.Sqrt(1f - u1), b = (float)Math.Sqrt(u1);
-                return Quaternion.Normalize(new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3)));
-            }
-        }
     }
 }

@@ -89,10 +89,6 @@ namespace UnityEngine.Networking {
 			return h.id;
 		}
 
-		public static int GetHostPort(int hostId) {
-			lock (Sync) return Hosts.TryGetValue(hostId, out Host h) ? ((IPEndPoint)h.socket.LocalEndPoint).Port : -1;
-		}
-
 		public static int Connect(int hostId, string address, int port, int exeptionConnectionId, out byte error) {
 			Host h;
 			lock (Sync) if (!Hosts.TryGetValue(hostId, out h)) { error = (byte)NetworkError.WrongHost; return 0; }

@@ -4,28 +4,20 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
+	public enum ParticleSystemRenderMode { Billboard = 0, Mesh = 4 }
 	public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
 	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-	public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-	public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
 	public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-	public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-	public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12 }
+	public enum ParticleSystemGradientMode { Color = 0 }
 
 	public struct MinMaxCurve {
 		public ParticleSystemCurveMode mode { get; set; }
-		public float constant { get => constantMax; set => constantMax = value; }
 		public float constantMin { get; set; }
 		public float constantMax { get; set; }
 		public float curveMultiplier { get; set; }
-		public AnimationCurve curve { get => curveMax; set => curveMax = value; }
 		public AnimationCurve curveMin { get; set; }
 		public AnimationCurve curveMax { get; set; }
 		public MinMaxCurve(float constant) : this() { mode = ParticleSystemCurveMode.Constant; constantMax = constant; }
-		public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-		public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { mode = ParticleSystemCurveMode.Curve; curveMultiplier = multiplier; curveMax = curve; }
-		public float Evaluate(float time) => Evaluate(time, 1f);
 		public float Evaluate(float time, float lerpFactor) {
 			switch (mode) {
 				case ParticleSystemCurveMode.TwoConstants: return Mathf.Lerp(constantMin, constantMax, lerpFactor);
@@ -39,32 +31,19 @@ namespace UnityEngine {
 
 	public struct MinMaxGradient {
 		public ParticleSystemGradientMode mode { get; set; }
-		public Color color { get => colorMax; set => colorMax = value; }
-		public Color colorMin { get; set; }
 		public Color colorMax { get; set; }
-		public Gradient gradient { get => gradientMax; set => gradientMax = value; }
-		public Gradient gradientMin { get; set; }
-		public Gradient gradientMax { get; set; }
 		public MinMaxGradient(Color color) : this() { mode = ParticleSystemGradientMode.Color; colorMax = color; }
-		public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
-		public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; gradientMax = gradient; }
-		public Color Evaluate(float time) => mode == ParticleSystemGradientMode.Gradient && gradientMax != null ? gradientMax.Evaluate(time) : colorMax;
 		public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-		public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
 	}
 
 	public sealed class ParticleSystem : Component {
 		// Settings (plain fields, so that copies made by Instantiate carry them).
-		float _duration = 5f, _startDelay, _gravityModifier, _simulationSpeed = 1f, _emitted, _time;
-		bool _loop = true, _playOnAwake = true, _emissionEnabled = true, _shapeEnabled = true;
-		MinMaxCurve _startLifetime = 5f, _startSpeed = 5f, _startSize = 1f, _startRotation = 0f, _rateOverTime = 10f, _rateOverDistance = 0f;
+		float _duration = 5f, _startDelay, _simulationSpeed = 1f, _emitted, _time;
+		bool _loop = true, _playOnAwake = true, _emissionEnabled = true;
+		MinMaxCurve _startLifetime = 5f, _startSpeed = 5f, _startSize = 1f, _rateOverTime = 10f, _rateOverDistance = 0f;
 		MinMaxGradient _startColor = Color.white;
 		int _maxParticles = 1000;
 		ParticleSystemStopAction _stopAction;
-		ParticleSystemSimulationSpace _simulationSpace;
-		ParticleSystemScalingMode _scalingMode = ParticleSystemScalingMode.Local;
-		ParticleSystemShapeType _shapeType = ParticleSystemShapeType.Cone;
-		float _shapeRadius = 1f, _shapeAngle = 25f;
 		// State.
 		bool playing, emitting, paused, awake;
 		Vector3 lastPosition;
@@ -75,47 +54,23 @@ namespace UnityEngine {
 			internal MainModule(ParticleSystem s) { this.s = s; }
 			public float duration { get => s._duration; set => s._duration = value; }
 			public bool loop { get => s._loop; set => s._loop = value; }
-			public bool playOnAwake { get => s._playOnAwake; set => s._playOnAwake = value; }
-			public MinMaxCurve startDelay { get => s._startDelay; set => s._startDelay = value.constant; }
 			public MinMaxCurve startLifetime { get => s._startLifetime; set => s._startLifetime = value; }
 			public MinMaxCurve startSpeed { get => s._startSpeed; set => s._startSpeed = value; }
 			public MinMaxCurve startSize { get => s._startSize; set => s._startSize = value; }
-			public MinMaxCurve startRotation { get => s._startRotation; set => s._startRotation = value; }
 			public MinMaxGradient startColor { get => s._startColor; set => s._startColor = value; }
-			public MinMaxCurve gravityModifier { get => s._gravityModifier; set => s._gravityModifier = value.constant; }
-			public float simulationSpeed { get => s._simulationSpeed; set => s._simulationSpeed = value; }
-			public int maxParticles { get => s._maxParticles; set => s._maxParticles = value; }
 			public ParticleSystemStopAction stopAction { get => s._stopAction; set => s._stopAction = value; }
-			public ParticleSystemSimulationSpace simulationSpace { get => s._simulationSpace; set => s._simulationSpace = value; }
-			public ParticleSystemScalingMode scalingMode { get => s._scalingMode; set => s._scalingMode = value; }
 		}
 		public struct EmissionModule {
 			readonly ParticleSystem s;
 			internal EmissionModule(ParticleSystem s) { this.s = s; }
-			public bool enabled { get => s._emissionEnabled; set => s._emissionEnabled = value; }
 			public MinMaxCurve rateOverTime { get => s._rateOverTime; set => s._rateOverTime = value; }
 			public MinMaxCurve rateOverDistance { get => s._rateOverDistance; set => s._rateOverDistance = value; }
 		}
-		public struct ShapeModule {
-			readonly ParticleSystem s;
-			internal ShapeModule(ParticleSystem s) { this.s = s; }
-			public bool enabled { get => s._shapeEnabled; set => s._shapeEnabled = value; }
-			public ParticleSystemShapeType shapeType { get => s._shapeType; set => s._shapeType = value; }
-			public float radius { get => s._shapeRadius; set => s._shapeRadius = value; }
-			public float angle { get => s._shapeAngle; set => s._shapeAngle = value; }
-		}
 		public MainModule main => new MainModule(this);
 		public EmissionModule emission => new EmissionModule(this);
-		public ShapeModule shape => new ShapeModule(this);
 
 		public bool isPlaying => playing && !paused;
-		public bool isEmitting => playing && emitting && !paused;
-		public bool isPaused => paused;
 		public bool isStopped => !playing && !paused;
-		public int particleCount => lives.Count;
-		public float time { get => _time; set => _time = value; }
-		public bool IsAlive() => IsAlive(true);
-		public bool IsAlive(bool withChildren) => (playing || lives.Count > 0) || (withChildren && Children().Any(c => c.IsAlive(false)));
 
 		IEnumerable<ParticleSystem> Children() => GetComponentsInChildren<ParticleSystem>(true).Where(c => c != this);
 		IEnumerable<ParticleSystem> Self(bool withChildren) => withChildren ? new[] { this }.Concat(Children()) : new[] { this };
@@ -129,7 +84,6 @@ namespace UnityEngine {
 			}
 		}
 		public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-		public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) {
 			foreach (ParticleSystem p in Self(withChildren)) {
 				p.awake = true; p.emitting = false; p.paused = false;
@@ -137,14 +91,9 @@ namespace UnityEngine {
 				if (p.lives.Count == 0) p.Stopped();
 			}
 		}
-		public void Pause(bool withChildren = true) { foreach (ParticleSystem p in Self(withChildren)) { p.awake = true; if (p.playing) p.paused = true; } }
-		public void Clear(bool withChildren = true) { foreach (ParticleSystem p in Self(withChildren)) p.lives.Clear(); }
 		public void Emit(int count) {
 			awake = true;
 			for (int i = 0; i < count && lives.Count < _maxParticles; i++) lives.Add(Math.Max(0f, _startLifetime.Evaluate(0f, Random.value)));
-		}
-		public void Simulate(float t, bool withChildren = true, bool restart = true) {
-			foreach (ParticleSystem p in Self(withChildren)) { if (restart) { p.lives.Clear(); p.Play(false); } p.Step(t); }
 		}
 		void Stopped() {
 			bool was = playing;
@@ -201,11 +150,6 @@ namespace UnityEngine {
 		public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
 		public Mesh mesh { get; set; }
 		public Material trailMaterial { get; set; }
-		public float minParticleSize { get; set; }
-		public float maxParticleSize { get; set; } = 0.5f;
-		public float lengthScale { get; set; } = 2f;
-		public float velocityScale { get; set; }
-		public float cameraVelocityScale { get; set; }
 		internal override Bounds LocalBounds() {
 			ParticleSystem ps = GetComponent<ParticleSystem>();
 			float r = ps == null ? 0f : ps.main.startSpeed.constantMax * ps.main.startLifetime.constantMax + ps.main.startSize.constantMax;

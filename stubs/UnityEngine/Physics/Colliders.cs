@@ -2,23 +2,11 @@
 using System;
 
 namespace UnityEngine {
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126 }
-	public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-	public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
-
-	public class PhysicMaterial : Object {
-		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
-		public float bounciness { get; set; }
-	}
+	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112 }
 
 	public class Collider : Component {
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public float contactOffset { get; set; } = 0.01f;
-		public PhysicMaterial sharedMaterial { get; set; }
-		public PhysicMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
 		public Rigidbody attachedRigidbody => gameObject == null ? null : GetComponentInParent<Rigidbody>();
 		public Bounds bounds => gameObject == null ? default : WorldBounds();
 		internal bool live => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
@@ -38,15 +26,7 @@ namespace UnityEngine {
 			distance = 0f; normal = Vector3.zero;
 			return WorldBounds().IntersectRay(ray, out distance) && distance >= 0f && distance <= maxDistance;
 		}
-		public Vector3 ClosestPoint(Vector3 position) => ClosestPointShape(position);
 		internal virtual Vector3 ClosestPointShape(Vector3 position) => WorldBounds().ClosestPoint(position);
-		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
-			hitInfo = default;
-			if (!live || !RaycastShape(ray, maxDistance, out float d, out Vector3 n)) return false;
-			hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = this };
-			return true;
-		}
 
 		// Ray tests in the shape's own space: the local ray keeps the world distance as its parameter.
 		internal (Ray ray, Vector3 dir) ToLocal(Ray ray) {
@@ -188,7 +168,6 @@ namespace UnityEngine {
 		Mesh _mesh;
 		public Mesh sharedMesh { get { Fit(); return _mesh; } set { Fit(); _mesh = value; } }
 		internal override void FitTo(Mesh mesh) => _mesh = mesh;
-		public bool convex { get; set; }
 		internal override Bounds WorldBounds() => sharedMesh == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(sharedMesh.bounds, transform.localToWorldMatrix);
 		internal override bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
 			distance = 0f; normal = Vector3.zero;
@@ -230,39 +209,7 @@ namespace UnityEngine {
 		public bool isKinematic { get; set; }
 		public bool detectCollisions { get; set; } = true;
 		public RigidbodyConstraints constraints { get; set; }
-		public bool freezeRotation {
-			get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation;
-			set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation;
-		}
-		public RigidbodyInterpolation interpolation { get; set; }
-		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public float maxAngularVelocity { get; set; } = 7f;
-		public Vector3 centerOfMass { get; set; }
-		public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-		public Vector3 position { get => transform.position; set => transform.position = value; }
-		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-		public void MovePosition(Vector3 position) => transform.position = position;
-		public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-		public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-		public void AddForce(Vector3 force, ForceMode mode) {
-			if (isKinematic) return;
-			switch (mode) {
-				case ForceMode.Force: this.force += force; break;
-				case ForceMode.Acceleration: acceleration += force; break;
-				case ForceMode.Impulse: velocity += force / mass; break;
-				case ForceMode.VelocityChange: velocity += force; break;
-			}
-		}
-		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) {
-			if (isKinematic) return;
-			float dt = mode == ForceMode.Force || mode == ForceMode.Acceleration ? Time.fixedDeltaTime : 1f;
-			angularVelocity += (mode == ForceMode.Force || mode == ForceMode.Impulse ? torque / mass : torque) * dt;
-		}
-		public bool IsSleeping() => false;
-		public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-		public void WakeUp() { }
 
 		// One simulation step: forces and gravity, drag, the frozen axes, then the move.
 		internal void Integrate(float dt) {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+	public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
 	public struct LayerMask {
 		int m_Mask;
@@ -13,16 +13,9 @@ namespace UnityEngine {
 			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
 			"", "", "Mech", "", "Projectile", "C3", "Region", "2DPath",
 			"", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
-		public int value { get => m_Mask; set => m_Mask = value; }
 		public static implicit operator int(LayerMask mask) => mask.m_Mask;
 		public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
 		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-		public static int GetMask(params string[] layerNames) {
-			int mask = 0;
-			foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-			return mask;
-		}
 		public override string ToString() => m_Mask.ToString();
 	}
 
@@ -31,9 +24,6 @@ namespace UnityEngine {
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; internal set; }
-		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public int triangleIndex => -1;
 	}
 
 	public struct ContactPoint {
@@ -41,29 +31,20 @@ namespace UnityEngine {
 		public Vector3 normal { get; internal set; }
 		public Collider thisCollider { get; internal set; }
 		public Collider otherCollider { get; internal set; }
-		public float separation { get; internal set; }
 	}
 
 	public class Collision {
 		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public GameObject gameObject => collider != null ? collider.gameObject : null;
-		public Transform transform => collider != null ? collider.transform : null;
 		public Vector3 relativeVelocity { get; internal set; }
-		public Vector3 impulse => Vector3.zero;
 		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
-		public int contactCount => contacts.Length;
-		public ContactPoint GetContact(int index) => contacts[index];
 	}
 
 	public static class Physics {
-		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = -5, AllLayers = -1;
+		public const int DefaultRaycastLayers = -5, AllLayers = -1;
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool queriesHitTriggers { get; set; } = true;
 		public static bool queriesHitBackfaces { get; set; }
 		public static bool autoSimulation { get; set; } = true;
-		public static bool autoSyncTransforms { get; set; }
-		public static float defaultContactOffset { get; set; } = 0.01f;
 		static readonly int[] layerCollisionMasks = Enumerable.Repeat(-1, 32).ToArray();
 		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
 
@@ -86,12 +67,8 @@ namespace UnityEngine {
 		static bool Queryable(Collider c, int layerMask, QueryTriggerInteraction q) =>
 			(layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || (q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)));
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, queryTriggerInteraction);
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Raycast(ray, out _, maxDistance, layerMask, queryTriggerInteraction);
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
 			hitInfo = default;
 			bool any = false;
@@ -99,12 +76,6 @@ namespace UnityEngine {
 				if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
 			return any;
 		}
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Hits(ray, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Linecast(start, end, out _, layerMask, queryTriggerInteraction);
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
 		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q) {
@@ -118,31 +89,9 @@ namespace UnityEngine {
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			Live<Collider>().Where(c => Queryable(c, layerMask, queryTriggerInteraction) && (c.ClosestPointShape(position) - position).sqrMagnitude <= radius * radius).ToArray();
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
-		// The box is tested against each collider's world bounds, in the box's own frame.
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
-			if (orientation.x == 0f && orientation.y == 0f && orientation.z == 0f && orientation.w == 0f) orientation = Quaternion.identity;
-			Matrix4x4 toBox = Matrix4x4.TRS(center, orientation, Vector3.one).inverse;
-			var box = new Bounds(Vector3.zero, halfExtents * 2f);
-			return Live<Collider>().Where(c => Queryable(c, layerMask, queryTriggerInteraction) && box.Intersects(WorldBounds(c.WorldBounds(), toBox))).ToArray();
-		}
-		public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) {
-			Matrix4x4 now = Matrix4x4.TRS(collider.transform.position, collider.transform.rotation, Vector3.one), then = Matrix4x4.TRS(position, rotation, Vector3.one);
-			return then.MultiplyPoint3x4(now.inverse.MultiplyPoint3x4(collider.ClosestPoint(now.MultiplyPoint3x4(then.inverse.MultiplyPoint3x4(point)))));
-		}
 
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
-			if (ignore) { layerCollisionMasks[layer1] &= ~(1 << layer2); layerCollisionMasks[layer2] &= ~(1 << layer1); }
-			else { layerCollisionMasks[layer1] |= 1 << layer2; layerCollisionMasks[layer2] |= 1 << layer1; }
-		}
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (layerCollisionMasks[layer1] & (1 << layer2)) == 0;
 		static (Collider, Collider) Key(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) {
-			if (ignore) ignoredPairs.Add(Key(collider1, collider2)); else ignoredPairs.Remove(Key(collider1, collider2));
-		}
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => ignoredPairs.Contains(Key(collider1, collider2));
-		public static void SyncTransforms() { }
 
 		// Shapes overlap: a sphere against the other's closest point, anything else by world bounds.
 		static bool Overlaps(Collider a, Bounds ab, Collider b, Bounds bb) {

@@ -4,18 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
+	public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1 }
 
 	public class Rigidbody2D : Component {
 		public RigidbodyType2D bodyType { get; set; }
 		public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
 		public bool simulated { get; set; } = true;
 		public Vector2 velocity { get; set; }
-		public float angularVelocity { get; set; }
 		public float gravityScale { get; set; } = 1f;
-		public float mass { get; set; } = 1f;
-		public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-		public void MovePosition(Vector2 position) => this.position = position;
 		internal void Integrate(float dt) {
 			if (bodyType != RigidbodyType2D.Dynamic) return;
 			velocity += Physics2D.gravity * gravityScale * dt;
@@ -37,8 +33,6 @@ namespace UnityEngine {
 			foreach (Vector2 v in p) { lo = Vector2.Min(lo, v); hi = Vector2.Max(hi, v); }
 			return Rect.MinMaxRect(lo.x, lo.y, hi.x, hi.y);
 		}
-		public Bounds bounds { get { Rect r = WorldRect(); return new Bounds(new Vector3(r.center.x, r.center.y, transform.position.z), new Vector3(r.width, r.height, 0f)); } }
-		public bool OverlapPoint(Vector2 point) => Physics2D.Inside(point, WorldPolygon()) || (this is CircleCollider2D c && (point - c.worldCenter).magnitude <= c.worldRadius);
 	}
 
 	public class CircleCollider2D : Collider2D {
@@ -49,21 +43,9 @@ namespace UnityEngine {
 		internal override Rect WorldRect() { Vector2 c = worldCenter; float r = worldRadius; return new Rect(c.x - r, c.y - r, 2 * r, 2 * r); }
 	}
 
-	public class BoxCollider2D : Collider2D {
-		public Vector2 size { get; set; } = Vector2.one;
-		internal override Vector2[] WorldPolygon() {
-			Vector2 h = size * 0.5f;
-			return new[] { World(offset + new Vector2(-h.x, -h.y)), World(offset + new Vector2(h.x, -h.y)), World(offset + new Vector2(h.x, h.y)), World(offset + new Vector2(-h.x, h.y)) };
-		}
-	}
-
 	public class PolygonCollider2D : Collider2D {
 		Vector2[][] paths = { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
 		public Vector2[] points { get => (Vector2[])paths[0].Clone(); set => paths = new[] { (Vector2[])(value ?? new Vector2[0]).Clone() }; }
-		public int pathCount { get => paths.Length; set => Array.Resize(ref paths, value); }
-		public Vector2[] GetPath(int index) => (Vector2[])paths[index].Clone();
-		public void SetPath(int index, Vector2[] points) { if (index >= paths.Length) pathCount = index + 1; paths[index] = (Vector2[])points.Clone(); }
-		public int GetTotalPointCount() => paths.Sum(p => p?.Length ?? 0);
 		internal override Vector2[] WorldPolygon() => paths[0] == null || paths[0].Length == 0 ? base.WorldPolygon() : paths[0].Select(p => World(p + offset)).ToArray();
 		internal override Object ShallowCopy() { var c = (PolygonCollider2D)base.ShallowCopy(); c.paths = paths.Select(p => (Vector2[])p?.Clone()).ToArray(); return c; }
 	}
@@ -71,7 +53,6 @@ namespace UnityEngine {
 	public static class Physics2D {
 		public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 		public static bool autoSimulation { get; set; } = true;
-		public static bool queriesHitTriggers { get; set; } = true;
 
 		internal static bool Inside(Vector2 p, Vector2[] poly) {
 			if (poly.Length < 3) return false;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-	public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-
 	public class Camera : Behaviour {
 		static readonly List<Camera> enabledCameras = new List<Camera>();
 		float? _aspect;
@@ -15,24 +12,11 @@ namespace UnityEngine {
 		public float farClipPlane { get; set; } = 1000f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
-		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
 		public bool forceIntoRenderTexture { get; set; }
-		public bool allowHDR { get; set; } = true;
-		public bool allowMSAA { get; set; } = true;
-		public bool useOcclusionCulling { get; set; } = true;
-		public DepthTextureMode depthTextureMode { get; set; }
-		public int targetDisplay { get; set; }
-		public float[] layerCullDistances { get; set; } = new float[32];
-		public bool layerCullSpherical { get; set; }
 
 		public static Camera main => enabledCameras.FirstOrDefault(c => c && c.isEnabledNow && c.gameObject.CompareTag("MainCamera"));
-		public static Camera current => null;
-		public static Camera[] allCameras => enabledCameras.Where(c => c && c.isEnabledNow).ToArray();
-		public static int allCamerasCount => allCameras.Length;
 		internal override void ActiveStateChanged(bool goActive) {
 			base.ActiveStateChanged(goActive);
 			enabledCameras.Remove(this);
@@ -51,21 +35,9 @@ namespace UnityEngine {
 		}
 		public int pixelWidth => (int)pixelRect.width;
 		public int pixelHeight => (int)pixelRect.height;
-		public int scaledPixelWidth => pixelWidth;
-		public int scaledPixelHeight => pixelHeight;
 		public float aspect { get => _aspect ?? (pixelHeight > 0 ? pixelRect.width / pixelRect.height : 1f); set => _aspect = value; }
-		public void ResetAspect() => _aspect = null;
-		public Vector3 velocity => Vector3.zero;
 
-		public Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one) * Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
-		public Matrix4x4 worldToCameraMatrix => cameraToWorldMatrix.inverse;
 		public void Render() { }
-		public void CopyFrom(Camera other) {
-			fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; orthographic = other.orthographic;
-			orthographicSize = other.orthographicSize; depth = other.depth; cullingMask = other.cullingMask; clearFlags = other.clearFlags;
-			backgroundColor = other.backgroundColor; targetTexture = other.targetTexture; _rect = other._rect; _aspect = other._aspect;
-			transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
-		}
 
 		// Half extents of the view at distance 1 (perspective) or of the view box (orthographic).
 		Vector2 HalfExtent(float z) {

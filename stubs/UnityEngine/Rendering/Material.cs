@@ -7,8 +7,6 @@ namespace UnityEngine {
 		static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 		static readonly List<string> idNames = new List<string>();
 		internal static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
-		public int maximumLOD { get; set; } = -1;
-		public bool isSupported => true;
 		public int renderQueue { get; internal set; } = 2000;
 		Shader() { }
 		public static Shader Find(string name) {
@@ -20,16 +18,8 @@ namespace UnityEngine {
 			if (!ids.TryGetValue(name, out int id)) { id = ids[name] = idNames.Count + 1; idNames.Add(name); }
 			return id;
 		}
-		internal static string IDToName(int id) => id > 0 && id <= idNames.Count ? idNames[id - 1] : null;
 		public static void SetGlobalColor(string name, Color value) => globals[PropertyToID(name)] = value;
-		public static void SetGlobalColor(int nameID, Color value) => globals[nameID] = value;
 		public static void SetGlobalFloat(string name, float value) => globals[PropertyToID(name)] = value;
-		public static void SetGlobalFloat(int nameID, float value) => globals[nameID] = value;
-		public static void SetGlobalVector(string name, Vector4 value) => globals[PropertyToID(name)] = value;
-		public static void SetGlobalTexture(string name, Texture value) => globals[PropertyToID(name)] = value;
-		public static Color GetGlobalColor(string name) => globals.TryGetValue(PropertyToID(name), out object v) && v is Color c ? c : default;
-		public static float GetGlobalFloat(string name) => globals.TryGetValue(PropertyToID(name), out object v) && v is float f ? f : 0f;
-		public static Vector4 GetGlobalVector(string name) => globals.TryGetValue(PropertyToID(name), out object v) && v is Vector4 f ? f : default;
 	}
 
 	public class Material : Object {
@@ -41,16 +31,7 @@ namespace UnityEngine {
 		internal static Material defaultMaterial => _default ? _default : _default = new Material(Shader.Find("Standard")) { name = "Default-Material" };
 		Material() { name = ""; }
 		public Material(Shader shader) { this.shader = shader; name = ""; }
-		public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); }
 		public int renderQueue { get => _renderQueue >= 0 ? _renderQueue : shader != null ? shader.renderQueue : 2000; set => _renderQueue = value; }
-		public string[] shaderKeywords { get => new List<string>(keywords).ToArray(); set => keywords = new HashSet<string>(value ?? new string[0]); }
-		public void EnableKeyword(string keyword) => keywords.Add(keyword);
-		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-		public void CopyPropertiesFromMaterial(Material mat) {
-			shader = mat.shader; _renderQueue = mat._renderQueue;
-			props = new Dictionary<int, object>(mat.props); keywords = new HashSet<string>(mat.keywords);
-		}
 		internal override Object ShallowCopy() {
 			var m = (Material)base.ShallowCopy();
 			m.props = new Dictionary<int, object>(props); m.keywords = new HashSet<string>(keywords);
@@ -62,34 +43,17 @@ namespace UnityEngine {
 		public bool HasProperty(int nameID) => props.ContainsKey(nameID) || shader != null;
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-		public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-		public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
 		public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
 		public void SetColor(int nameID, Color value) => props[nameID] = value;
 		public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 		public Color GetColor(int nameID) => Get(nameID, Color.white);
-		public void SetFloat(string name, float value) => props[Shader.PropertyToID(name)] = value;
 		public void SetFloat(int nameID, float value) => props[nameID] = value;
-		public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
 		public float GetFloat(int nameID) => Get(nameID, 0f);
-		public void SetInt(string name, int value) => SetFloat(name, value);
-		public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-		public int GetInt(string name) => (int)GetFloat(name);
-		public int GetInt(int nameID) => (int)GetFloat(nameID);
 		public void SetVector(string name, Vector4 value) => props[Shader.PropertyToID(name)] = value;
-		public void SetVector(int nameID, Vector4 value) => props[nameID] = value;
-		public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-		public Vector4 GetVector(int nameID) => Get(nameID, Vector4.zero);
 		public void SetTexture(string name, Texture value) => props[Shader.PropertyToID(name)] = value;
-		public void SetTexture(int nameID, Texture value) => props[nameID] = value;
 		public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 		public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
 		public void SetTextureScale(string name, Vector2 value) => props[Shader.PropertyToID(name + "_ST.scale")] = value;
-		public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(Shader.IDToName(nameID), value);
-		public Vector2 GetTextureScale(string name) => Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one);
-		public void SetTextureOffset(string name, Vector2 value) => props[Shader.PropertyToID(name + "_ST.offset")] = value;
-		public void SetTextureOffset(int nameID, Vector2 value) => SetTextureOffset(Shader.IDToName(nameID), value);
-		public Vector2 GetTextureOffset(string name) => Get(Shader.PropertyToID(name + "_ST.offset"), Vector2.zero);
 	}
 }

@@ -4,30 +4,21 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 	namespace Rendering { public enum IndexFormat { UInt16 = 0, UInt32 = 1 } }
 
 	public sealed class Mesh : Object {
 		Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
-		Vector4[] _tangents = new Vector4[0];
 		Vector2[] _uv = new Vector2[0], _uv2 = new Vector2[0];
-		Color[] _colors = new Color[0];
 		List<int[]> subMeshes = new List<int[]> { new int[0] };
 		public Bounds bounds { get; set; }
 		public Rendering.IndexFormat indexFormat { get; set; }
-		public bool isReadable => true;
 		public Mesh() { name = ""; }
 
 		static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 		public Vector3[] vertices { get => Copy(_vertices); set { _vertices = Copy(value); RecalculateBounds(); } }
-		public int vertexCount => _vertices.Length;
-		public Vector3[] normals { get => Copy(_normals); set => _normals = Copy(value); }
-		public Vector4[] tangents { get => Copy(_tangents); set => _tangents = Copy(value); }
 		public Vector2[] uv { get => Copy(_uv); set => _uv = Copy(value); }
 		public Vector2[] uv2 { get => Copy(_uv2); set => _uv2 = Copy(value); }
-		public Color[] colors { get => Copy(_colors); set => _colors = Copy(value); }
-		public Color32[] colors32 { get => _colors.Select(c => (Color32)c).ToArray(); set => _colors = value == null ? new Color[0] : value.Select(c => (Color)c).ToArray(); }
 		public int[] triangles {
 			get => subMeshes.SelectMany(s => s).ToArray();
 			set { subMeshes = new List<int[]> { Copy(value) }; }
@@ -37,7 +28,6 @@ namespace UnityEngine {
 			set { while (subMeshes.Count < value) subMeshes.Add(new int[0]); if (value >= 0 && subMeshes.Count > value) subMeshes.RemoveRange(value, subMeshes.Count - value); }
 		}
 		public int[] GetTriangles(int submesh) => Copy(subMeshes[submesh]);
-		public int[] GetIndices(int submesh) => GetTriangles(submesh);
 		public void SetTriangles(int[] triangles, int submesh) => SetTriangles(triangles, submesh, true);
 		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) {
 			if (submesh >= subMeshes.Count) subMeshCount = submesh + 1;
@@ -45,18 +35,9 @@ namespace UnityEngine {
 			if (calculateBounds) RecalculateBounds();
 		}
 		public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
-		public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetTriangles(indices, submesh);
 		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-		public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
 		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); }
-		public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-		public void GetVertices(List<Vector3> list) { list.Clear(); list.AddRange(_vertices); }
 
-		public void Clear() => Clear(true);
-		public void Clear(bool keepVertexLayout) {
-			_vertices = new Vector3[0]; _normals = new Vector3[0]; _tangents = new Vector4[0]; _uv = new Vector2[0]; _uv2 = new Vector2[0]; _colors = new Color[0];
-			subMeshes = new List<int[]> { new int[0] }; bounds = default;
-		}
 		public void RecalculateBounds() {
 			if (_vertices.Length == 0) { bounds = default; return; }
 			Vector3 lo = _vertices[0], hi = _vertices[0];
@@ -75,10 +56,6 @@ namespace UnityEngine {
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			_normals = n;
 		}
-		public void RecalculateTangents() { _tangents = new Vector4[_vertices.Length]; }
-		public void Optimize() { }
-		public void MarkDynamic() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
 		internal override Object ShallowCopy() {
 			var m = (Mesh)base.ShallowCopy();
 			m.subMeshes = subMeshes.Select(s => (int[])s.Clone()).ToList();

@@ -44,7 +44,7 @@ namespace UnityEngine.EventSystems {
 		public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
 	}
 
-	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4, Drag = 5, Drop = 6, Scroll = 7, UpdateSelected = 8, Select = 9, Deselect = 10, Move = 11, InitializePotentialDrag = 12, BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16 }
+	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerClick = 4 }
 	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {
 		[Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
 		[Serializable] public class Entry { public EventTriggerType eventID = EventTriggerType.PointerClick; public TriggerEvent callback = new TriggerEvent(); }

@@ -58,7 +58,7 @@ namespace UnityEngine.UI {
 
 	public class Image : Graphic {
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
+		public enum FillMethod { Horizontal = 0, Radial360 = 4 }
 		float m_FillAmount = 1f;
 		public Sprite sprite;
 		public Type type;
@@ -83,7 +83,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class CanvasScaler : UIBehaviour {
-		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
 		public ScaleMode uiScaleMode;
 		public Vector2 referenceResolution = new Vector2(800f, 600f);
 	}

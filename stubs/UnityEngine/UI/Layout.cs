@@ -38,7 +38,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class ContentSizeFitter : UIBehaviour {
-		public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+		public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
 		public FitMode horizontalFit, verticalFit;
 	}
 }

@@ -3,7 +3,6 @@ using System.Linq;
 
 namespace UnityEngine {
 	public sealed class RectTransform : Transform {
-		public enum Edge { Left, Right, Top, Bottom }
 		public enum Axis { Horizontal, Vertical }
 		public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta = new Vector2(100f, 100f);
@@ -29,17 +28,11 @@ namespace UnityEngine {
 			if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - pr.width * (anchorMax.x - anchorMin.x), sizeDelta.y);
 			else sizeDelta = new Vector2(sizeDelta.x, size - pr.height * (anchorMax.y - anchorMin.y));
 		}
-		public void GetWorldCorners(Vector3[] corners) {
-			Rect r = rect;
-			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin)); corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax)); corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-		}
 	}
 	public static class Screen {
 		// the player keeps the chosen resolution in its prefs, as Unity's standalone player does
 		public static int width = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1280), height = PlayerPrefs.GetInt("Screenmanager Resolution Height", 720);
 		public static bool fullScreen;
-		public static float dpi = 96f;
 		public static void SetResolution(int width, int height, bool fullscreen) {
 			Screen.width = width; Screen.height = height; fullScreen = fullscreen;
 			PlayerPrefs.SetInt("Screenmanager Resolution Width", width); PlayerPrefs.SetInt("Screenmanager Resolution Height", height);

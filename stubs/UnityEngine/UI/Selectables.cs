@@ -15,7 +15,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class Selectable : UIBehaviour {
-		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2 }
 		public Transition transition = Transition.ColorTint;
 		public ColorBlock colors = new ColorBlock {
 			normalColor = Color.white, highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f), pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
@@ -74,8 +74,8 @@ namespace UnityEngine.UI {
 	}
 
 	public class InputField : Selectable {
-		public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
-		public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
+		public enum ContentType { Standard = 0, IntegerNumber = 2, DecimalNumber = 3, Password = 7, Pin = 8 }
+		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		public SubmitEvent onEndEdit = new SubmitEvent();
@@ -162,7 +162,7 @@ namespace UnityEngine.UI {
 
 	public class ScrollRect : UIBehaviour {
 		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-		public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
+		public enum ScrollbarVisibility { Permanent = 0 }
 		public RectTransform content;
 		public MovementType movementType = MovementType.Elastic;
 		public float elasticity = 0.1f, scrollSensitivity = 1f;

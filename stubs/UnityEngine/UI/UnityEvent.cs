@@ -5,11 +5,9 @@ using System.Collections.Generic;
 namespace UnityEngine.Events {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public abstract class UnityEventBase {
 		// The calls the scene or prefab wired (a target component and a method name); a clone points them at its own copies.
 		internal List<(Object target, string method)> persistent = new List<(Object, string)>();
-		public int GetPersistentEventCount() => persistent.Count;
 		internal void InvokePersistent(object arg) {
 			foreach (var (target, method) in persistent.ToArray())
 				if (target) EngineLoop.Call(target, method, EngineLoop.Find(target.GetType(), method, 1) != null ? arg : null);
@@ -23,22 +21,13 @@ namespace UnityEngine.Events {
 	[Serializable] public class UnityEvent : UnityEventBase {
 		readonly List<UnityAction> calls = new List<UnityAction>();
 		public void AddListener(UnityAction call) => calls.Add(call);
-		public void RemoveListener(UnityAction call) => calls.Remove(call);
 		public void RemoveAllListeners() => calls.Clear();
 		public void Invoke() { InvokePersistent(null); foreach (UnityAction c in calls.ToArray()) c(); }
 	}
 	[Serializable] public abstract class UnityEvent<T0> : UnityEventBase {
 		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
 		public void RemoveAllListeners() => calls.Clear();
 		public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (UnityAction<T0> c in calls.ToArray()) c(arg0); }
-	}
-	[Serializable] public abstract class UnityEvent<T0, T1> : UnityEventBase {
-		readonly List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
-		public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-		public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
-		public void RemoveAllListeners() => calls.Clear();
-		public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(arg0); foreach (UnityAction<T0, T1> c in calls.ToArray()) c(arg0, arg1); }
 	}
 }
