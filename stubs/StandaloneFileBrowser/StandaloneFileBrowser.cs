@@ -6,16 +6,10 @@ using System.IO;
 
 namespace SFB
 {
+    // The dialog's filters: the "user" who answers through SFB_OPEN_FILE reads none of them.
     public struct ExtensionFilter
     {
-        public string Name;
-        public string[] Extensions;
-
-        public ExtensionFilter(string filterName, params string[] filterExtensions)
-        {
-            Name = filterName;
-            Extensions = filterExtensions;
-        }
+        public ExtensionFilter(string filterName, params string[] filterExtensions) { }
     }
 
     public class StandaloneFileBrowser

@@ -79,8 +79,7 @@ static class Program {
 	static void RunInitializers(RuntimeInitializeLoadType when) {
 		foreach (Type t in game.GetTypes())
 			foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a
-					&& (a.loadType == when || (when == RuntimeInitializeLoadType.BeforeSceneLoad && a.loadType > RuntimeInitializeLoadType.AfterSceneLoad)))
+				if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a && a.loadType == when)
 					m.Invoke(null, null);
 	}
 

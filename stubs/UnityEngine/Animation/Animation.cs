@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: legacy animation; clips record curves, Animation advances and blends states, writes Transform curves, sends events.
+// Part of the stand-in for the Unity engine: legacy animation; clips record curves, Animation advances and blends states, writes Transform curves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,28 +7,15 @@ using System.Linq;
 namespace UnityEngine {
 	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4 }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum AnimationBlendMode { Blend = 0 }
-
-	public sealed class AnimationEvent {
-		public float time;
-		public string functionName = "";
-		public string stringParameter = "";
-		public float floatParameter;
-		public int intParameter;
-		public Object objectReferenceParameter;
-		public AnimationState animationState { get; internal set; }
-		public AnimationEvent() { }
-	}
 
 	public sealed class AnimationClip : Object {
 		internal sealed class Binding { public string path, property; public Type type; public AnimationCurve curve; }
 		List<Binding> bindings = new List<Binding>();
-		List<AnimationEvent> _events = new List<AnimationEvent>();
 		float? _length;
 		public WrapMode wrapMode { get; set; }
 		public bool legacy { get; set; }
 		public AnimationClip() { name = ""; }
-		// The last key time of its curves (and events), as Unity computes it.
+		// The last key time of its curves, as Unity computes it.
 		public float length {
 			get {
 				if (_length.HasValue) return _length.Value;
@@ -37,7 +24,6 @@ namespace UnityEngine {
 				return (_length = l).Value;
 			}
 		}
-		public AnimationEvent[] events { get => _events.ToArray(); set { _events = (value ?? new AnimationEvent[0]).OrderBy(e => e.time).ToList(); } }
 		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) {
 			bindings.RemoveAll(b => b.path == relativePath && b.type == type && b.property == propertyName);
 			if (curve != null) bindings.Add(new Binding { path = relativePath ?? "", type = type, property = propertyName, curve = curve });
@@ -63,16 +49,12 @@ namespace UnityEngine {
 		internal override Object ShallowCopy() {
 			var c = (AnimationClip)base.ShallowCopy();
 			c.bindings = bindings.Select(b => new Binding { path = b.path, property = b.property, type = b.type, curve = new AnimationCurve(b.curve.keys) }).ToList();
-			c._events = new List<AnimationEvent>(_events);
 			return c;
 		}
 	}
 
 	public sealed class AnimationState {
 		internal Animation owner;
-		internal float targetWeight, fadeSpeed;
-		internal bool stopWhenFaded, fading;
-		internal readonly List<(Transform t, bool recursive)> mixing = new List<(Transform, bool)>();
 		public AnimationClip clip { get; internal set; }
 		public string name { get; set; }
 		public bool enabled { get; set; }
@@ -81,7 +63,6 @@ namespace UnityEngine {
 		public float time { get; set; }
 		public float speed { get; set; } = 1f;
 		public int layer { get; set; }
-		public AnimationBlendMode blendMode { get; set; }
 		public float length => clip != null ? clip.length : 0f;
 		public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
 		internal WrapMode EffectiveWrap => wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner != null && owner.wrapMode != WrapMode.Default ? owner.wrapMode : WrapMode.Once;
@@ -96,7 +77,6 @@ namespace UnityEngine {
 				}
 			}
 		}
-		internal bool Affects(Transform target) => mixing.Count == 0 || mixing.Any(m => m.t == target || (m.recursive && m.t != null && target.IsChildOf(m.t)));
 	}
 
 	public sealed class Animation : Behaviour, IEnumerable {
@@ -122,7 +102,7 @@ namespace UnityEngine {
 		void StopOthers(AnimationState keep, PlayMode mode) {
 			foreach (AnimationState s in states) if (s != keep && (mode == PlayMode.StopAll || s.layer == keep.layer)) Stop(s);
 		}
-		static void Stop(AnimationState s) { s.enabled = false; s.time = 0f; s.weight = 0f; s.fading = false; s.stopWhenFaded = false; }
+		static void Stop(AnimationState s) { s.enabled = false; s.time = 0f; s.weight = 0f; }
 		public bool Play() => Play(PlayMode.StopSameLayer);
 		public bool Play(PlayMode mode) { AnimationState s = Default; return s != null && Play(s.name, mode); }
 		public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
@@ -131,7 +111,7 @@ namespace UnityEngine {
 			if (s == null || !isActiveAndEnabled) return false;
 			StopOthers(s, mode);
 			if (!s.enabled) s.time = 0f;
-			s.enabled = true; s.weight = 1f; s.fading = false; s.stopWhenFaded = false;
+			s.enabled = true; s.weight = 1f;
 			return true;
 		}
 		// Writes the blended pose of the enabled states at their current times.
@@ -143,52 +123,22 @@ namespace UnityEngine {
 				float sum = byLayer[i].Sum(s => s.weight);
 				bool last = i == byLayer.Count - 1;
 				float factor = last || sum >= 1f ? remaining / sum : remaining;
-				foreach (AnimationState s in byLayer[i]) pose.Add(s.clip, transform, s.SampleTime, s.weight * factor, s);
+				foreach (AnimationState s in byLayer[i]) pose.Add(s.clip, transform, s.SampleTime, s.weight * factor);
 				remaining -= last || sum >= 1f ? remaining : sum * remaining;
 			}
 			pose.Apply();
 		}
 
-		// The frame step: time advances on enabled states, fades move, clip events fire, ended Once clips stop.
+		// The frame step: time advances on enabled states, ended Once clips stop.
 		void Step(float dt) {
 			foreach (AnimationState s in states.ToArray()) {
 				if (!s.enabled) continue;
-				if (s.fading) {
-					s.weight = Mathf.MoveTowards(s.weight, s.targetWeight, s.fadeSpeed * dt);
-					if (s.weight == s.targetWeight) { s.fading = false; if (s.stopWhenFaded) { Stop(s); continue; } }
-				}
-				float before = s.time;
 				s.time += dt * s.speed;
-				Events(s, before, s.time);
 			}
 			if (isPlaying) Sample();
 			foreach (AnimationState s in states) {
 				WrapMode w = s.EffectiveWrap;
 				if (s.enabled && (w == WrapMode.Once || w == WrapMode.Default) && s.length > 0f && (s.speed >= 0f ? s.time >= s.length : s.time <= 0f)) Stop(s);
-			}
-		}
-		void Events(AnimationState s, float from, float to) {
-			AnimationEvent[] evs = s.clip?.events;
-			if (evs == null || evs.Length == 0 || s.length <= 0f || to <= from) return;
-			float l = s.length;
-			bool loop = s.EffectiveWrap == WrapMode.Loop;
-			for (float cycle = loop ? Mathf.Floor(from / l) * l : 0f; cycle <= to; cycle += l) {
-				foreach (AnimationEvent e in evs) {
-					float at = cycle + e.time;
-					if (at > from && at <= to || (from == 0f && at == 0f)) Fire(s, e);
-				}
-				if (!loop) break;
-			}
-		}
-		void Fire(AnimationState s, AnimationEvent e) {
-			e.animationState = s;
-			foreach (Component c in gameObject.components.ToArray()) {
-				if (!(c is MonoBehaviour m) || !m.isActiveAndEnabled) continue;
-				var method = EngineLoop.Find(m.GetType(), e.functionName, 1);
-				if (method == null) { EngineLoop.Call(m, e.functionName); continue; }
-				Type p = method.GetParameters()[0].ParameterType;
-				object arg = p == typeof(float) ? e.floatParameter : p == typeof(int) ? e.intParameter : p == typeof(string) ? e.stringParameter : p == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter;
-				EngineLoop.Call(m, e.functionName, arg);
 			}
 		}
 		internal override void ActiveStateChanged(bool goActive) {
@@ -200,11 +150,7 @@ namespace UnityEngine {
 		}
 		internal override Object ShallowCopy() {
 			var a = (Animation)base.ShallowCopy();
-			a.states = states.Select(s => {
-				var c = new AnimationState { owner = a, clip = s.clip, name = s.name, enabled = s.enabled, weight = s.weight, wrapMode = s.wrapMode, time = s.time, speed = s.speed, layer = s.layer, blendMode = s.blendMode };
-				c.mixing.AddRange(s.mixing);
-				return c;
-			}).ToList();
+			a.states = states.Select(s => new AnimationState { owner = a, clip = s.clip, name = s.name, enabled = s.enabled, weight = s.weight, wrapMode = s.wrapMode, time = s.time, speed = s.speed, layer = s.layer }).ToList();
 			return a;
 		}
 		internal static void StepAll(float dt) {
@@ -219,10 +165,10 @@ namespace UnityEngine {
 			static readonly Dictionary<string, string> aliases = new Dictionary<string, string> {
 				{ "m_LocalPosition", "localPosition" }, { "m_LocalRotation", "localRotation" }, { "m_LocalScale", "localScale" },
 				{ "localEulerAnglesRaw", "localEulerAngles" }, { "m_LocalEulerAngles", "localEulerAngles" }, { "localEulerAnglesBaked", "localEulerAngles" } };
-			public void Add(AnimationClip clip, Transform root, float time, float weight, AnimationState state) {
+			public void Add(AnimationClip clip, Transform root, float time, float weight) {
 				foreach (var group in clip.Bindings.Where(b => b.type == typeof(Transform) || b.type == null).GroupBy(b => b.path)) {
 					Transform t = string.IsNullOrEmpty(group.Key) ? root : root.Find(group.Key);
-					if (t == null || (state != null && !state.Affects(t))) continue;
+					if (t == null) continue;
 					var rot = new Dictionary<char, float>();
 					foreach (AnimationClip.Binding b in group) {
 						int dot = b.property.LastIndexOf('.');

@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio {
-	public class AudioMixer : Object {
-	}
+	// The scripts name this namespace in a using and call nothing of it; one type makes it exist.
+	public class AudioMixer : Object { }
 }
 
 namespace UnityEngine {
@@ -35,11 +35,10 @@ namespace UnityEngine {
 		internal override Object ShallowCopy() { var c = (AudioClip)base.ShallowCopy(); c.data = (float[])data.Clone(); return c; }
 	}
 
-	public sealed class AudioListener : Behaviour {
-	}
+	public sealed class AudioListener : Behaviour { }
 
 	public sealed class AudioSource : Behaviour {
-		// Every Play/PlayOneShot/PlayClipAtPoint, as "clip name" (the player and tests read it).
+		// Every Play/PlayOneShot/PlayClipAtPoint, as "clip name": what the sources played, for a check to read.
 		public static readonly List<string> playLog = new List<string>();
 		public AudioClip clip { get; set; }
 		public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
@@ -52,8 +51,8 @@ namespace UnityEngine {
 		public bool bypassEffects { get; set; }
 		public AudioRolloffMode rolloffMode { get; set; }
 
-		bool playing, paused;
-		float startAt, offset, pausedAt;
+		bool playing;
+		float startAt, offset;
 		List<float> oneShotsUntil = new List<float>();
 		// Audio runs on the player's frame clock, unscaled, as Unity's audio ignores timeScale.
 		static float Now => Time.unscaledTime;
@@ -76,8 +75,8 @@ namespace UnityEngine {
 			}
 		}
 		public float time {
-			get => paused ? pausedAt : playing ? Position : offset;
-			set { if (paused) pausedAt = value; else { offset = value; startAt = Now; } }
+			get => playing ? Position : offset;
+			set { offset = value; startAt = Now; }
 		}
 
 		public void Play() => PlayDelayed(0f);
@@ -86,7 +85,7 @@ namespace UnityEngine {
 		public void PlayDelayed(float delay) {
 			if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
 			if (clip == null) return;
-			playing = true; paused = false; offset = 0f; startAt = Now + delay;
+			playing = true; offset = 0f; startAt = Now + delay;
 			playLog.Add(clip.name);
 		}
 		public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
@@ -95,7 +94,7 @@ namespace UnityEngine {
 			oneShotsUntil.Add(Now + clip.length / Rate);
 			playLog.Add(clip.name);
 		}
-		public void Stop() { playing = false; paused = false; offset = 0f; oneShotsUntil.Clear(); }
+		public void Stop() { playing = false; offset = 0f; oneShotsUntil.Clear(); }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) {
 			if (clip == null) return;
 			var go = new GameObject("One shot audio");
@@ -114,7 +113,7 @@ namespace UnityEngine {
 		}
 		internal override Object ShallowCopy() {
 			var s = (AudioSource)base.ShallowCopy();
-			s.oneShotsUntil = new List<float>(); s.playing = false; s.paused = false;
+			s.oneShotsUntil = new List<float>(); s.playing = false;
 			return s;
 		}
 	}

@@ -5,8 +5,8 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
-	public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-	public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8f; } }
+	public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+	public sealed class SpaceAttribute : PropertyAttribute { }
 	public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1 }
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute {

@@ -50,11 +50,9 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		internal bool started;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
-		internal List<EngineLoop.Timer> invokes = new List<EngineLoop.Timer>();
 		internal void ResetRuntimeState() {
 			started = false;
 			coroutines = new List<Coroutine>();
-			invokes = new List<EngineLoop.Timer>();
 		}
 
 		public Coroutine StartCoroutine(IEnumerator routine) {
@@ -71,6 +69,6 @@ namespace UnityEngine {
 		public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
 		public void StopAllCoroutines() { foreach (Coroutine c in coroutines.ToArray()) StopCoroutine(c); }
 
-		public void Invoke(string methodName, float time) => invokes.Add(EngineLoop.Schedule(Time.time + time, () => { EngineLoop.Call(this, methodName); }, this, methodName));
+		public void Invoke(string methodName, float time) => EngineLoop.Schedule(Time.time + time, () => { EngineLoop.Call(this, methodName); }, this);
 	}
 }

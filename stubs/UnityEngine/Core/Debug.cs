@@ -21,6 +21,6 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.Assertions {
-	public static class Assert {
-	}
+	// The scripts name this namespace in a using and call nothing of it; one type makes it exist.
+	public static class Assert { }
 }

@@ -8,8 +8,8 @@ using System.Reflection;
 
 namespace UnityEngine {
 	public static class EngineLoop {
-		public enum Phase { Immediate, FixedUpdate, Update, EndOfFrame }
-		public class Timer { public float at, repeat; public Action action; public bool cancelled; public Object owner; public string method; }
+		public enum Phase { Immediate, Update, EndOfFrame }
+		class Timer { public float at; public Action action; public Object owner; }
 
 		internal static readonly List<Object> assets = new List<Object>();
 		internal static readonly List<Object> pendingDestroy = new List<Object>();
@@ -62,11 +62,7 @@ namespace UnityEngine {
 			Call(m, "OnDisable");
 		}
 
-		internal static Timer Schedule(float at, Action action, Object owner = null, string method = null, float repeat = 0f) {
-			var t = new Timer { at = at, action = action, owner = owner, method = method, repeat = repeat };
-			timers.Add(t);
-			return t;
-		}
+		internal static void Schedule(float at, Action action, Object owner = null) => timers.Add(new Timer { at = at, action = action, owner = owner });
 
 		static void RunStarts() {
 			while (toStart.Count > 0) {
@@ -100,14 +96,13 @@ namespace UnityEngine {
 				Each("FixedUpdate");
 				EngineSystems.AfterFixedUpdate();
 				Time.inFixed = false;
-				StepCoroutines(Phase.FixedUpdate);
 			}
 			RunStarts();
 			Each("Update");
 			foreach (Timer t in timers.ToArray()) {
-				if (t.cancelled || (t.owner is Object o && !o)) { timers.Remove(t); continue; }
+				if (t.owner is Object o && !o) { timers.Remove(t); continue; }
 				if (t.at > Time.time) continue;
-				if (t.repeat <= 0f) timers.Remove(t);
+				timers.Remove(t);
 				t.action();
 			}
 			StepCoroutines(Phase.Update);
@@ -143,19 +138,14 @@ namespace UnityEngine {
 
 	public class YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction {
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-	public class AsyncOperation : YieldInstruction {
-		public bool isDone = true;
 	}
 
 	public sealed class Coroutine : YieldInstruction {
 		readonly MonoBehaviour owner;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal readonly string methodName;
 		internal bool done;
 		object waiting;
 		float waitUntil;
@@ -163,17 +153,14 @@ namespace UnityEngine {
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine) {
 			this.owner = owner;
 			stack.Push(routine);
-			methodName = routine.GetType().Name.Split('>')[0].TrimStart('<');
 		}
 
 		bool Ready(EngineLoop.Phase phase) {
 			switch (waiting) {
 				case null: return phase == EngineLoop.Phase.Update || phase == EngineLoop.Phase.Immediate;
 				case WaitForEndOfFrame _: return phase == EngineLoop.Phase.EndOfFrame;
-				case WaitForFixedUpdate _: return phase == EngineLoop.Phase.FixedUpdate;
 				case WaitForSeconds _: return phase == EngineLoop.Phase.Update && Time.time >= waitUntil;
 				case Coroutine c: return c.done && phase == EngineLoop.Phase.Update;
-				case AsyncOperation a: return a.isDone && phase == EngineLoop.Phase.Update;
 				default: return phase == EngineLoop.Phase.Update;
 			}
 		}

@@ -11,7 +11,6 @@ namespace UnityEngine {
 		Vector3 _localPosition;
 		Quaternion _localRotation = Quaternion.identity;
 		Vector3 _localScale = Vector3.one;
-		public bool hasChanged { get; set; }
 
 		internal void CopyTo(Transform t) {
 			t.parentInternal = parentInternal; t.children = children;
@@ -20,9 +19,9 @@ namespace UnityEngine {
 			foreach (Transform c in children) c.parentInternal = t;
 		}
 
-		public Vector3 localPosition { get => _localPosition; set { _localPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get => _localRotation; set { _localRotation = value.normalized; hasChanged = true; } }
-		public Vector3 localScale { get => _localScale; set { _localScale = value; hasChanged = true; } }
+		public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
+		public Quaternion localRotation { get => _localRotation; set => _localRotation = value.normalized; }
+		public Vector3 localScale { get => _localScale; set => _localScale = value; }
 		public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
 		public Matrix4x4 localToWorldMatrix => parentInternal == null ? Matrix4x4.TRS(_localPosition, _localRotation, _localScale) : parentInternal.localToWorldMatrix * Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
@@ -69,7 +68,6 @@ namespace UnityEngine {
 			}
 			if (!destroyed && gameObject.activeInHierarchy != wasActive) gameObject.ActivationChanged();
 		}
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentInternal) if (t == p) return true; return false; }
 		public int GetSiblingIndex() => parentInternal == null ? 0 : parentInternal.children.IndexOf(this);
 		public void SetSiblingIndex(int index) {
 			if (parentInternal == null) return;

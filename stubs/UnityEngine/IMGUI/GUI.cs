@@ -23,7 +23,7 @@ namespace UnityEngine {
 		static GUISkin _skin;
 		public static GUISkin skin { get => _skin ??= new GUISkin(); set => _skin = value; }
 		public static Color backgroundColor = Color.white;
-		public static bool enabled = true, changed;
+		public static bool enabled = true;
 
 		// The screen as the last frame's OnGUI passes recorded it, one line a layout row.
 		static readonly List<string> lines = new List<string>();
@@ -54,16 +54,15 @@ namespace UnityEngine {
 			Record("[" + text + "]");
 			if (pendingClick == null || pendingClick != text || !enabled) return false;
 			pendingClick = null;
-			changed = true;
 			return true;
 		}
 		internal static bool RecordToggle(bool value, string text) {
-			if (pendingClick != null && pendingClick == text && enabled && text != "") { pendingClick = null; value = !value; changed = true; }
+			if (pendingClick != null && pendingClick == text && enabled && text != "") { pendingClick = null; value = !value; }
 			Record((value ? "[x] " : "[ ] ") + text);
 			return value;
 		}
 		internal static string RecordField(string text, bool hidden) {
-			if (pendingTypeLabel != null && pendingTypeLabel == lastLabel) { text = pendingTypeText; pendingTypeLabel = null; changed = true; }
+			if (pendingTypeLabel != null && pendingTypeLabel == lastLabel) { text = pendingTypeText; pendingTypeLabel = null; }
 			Record("{" + (hidden ? new string('*', (text ?? "").Length) : text) + "}");
 			lastLabel = null;
 			return text;

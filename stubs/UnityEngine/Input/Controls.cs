@@ -25,20 +25,18 @@ namespace UnityEngine.InputSystem.Controls {
 	}
 
 	public class ButtonControl : AxisControl {
-		int downFrame = -1, upFrame = -1;
+		int downFrame = -1;
 		public bool isPressed => value >= 0.5f;
 		public bool wasPressedThisFrame => isPressed && downFrame == InputHost.frame;
 		internal override void Set(float v) => Set(v >= 0.5f);
 		internal void Set(bool down) {
 			if (down == isPressed) return;
 			value = down ? 1f : 0f;
-			if (down) downFrame = InputHost.frame; else upFrame = InputHost.frame;
+			if (down) downFrame = InputHost.frame;
 		}
 	}
 
-	public class KeyControl : ButtonControl {
-		public Key keyCode { get; internal set; }
-	}
+	public class KeyControl : ButtonControl { }
 
 	public class AnyKeyControl : ButtonControl { }
 

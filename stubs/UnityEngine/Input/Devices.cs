@@ -45,7 +45,7 @@ namespace UnityEngine.InputSystem {
 				if (n.StartsWith("Digit")) n = display = n.Substring(5);
 				else if (k >= Key.Backquote && k <= Key.Equals) display = punctuation[k - Key.Backquote].ToString();
 				else display = Words(n);
-				keys[(int)k] = Add(new KeyControl { keyCode = k }, n.Length > 1 && char.IsUpper(n[1]) ? n : char.ToLowerInvariant(n[0]) + n.Substring(1), display);
+				keys[(int)k] = Add(new KeyControl(), n.Length > 1 && char.IsUpper(n[1]) ? n : char.ToLowerInvariant(n[0]) + n.Substring(1), display);
 			}
 			anyKey = Add(new AnyKeyControl(), "anyKey", "Any Key");
 			shiftKey = Add(new ButtonControl(), "shift", "Shift");

@@ -14,9 +14,7 @@ namespace UnityEngine.InputSystem {
 		public Guid id { get; set; }
 		public string path { get; set; }
 		public string overridePath { get; set; }
-		public string interactions { get; set; }
 		public string processors { get; set; }
-		public string groups { get; set; }
 		public string action { get; set; }
 		public bool isComposite { get; set; }
 		public bool isPartOfComposite { get; set; }
@@ -32,7 +30,7 @@ namespace UnityEngine.InputSystem {
 		Vector2 vval;
 		bool isVec, pressed;
 		InputControl active;
-		int pressFrame = -1, releaseFrame = -1, performFrame = -1;
+		int pressFrame = -1;
 
 		internal InputAction(string name, InputActionType type, Guid id, string expectedControlType, string processors) {
 			this.name = name; this.type = type; this.id = id; this.expectedControlType = expectedControlType; this.processors = processors;
@@ -82,7 +80,7 @@ namespace UnityEngine.InputSystem {
 		void Fire(InputActionPhase p, Action<CallbackContext> handlers) {
 			phase = p;
 			if (handlers == null) return;
-			try { handlers(new CallbackContext(this, p, active)); } catch (Exception e) { Debug.LogException(e); }
+			try { handlers(new CallbackContext()); } catch (Exception e) { Debug.LogException(e); }
 		}
 
 		// Once a frame (InputHost) for enabled actions: the strongest binding wins; presses cross the press point.
@@ -95,19 +93,15 @@ namespace UnityEngine.InputSystem {
 			pressed = magnitude >= pressPoint;
 			int frame = InputHost.frame;
 			if (pressed && !wasPressed) pressFrame = frame;
-			if (!pressed && wasPressed) releaseFrame = frame;
 			switch (type) {
 				case InputActionType.Button:
-					if (pressed && !wasPressed) { Fire(InputActionPhase.Started, started); performFrame = frame; Fire(InputActionPhase.Performed, performed); }
+					if (pressed && !wasPressed) { Fire(InputActionPhase.Started, started); Fire(InputActionPhase.Performed, performed); }
 					else if (!pressed && wasPressed) { Fire(InputActionPhase.Canceled, canceled); phase = InputActionPhase.Waiting; }
 					break;
 				case InputActionType.Value:
 					if (magnitude > 0f && oldMag == 0f) Fire(InputActionPhase.Started, started);
-					if (magnitude > 0f && changed) { performFrame = frame; Fire(InputActionPhase.Performed, performed); phase = InputActionPhase.Started; }
+					if (magnitude > 0f && changed) { Fire(InputActionPhase.Performed, performed); phase = InputActionPhase.Started; }
 					else if (magnitude == 0f && oldMag > 0f) { Fire(InputActionPhase.Canceled, canceled); phase = InputActionPhase.Waiting; }
-					break;
-				default:
-					if (changed) { performFrame = frame; Fire(InputActionPhase.Performed, performed); }
 					break;
 			}
 		}
@@ -192,11 +186,7 @@ namespace UnityEngine.InputSystem {
 			}
 		}
 
-		public struct CallbackContext {
-			readonly InputAction owner;
-			readonly InputActionPhase p;
-			readonly InputControl c;
-			internal CallbackContext(InputAction action, InputActionPhase phase, InputControl control) { owner = action; p = phase; c = control; }
-		}
+		// The callbacks' argument: the scripts take it and read nothing of it.
+		public struct CallbackContext { }
 	}
 }

@@ -63,8 +63,8 @@ namespace UnityEngine.InputSystem {
 							InputAction action = map.FindAction(Str(b, "action") ?? "");
 							if (action == null) continue;
 							bound[action].Add(new InputBinding {
-								name = Str(b, "name"), id = Id(b), path = Str(b, "path"), interactions = Str(b, "interactions"), processors = Str(b, "processors"),
-								groups = Str(b, "groups"), action = action.name, isComposite = Bool(b, "isComposite"), isPartOfComposite = Bool(b, "isPartOfComposite")
+								name = Str(b, "name"), id = Id(b), path = Str(b, "path"), processors = Str(b, "processors"),
+								action = action.name, isComposite = Bool(b, "isComposite"), isPartOfComposite = Bool(b, "isPartOfComposite")
 							});
 						}
 					foreach (var kv in bound) kv.Key.bindingArray = kv.Value.ToArray();

@@ -42,7 +42,6 @@ namespace UnityEngine.InputSystem {
 			public InputAction action { get; internal set; }
 			internal int bindingIndex;
 			public string expectedControlType { get; internal set; }
-			public InputControl selectedControl { get; private set; }
 			public bool started { get; private set; }
 			public bool completed { get; private set; }
 			public bool canceled { get; private set; }
@@ -68,7 +67,6 @@ namespace UnityEngine.InputSystem {
 			internal bool Offer(ButtonControl control) {
 				if (cancelPath != null && InputHost.Resolve(cancelPath) == control) { Cancel(); return true; }
 				if (expectedControlType == "Vector2" || expectedControlType == "Stick" || control is AnyKeyControl) return false;
-				selectedControl = control;
 				completed = true;
 				InputHost.rebinds.Remove(this);
 				if (bindingIndex >= 0) action.ApplyBindingOverride(bindingIndex, control.bindingPath);

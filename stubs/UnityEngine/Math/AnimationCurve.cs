@@ -7,13 +7,12 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        public float time, value, inTangent, outTangent, inWeight, outWeight;
+        public float time, value, inTangent, outTangent;
 
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-            inWeight = 1f / 3f; outWeight = 1f / 3f;
         }
     }
 

@@ -49,12 +49,7 @@ namespace UnityEngine.Networking {
 
 	// Accepted by ConnectWithSimulator; the stand-in connects as Connect does and simulates no delay or loss.
 	public class ConnectionSimulatorConfig : IDisposable {
-		internal readonly int outMinDelay, outAvgDelay, inMinDelay, inAvgDelay;
-		internal readonly float packetLossPercentage;
-		public ConnectionSimulatorConfig(int outMinDelay, int outAvgDelay, int inMinDelay, int inAvgDelay, float packetLossPercentage) {
-			this.outMinDelay = outMinDelay; this.outAvgDelay = outAvgDelay; this.inMinDelay = inMinDelay; this.inAvgDelay = inAvgDelay;
-			this.packetLossPercentage = packetLossPercentage;
-		}
+		public ConnectionSimulatorConfig(int outMinDelay, int outAvgDelay, int inMinDelay, int inAvgDelay, float packetLossPercentage) { }
 		public void Dispose() { }
 	}
 }

@@ -46,8 +46,7 @@ namespace UnityEngine.Networking {
 		static long Key(int ch, int seq) => ((long)ch << 32) | (uint)seq;
 		static bool Fail(out byte error, NetworkError e) { error = (byte)e; return false; }
 
-		public static bool IsStarted { get; private set; }
-		public static void Init() { IsStarted = true; }
+		public static void Init() { }
 
 		public static void Shutdown() {
 			lock (Sync) {
@@ -58,7 +57,6 @@ namespace UnityEngine.Networking {
 				}
 				Hosts.Clear();
 				Events.Clear();
-				IsStarted = false;
 			}
 		}
 
@@ -81,7 +79,6 @@ namespace UnityEngine.Networking {
 			h.crc = 17 + h.qos.Length;
 			for (byte i = 0; i < h.qos.Length; i++) { h.qos[i] = h.config.GetChannel(i); h.crc = h.crc * 31 + (int)h.qos[i]; }
 			lock (Sync) {
-				IsStarted = true;
 				while (Hosts.ContainsKey(h.id)) h.id++;
 				Hosts[h.id] = h;
 			}

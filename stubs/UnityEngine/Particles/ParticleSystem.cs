@@ -7,45 +7,30 @@ namespace UnityEngine {
 	public enum ParticleSystemRenderMode { Billboard = 0, Mesh = 4 }
 	public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
 	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-	public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-	public enum ParticleSystemGradientMode { Color = 0 }
 
+	// The scripts give every curve as a constant.
 	public struct MinMaxCurve {
-		public ParticleSystemCurveMode mode { get; set; }
-		public float constantMin { get; set; }
 		public float constantMax { get; set; }
-		public float curveMultiplier { get; set; }
-		public AnimationCurve curveMin { get; set; }
-		public AnimationCurve curveMax { get; set; }
-		public MinMaxCurve(float constant) : this() { mode = ParticleSystemCurveMode.Constant; constantMax = constant; }
-		public float Evaluate(float time, float lerpFactor) {
-			switch (mode) {
-				case ParticleSystemCurveMode.TwoConstants: return Mathf.Lerp(constantMin, constantMax, lerpFactor);
-				case ParticleSystemCurveMode.Curve: return (curveMax?.Evaluate(time) ?? 0f) * curveMultiplier;
-				case ParticleSystemCurveMode.TwoCurves: return Mathf.Lerp(curveMin?.Evaluate(time) ?? 0f, curveMax?.Evaluate(time) ?? 0f, lerpFactor) * curveMultiplier;
-				default: return constantMax;
-			}
-		}
+		public MinMaxCurve(float constant) : this() { constantMax = constant; }
 		public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 	}
 
+	// The scripts give a color, which nothing reads back.
 	public struct MinMaxGradient {
-		public ParticleSystemGradientMode mode { get; set; }
-		public Color colorMax { get; set; }
-		public MinMaxGradient(Color color) : this() { mode = ParticleSystemGradientMode.Color; colorMax = color; }
+		public MinMaxGradient(Color color) { }
 		public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
 	}
 
 	public sealed class ParticleSystem : Component {
 		// Settings (plain fields, so that copies made by Instantiate carry them).
-		float _duration = 5f, _startDelay, _simulationSpeed = 1f, _emitted, _time;
-		bool _loop = true, _playOnAwake = true, _emissionEnabled = true;
+		float _duration = 5f, _emitted, _time;
+		bool _loop = true;
 		MinMaxCurve _startLifetime = 5f, _startSpeed = 5f, _startSize = 1f, _rateOverTime = 10f, _rateOverDistance = 0f;
 		MinMaxGradient _startColor = Color.white;
-		int _maxParticles = 1000;
 		ParticleSystemStopAction _stopAction;
+		const int maxParticles = 1000;
 		// State.
-		bool playing, emitting, paused, awake;
+		bool playing, emitting, awake;
 		Vector3 lastPosition;
 		List<float> lives = new List<float>();
 
@@ -69,8 +54,8 @@ namespace UnityEngine {
 		public MainModule main => new MainModule(this);
 		public EmissionModule emission => new EmissionModule(this);
 
-		public bool isPlaying => playing && !paused;
-		public bool isStopped => !playing && !paused;
+		public bool isPlaying => playing;
+		public bool isStopped => !playing;
 
 		IEnumerable<ParticleSystem> Children() => GetComponentsInChildren<ParticleSystem>(true).Where(c => c != this);
 		IEnumerable<ParticleSystem> Self(bool withChildren) => withChildren ? new[] { this }.Concat(Children()) : new[] { this };
@@ -78,7 +63,6 @@ namespace UnityEngine {
 		public void Play(bool withChildren) {
 			foreach (ParticleSystem p in Self(withChildren)) {
 				p.awake = true;
-				if (p.paused) { p.paused = false; continue; }
 				if (p.playing && p.emitting) continue;
 				p.playing = true; p.emitting = true; p._time = 0f; p._emitted = 0f; p.lastPosition = p.transform.position;
 			}
@@ -86,18 +70,18 @@ namespace UnityEngine {
 		public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
 		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) {
 			foreach (ParticleSystem p in Self(withChildren)) {
-				p.awake = true; p.emitting = false; p.paused = false;
+				p.awake = true; p.emitting = false;
 				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p.lives.Clear();
 				if (p.lives.Count == 0) p.Stopped();
 			}
 		}
 		public void Emit(int count) {
 			awake = true;
-			for (int i = 0; i < count && lives.Count < _maxParticles; i++) lives.Add(Math.Max(0f, _startLifetime.Evaluate(0f, Random.value)));
+			for (int i = 0; i < count && lives.Count < maxParticles; i++) lives.Add(Math.Max(0f, _startLifetime.constantMax));
 		}
 		void Stopped() {
 			bool was = playing;
-			playing = false; emitting = false; paused = false;
+			playing = false; emitting = false;
 			if (!was) return;
 			switch (_stopAction) {
 				case ParticleSystemStopAction.Destroy: Destroy(gameObject); break;
@@ -106,41 +90,36 @@ namespace UnityEngine {
 			}
 		}
 		void Step(float dt) {
-			if (paused || (!playing && lives.Count == 0)) return;
-			dt *= _simulationSpeed;
+			if (!playing && lives.Count == 0) return;
 			for (int i = lives.Count - 1; i >= 0; i--) { lives[i] -= dt; if (lives[i] <= 0f) lives.RemoveAt(i); }
 			if (playing && emitting) {
-				float before = _time;
 				_time += dt;
 				Vector3 here = transform.position;
-				if (_time >= _startDelay && _emissionEnabled) {
-					float t = _duration > 0f ? ((_time - _startDelay) % _duration) / _duration : 0f;
-					_emitted += _rateOverTime.Evaluate(t, Random.value) * Math.Min(dt, Math.Max(0f, _time - _startDelay)) + _rateOverDistance.Evaluate(t, Random.value) * (here - lastPosition).magnitude;
-					int n = (int)_emitted;
-					_emitted -= n;
-					Emit(n);
-				}
+				_emitted += _rateOverTime.constantMax * Math.Min(dt, _time) + _rateOverDistance.constantMax * (here - lastPosition).magnitude;
+				int n = (int)_emitted;
+				_emitted -= n;
+				Emit(n);
 				lastPosition = here;
-				if (!_loop && _time >= _startDelay + _duration) emitting = false;
+				if (!_loop && _time >= _duration) emitting = false;
 			}
 			if (!emitting && lives.Count == 0) Stopped();
 		}
 		internal override Object ShallowCopy() {
 			var p = (ParticleSystem)base.ShallowCopy();
-			p.lives = new List<float>(); p.playing = p.emitting = p.paused = p.awake = false; p._time = p._emitted = 0f;
+			p.lives = new List<float>(); p.playing = p.emitting = p.awake = false; p._time = p._emitted = 0f;
 			return p;
 		}
 
 		static HashSet<ParticleSystem> live = new HashSet<ParticleSystem>();
-		// The frame step: systems that just became active play if playOnAwake (unless the code already drove them);
+		// The frame step: systems that just became active play (unless the code already drove them);
 		// systems that went inactive stop and clear; the others emit and age their particles.
 		internal static void StepAll(float dt) {
 			var now = new HashSet<ParticleSystem>(Physics.Live<ParticleSystem>());
-			foreach (ParticleSystem p in live) if (!now.Contains(p) && p) { p.lives.Clear(); p.playing = p.emitting = p.paused = p.awake = false; }
+			foreach (ParticleSystem p in live) if (!now.Contains(p) && p) { p.lives.Clear(); p.playing = p.emitting = p.awake = false; }
 			live = now;
 			foreach (ParticleSystem p in now.ToArray()) {
 				if (!p) continue;
-				if (!p.awake) { p.awake = true; if (p._playOnAwake && !p.playing) p.Play(false); continue; }
+				if (!p.awake) { p.awake = true; if (!p.playing) p.Play(false); continue; }
 				p.Step(dt);
 			}
 		}

@@ -8,7 +8,6 @@ namespace UnityEngine {
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public Rigidbody attachedRigidbody => gameObject == null ? null : GetComponentInParent<Rigidbody>();
-		public Bounds bounds => gameObject == null ? default : WorldBounds();
 		internal bool live => !destroyed && enabled && gameObject != null && gameObject.activeInHierarchy;
 
 		// As in Unity, a collider added to an object with a mesh is fitted to it (done on first use of its shape).
@@ -199,10 +198,8 @@ namespace UnityEngine {
 	}
 
 	public class Rigidbody : Component {
-		internal Vector3 force, acceleration;
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
-		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
@@ -211,11 +208,10 @@ namespace UnityEngine {
 		public RigidbodyConstraints constraints { get; set; }
 		public float maxAngularVelocity { get; set; } = 7f;
 
-		// One simulation step: forces and gravity, drag, the frozen axes, then the move.
+		// One simulation step: gravity, drag, the frozen axes, then the move.
 		internal void Integrate(float dt) {
-			if (isKinematic) { force = acceleration = Vector3.zero; return; }
-			Vector3 v = velocity + (force / mass + acceleration + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
-			force = acceleration = Vector3.zero;
+			if (isKinematic) return;
+			Vector3 v = velocity + (useGravity ? Physics.gravity : Vector3.zero) * dt;
 			v *= float.IsInfinity(drag) ? 0f : 1f / (1f + drag * dt);
 			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
 			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;

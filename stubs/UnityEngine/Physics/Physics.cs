@@ -27,15 +27,10 @@ namespace UnityEngine {
 	}
 
 	public struct ContactPoint {
-		public Vector3 point { get; internal set; }
-		public Vector3 normal { get; internal set; }
-		public Collider thisCollider { get; internal set; }
 		public Collider otherCollider { get; internal set; }
 	}
 
 	public class Collision {
-		public Collider collider { get; internal set; }
-		public Vector3 relativeVelocity { get; internal set; }
 		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
 	}
 
@@ -45,8 +40,6 @@ namespace UnityEngine {
 		public static bool queriesHitTriggers { get; set; } = true;
 		public static bool queriesHitBackfaces { get; set; }
 		public static bool autoSimulation { get; set; } = true;
-		static readonly int[] layerCollisionMasks = Enumerable.Repeat(-1, 32).ToArray();
-		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
 
 		internal static Bounds WorldBounds(Bounds local, Matrix4x4 m) {
 			Vector3 c = m.MultiplyPoint3x4(local.center), e = local.extents;
@@ -90,7 +83,6 @@ namespace UnityEngine {
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
 			Live<Collider>().Where(c => Queryable(c, layerMask, queryTriggerInteraction) && (c.ClosestPointShape(position) - position).sqrMagnitude <= radius * radius).ToArray();
 
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (layerCollisionMasks[layer1] & (1 << layer2)) == 0;
 		static (Collider, Collider) Key(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
 
 		// Shapes overlap: a sphere against the other's closest point, anything else by world bounds.
@@ -122,7 +114,6 @@ namespace UnityEngine {
 					if (rb != null && rb.detectCollisions && b.GetInstanceID() < a.GetInstanceID()) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && ra.isKinematic && (rb == null || rb.isKinematic)) continue;
-					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || ignoredPairs.Contains(Key(a, b))) continue;
 					if (Overlaps(a, bounds[a], b, bounds[b])) now[Key(a, b)] = trigger;
 				}
 			}
@@ -134,14 +125,11 @@ namespace UnityEngine {
 		}
 		static void Send(Collider a, Collider b, bool trigger, string phase) {
 			if (trigger) { Message(a, "OnTrigger" + phase, b); Message(b, "OnTrigger" + phase, a); return; }
-			Message(a, "OnCollision" + phase, MakeCollision(a, b));
-			Message(b, "OnCollision" + phase, MakeCollision(b, a));
+			Message(a, "OnCollision" + phase, MakeCollision(b));
+			Message(b, "OnCollision" + phase, MakeCollision(a));
 		}
-		static Collision MakeCollision(Collider self, Collider other) {
-			Vector3 p = other.ClosestPointShape(self.bounds.center), n = (self.bounds.center - p).normalized;
-			Vector3 vs = self.attachedRigidbody?.velocity ?? Vector3.zero, vo = other.attachedRigidbody?.velocity ?? Vector3.zero;
-			return new Collision { collider = other, relativeVelocity = vo - vs, contacts = new[] { new ContactPoint { point = p, normal = n, thisCollider = self, otherCollider = other } } };
-		}
+		// The scripts read the other collider of a contact.
+		static Collision MakeCollision(Collider other) => new Collision { contacts = new[] { new ContactPoint { otherCollider = other } } };
 		// To every MonoBehaviour of the collider's object, and of its Rigidbody's object when that is another one.
 		internal static void Message(Component target, string method, object arg) {
 			if (!target || !target.gameObject) return;

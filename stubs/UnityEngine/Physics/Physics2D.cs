@@ -44,10 +44,10 @@ namespace UnityEngine {
 	}
 
 	public class PolygonCollider2D : Collider2D {
-		Vector2[][] paths = { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
-		public Vector2[] points { get => (Vector2[])paths[0].Clone(); set => paths = new[] { (Vector2[])(value ?? new Vector2[0]).Clone() }; }
-		internal override Vector2[] WorldPolygon() => paths[0] == null || paths[0].Length == 0 ? base.WorldPolygon() : paths[0].Select(p => World(p + offset)).ToArray();
-		internal override Object ShallowCopy() { var c = (PolygonCollider2D)base.ShallowCopy(); c.paths = paths.Select(p => (Vector2[])p?.Clone()).ToArray(); return c; }
+		Vector2[] path = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
+		public Vector2[] points { get => (Vector2[])path.Clone(); set => path = (Vector2[])(value ?? new Vector2[0]).Clone(); }
+		internal override Vector2[] WorldPolygon() => path.Length == 0 ? base.WorldPolygon() : path.Select(p => World(p + offset)).ToArray();
+		internal override Object ShallowCopy() { var c = (PolygonCollider2D)base.ShallowCopy(); c.path = (Vector2[])path.Clone(); return c; }
 	}
 
 	public static class Physics2D {

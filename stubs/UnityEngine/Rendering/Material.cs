@@ -5,8 +5,6 @@ namespace UnityEngine {
 	public sealed class Shader : Object {
 		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 		static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-		static readonly List<string> idNames = new List<string>();
-		internal static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
 		public int renderQueue { get; internal set; } = 2000;
 		Shader() { }
 		public static Shader Find(string name) {
@@ -15,16 +13,16 @@ namespace UnityEngine {
 			return s;
 		}
 		public static int PropertyToID(string name) {
-			if (!ids.TryGetValue(name, out int id)) { id = ids[name] = idNames.Count + 1; idNames.Add(name); }
+			if (!ids.TryGetValue(name, out int id)) id = ids[name] = ids.Count + 1;
 			return id;
 		}
-		public static void SetGlobalColor(string name, Color value) => globals[PropertyToID(name)] = value;
-		public static void SetGlobalFloat(string name, float value) => globals[PropertyToID(name)] = value;
+		// Nothing reads the global shader values back.
+		public static void SetGlobalColor(string name, Color value) { }
+		public static void SetGlobalFloat(string name, float value) { }
 	}
 
 	public class Material : Object {
 		Dictionary<int, object> props = new Dictionary<int, object>();
-		HashSet<string> keywords = new HashSet<string>();
 		int _renderQueue = -1;
 		public Shader shader { get; set; }
 		static Material _default;
@@ -34,7 +32,7 @@ namespace UnityEngine {
 		public int renderQueue { get => _renderQueue >= 0 ? _renderQueue : shader != null ? shader.renderQueue : 2000; set => _renderQueue = value; }
 		internal override Object ShallowCopy() {
 			var m = (Material)base.ShallowCopy();
-			m.props = new Dictionary<int, object>(props); m.keywords = new HashSet<string>(keywords);
+			m.props = new Dictionary<int, object>(props);
 			return m;
 		}
 

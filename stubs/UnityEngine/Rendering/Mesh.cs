@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: Mesh holds its geometry (bounds and normals computed for real), MeshFilter, primitives.
+// Part of the stand-in for the Unity engine: Mesh holds its geometry (bounds computed for real), MeshFilter, primitives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ namespace UnityEngine {
 	namespace Rendering { public enum IndexFormat { UInt16 = 0, UInt32 = 1 } }
 
 	public sealed class Mesh : Object {
-		Vector3[] _vertices = new Vector3[0], _normals = new Vector3[0];
+		Vector3[] _vertices = new Vector3[0];
 		Vector2[] _uv = new Vector2[0], _uv2 = new Vector2[0];
 		List<int[]> subMeshes = new List<int[]> { new int[0] };
 		public Bounds bounds { get; set; }
@@ -44,18 +44,8 @@ namespace UnityEngine {
 			foreach (Vector3 v in _vertices) { lo = Vector3.Min(lo, v); hi = Vector3.Max(hi, v); }
 			var b = new Bounds(); b.SetMinMax(lo, hi); bounds = b;
 		}
-		// Area-weighted face normals summed at each vertex (vertices are not merged, as in Unity).
-		public void RecalculateNormals() {
-			var n = new Vector3[_vertices.Length];
-			foreach (int[] tris in subMeshes)
-				for (int i = 0; i + 2 < tris.Length; i += 3) {
-					int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-					Vector3 f = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
-					n[a] += f; n[b] += f; n[c] += f;
-				}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			_normals = n;
-		}
+		// Nothing reads a mesh's normals.
+		public void RecalculateNormals() { }
 		internal override Object ShallowCopy() {
 			var m = (Mesh)base.ShallowCopy();
 			m.subMeshes = subMeshes.Select(s => (int[])s.Clone()).ToList();

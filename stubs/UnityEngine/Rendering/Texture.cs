@@ -14,47 +14,32 @@ namespace UnityEngine {
 		public virtual int height { get => _height; set => _height = value; }
 		public TextureWrapMode wrapModeU { get; set; }
 		public TextureWrapMode wrapModeV { get; set; }
-		public TextureWrapMode wrapModeW { get; set; }
-		public TextureWrapMode wrapMode { get => wrapModeU; set { wrapModeU = value; wrapModeV = value; wrapModeW = value; } }
+		public TextureWrapMode wrapMode { get => wrapModeU; set { wrapModeU = value; wrapModeV = value; } }
 	}
 
 	public class Texture2D : Texture {
-		Color32[] pixels;
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-		bool mipChain = true;
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
-			this.width = width; this.height = height; format = textureFormat; this.mipChain = mipChain;
-			pixels = new Color32[Math.Max(0, width * height)];
-			for (int i = 0; i < pixels.Length; i++) pixels[i] = new Color32(205, 205, 205, 255);
+			this.width = width; this.height = height;
 		}
-		public static Texture2D whiteTexture => Filled(new Color32(255, 255, 255, 255));
-		static Texture2D Filled(Color32 c) { var t = new Texture2D(4, 4); for (int i = 0; i < 16; i++) t.pixels[i] = c; return t; }
-
-		internal override Object ShallowCopy() { var t = (Texture2D)base.ShallowCopy(); t.pixels = (Color32[])pixels.Clone(); return t; }
+		public static Texture2D whiteTexture => new Texture2D(4, 4);
 	}
 
 	public class RenderTexture : Texture {
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
 	}
 
 	public sealed class Sprite : Object {
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; } = 100f;
-		public Vector4 border { get; private set; }
 		Sprite() { }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-		// pivot is given normalized (0..1 of the rect) and held in pixels, as Unity does.
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) {
 			if (texture == null) return null;
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = "" };
+			return new Sprite { texture = texture, rect = rect, name = "" };
 		}
 	}
 

@@ -10,8 +10,7 @@ namespace UnityEngine.EventSystems {
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
 	public class BaseEventData {
-		internal readonly EventSystem eventSystem;
-		public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
+		public BaseEventData(EventSystem eventSystem) { }
 	}
 	public class PointerEventData : BaseEventData {
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
@@ -38,10 +37,9 @@ namespace UnityEngine.EventSystems {
 				return systems[systems.Count - 1];
 			}
 		}
-		internal GameObject selected;
 		void OnEnable() { systems.Remove(this); systems.Add(this); }
 		void OnDisable() => systems.Remove(this);
-		public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
+		public void SetSelectedGameObject(GameObject selected) { }
 	}
 
 	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerClick = 4 }
