@@ -4,7 +4,7 @@ using System;
 using System.IO;
 
 namespace UnityEngine {
-	public enum RuntimePlatform { LinuxPlayer = 13 }
+	public enum RuntimePlatform { LinuxPlayer }
 
 	public static class Application {
 		static string Setting(string name, string fallback) {

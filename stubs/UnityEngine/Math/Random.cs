@@ -1,41 +1,16 @@
-// Part of the stand-in for the Unity engine: Random, a seeded xorshift128 generator as Unity's.
+// Part of the stand-in for the Unity engine: Random, on .NET's generator (nothing seeds it).
 using System;
 
 namespace UnityEngine
 {
     public static class Random
     {
-        static uint x, y, z, w;
-        static Random() { InitState(Environment.TickCount); }
+        static readonly System.Random generator = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            x = (uint)seed;
-            y = x * 1812433253u + 1u;
-            z = y * 1812433253u + 1u;
-            w = z * 1812433253u + 1u;
-        }
-
-        static uint Next()
-        {
-            uint t = x ^ (x << 11);
-            x = y; y = z; z = w;
-            return w = w ^ (w >> 19) ^ t ^ (t >> 8);
-        }
-
-        // 0..1, both ends included.
-        public static float value => (Next() & 0x007FFFFFu) * (1f / 8388607f);
-        public static float Range(float minInclusive, float maxInclusive)
-        {
-            float t = value;
-            return minInclusive + (maxInclusive - minInclusive) * t;
-        }
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (minInclusive < maxExclusive) return (int)(minInclusive + (long)(Next() % (uint)((long)maxExclusive - minInclusive)));
-            if (minInclusive > maxExclusive) return (int)(minInclusive - (long)(Next() % (uint)((long)minInclusive - maxExclusive)));
-            return minInclusive;
-        }
+        public static float value => (float)generator.NextDouble();
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
+        // The scripts draw an index below a count; an empty range (max <= min) gives min.
+        public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? generator.Next(minInclusive, maxExclusive) : minInclusive;
 
         public static Vector3 onUnitSphere
         {

@@ -3,10 +3,7 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking {
-	public enum QosType {
-		Unreliable = 0, UnreliableSequenced = 2, Reliable = 3, ReliableFragmented = 4, ReliableSequenced = 5,
-		StateUpdate = 6, ReliableStateUpdate = 7, AllCostDelivery = 8, UnreliableFragmentedSequenced = 9, ReliableFragmentedSequenced = 10
-	}
+	public enum QosType { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, StateUpdate, ReliableStateUpdate }
 
 	public class ConnectionConfig {
 		readonly List<QosType> channels = new List<QosType>();

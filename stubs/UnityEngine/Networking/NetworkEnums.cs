@@ -1,9 +1,8 @@
-// Part of the stand-in for the Unity engine (UNET transport): event kinds and error codes, with Unity's values.
+// Part of the stand-in for the Unity engine (UNET transport): event kinds and the error codes the callers name
+// (Ok, NoResources for a full queue or no free connection, UsageError for a call the transport cannot take), with
+// Timeout, which the transport gives a connection that falls silent or is never answered.
 namespace UnityEngine.Networking {
-	public enum NetworkEventType { DataEvent = 0, ConnectEvent = 1, DisconnectEvent = 2, Nothing = 3 }
+	public enum NetworkEventType { DataEvent, ConnectEvent, DisconnectEvent, Nothing }
 
-	public enum NetworkError {
-		Ok = 0, WrongHost = 1, WrongConnection = 2, WrongChannel = 3, NoResources = 4, BadMessage = 5, Timeout = 6,
-		MessageToLong = 7, VersionMismatch = 9, CRCMismatch = 10, DNSFailure = 11, UsageError = 12
-	}
+	public enum NetworkError { Ok, NoResources, UsageError, Timeout }
 }

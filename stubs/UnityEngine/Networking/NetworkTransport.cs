@@ -9,17 +9,17 @@ using System.Threading;
 using UnityEngine.Networking.Types;
 
 namespace UnityEngine.Networking {
-	// Datagram: [0x55][kind][token i32] + Connect [crc i32][version] | Reject [error] | Data [channel][seq i32][payload] | Ack [channel][seq i32].
+	// Datagram: [0x55][kind][token i32] + Data [channel][seq i32][payload] | Ack [channel][seq i32]; a Reject says no connection is free.
 	// The token, chosen by the connecting side, names the connection on both ends. Each host socket has a
 	// background thread that receives, acknowledges, resends, pings and times out; Receive only dequeues events.
 	public static class NetworkTransport {
-		const byte Magic = 0x55, Version = 1;
+		const byte Magic = 0x55;
 		const byte KConnect = 1, KAccept = 2, KReject = 3, KDisconnect = 4, KPing = 5, KData = 6, KAck = 7;
 		const int DataHeader = 11, MaxMessageSize = 4096, Window = 64;
 
 		enum State { Connecting, Connected, Closed }
 		class Host {
-			public int id, maxConnections, crc; public Socket socket; public ConnectionConfig config; public QosType[] qos;
+			public int id, maxConnections; public Socket socket; public ConnectionConfig config; public QosType[] qos;
 			public readonly Dictionary<int, Conn> conns = new Dictionary<int, Conn>(); public volatile bool closed;
 		}
 		class Conn {
@@ -38,11 +38,9 @@ namespace UnityEngine.Networking {
 		static readonly System.Random Rng = new System.Random();
 		static long Now => Clock.ElapsedMilliseconds;
 
-		static bool IsReliable(QosType q) => q == QosType.Reliable || q == QosType.ReliableFragmented || q == QosType.ReliableSequenced
-			|| q == QosType.ReliableStateUpdate || q == QosType.AllCostDelivery || q == QosType.ReliableFragmentedSequenced;
-		static bool IsOrdered(QosType q) => q == QosType.ReliableSequenced || q == QosType.ReliableFragmentedSequenced;
-		static bool IsLatestOnly(QosType q) => q == QosType.UnreliableSequenced || q == QosType.UnreliableFragmentedSequenced
-			|| q == QosType.StateUpdate || q == QosType.ReliableStateUpdate;
+		static bool IsReliable(QosType q) => q == QosType.Reliable || q == QosType.ReliableSequenced || q == QosType.ReliableStateUpdate;
+		static bool IsOrdered(QosType q) => q == QosType.ReliableSequenced;
+		static bool IsLatestOnly(QosType q) => q == QosType.UnreliableSequenced || q == QosType.StateUpdate || q == QosType.ReliableStateUpdate;
 		static long Key(int ch, int seq) => ((long)ch << 32) | (uint)seq;
 		static bool Fail(out byte error, NetworkError e) { error = (byte)e; return false; }
 
@@ -76,8 +74,7 @@ namespace UnityEngine.Networking {
 			}
 			Host h = new Host { socket = s, maxConnections = topology.MaxDefaultConnections, config = new ConnectionConfig(topology.DefaultConfig) };
 			h.qos = new QosType[h.config.ChannelCount];
-			h.crc = 17 + h.qos.Length;
-			for (byte i = 0; i < h.qos.Length; i++) { h.qos[i] = h.config.GetChannel(i); h.crc = h.crc * 31 + (int)h.qos[i]; }
+			for (byte i = 0; i < h.qos.Length; i++) h.qos[i] = h.config.GetChannel(i);
 			lock (Sync) {
 				while (Hosts.ContainsKey(h.id)) h.id++;
 				Hosts[h.id] = h;
@@ -88,12 +85,12 @@ namespace UnityEngine.Networking {
 
 		public static int Connect(int hostId, string address, int port, int exeptionConnectionId, out byte error) {
 			Host h;
-			lock (Sync) if (!Hosts.TryGetValue(hostId, out h)) { error = (byte)NetworkError.WrongHost; return 0; }
+			lock (Sync) if (!Hosts.TryGetValue(hostId, out h)) { error = (byte)NetworkError.UsageError; return 0; }
 			if (port <= 0 || port > 65535 || string.IsNullOrEmpty(address)) { error = (byte)NetworkError.UsageError; return 0; }
 			IPAddress ip = Resolve(address, h.socket.AddressFamily);
-			if (ip == null) { error = (byte)NetworkError.DNSFailure; return 0; }
+			if (ip == null) { error = (byte)NetworkError.UsageError; return 0; }
 			lock (Sync) {
-				if (h.closed) { error = (byte)NetworkError.WrongHost; return 0; }
+				if (h.closed) { error = (byte)NetworkError.UsageError; return 0; }
 				int id = FreeSlot(h);
 				if (id == 0) { error = (byte)NetworkError.NoResources; return 0; }
 				Conn c = NewConn(h, id, new IPEndPoint(ip, port), Rng.Next(1, int.MaxValue));
@@ -110,8 +107,7 @@ namespace UnityEngine.Networking {
 
 		public static bool Disconnect(int hostId, int connectionId, out byte error) {
 			lock (Sync) {
-				if (!Hosts.TryGetValue(hostId, out Host h)) return Fail(out error, NetworkError.WrongHost);
-				if (!h.conns.TryGetValue(connectionId, out Conn c) || c.state == State.Closed) return Fail(out error, NetworkError.WrongConnection);
+				if (!Hosts.TryGetValue(hostId, out Host h) || !h.conns.TryGetValue(connectionId, out Conn c) || c.state == State.Closed) return Fail(out error, NetworkError.UsageError);
 				Control(h, c, KDisconnect);
 				Control(h, c, KDisconnect);
 				Close(h, c, NetworkError.Ok);
@@ -122,11 +118,9 @@ namespace UnityEngine.Networking {
 
 		public static bool Send(int hostId, int connectionId, int channelId, byte[] buffer, int size, out byte error) {
 			lock (Sync) {
-				if (!Hosts.TryGetValue(hostId, out Host h)) return Fail(out error, NetworkError.WrongHost);
-				if (!h.conns.TryGetValue(connectionId, out Conn c) || c.state == State.Closed) return Fail(out error, NetworkError.WrongConnection);
-				if (channelId < 0 || channelId >= h.qos.Length) return Fail(out error, NetworkError.WrongChannel);
-				if (buffer == null || size < 0 || size > buffer.Length) return Fail(out error, NetworkError.BadMessage);
-				if (size > MaxMessageSize) return Fail(out error, NetworkError.MessageToLong);
+				if (!Hosts.TryGetValue(hostId, out Host h) || !h.conns.TryGetValue(connectionId, out Conn c) || c.state == State.Closed
+					|| channelId < 0 || channelId >= h.qos.Length || buffer == null || size < 0 || size > buffer.Length || size > MaxMessageSize)
+					return Fail(out error, NetworkError.UsageError);
 				QosType q = h.qos[channelId];
 				error = (byte)NetworkError.Ok;
 				if (!IsReliable(q)) {
@@ -155,7 +149,7 @@ namespace UnityEngine.Networking {
 				hostId = e.host; connectionId = e.conn; channelId = e.ch; error = e.error;
 				if (e.type == NetworkEventType.DataEvent) {
 					receivedSize = e.data.Length;
-					if (buffer == null || e.data.Length > bufferSize || e.data.Length > buffer.Length) error = (byte)NetworkError.MessageToLong;
+					if (buffer == null || e.data.Length > bufferSize || e.data.Length > buffer.Length) error = (byte)NetworkError.UsageError;
 					else Buffer.BlockCopy(e.data, 0, buffer, 0, e.data.Length);
 				} else if (e.type == NetworkEventType.DisconnectEvent) { // the slot is free once the event is taken
 					if (Hosts.TryGetValue(e.host, out Host h) && h.conns.TryGetValue(e.conn, out Conn c) && c == e.c) h.conns.Remove(e.conn);
@@ -167,15 +161,14 @@ namespace UnityEngine.Networking {
 		public static void GetConnectionInfo(int hostId, int connectionId, out string address, out int port, out NetworkID network, out NodeID dstNode, out byte error) {
 			address = ""; port = 0; network = NetworkID.Invalid; dstNode = NodeID.Invalid;
 			lock (Sync) {
-				if (!Hosts.TryGetValue(hostId, out Host h)) { error = (byte)NetworkError.WrongHost; return; }
-				if (!h.conns.TryGetValue(connectionId, out Conn c)) { error = (byte)NetworkError.WrongConnection; return; }
+				if (!Hosts.TryGetValue(hostId, out Host h) || !h.conns.TryGetValue(connectionId, out Conn c)) { error = (byte)NetworkError.UsageError; return; }
 				address = c.remote.Address.ToString(); port = c.remote.Port; error = (byte)NetworkError.Ok;
 			}
 		}
 
 		public static int GetOutgoingMessageQueueSize(int hostId, out byte error) {
 			lock (Sync) {
-				if (!Hosts.TryGetValue(hostId, out Host h)) { error = (byte)NetworkError.WrongHost; return 0; }
+				if (!Hosts.TryGetValue(hostId, out Host h)) { error = (byte)NetworkError.UsageError; return 0; }
 				int n = 0;
 				foreach (Conn c in h.conns.Values) n += c.queued.Count + c.inflight.Count;
 				error = (byte)NetworkError.Ok;
@@ -230,12 +223,7 @@ namespace UnityEngine.Networking {
 		static void Transmit(Host h, Conn c, byte[] d) { SendTo(h, c.remote, d); c.lastSent = Now; }
 		static void Control(Host h, Conn c, byte kind) { Transmit(h, c, Packet(kind, c.token, 0)); }
 
-		static void ConnectRequest(Host h, Conn c) {
-			byte[] d = Packet(KConnect, c.token, 5);
-			BinaryPrimitives.WriteInt32LittleEndian(d.AsSpan(6), h.crc);
-			d[10] = Version;
-			Transmit(h, c, d);
-		}
+		static void ConnectRequest(Host h, Conn c) => Control(h, c, KConnect);
 
 		static void Enqueue(NetworkEventType type, Host h, Conn c, int ch, byte[] data, NetworkError error) {
 			Events.Enqueue(new Ev { type = type, host = h.id, conn = c.id, ch = ch, data = data, error = (byte)error, c = c });
@@ -294,13 +282,9 @@ namespace UnityEngine.Networking {
 			Conn c = null;
 			foreach (Conn x in h.conns.Values) if (x.token == token && x.remote.Equals(from)) { c = x; break; }
 			if (kind == KConnect) {
-				if (n < 11) return;
 				if (c != null) { if (c.incoming && c.state == State.Connected) Control(h, c, KAccept); return; }
-				NetworkError reject = buf[10] != Version ? NetworkError.VersionMismatch
-					: BinaryPrimitives.ReadInt32LittleEndian(buf.AsSpan(6)) != h.crc ? NetworkError.CRCMismatch : NetworkError.Ok;
-				int id = reject == NetworkError.Ok ? FreeSlot(h) : 0;
-				if (reject == NetworkError.Ok && id == 0) reject = NetworkError.NoResources;
-				if (reject != NetworkError.Ok) { byte[] r = Packet(KReject, token, 1); r[6] = (byte)reject; SendTo(h, from, r); return; }
+				int id = FreeSlot(h);
+				if (id == 0) { SendTo(h, from, Packet(KReject, token, 0)); return; }
 				c = NewConn(h, id, from, token);
 				c.incoming = true;
 				Control(h, c, KAccept);
@@ -314,7 +298,7 @@ namespace UnityEngine.Networking {
 			if (c.state == State.Closed) return;
 			c.lastRecv = now;
 			if (kind == KDisconnect) { Close(h, c, NetworkError.Ok); return; }
-			if (kind == KReject) { if (c.state == State.Connecting) Close(h, c, n > 6 ? (NetworkError)buf[6] : NetworkError.NoResources); return; }
+			if (kind == KReject) { if (c.state == State.Connecting) Close(h, c, NetworkError.NoResources); return; }
 			if (c.state == State.Connecting && !c.incoming) Established(h, c, now); // accept, or anything else the accepting side sent
 			if (kind == KAck && n >= DataHeader) {
 				if (c.inflight.Remove(Key(buf[6], BinaryPrimitives.ReadInt32LittleEndian(buf.AsSpan(7))), out Out o)) {
