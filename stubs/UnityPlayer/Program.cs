@@ -62,7 +62,7 @@ static class Program {
 			if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 		}
 		EngineLoop.Shutdown();
-		return EngineLoop.exitCode;
+		return 0;
 	}
 
 	static void LoadScene(string scene) {

@@ -5,8 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
 
 	public sealed class AnimationClip : Object {
 		internal sealed class Binding { public string path, property; public Type type; public AnimationCurve curve; }
@@ -72,7 +71,6 @@ namespace UnityEngine {
 				if (l <= 0f) return 0f;
 				switch (EffectiveWrap) {
 					case WrapMode.Loop: return ((time % l) + l) % l;
-					case WrapMode.PingPong: { float p = ((time % (2 * l)) + 2 * l) % (2 * l); return p > l ? 2 * l - p : p; }
 					default: return Mathf.Clamp(time, 0f, l);
 				}
 			}
@@ -99,17 +97,13 @@ namespace UnityEngine {
 		AnimationState Default => clip == null ? null : states.FirstOrDefault(s => s.clip == clip) ?? AddDefault();
 		AnimationState AddDefault() { AddClip(clip, clip.name); return this[clip.name]; }
 
-		void StopOthers(AnimationState keep, PlayMode mode) {
-			foreach (AnimationState s in states) if (s != keep && (mode == PlayMode.StopAll || s.layer == keep.layer)) Stop(s);
-		}
 		static void Stop(AnimationState s) { s.enabled = false; s.time = 0f; s.weight = 0f; }
-		public bool Play() => Play(PlayMode.StopSameLayer);
-		public bool Play(PlayMode mode) { AnimationState s = Default; return s != null && Play(s.name, mode); }
-		public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
-		public bool Play(string animation, PlayMode mode) {
+		public bool Play() { AnimationState s = Default; return s != null && Play(s.name); }
+		// Stops the other states of the same layer.
+		public bool Play(string animation) {
 			AnimationState s = this[animation];
 			if (s == null || !isActiveAndEnabled) return false;
-			StopOthers(s, mode);
+			foreach (AnimationState o in states) if (o != s && o.layer == s.layer) Stop(o);
 			if (!s.enabled) s.time = 0f;
 			s.enabled = true; s.weight = 1f;
 			return true;

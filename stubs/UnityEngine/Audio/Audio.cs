@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: silent audio; clips hold samples, sources keep play state on the frame clock and log what they played.
+// Part of the stand-in for the Unity engine: silent audio; clips hold their length (no samples: nothing reads them), sources keep play state on the frame clock and log what they played.
 using System;
 using System.Collections.Generic;
 
@@ -11,28 +11,15 @@ namespace UnityEngine {
 	public enum AudioRolloffMode { Logarithmic = 0 }
 
 	public sealed class AudioClip : Object {
-		float[] data = new float[0];
 		public int samples { get; private set; }
-		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 		public float length => frequency > 0 ? (float)samples / frequency : 0f;
 		AudioClip() { }
-		public delegate void PCMReaderCallback(float[] data);
-		public delegate void PCMSetPositionCallback(int position);
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => Create(name, lengthSamples, channels, frequency, stream, null, null);
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback) {
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
 			if (channels <= 0 || frequency <= 0 || lengthSamples <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
-			var clip = new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
-			pcmreadercallback?.Invoke(clip.data);
-			return clip;
+			return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
 		}
-		public bool SetData(float[] data, int offsetSamples) {
-			int start = offsetSamples * channels;
-			if (start < 0 || start > this.data.Length) return false;
-			Array.Copy(data, 0, this.data, start, Math.Min(data.Length, this.data.Length - start));
-			return true;
-		}
-		internal override Object ShallowCopy() { var c = (AudioClip)base.ShallowCopy(); c.data = (float[])data.Clone(); return c; }
+		public bool SetData(float[] data, int offsetSamples) => offsetSamples >= 0 && offsetSamples <= samples;
 	}
 
 	public sealed class AudioListener : Behaviour { }

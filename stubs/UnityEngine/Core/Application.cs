@@ -38,12 +38,10 @@ namespace UnityEngine {
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
 		internal static void RaiseLog(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
-		public static void Quit() => Quit(0);
-		public static void Quit(int exitCode) {
+		public static void Quit() {
 			if (wantsToQuit != null) foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
 			quitting?.Invoke();
 			EngineLoop.quitRequested = true;
-			EngineLoop.exitCode = exitCode;
 		}
 	}
 }

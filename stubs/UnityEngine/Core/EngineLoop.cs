@@ -21,7 +21,6 @@ namespace UnityEngine {
 
 		/// <summary>Set by Application.Quit; the player stops its loop.</summary>
 		public static bool quitRequested;
-		public static int exitCode;
 		/// <summary>What the player does for SceneManager.LoadScene (creates the scene's root object again).</summary>
 		public static Action<string> sceneLoader;
 		/// <summary>Called each frame before the scripts run, so the player can feed input.</summary>

@@ -31,8 +31,7 @@ namespace UnityEngine {
 			if (t > 0f) { EngineLoop.Schedule(Time.time + t, () => Destroy(obj)); return; }
 			EngineLoop.pendingDestroy.Add(obj);
 		}
-		public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) {
+		public static void DestroyImmediate(Object obj) {
 			if (!Alive(obj)) return;
 			obj.DestroyNow();
 		}

@@ -1,6 +1,5 @@
 // Part of the stand-in for the Unity engine: SceneManager; a scene is loaded by the player creating its root object.
 namespace UnityEngine.SceneManagement {
-	public enum LoadSceneMode { Single = 0 }
 	public struct Scene {
 		public string name { get; internal set; }
 		public int buildIndex { get; internal set; }
@@ -8,9 +7,8 @@ namespace UnityEngine.SceneManagement {
 	public static class SceneManager {
 		static Scene active = new Scene { name = "", buildIndex = 0 };
 		public static Scene GetActiveScene() => active;
-		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-		public static void LoadScene(string sceneName, LoadSceneMode mode) {
-			if (mode == LoadSceneMode.Single) EngineLoop.UnloadScene();
+		public static void LoadScene(string sceneName) {
+			EngineLoop.UnloadScene();
 			active = new Scene { name = sceneName, buildIndex = active.buildIndex };
 			EngineLoop.sceneLoader?.Invoke(sceneName);
 		}

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: Gradient, color and alpha keys blended over 0..1.
+// Part of the stand-in for the Unity engine: Gradient, holding its color and alpha keys.
 using System;
 
 namespace UnityEngine

@@ -5,8 +5,7 @@ using System.Linq;
 
 namespace UnityEngine {
 	public enum ParticleSystemRenderMode { Billboard = 0, Mesh = 4 }
-	public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
-	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+	public enum ParticleSystemStopAction { None = 0, Destroy = 2 }
 
 	// The scripts give every curve as a constant.
 	public struct MinMaxCurve {
@@ -67,11 +66,10 @@ namespace UnityEngine {
 				p.playing = true; p.emitting = true; p._time = 0f; p._emitted = 0f; p.lastPosition = p.transform.position;
 			}
 		}
-		public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-		public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) {
-			foreach (ParticleSystem p in Self(withChildren)) {
+		// Stops emitting, here and in the children; the live particles age out.
+		public void Stop() {
+			foreach (ParticleSystem p in Self(true)) {
 				p.awake = true; p.emitting = false;
-				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p.lives.Clear();
 				if (p.lives.Count == 0) p.Stopped();
 			}
 		}
@@ -83,11 +81,7 @@ namespace UnityEngine {
 			bool was = playing;
 			playing = false; emitting = false;
 			if (!was) return;
-			switch (_stopAction) {
-				case ParticleSystemStopAction.Destroy: Destroy(gameObject); break;
-				case ParticleSystemStopAction.Disable: gameObject.SetActive(false); break;
-				case ParticleSystemStopAction.Callback: Physics.Message(this, "OnParticleSystemStopped", null); break;
-			}
+			if (_stopAction == ParticleSystemStopAction.Destroy) Destroy(gameObject);
 		}
 		void Step(float dt) {
 			if (!playing && lives.Count == 0) return;

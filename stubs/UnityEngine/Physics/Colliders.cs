@@ -2,7 +2,7 @@
 using System;
 
 namespace UnityEngine {
-	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112 }
+	public enum RigidbodyConstraints { None = 0, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112 }
 
 	public class Collider : Component {
 		public bool enabled { get; set; } = true;
@@ -98,71 +98,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class CapsuleCollider : Collider {
-		Vector3 _center; float _radius = 0.5f, _height = 2f; int _direction = 1;
-		public Vector3 center { get { Fit(); return _center; } set { Fit(); _center = value; } }
-		public float radius { get { Fit(); return _radius; } set { Fit(); _radius = value; } }
-		public float height { get { Fit(); return _height; } set { Fit(); _height = value; } }
-		public int direction { get { Fit(); return _direction; } set { Fit(); _direction = value; } }
-		internal override void FitTo(Mesh mesh) {
-			Vector3 e = mesh.bounds.extents;
-			_direction = e.y >= e.x && e.y >= e.z ? 1 : e.x >= e.z ? 0 : 2;
-			_center = mesh.bounds.center; _height = e[_direction] * 2f; _radius = Math.Max(e[(_direction + 1) % 3], e[(_direction + 2) % 3]);
-		}
-		// The world segment between the two cap centres, and the world radius.
-		internal void Segment(out Vector3 a, out Vector3 b, out float r) {
-			Vector3 s = transform.lossyScale;
-			float sa = Math.Abs(s[direction]), so = Math.Max(Math.Abs(s[(direction + 1) % 3]), Math.Abs(s[(direction + 2) % 3]));
-			r = Math.Abs(radius) * so;
-			float half = Math.Max(0f, Math.Abs(height) * sa * 0.5f - r);
-			Vector3 axis = Vector3.zero; axis[direction] = 1f;
-			Vector3 c = transform.TransformPoint(center), wa = (transform.rotation * axis).normalized;
-			a = c - wa * half; b = c + wa * half;
-		}
-		internal override Bounds WorldBounds() {
-			Segment(out Vector3 a, out Vector3 b, out float r);
-			var bb = new Bounds(); bb.SetMinMax(Vector3.Min(a, b) - Vector3.one * r, Vector3.Max(a, b) + Vector3.one * r);
-			return bb;
-		}
-		static Vector3 OnSegment(Vector3 a, Vector3 b, Vector3 p) {
-			Vector3 ab = b - a; float l = ab.sqrMagnitude;
-			return l < 1e-12f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l);
-		}
-		internal override Vector3 ClosestPointShape(Vector3 position) {
-			Segment(out Vector3 a, out Vector3 b, out float r);
-			Vector3 q = OnSegment(a, b, position), d = position - q;
-			return d.magnitude <= r ? position : q + d.normalized * r;
-		}
-		internal override bool RaycastShape(Ray ray, float maxDistance, out float distance, out Vector3 normal) {
-			distance = 0f; normal = Vector3.zero;
-			Segment(out Vector3 a, out Vector3 b, out float r);
-			Vector3 ro = ray.origin, rd = ray.direction;
-			if ((ro - OnSegment(a, b, ro)).magnitude <= r) return false;
-			Vector3 ba = b - a, oa = ro - a;
-			float baba = Vector3.Dot(ba, ba), bard = Vector3.Dot(ba, rd), baoa = Vector3.Dot(ba, oa), rdoa = Vector3.Dot(rd, oa), oaoa = Vector3.Dot(oa, oa);
-			float qa = baba - bard * bard, qb = baba * rdoa - baoa * bard, qc = baba * oaoa - baoa * baoa - r * r * baba;
-			float h = qb * qb - qa * qc, t = -1f;
-			if (h >= 0f && qa > 1e-12f) {
-				float tc = (-qb - (float)Math.Sqrt(h)) / qa, y = baoa + tc * bard;
-				if (y > 0f && y < baba) t = tc;
-			}
-			if (t < 0f) {
-				foreach (Vector3 c in new[] { a, b }) {
-					Vector3 oc = ro - c; float sb = Vector3.Dot(oc, rd), sc = oc.sqrMagnitude - r * r, disc = sb * sb - sc;
-					if (disc < 0f) continue;
-					float ts = -sb - (float)Math.Sqrt(disc);
-					if (ts >= 0f && (t < 0f || ts < t)) t = ts;
-				}
-			}
-			if (t < 0f || t > maxDistance) return false;
-			distance = t;
-			Vector3 p = ray.GetPoint(t);
-			normal = (p - OnSegment(a, b, p)).normalized;
-			return true;
-		}
-	}
-
-	// Ray tests hit the mesh's front faces (both sides with Physics.queriesHitBackfaces), as in Unity; other queries use its bounds.
+	// Ray tests hit the mesh's front faces, as in Unity; other queries use its bounds.
 	public class MeshCollider : Collider {
 		Mesh _mesh;
 		public Mesh sharedMesh { get { Fit(); return _mesh; } set { Fit(); _mesh = value; } }
@@ -180,7 +116,7 @@ namespace UnityEngine {
 				for (int i = 0; i + 2 < tris.Length; i += 3) {
 					Vector3 v0 = v[tris[i]], e1 = v[tris[i + 1]] - v0, e2 = v[tris[i + 2]] - v0;
 					Vector3 p = Vector3.Cross(dir, e2); float det = Vector3.Dot(e1, p);
-					if (Math.Abs(det) < 1e-12f || (det < 0f && !Physics.queriesHitBackfaces)) continue;
+					if (Math.Abs(det) < 1e-12f || det < 0f) continue;
 					float inv = 1f / det; Vector3 s = o - v0;
 					float u = Vector3.Dot(s, p) * inv; if (u < 0f || u > 1f) continue;
 					Vector3 q = Vector3.Cross(s, e1);
@@ -213,9 +149,6 @@ namespace UnityEngine {
 			if (isKinematic) return;
 			Vector3 v = velocity + (useGravity ? Physics.gravity : Vector3.zero) * dt;
 			v *= float.IsInfinity(drag) ? 0f : 1f / (1f + drag * dt);
-			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
-			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
-			if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
 			velocity = v;
 			Vector3 w = angularVelocity * (float.IsInfinity(angularDrag) ? 0f : 1f / (1f + angularDrag * dt));
 			if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0f;

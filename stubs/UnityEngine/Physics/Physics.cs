@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
-
 	public struct LayerMask {
 		int m_Mask;
 		// Unity's built-in layers, then the game's own as its code uses them (10 units, 13 C3, 14 regions, 15 2D paths).
@@ -37,8 +35,6 @@ namespace UnityEngine {
 	public static class Physics {
 		public const int DefaultRaycastLayers = -5, AllLayers = -1;
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-		public static bool queriesHitTriggers { get; set; } = true;
-		public static bool queriesHitBackfaces { get; set; }
 		public static bool autoSimulation { get; set; } = true;
 
 		internal static Bounds WorldBounds(Bounds local, Matrix4x4 m) {
@@ -57,31 +53,31 @@ namespace UnityEngine {
 						if (c is T t && !c.destroyed && (!(c is Collider col) || col.enabled) && (!(c is Collider2D c2) || c2.enabled)) list.Add(t);
 			return list;
 		}
-		static bool Queryable(Collider c, int layerMask, QueryTriggerInteraction q) =>
-			(layerMask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || (q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)));
+		// Queries hit triggers too.
+		static bool Queryable(Collider c, int layerMask) => (layerMask & (1 << c.gameObject.layer)) != 0;
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
 			hitInfo = default;
 			bool any = false;
-			foreach (RaycastHit h in Hits(ray, maxDistance, layerMask, queryTriggerInteraction))
+			foreach (RaycastHit h in Hits(ray, maxDistance, layerMask))
 				if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
 			return any;
 		}
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
-		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q) {
+		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) =>
+			Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask);
+		static List<RaycastHit> Hits(Ray ray, float maxDistance, int layerMask) {
 			var hits = new List<RaycastHit>();
 			if (ray.direction == Vector3.zero) return hits;
 			foreach (Collider c in Live<Collider>())
-				if (Queryable(c, layerMask, q) && c.RaycastShape(ray, maxDistance, out float d, out Vector3 n))
+				if (Queryable(c, layerMask) && c.RaycastShape(ray, maxDistance, out float d, out Vector3 n))
 					hits.Add(new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = c });
 			return hits;
 		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-			Live<Collider>().Where(c => Queryable(c, layerMask, queryTriggerInteraction) && (c.ClosestPointShape(position) - position).sqrMagnitude <= radius * radius).ToArray();
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
+			Live<Collider>().Where(c => Queryable(c, layerMask) && (c.ClosestPointShape(position) - position).sqrMagnitude <= radius * radius).ToArray();
 
 		static (Collider, Collider) Key(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
 

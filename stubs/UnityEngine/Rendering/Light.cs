@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: lights, flares, sky and render/quality settings hold their values and draw nothing.
+// Part of the stand-in for the Unity engine: lights, flares, quality levels and resolutions hold their values; GL draws nothing.
 namespace UnityEngine {
 	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
 	public enum LightShadows { None = 0, Hard = 1 }
@@ -22,8 +22,7 @@ namespace UnityEngine {
 		const string key = "UnityGraphicsQuality";
 		public static string[] names => new[] { "Fast", "Fancy" };
 		public static int GetQualityLevel() => Mathf.Clamp(PlayerPrefs.GetInt(key, names.Length - 1), 0, names.Length - 1);
-		public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) => PlayerPrefs.SetInt(key, Mathf.Clamp(index, 0, names.Length - 1));
+		public static void SetQualityLevel(int index) => PlayerPrefs.SetInt(key, Mathf.Clamp(index, 0, names.Length - 1));
 	}
 
 	public struct Resolution {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+	public enum PrimitiveType { Sphere = 0, Cube = 3 }
 	namespace Rendering { public enum IndexFormat { UInt16 = 0, UInt32 = 1 } }
 
 	public sealed class Mesh : Object {
@@ -28,13 +28,11 @@ namespace UnityEngine {
 			set { while (subMeshes.Count < value) subMeshes.Add(new int[0]); if (value >= 0 && subMeshes.Count > value) subMeshes.RemoveRange(value, subMeshes.Count - value); }
 		}
 		public int[] GetTriangles(int submesh) => Copy(subMeshes[submesh]);
-		public void SetTriangles(int[] triangles, int submesh) => SetTriangles(triangles, submesh, true);
-		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) {
+		public void SetTriangles(List<int> triangles, int submesh) {
 			if (submesh >= subMeshes.Count) subMeshCount = submesh + 1;
-			subMeshes[submesh] = Copy(triangles);
-			if (calculateBounds) RecalculateBounds();
+			subMeshes[submesh] = triangles.ToArray();
+			RecalculateBounds();
 		}
-		public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
 		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
 		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); }
 
@@ -85,11 +83,7 @@ namespace UnityEngine {
 					Quad(new Vector3(h.x, -h.y, -h.z), Vector3.forward, Vector3.up); Quad(new Vector3(-h.x, -h.y, h.z), Vector3.back, Vector3.up);
 					Quad(new Vector3(-h.x, h.y, -h.z), Vector3.right, Vector3.forward); Quad(new Vector3(-h.x, -h.y, h.z), Vector3.right, Vector3.back);
 					break;
-				case PrimitiveType.Plane: Quad(new Vector3(-5, 0, -5), Vector3.right * 10, Vector3.forward * 10); break;
-				case PrimitiveType.Quad: Quad(new Vector3(-0.5f, -0.5f, 0), Vector3.right, Vector3.up); break;
 				case PrimitiveType.Sphere: Lathe(t => 0.5f * Mathf.Sin(t * Mathf.PI), t => -0.5f * Mathf.Cos(t * Mathf.PI), 12, 24); break;
-				case PrimitiveType.Capsule: Lathe(t => 0.5f * Mathf.Sin(t * Mathf.PI), t => -0.5f * Mathf.Cos(t * Mathf.PI) + (t < 0.5f ? -0.5f : t > 0.5f ? 0.5f : 0f), 13, 24); break;
-				case PrimitiveType.Cylinder: Lathe(t => 0.5f, t => t * 2f - 1f, 1, 24); break;
 			}
 			var mesh = new Mesh { name = type.ToString(), vertices = verts.ToArray(), uv = uvs.ToArray(), triangles = tris.ToArray() };
 			mesh.RecalculateNormals();
@@ -104,8 +98,6 @@ namespace UnityEngine {
 			switch (type) {
 				case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
 				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-				case PrimitiveType.Capsule: case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
-				default: go.AddComponent<MeshCollider>(); break;
 			}
 			return go;
 		}

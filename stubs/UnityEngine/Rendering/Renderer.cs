@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering {
 	public enum ShadowCastingMode { Off = 0, On = 1, ShadowsOnly = 3 }
-	public enum LightShadowResolution { FromQualitySettings = -1, Low = 0 }
+	public enum LightShadowResolution { FromQualitySettings = -1 }
 }
 
 namespace UnityEngine {

@@ -1,11 +1,9 @@
-// Part of the stand-in for the Unity engine: textures, sprites and fonts hold their data and draw nothing.
+// Part of the stand-in for the Unity engine: textures hold their size, sprites their texture and rect, fonts their name; nothing is drawn.
 using System;
 
 namespace UnityEngine {
 	public enum TextAnchor { UpperLeft, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-	public enum TextureFormat { RGBA32 = 4 }
-	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
 
 	public class Texture : Object {
@@ -18,17 +16,12 @@ namespace UnityEngine {
 	}
 
 	public class Texture2D : Texture {
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
-			this.width = width; this.height = height;
-		}
+		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public static Texture2D whiteTexture => new Texture2D(4, 4);
 	}
 
 	public class RenderTexture : Texture {
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 	}
 
 	public sealed class Sprite : Object {

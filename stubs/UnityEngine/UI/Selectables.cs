@@ -74,7 +74,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class InputField : Selectable {
-		public enum ContentType { Standard = 0, IntegerNumber = 2, DecimalNumber = 3, Password = 7, Pin = 8 }
+		public enum ContentType { Standard = 0, IntegerNumber = 2 }
 		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -95,11 +95,10 @@ namespace UnityEngine.UI {
 			if (m_Text == value) return;
 			value = (value ?? "").Replace("\0", "");
 			if (lineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
-			bool integer = contentType == ContentType.IntegerNumber || contentType == ContentType.Pin, number = integer || contentType == ContentType.DecimalNumber;
-			if (number) {
+			if (contentType == ContentType.IntegerNumber) {
 				var kept = new StringBuilder();
 				foreach (char c in value)
-					if (char.IsDigit(c) || (c == '-' && kept.Length == 0) || (c == '.' && !integer && !kept.ToString().Contains("."))) kept.Append(c);
+					if (char.IsDigit(c) || (c == '-' && kept.Length == 0)) kept.Append(c);
 				value = kept.ToString();
 			}
 			m_Text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
@@ -107,7 +106,7 @@ namespace UnityEngine.UI {
 			if (sendCallback) onValueChanged.Invoke(m_Text);
 		}
 		public void ForceLabelUpdate() {
-			if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string('*', m_Text.Length) : m_Text;
+			if (textComponent != null) textComponent.text = m_Text;
 		}
 		public float preferredWidth => textComponent == null ? 0f : Text.Width(m_Text, textComponent.fontSize);
 		public float preferredHeight => textComponent == null ? 0f : Text.Height(m_Text, textComponent.fontSize);

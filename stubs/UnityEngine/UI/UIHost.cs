@@ -121,7 +121,7 @@ namespace UnityEngine.UI {
 				switch (s) {
 					case Button b: string l = Label(b); line = "[" + (l.Length > 0 ? l : b.name) + "]"; break;
 					case Toggle t: line = (t.isOn ? "[x] " : "[ ] ") + Label(t); break;
-					case InputField f: line = f.name + "=<" + (f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text) + ">"; break;
+					case InputField f: line = f.name + "=<" + f.text + ">"; break;
 					case Dropdown d: line = d.name + "=<" + (d.value < d.options.Count ? d.options[d.value].text : "") + " v>"; break;
 					case Slider sl: line = sl.name + "=<" + sl.value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + ">"; break;
 				}
