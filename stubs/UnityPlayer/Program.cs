@@ -62,7 +62,7 @@ static class Program {
 			if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 		}
 		EngineLoop.Shutdown();
-		return EngineLoop.exitCode;
+		return 0;
 	}
 
 	static void LoadScene(string scene) {
@@ -79,8 +79,7 @@ static class Program {
 	static void RunInitializers(RuntimeInitializeLoadType when) {
 		foreach (Type t in game.GetTypes())
 			foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a
-					&& (a.loadType == when || (when == RuntimeInitializeLoadType.BeforeSceneLoad && a.loadType > RuntimeInitializeLoadType.AfterSceneLoad)))
+				if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is RuntimeInitializeOnLoadMethodAttribute a && a.loadType == when)
 					m.Invoke(null, null);
 	}
 

@@ -1,96 +1,45 @@
-// Part of the stand-in for the Unity engine: silent audio; clips hold samples, sources keep play state on the frame clock and log what they played.
+// Part of the stand-in for the Unity engine: silent audio; clips hold their length (no samples: nothing reads them), sources keep play state on the frame clock and log what they played.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio {
-	public class AudioMixer : Object {
-		readonly Dictionary<string, float> values = new Dictionary<string, float>();
-		public AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public bool SetFloat(string name, float value) { values[name] = value; return true; }
-		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-		public bool ClearFloat(string name) => values.Remove(name);
-		public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
-	}
-	public class AudioMixerGroup : Object {
-		public AudioMixer audioMixer { get; internal set; }
-	}
+	// The scripts name this namespace in a using and call nothing of it; one type makes it exist.
+	public class AudioMixer : Object { }
 }
 
 namespace UnityEngine {
-	public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-	public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
-	public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
+	public enum AudioRolloffMode { Logarithmic = 0 }
 
 	public sealed class AudioClip : Object {
-		float[] data = new float[0];
 		public int samples { get; private set; }
-		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 		public float length => frequency > 0 ? (float)samples / frequency : 0f;
-		public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-		public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-		public bool preloadAudioData => true;
 		AudioClip() { }
-		public delegate void PCMReaderCallback(float[] data);
-		public delegate void PCMSetPositionCallback(int position);
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => Create(name, lengthSamples, channels, frequency, stream, null, null);
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) => Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback) {
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
 			if (channels <= 0 || frequency <= 0 || lengthSamples <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
-			var clip = new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
-			pcmreadercallback?.Invoke(clip.data);
-			return clip;
+			return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
 		}
-		public bool SetData(float[] data, int offsetSamples) {
-			int start = offsetSamples * channels;
-			if (start < 0 || start > this.data.Length) return false;
-			Array.Copy(data, 0, this.data, start, Math.Min(data.Length, this.data.Length - start));
-			return true;
-		}
-		public bool GetData(float[] data, int offsetSamples) {
-			int start = offsetSamples * channels;
-			if (start < 0 || start > this.data.Length) return false;
-			Array.Copy(this.data, start, data, 0, Math.Min(data.Length, this.data.Length - start));
-			return true;
-		}
-		public bool LoadAudioData() => true;
-		public bool UnloadAudioData() => true;
-		internal override Object ShallowCopy() { var c = (AudioClip)base.ShallowCopy(); c.data = (float[])data.Clone(); return c; }
+		public bool SetData(float[] data, int offsetSamples) => offsetSamples >= 0 && offsetSamples <= samples;
 	}
 
-	public sealed class AudioListener : Behaviour {
-		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
-	}
+	public sealed class AudioListener : Behaviour { }
 
 	public sealed class AudioSource : Behaviour {
-		// Every Play/PlayOneShot/PlayClipAtPoint, as "clip name" (the player and tests read it).
+		// Every Play/PlayOneShot/PlayClipAtPoint, as "clip name": what the sources played, for a check to read.
 		public static readonly List<string> playLog = new List<string>();
 		public AudioClip clip { get; set; }
 		public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
 		float _volume = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public float spatialBlend { get; set; }
 		public float dopplerLevel { get; set; } = 1f;
-		public float spread { get; set; }
-		public float panStereo { get; set; }
-		public int priority { get; set; } = 128;
-		public float minDistance { get; set; } = 1f;
-		public float maxDistance { get; set; } = 500f;
-		public float reverbZoneMix { get; set; } = 1f;
 		public bool bypassEffects { get; set; }
-		public bool bypassListenerEffects { get; set; }
-		public bool bypassReverbZones { get; set; }
-		public bool ignoreListenerVolume { get; set; }
-		public bool ignoreListenerPause { get; set; }
 		public AudioRolloffMode rolloffMode { get; set; }
-		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-		bool playing, paused;
-		float startAt, offset, pausedAt;
+		bool playing;
+		float startAt, offset;
 		List<float> oneShotsUntil = new List<float>();
 		// Audio runs on the player's frame clock, unscaled, as Unity's audio ignores timeScale.
 		static float Now => Time.unscaledTime;
@@ -112,12 +61,10 @@ namespace UnityEngine {
 				return ClipSounding || oneShotsUntil.Count > 0;
 			}
 		}
-		public bool isVirtual => false;
 		public float time {
-			get => paused ? pausedAt : playing ? Position : offset;
-			set { if (paused) pausedAt = value; else { offset = value; startAt = Now; } }
+			get => playing ? Position : offset;
+			set { offset = value; startAt = Now; }
 		}
-		public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
 
 		public void Play() => PlayDelayed(0f);
 		// The delay is in samples at 44100 Hz, as in Unity.
@@ -125,7 +72,7 @@ namespace UnityEngine {
 		public void PlayDelayed(float delay) {
 			if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
 			if (clip == null) return;
-			playing = true; paused = false; offset = 0f; startAt = Now + delay;
+			playing = true; offset = 0f; startAt = Now + delay;
 			playLog.Add(clip.name);
 		}
 		public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
@@ -134,10 +81,7 @@ namespace UnityEngine {
 			oneShotsUntil.Add(Now + clip.length / Rate);
 			playLog.Add(clip.name);
 		}
-		public void Stop() { playing = false; paused = false; offset = 0f; oneShotsUntil.Clear(); }
-		public void Pause() { if (!playing) return; pausedAt = Position; paused = true; playing = false; }
-		public void UnPause() { if (!paused) return; paused = false; playing = true; offset = pausedAt; startAt = Now; }
-		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
+		public void Stop() { playing = false; offset = 0f; oneShotsUntil.Clear(); }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) {
 			if (clip == null) return;
 			var go = new GameObject("One shot audio");
@@ -156,7 +100,7 @@ namespace UnityEngine {
 		}
 		internal override Object ShallowCopy() {
 			var s = (AudioSource)base.ShallowCopy();
-			s.oneShotsUntil = new List<float>(); s.playing = false; s.paused = false;
+			s.oneShotsUntil = new List<float>(); s.playing = false;
 			return s;
 		}
 	}

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem {
-	public enum InputActionType { Value, Button, PassThrough }
+	public enum InputActionType { Value, Button }
 	public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
 	public struct InputBinding {
@@ -14,9 +14,7 @@ namespace UnityEngine.InputSystem {
 		public Guid id { get; set; }
 		public string path { get; set; }
 		public string overridePath { get; set; }
-		public string interactions { get; set; }
 		public string processors { get; set; }
-		public string groups { get; set; }
 		public string action { get; set; }
 		public bool isComposite { get; set; }
 		public bool isPartOfComposite { get; set; }
@@ -32,7 +30,7 @@ namespace UnityEngine.InputSystem {
 		Vector2 vval;
 		bool isVec, pressed;
 		InputControl active;
-		int pressFrame = -1, releaseFrame = -1, performFrame = -1;
+		int pressFrame = -1;
 
 		internal InputAction(string name, InputActionType type, Guid id, string expectedControlType, string processors) {
 			this.name = name; this.type = type; this.id = id; this.expectedControlType = expectedControlType; this.processors = processors;
@@ -46,8 +44,6 @@ namespace UnityEngine.InputSystem {
 		public IReadOnlyList<InputBinding> bindings => Array.AsReadOnly(bindingArray);
 		public bool enabled { get; private set; }
 		public InputActionPhase phase { get; private set; }
-		public InputControl activeControl => active;
-		public bool triggered => enabled && performFrame == InputHost.frame;
 		public event Action<CallbackContext> started, performed, canceled;
 
 		public void Enable() {
@@ -73,8 +69,6 @@ namespace UnityEngine.InputSystem {
 		}
 		public bool IsPressed() => enabled && pressed;
 		public bool WasPressedThisFrame() => enabled && pressFrame == InputHost.frame;
-		public bool WasReleasedThisFrame() => enabled && releaseFrame == InputHost.frame;
-		public bool WasPerformedThisFrame() => triggered;
 		public override string ToString() => (actionMap != null ? actionMap.name + "/" : "") + name;
 
 		internal void SetOverride(int bindingIndex, string path) {
@@ -86,7 +80,7 @@ namespace UnityEngine.InputSystem {
 		void Fire(InputActionPhase p, Action<CallbackContext> handlers) {
 			phase = p;
 			if (handlers == null) return;
-			try { handlers(new CallbackContext(this, p, active)); } catch (Exception e) { Debug.LogException(e); }
+			try { handlers(new CallbackContext()); } catch (Exception e) { Debug.LogException(e); }
 		}
 
 		// Once a frame (InputHost) for enabled actions: the strongest binding wins; presses cross the press point.
@@ -99,19 +93,15 @@ namespace UnityEngine.InputSystem {
 			pressed = magnitude >= pressPoint;
 			int frame = InputHost.frame;
 			if (pressed && !wasPressed) pressFrame = frame;
-			if (!pressed && wasPressed) releaseFrame = frame;
 			switch (type) {
 				case InputActionType.Button:
-					if (pressed && !wasPressed) { Fire(InputActionPhase.Started, started); performFrame = frame; Fire(InputActionPhase.Performed, performed); }
+					if (pressed && !wasPressed) { Fire(InputActionPhase.Started, started); Fire(InputActionPhase.Performed, performed); }
 					else if (!pressed && wasPressed) { Fire(InputActionPhase.Canceled, canceled); phase = InputActionPhase.Waiting; }
 					break;
 				case InputActionType.Value:
 					if (magnitude > 0f && oldMag == 0f) Fire(InputActionPhase.Started, started);
-					if (magnitude > 0f && changed) { performFrame = frame; Fire(InputActionPhase.Performed, performed); phase = InputActionPhase.Started; }
+					if (magnitude > 0f && changed) { Fire(InputActionPhase.Performed, performed); phase = InputActionPhase.Started; }
 					else if (magnitude == 0f && oldMag > 0f) { Fire(InputActionPhase.Canceled, canceled); phase = InputActionPhase.Waiting; }
-					break;
-				default:
-					if (changed) { performFrame = frame; Fire(InputActionPhase.Performed, performed); }
 					break;
 			}
 		}
@@ -196,19 +186,7 @@ namespace UnityEngine.InputSystem {
 			}
 		}
 
-		public struct CallbackContext {
-			readonly InputAction owner;
-			readonly InputActionPhase p;
-			readonly InputControl c;
-			internal CallbackContext(InputAction action, InputActionPhase phase, InputControl control) { owner = action; p = phase; c = control; }
-			public InputAction action => owner;
-			public InputActionPhase phase => p;
-			public InputControl control => c;
-			public bool started => p == InputActionPhase.Started;
-			public bool performed => p == InputActionPhase.Performed;
-			public bool canceled => p == InputActionPhase.Canceled;
-			public TValue ReadValue<TValue>() where TValue : struct => owner.ReadValue<TValue>();
-			public bool ReadValueAsButton() => owner.magnitude >= pressPoint;
-		}
+		// The callbacks' argument: the scripts take it and read nothing of it.
+		public struct CallbackContext { }
 	}
 }

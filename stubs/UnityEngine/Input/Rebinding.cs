@@ -7,16 +7,7 @@ namespace UnityEngine.InputSystem {
 	public static class InputActionRebindingExtensions {
 		public static void ApplyBindingOverride(this InputAction action, int bindingIndex, string path) => action.SetOverride(bindingIndex, path);
 		public static void RemoveBindingOverride(this InputAction action, int bindingIndex) => action.SetOverride(bindingIndex, null);
-		public static void RemoveAllBindingOverrides(this InputAction action) {
-			for (int i = 0; i < action.bindingArray.Length; i++) if (action.bindingArray[i].overridePath != null) action.SetOverride(i, null);
-		}
 
-		public static string GetBindingDisplayString(this InputAction action) {
-			var parts = new List<string>();
-			for (int i = 0; i < action.bindingArray.Length; i++)
-				if (!action.bindingArray[i].isPartOfComposite) { string s = action.GetBindingDisplayString(i); if (s.Length > 0) parts.Add(s); }
-			return string.Join(" | ", parts);
-		}
 		public static string GetBindingDisplayString(this InputAction action, int bindingIndex) {
 			InputBinding[] b = action.bindingArray;
 			if (bindingIndex < 0 || bindingIndex >= b.Length) throw new ArgumentOutOfRangeException(nameof(bindingIndex));
@@ -51,7 +42,6 @@ namespace UnityEngine.InputSystem {
 			public InputAction action { get; internal set; }
 			internal int bindingIndex;
 			public string expectedControlType { get; internal set; }
-			public InputControl selectedControl { get; private set; }
 			public bool started { get; private set; }
 			public bool completed { get; private set; }
 			public bool canceled { get; private set; }
@@ -77,7 +67,6 @@ namespace UnityEngine.InputSystem {
 			internal bool Offer(ButtonControl control) {
 				if (cancelPath != null && InputHost.Resolve(cancelPath) == control) { Cancel(); return true; }
 				if (expectedControlType == "Vector2" || expectedControlType == "Stick" || control is AnyKeyControl) return false;
-				selectedControl = control;
 				completed = true;
 				InputHost.rebinds.Remove(this);
 				if (bindingIndex >= 0) action.ApplyBindingOverride(bindingIndex, control.bindingPath);

@@ -3,10 +3,7 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking {
-	public enum QosType {
-		Unreliable = 0, UnreliableFragmented = 1, UnreliableSequenced = 2, Reliable = 3, ReliableFragmented = 4, ReliableSequenced = 5,
-		StateUpdate = 6, ReliableStateUpdate = 7, AllCostDelivery = 8, UnreliableFragmentedSequenced = 9, ReliableFragmentedSequenced = 10
-	}
+	public enum QosType { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, StateUpdate, ReliableStateUpdate }
 
 	public class ConnectionConfig {
 		readonly List<QosType> channels = new List<QosType>();
@@ -49,12 +46,7 @@ namespace UnityEngine.Networking {
 
 	// Accepted by ConnectWithSimulator; the stand-in connects as Connect does and simulates no delay or loss.
 	public class ConnectionSimulatorConfig : IDisposable {
-		internal readonly int outMinDelay, outAvgDelay, inMinDelay, inAvgDelay;
-		internal readonly float packetLossPercentage;
-		public ConnectionSimulatorConfig(int outMinDelay, int outAvgDelay, int inMinDelay, int inAvgDelay, float packetLossPercentage) {
-			this.outMinDelay = outMinDelay; this.outAvgDelay = outAvgDelay; this.inMinDelay = inMinDelay; this.inAvgDelay = inAvgDelay;
-			this.packetLossPercentage = packetLossPercentage;
-		}
+		public ConnectionSimulatorConfig(int outMinDelay, int outAvgDelay, int inMinDelay, int inAvgDelay, float packetLossPercentage) { }
 		public void Dispose() { }
 	}
 }

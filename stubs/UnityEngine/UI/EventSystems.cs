@@ -10,8 +10,7 @@ namespace UnityEngine.EventSystems {
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
 	public class BaseEventData {
-		internal readonly EventSystem eventSystem;
-		public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
+		public BaseEventData(EventSystem eventSystem) { }
 	}
 	public class PointerEventData : BaseEventData {
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
@@ -38,13 +37,12 @@ namespace UnityEngine.EventSystems {
 				return systems[systems.Count - 1];
 			}
 		}
-		internal GameObject selected;
 		void OnEnable() { systems.Remove(this); systems.Add(this); }
 		void OnDisable() => systems.Remove(this);
-		public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
+		public void SetSelectedGameObject(GameObject selected) { }
 	}
 
-	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4, Drag = 5, Drop = 6, Scroll = 7, UpdateSelected = 8, Select = 9, Deselect = 10, Move = 11, InitializePotentialDrag = 12, BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16 }
+	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerClick = 4 }
 	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {
 		[Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
 		[Serializable] public class Entry { public EventTriggerType eventID = EventTriggerType.PointerClick; public TriggerEvent callback = new TriggerEvent(); }

@@ -15,7 +15,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class Selectable : UIBehaviour {
-		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2 }
 		public Transition transition = Transition.ColorTint;
 		public ColorBlock colors = new ColorBlock {
 			normalColor = Color.white, highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f), pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
@@ -74,8 +74,8 @@ namespace UnityEngine.UI {
 	}
 
 	public class InputField : Selectable {
-		public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
-		public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
+		public enum ContentType { Standard = 0, IntegerNumber = 2 }
+		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		public SubmitEvent onEndEdit = new SubmitEvent();
@@ -95,11 +95,10 @@ namespace UnityEngine.UI {
 			if (m_Text == value) return;
 			value = (value ?? "").Replace("\0", "");
 			if (lineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
-			bool integer = contentType == ContentType.IntegerNumber || contentType == ContentType.Pin, number = integer || contentType == ContentType.DecimalNumber;
-			if (number) {
+			if (contentType == ContentType.IntegerNumber) {
 				var kept = new StringBuilder();
 				foreach (char c in value)
-					if (char.IsDigit(c) || (c == '-' && kept.Length == 0) || (c == '.' && !integer && !kept.ToString().Contains("."))) kept.Append(c);
+					if (char.IsDigit(c) || (c == '-' && kept.Length == 0)) kept.Append(c);
 				value = kept.ToString();
 			}
 			m_Text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
@@ -107,7 +106,7 @@ namespace UnityEngine.UI {
 			if (sendCallback) onValueChanged.Invoke(m_Text);
 		}
 		public void ForceLabelUpdate() {
-			if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string('*', m_Text.Length) : m_Text;
+			if (textComponent != null) textComponent.text = m_Text;
 		}
 		public float preferredWidth => textComponent == null ? 0f : Text.Width(m_Text, textComponent.fontSize);
 		public float preferredHeight => textComponent == null ? 0f : Text.Height(m_Text, textComponent.fontSize);
@@ -162,7 +161,7 @@ namespace UnityEngine.UI {
 
 	public class ScrollRect : UIBehaviour {
 		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-		public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
+		public enum ScrollbarVisibility { Permanent = 0 }
 		public RectTransform content;
 		public MovementType movementType = MovementType.Elastic;
 		public float elasticity = 0.1f, scrollSensitivity = 1f;
