@@ -7,7 +7,6 @@ namespace Mech3DotNet
     internal interface IUnion
     {
         Enum Variant { get; }
-        object Value { get; }
         void Set(Enum variant, object value);
     }
 
@@ -42,7 +41,6 @@ namespace Mech3DotNet
             return (T)value;
         }
         Enum IUnion.Variant { get { return variant; } }
-        object IUnion.Value { get { return value; } }
         void IUnion.Set(Enum v, object o) { variant = (V)v; value = o; }
     }
 }
