@@ -129,14 +129,14 @@ namespace UnityEngine {
 			mesh.RecalculateBounds();
 			return primitives[type] = mesh;
 		}
-		// What GameObject.CreatePrimitive makes: the mesh, a MeshRenderer with the default material, and the matching collider.
+		// What GameObject.CreatePrimitive makes: the mesh, a MeshRenderer with the default material, and the collider its callers
+		// remove (a BoxCollider on a cube, a MeshCollider on a sphere).
 		internal static GameObject CreatePrimitive(PrimitiveType type) {
 			var go = new GameObject(type.ToString());
 			go.AddComponent<MeshFilter>().sharedMesh = Primitive(type);
 			go.AddComponent<MeshRenderer>().sharedMaterial = Material.defaultMaterial;
 			switch (type) {
 				case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
-				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
 				case PrimitiveType.Capsule: case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
 				default: go.AddComponent<MeshCollider>(); break;
 			}
