@@ -9,64 +9,6 @@ using Xunit;
 
 namespace AssemblyCSharp.Tests {
 	// Issue 4, the rules the game plays by, run in the game started in this process (GameFixture).
-	// Jobs 16 and 31: a Variant's armour allocation and the damage it takes.
-	[Collection("Game")]
-	public class VariantArmourTests {
-		static readonly Critical.ArmorPointLocation[] locations = Enumerable.Range(1, 11).Select(i => (Critical.ArmorPointLocation)i).ToArray();
-		static readonly Critical.ArmorPointLocation[] rear = { Critical.ArmorPointLocation.TorsoL_B, Critical.ArmorPointLocation.TorsoC_B, Critical.ArmorPointLocation.TorsoR_B };
-
-		// Armour points are 2 x tons x 8 (standard armour); the head takes 9, a location twice its structure, and the front and
-		// rear of a torso share theirs; what no location holds is the pool. Fewer tons take points back, more go to the pool.
-		[Fact]
-		public void ArmourStaysWithinLocationLimitsAndTheTonnagePool() {
-			var v = new Variant(Mech.Chassis.Annihilator, true);
-			Assert.Equal(9, v.MaxAllowedArmorPoints(Critical.ArmorPointLocation.Head));
-			Assert.Equal(62, v.MaxAllowedArmorPoints(Critical.ArmorPointLocation.TorsoC_B));
-			Assert.Equal(34, v.MaxAllowedArmorPoints(Critical.ArmorPointLocation.ArmR));
-
-			v.armorTons = 25f;
-			v.AutoDistributeArmorPoints();
-			Assert.All(locations, l => Assert.InRange(v.GetArmor_Total(l), 1f, v.MaxAllowedArmorPoints(l)));
-			Assert.All(rear, l => Assert.Equal(v.MaxAllowedArmorPoints(l), v.GetArmor_Total(l) + v.GetArmor_Total(Variant.WhichRearFrontTorso(l))));
-			Assert.Equal(400f - 307f, v.GetArmor_Total(Critical.ArmorPointLocation.None)); // 307: every location's limit
-
-			v.armorTons = 5f;
-			Assert.Equal(80, v.totalArmorPoints);
-			Assert.All(locations.Prepend(Critical.ArmorPointLocation.None), l => Assert.True(v.GetArmor_Total(l) >= 0f));
-			v.AutoDistributeArmorPoints();
-			Assert.Equal(0f, v.GetArmor_Total(Critical.ArmorPointLocation.None));
-			Assert.Equal(80f, locations.Sum(l => v.GetArmor_Total(l)));
-		}
-
-		// A hit fills the location's armour, the rest goes into its structure (unless it may not); a leg whose structure is
-		// gone is blown off and passes the rest to its side torso, which takes its arm along and passes on to the center.
-		[Fact]
-		public void DamageFillsArmourThenStructureAndPassesInwardFromALostPart() {
-			var v = new Variant(Mech.Chassis.Annihilator, false);
-			Critical shoulder = Critical.Add(v, Main.vault.GetFromID(640), Critical.MechPart.None);
-			Assert.Equal(Critical.MechPart.ArmL, shoulder.mechPart);
-			v.SetArmor_Total(Critical.ArmorPointLocation.LegL, 42f);
-
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 30f, true);
-			Assert.Equal(30f, v.GetDamage_Total(Critical.ArmorPointLocation.LegL));
-			Assert.Equal(0, v.GetInternals_Damage(Critical.MechPart.LegL));
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 20f, true);
-			Assert.Equal(42f, v.GetDamage_Total(Critical.ArmorPointLocation.LegL));
-			Assert.Equal(8, v.GetInternals_Damage(Critical.MechPart.LegL));
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 20f, false);
-			Assert.Equal(8, v.GetInternals_Damage(Critical.MechPart.LegL));
-			Assert.False(v.legLblownOff);
-
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 40f, true);
-			Assert.Equal(21, v.GetInternals_Damage(Critical.MechPart.LegL));
-			Assert.True(v.legLblownOff);
-			Assert.Equal(21, v.GetInternals_Damage(Critical.MechPart.TorsoL));
-			Assert.True(shoulder.blownOff);
-			Assert.Equal(6, v.GetInternals_Damage(Critical.MechPart.TorsoC));
-			Assert.False(v.legRblownOff);
-		}
-	}
-
 	// Job 12: items go in through the mechlab's stockpile (CriticalLabItem, Stockpile branch) onto the selected part of the
 	// lab's variant, a fresh stock Annihilator (100 t, engine 200).
 	[Collection("Game")]

@@ -24,6 +24,8 @@ namespace AssemblyCSharp.Tests {
 		}
 	}
 
+	// The teams it makes join IFF.teams, which the game (GameFixture) fills at its start only while it is empty.
+	[Collection("Game")]
 	public class IFFTests {
 		[Fact]
 		public void BelligeranceIsOneSidedUnlessMutualAndSwitchesSides() {
