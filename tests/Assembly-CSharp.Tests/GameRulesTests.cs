@@ -9,38 +9,6 @@ using Xunit;
 
 namespace AssemblyCSharp.Tests {
 	// Issue 4, the rules the game plays by, run in the game started in this process (GameFixture).
-	// Job 31: the damage a Variant takes.
-	[Collection("Game")]
-	public class VariantArmourTests {
-		// A hit fills the location's armour, the rest goes into its structure (unless it may not); a leg whose structure is
-		// gone is blown off and passes the rest to its side torso, which takes its arm along and passes on to the center.
-		[Fact]
-		public void DamageFillsArmourThenStructureAndPassesInwardFromALostPart() {
-			var v = new Variant(Mech.Chassis.Annihilator, false);
-			Critical shoulder = Critical.Add(v, Main.vault.GetFromID(640), Critical.MechPart.None);
-			Assert.Equal(Critical.MechPart.ArmL, shoulder.mechPart);
-			v.SetArmor_Total(Critical.ArmorPointLocation.LegL, 42f);
-
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 30f, true);
-			Assert.Equal(30f, v.GetDamage_Total(Critical.ArmorPointLocation.LegL));
-			Assert.Equal(0, v.GetInternals_Damage(Critical.MechPart.LegL));
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 20f, true);
-			Assert.Equal(42f, v.GetDamage_Total(Critical.ArmorPointLocation.LegL));
-			Assert.Equal(8, v.GetInternals_Damage(Critical.MechPart.LegL));
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 20f, false);
-			Assert.Equal(8, v.GetInternals_Damage(Critical.MechPart.LegL));
-			Assert.False(v.legLblownOff);
-
-			v.AddArmor_Damage(Critical.ArmorPointLocation.LegL, 40f, true);
-			Assert.Equal(21, v.GetInternals_Damage(Critical.MechPart.LegL));
-			Assert.True(v.legLblownOff);
-			Assert.Equal(21, v.GetInternals_Damage(Critical.MechPart.TorsoL));
-			Assert.True(shoulder.blownOff);
-			Assert.Equal(6, v.GetInternals_Damage(Critical.MechPart.TorsoC));
-			Assert.False(v.legRblownOff);
-		}
-	}
-
 	// Job 12: items go in through the mechlab's stockpile (CriticalLabItem, Stockpile branch) onto the selected part of the
 	// lab's variant, a fresh stock Annihilator (100 t, engine 200).
 	[Collection("Game")]

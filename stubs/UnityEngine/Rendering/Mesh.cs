@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum PrimitiveType { Sphere = 0, Cube = 3 }
+	public enum PrimitiveType { Sphere, Cube }
 	namespace Rendering { public enum IndexFormat { UInt16 = 0, UInt32 = 1 } }
 
 	public sealed class Mesh : Object {
@@ -90,14 +90,15 @@ namespace UnityEngine {
 			mesh.RecalculateBounds();
 			return primitives[type] = mesh;
 		}
-		// What GameObject.CreatePrimitive makes: the mesh, a MeshRenderer with the default material, and the matching collider.
+		// What GameObject.CreatePrimitive makes: the mesh, a MeshRenderer with the default material, and the collider its callers
+		// remove (a BoxCollider on a cube, a MeshCollider on a sphere).
 		internal static GameObject CreatePrimitive(PrimitiveType type) {
 			var go = new GameObject(type.ToString());
 			go.AddComponent<MeshFilter>().sharedMesh = Primitive(type);
 			go.AddComponent<MeshRenderer>().sharedMaterial = Material.defaultMaterial;
 			switch (type) {
 				case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
-				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+				case PrimitiveType.Sphere: go.AddComponent<MeshCollider>(); break;
 			}
 			return go;
 		}
