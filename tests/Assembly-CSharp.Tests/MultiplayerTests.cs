@@ -10,8 +10,8 @@ namespace AssemblyCSharp.Tests {
 	// nothing listening; both join and chat; Bravo changes team; Alpha logs in as admin, sets a flag and a variable, authors
 	// two areas; Bravo's overweight lance is refused, a legal one launched; in the area Alpha walks ahead, Bravo (admin too)
 	// hits Alpha's mech, walks past it, and finishes it with kersnap, which credits the kill to the last hitter and ends the
-	// match at the score limit of 1; CONTINUE, and Bravo leaves. Each step keeps the screen it waited for; after a step whose
-	// screen never came, the rest are not waited for.
+	// match at the score limit of 1; CONTINUE, and Bravo leaves; Alpha, alone, launches again, ejects and respawns. Each step
+	// keeps the screen it waited for; after a step whose screen never came, the rest are not waited for.
 	public sealed class MultiplayerSession : IDisposable {
 		internal readonly PlayerProcess server = new PlayerProcess("NetBench"), alpha = new PlayerProcess("Game"), bravo = new PlayerProcess("Game");
 		internal readonly Dictionary<string, string> seen = new Dictionary<string, string>();
@@ -105,6 +105,18 @@ namespace AssemblyCSharp.Tests {
 			See("left", bravo, x => x.Contains("[M U L T I P L A Y E R]") && !x.Contains("[LAUNCH]"));
 			See("alpha after leave", alpha, x => !Listed(x, "Bravo"));
 			See("server after leave", server, x => x.Contains("OnDisconnect(hostId = 0, connectionId = 2") && !x.Contains("2 Bravo 127.0.0.1"));
+
+			// Alone in the area, Alpha launches again, walks off the spawn point once powered up, and ejects (Ctrl+E); the console
+			// is cleared first, so that it holds only the coords answered before and after the respawn.
+			alpha.Send("click LAUNCH");
+			See("alpha again", alpha, x => x.Contains("KMPH"));
+			alpha.Send(Seq("wait 150", "hold W", "wait 60", "release W", "wait 60", Console, Typed("cls", "coord")));
+			See("fell", alpha, x => Coord(x) != null);
+			alpha.Send(Seq(Console, "hold LeftCtrl", "key E", "release LeftCtrl", "wait 10"));
+			See("ejected", alpha, x => x.Contains("doesn't like you"));
+			See("respawned", alpha, x => x.Contains("KMPH"));
+			alpha.Send(Seq(Console, Typed("coord")));
+			See("back", alpha, x => Regex.Matches(x, @"coord -?\d").Count > 1);
 		}
 
 		public void Dispose() {
@@ -199,6 +211,21 @@ namespace AssemblyCSharp.Tests {
 			foreach (string item in new[] { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" })
 				Assert.Contains(item, seen["after continue"]);
 			Assert.Contains("[LAUNCH]", seen["lobby again"]);
+		}
+
+		// Job 37: a networked mech destroyed with no kill credited (Alpha ejects) loses its HUD, with the word that it was its own
+		// doing; when the five seconds run out, Mech.Respawn gives Alpha a new mech with a HUD, where the old one fell (off the
+		// spawn point: the area has neither op points nor AI nets to take it elsewhere).
+		[Fact]
+		public void AnEjectedMechRespawnsWhereItFell() {
+			Assert.Contains("Your mech doesn't like you. Or the other way around.", seen["ejected"]);
+			Assert.DoesNotContain("KMPH", seen["ejected"]);
+			Assert.Contains("Press fire button to respawn.", seen["respawned"]);
+			Assert.Contains("KMPH", seen["respawned"]);
+			Assert.Contains("1km range", seen["respawned"]);
+			float[] fell = MultiplayerSession.Coord(seen["fell"]);
+			Assert.InRange(fell[2], 5f, 30f);
+			Assert.Equal(fell, MultiplayerSession.Coord(seen["back"]));
 		}
 	}
 }

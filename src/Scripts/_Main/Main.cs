@@ -215,6 +215,10 @@ public class Main : MonoBehaviour
 		inputAxes.pitch = a["Torso pitch"].ReadValue<float>();
 		inputAxes.throttleSlider = a["Throttle slider"].ReadValue<float>();
 		inputAxes.mouseAxis = Mouse.current.delta.ReadValue();
+		if (playerMech == null) // a respawn (Mech.Respawn) gives the player a new mech, which the HUD then follows
+		{
+			playerMech = mechs.Find(m => m.controlMode == UnitEntity.ControlMode.Player);
+		}
 	}
 
 	void OnApplicationQuit()
