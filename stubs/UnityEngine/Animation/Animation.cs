@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
+	public enum WrapMode { Once, Loop }
 
 	public sealed class AnimationClip : Object {
 		internal sealed class Binding { public string path, property; public Type type; public AnimationCurve curve; }
@@ -30,7 +30,7 @@ namespace UnityEngine {
 		}
 		// Flips rotation keys that take the long way round, so that blended quaternions stay on one hemisphere.
 		public void EnsureQuaternionContinuity() {
-			foreach (var g in bindings.Where(b => b.property.StartsWith("localRotation.") || b.property.StartsWith("m_LocalRotation.")).GroupBy(b => b.path)) {
+			foreach (var g in bindings.Where(b => b.property.StartsWith("localRotation.")).GroupBy(b => b.path)) {
 				Binding[] q = new Binding[4];
 				foreach (Binding b in g) q["xyzw".IndexOf(b.property[b.property.Length - 1])] = b;
 				if (q.Any(b => b == null)) continue;
@@ -53,26 +53,19 @@ namespace UnityEngine {
 	}
 
 	public sealed class AnimationState {
-		internal Animation owner;
 		public AnimationClip clip { get; internal set; }
 		public string name { get; set; }
 		public bool enabled { get; set; }
 		public float weight { get; set; }
-		public WrapMode wrapMode { get; set; }
 		public float time { get; set; }
 		public float speed { get; set; } = 1f;
-		public int layer { get; set; }
 		public float length => clip != null ? clip.length : 0f;
 		public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
-		internal WrapMode EffectiveWrap => wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner != null && owner.wrapMode != WrapMode.Default ? owner.wrapMode : WrapMode.Once;
 		internal float SampleTime {
 			get {
 				float l = length;
 				if (l <= 0f) return 0f;
-				switch (EffectiveWrap) {
-					case WrapMode.Loop: return ((time % l) + l) % l;
-					default: return Mathf.Clamp(time, 0f, l);
-				}
+				return clip.wrapMode == WrapMode.Loop ? ((time % l) + l) % l : Mathf.Clamp(time, 0f, l);
 			}
 		}
 	}
@@ -80,9 +73,6 @@ namespace UnityEngine {
 	public sealed class Animation : Behaviour, IEnumerable {
 		static readonly List<Animation> active = new List<Animation>();
 		List<AnimationState> states = new List<AnimationState>();
-		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
 
 		public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
 		public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
@@ -91,19 +81,16 @@ namespace UnityEngine {
 		public void AddClip(AnimationClip clip, string newName) {
 			if (clip == null) return;
 			AnimationState s = this[newName];
-			if (s == null) { s = new AnimationState { owner = this, name = newName }; states.Add(s); }
+			if (s == null) { s = new AnimationState { name = newName }; states.Add(s); }
 			s.clip = clip;
 		}
-		AnimationState Default => clip == null ? null : states.FirstOrDefault(s => s.clip == clip) ?? AddDefault();
-		AnimationState AddDefault() { AddClip(clip, clip.name); return this[clip.name]; }
 
 		static void Stop(AnimationState s) { s.enabled = false; s.time = 0f; s.weight = 0f; }
-		public bool Play() { AnimationState s = Default; return s != null && Play(s.name); }
-		// Stops the other states of the same layer.
+		// Stops the other states.
 		public bool Play(string animation) {
 			AnimationState s = this[animation];
 			if (s == null || !isActiveAndEnabled) return false;
-			foreach (AnimationState o in states) if (o != s && o.layer == s.layer) Stop(o);
+			foreach (AnimationState o in states) if (o != s) Stop(o);
 			if (!s.enabled) s.time = 0f;
 			s.enabled = true; s.weight = 1f;
 			return true;
@@ -111,15 +98,7 @@ namespace UnityEngine {
 		// Writes the blended pose of the enabled states at their current times.
 		public void Sample() {
 			var pose = new Pose();
-			var byLayer = states.Where(s => s.enabled && s.weight > 0f && s.clip != null).GroupBy(s => s.layer).OrderByDescending(g => g.Key).ToList();
-			float remaining = 1f;
-			for (int i = 0; i < byLayer.Count && remaining > 1e-6f; i++) {
-				float sum = byLayer[i].Sum(s => s.weight);
-				bool last = i == byLayer.Count - 1;
-				float factor = last || sum >= 1f ? remaining / sum : remaining;
-				foreach (AnimationState s in byLayer[i]) pose.Add(s.clip, transform, s.SampleTime, s.weight * factor);
-				remaining -= last || sum >= 1f ? remaining : sum * remaining;
-			}
+			foreach (AnimationState s in states) if (s.enabled && s.weight > 0f && s.clip != null) pose.Add(s.clip, transform, s.SampleTime, s.weight);
 			pose.Apply();
 		}
 
@@ -131,8 +110,7 @@ namespace UnityEngine {
 			}
 			if (isPlaying) Sample();
 			foreach (AnimationState s in states) {
-				WrapMode w = s.EffectiveWrap;
-				if (s.enabled && (w == WrapMode.Once || w == WrapMode.Default) && s.length > 0f && (s.speed >= 0f ? s.time >= s.length : s.time <= 0f)) Stop(s);
+				if (s.enabled && s.clip.wrapMode != WrapMode.Loop && s.length > 0f && (s.speed >= 0f ? s.time >= s.length : s.time <= 0f)) Stop(s);
 			}
 		}
 		internal override void ActiveStateChanged(bool goActive) {
@@ -140,11 +118,11 @@ namespace UnityEngine {
 			base.ActiveStateChanged(goActive);
 			if (was == isEnabledNow) return;
 			active.Remove(this);
-			if (isEnabledNow && !destroyed) { active.Add(this); if (playAutomatically && clip != null && !isPlaying) Play(); }
+			if (isEnabledNow && !destroyed) active.Add(this);
 		}
 		internal override Object ShallowCopy() {
 			var a = (Animation)base.ShallowCopy();
-			a.states = states.Select(s => new AnimationState { owner = a, clip = s.clip, name = s.name, enabled = s.enabled, weight = s.weight, wrapMode = s.wrapMode, time = s.time, speed = s.speed, layer = s.layer }).ToList();
+			a.states = states.Select(s => new AnimationState { clip = s.clip, name = s.name, enabled = s.enabled, weight = s.weight, time = s.time, speed = s.speed }).ToList();
 			return a;
 		}
 		internal static void StepAll(float dt) {
@@ -156,11 +134,8 @@ namespace UnityEngine {
 		internal sealed class Pose {
 			readonly Dictionary<(Transform, string), (float sum, float weight)> values = new Dictionary<(Transform, string), (float, float)>();
 			readonly Dictionary<Transform, Quaternion> firstRotation = new Dictionary<Transform, Quaternion>();
-			static readonly Dictionary<string, string> aliases = new Dictionary<string, string> {
-				{ "m_LocalPosition", "localPosition" }, { "m_LocalRotation", "localRotation" }, { "m_LocalScale", "localScale" },
-				{ "localEulerAnglesRaw", "localEulerAngles" }, { "m_LocalEulerAngles", "localEulerAngles" }, { "localEulerAnglesBaked", "localEulerAngles" } };
 			public void Add(AnimationClip clip, Transform root, float time, float weight) {
-				foreach (var group in clip.Bindings.Where(b => b.type == typeof(Transform) || b.type == null).GroupBy(b => b.path)) {
+				foreach (var group in clip.Bindings.Where(b => b.type == typeof(Transform)).GroupBy(b => b.path)) {
 					Transform t = string.IsNullOrEmpty(group.Key) ? root : root.Find(group.Key);
 					if (t == null) continue;
 					var rot = new Dictionary<char, float>();
@@ -168,7 +143,6 @@ namespace UnityEngine {
 						int dot = b.property.LastIndexOf('.');
 						if (dot < 0) continue;
 						string prop = b.property.Substring(0, dot);
-						if (aliases.TryGetValue(prop, out string alias)) prop = alias;
 						float v = b.curve.Evaluate(time);
 						if (prop == "localRotation") rot[b.property[dot + 1]] = v;
 						else Accumulate(t, prop + b.property.Substring(dot), v, weight);
@@ -198,8 +172,6 @@ namespace UnityEngine {
 					if (!t) continue;
 					string[] props = values.Keys.Where(k => k.Item1 == t).Select(k => k.Item2.Substring(0, k.Item2.LastIndexOf('.'))).Distinct().ToArray();
 					if (props.Contains("localPosition")) t.localPosition = Vec(t, "localPosition", t.localPosition);
-					if (props.Contains("localScale")) t.localScale = Vec(t, "localScale", t.localScale);
-					if (props.Contains("localEulerAngles")) t.localEulerAngles = Vec(t, "localEulerAngles", t.localEulerAngles);
 					if (props.Contains("localRotation")) {
 						Quaternion cur = t.localRotation;
 						var q = new Quaternion(Get(t, "localRotation.x", out float x) ? x : cur.x, Get(t, "localRotation.y", out float y) ? y : cur.y, Get(t, "localRotation.z", out float z) ? z : cur.z, Get(t, "localRotation.w", out float w) ? w : cur.w);

@@ -9,7 +9,7 @@ namespace UnityEngine {
 
 	public sealed class Mesh : Object {
 		Vector3[] _vertices = new Vector3[0];
-		Vector2[] _uv = new Vector2[0], _uv2 = new Vector2[0];
+		Vector2[] _uv = new Vector2[0];
 		List<int[]> subMeshes = new List<int[]> { new int[0] };
 		public Bounds bounds { get; set; }
 		public Rendering.IndexFormat indexFormat { get; set; }
@@ -18,7 +18,6 @@ namespace UnityEngine {
 		static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 		public Vector3[] vertices { get => Copy(_vertices); set { _vertices = Copy(value); RecalculateBounds(); } }
 		public Vector2[] uv { get => Copy(_uv); set => _uv = Copy(value); }
-		public Vector2[] uv2 { get => Copy(_uv2); set => _uv2 = Copy(value); }
 		public int[] triangles {
 			get => subMeshes.SelectMany(s => s).ToArray();
 			set { subMeshes = new List<int[]> { Copy(value) }; }
@@ -34,7 +33,8 @@ namespace UnityEngine {
 			RecalculateBounds();
 		}
 		public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); }
+		// The scripts set the first channel only.
+		public void SetUVs(int channel, List<Vector2> uvs) => uv = uvs.ToArray();
 
 		public void RecalculateBounds() {
 			if (_vertices.Length == 0) { bounds = default; return; }
