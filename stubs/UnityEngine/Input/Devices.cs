@@ -5,15 +5,14 @@ using System.Text;
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem {
+	// The keys that the game's input actions, its scripts and the player's commands name. A key's control is its name with a
+	// lower-case first letter ("<Keyboard>/leftShift"), a digit's is the digit ("<Keyboard>/1").
 	public enum Key {
-		None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
-		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-		LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, LeftMeta, RightMeta, ContextMenu, Escape,
-		LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete, CapsLock, NumLock, PrintScreen, ScrollLock, Pause,
-		NumpadEnter, NumpadDivide, NumpadMultiply, NumpadPlus, NumpadMinus, NumpadPeriod, NumpadEquals,
-		Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
-		F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, OEM1, OEM2, OEM3, OEM4, OEM5
+		A, C, D, E, F, G, H, I, M, N, O, P, R, S, T, V, W, X, Z,
+		Digit0, Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9,
+		Space, Enter, Tab, Backspace, Escape, Backquote, Quote, Comma, Period, Backslash, RightBracket, Minus, Equals,
+		LeftShift, LeftCtrl, RightAlt, UpArrow, DownArrow, LeftArrow, RightArrow,
+		F1, F2, F3, F4, F5, F6, F9, F12
 	}
 
 	public class InputDevice : InputControl {
@@ -29,28 +28,23 @@ namespace UnityEngine.InputSystem {
 	}
 
 	public class Keyboard : InputDevice {
-		const string punctuation = "`';,./\\[]-=";
-		readonly KeyControl[] keys = new KeyControl[(int)Key.OEM5 + 1];
+		// What the options menu shows for a punctuation key: the character on it.
+		static readonly Dictionary<Key, string> signs = new Dictionary<Key, string> {
+			{ Key.Backquote, "`" }, { Key.Quote, "'" }, { Key.Comma, "," }, { Key.Period, "." }, { Key.Backslash, "\\" },
+			{ Key.RightBracket, "]" }, { Key.Minus, "-" }, { Key.Equals, "=" } };
+		readonly KeyControl[] keys = new KeyControl[Enum.GetValues(typeof(Key)).Length];
 		public static Keyboard current => InputHost.keyboard;
 		public AnyKeyControl anyKey { get; }
-		public ButtonControl shiftKey { get; }
-		public ButtonControl ctrlKey { get; }
-		public ButtonControl altKey { get; }
-		public KeyControl this[Key key] => key > Key.None && (int)key < keys.Length ? keys[(int)key] : throw new ArgumentOutOfRangeException(nameof(key));
+		public KeyControl this[Key key] => keys[(int)key];
 
 		internal Keyboard() : base("Keyboard") {
 			foreach (Key k in Enum.GetValues(typeof(Key))) {
-				if (k == Key.None) continue;
 				string n = k.ToString(), display;
 				if (n.StartsWith("Digit")) n = display = n.Substring(5);
-				else if (k >= Key.Backquote && k <= Key.Equals) display = punctuation[k - Key.Backquote].ToString();
-				else display = Words(n);
-				keys[(int)k] = Add(new KeyControl(), n.Length > 1 && char.IsUpper(n[1]) ? n : char.ToLowerInvariant(n[0]) + n.Substring(1), display);
+				else if (!signs.TryGetValue(k, out display)) display = Words(n);
+				keys[(int)k] = Add(new KeyControl(), char.ToLowerInvariant(n[0]) + n.Substring(1), display);
 			}
 			anyKey = Add(new AnyKeyControl(), "anyKey", "Any Key");
-			shiftKey = Add(new ButtonControl(), "shift", "Shift");
-			ctrlKey = Add(new ButtonControl(), "ctrl", "Control");
-			altKey = Add(new ButtonControl(), "alt", "Alt");
 		}
 		static string Words(string n) {
 			var sb = new StringBuilder();
@@ -64,9 +58,6 @@ namespace UnityEngine.InputSystem {
 			bool any = false;
 			foreach (KeyControl k in keys) if (k != null && k.isPressed) { any = true; break; }
 			anyKey.Set(any);
-			shiftKey.Set(this[Key.LeftShift].isPressed || this[Key.RightShift].isPressed);
-			ctrlKey.Set(this[Key.LeftCtrl].isPressed || this[Key.RightCtrl].isPressed);
-			altKey.Set(this[Key.LeftAlt].isPressed || this[Key.RightAlt].isPressed);
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: InputAction (bindings, composites, processors, phases and callbacks) and InputBinding.
+// Part of the stand-in for the Unity engine: InputAction (bindings, composites, processors; read by polling) and InputBinding.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,7 +7,6 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem {
 	public enum InputActionType { Value, Button }
-	public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
 	public struct InputBinding {
 		public string name { get; set; }
@@ -43,29 +42,24 @@ namespace UnityEngine.InputSystem {
 		public InputActionMap actionMap { get; internal set; }
 		public IReadOnlyList<InputBinding> bindings => Array.AsReadOnly(bindingArray);
 		public bool enabled { get; private set; }
-		public InputActionPhase phase { get; private set; }
-		public event Action<CallbackContext> started, performed, canceled;
 
 		public void Enable() {
 			if (enabled) return;
 			enabled = true;
-			phase = InputActionPhase.Waiting;
 			InputHost.enabledActions.Add(this);
 		}
 		public void Disable() {
 			if (!enabled) return;
 			enabled = false;
 			InputHost.enabledActions.Remove(this);
-			if (phase == InputActionPhase.Started || phase == InputActionPhase.Performed) { fval = magnitude = 0f; vval = default; Fire(InputActionPhase.Canceled, canceled); }
 			fval = magnitude = 0f; vval = default; isVec = pressed = false; active = null;
-			phase = InputActionPhase.Disabled;
 		}
 
 		public TValue ReadValue<TValue>() where TValue : struct {
 			if (!enabled || magnitude == 0f) return default;
 			if (typeof(TValue) == typeof(Vector2) && isVec) return (TValue)(object)vval;
 			if (typeof(TValue) == typeof(float) && !isVec) return (TValue)(object)fval;
-			throw new InvalidOperationException("Cannot read value of type '" + typeof(TValue).Name + "' from control '" + active?.path + "' bound to action '" + this + "'");
+			throw new InvalidOperationException(this + " holds a " + (isVec ? "Vector2" : "float") + ", not a " + typeof(TValue).Name);
 		}
 		public bool IsPressed() => enabled && pressed;
 		public bool WasPressedThisFrame() => enabled && pressFrame == InputHost.frame;
@@ -77,33 +71,12 @@ namespace UnityEngine.InputSystem {
 			InputHost.BindingsChanged(this);
 		}
 
-		void Fire(InputActionPhase p, Action<CallbackContext> handlers) {
-			phase = p;
-			if (handlers == null) return;
-			try { handlers(new CallbackContext()); } catch (Exception e) { Debug.LogException(e); }
-		}
-
 		// Once a frame (InputHost) for enabled actions: the strongest binding wins; presses cross the press point.
 		internal void Update() {
-			float oldMag = magnitude, oldF = fval;
-			Vector2 oldV = vval;
-			bool wasPressed = pressed, wasVec = isVec;
+			bool wasPressed = pressed;
 			Evaluate();
-			bool changed = fval != oldF || isVec != wasVec || vval.x != oldV.x || vval.y != oldV.y;
 			pressed = magnitude >= pressPoint;
-			int frame = InputHost.frame;
-			if (pressed && !wasPressed) pressFrame = frame;
-			switch (type) {
-				case InputActionType.Button:
-					if (pressed && !wasPressed) { Fire(InputActionPhase.Started, started); Fire(InputActionPhase.Performed, performed); }
-					else if (!pressed && wasPressed) { Fire(InputActionPhase.Canceled, canceled); phase = InputActionPhase.Waiting; }
-					break;
-				case InputActionType.Value:
-					if (magnitude > 0f && oldMag == 0f) Fire(InputActionPhase.Started, started);
-					if (magnitude > 0f && changed) { Fire(InputActionPhase.Performed, performed); phase = InputActionPhase.Started; }
-					else if (magnitude == 0f && oldMag > 0f) { Fire(InputActionPhase.Canceled, canceled); phase = InputActionPhase.Waiting; }
-					break;
-			}
+			if (pressed && !wasPressed) pressFrame = InputHost.frame;
 		}
 
 		void Evaluate() {
@@ -185,8 +158,5 @@ namespace UnityEngine.InputSystem {
 				}
 			}
 		}
-
-		// The callbacks' argument: the scripts take it and read nothing of it.
-		public struct CallbackContext { }
 	}
 }

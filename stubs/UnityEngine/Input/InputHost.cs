@@ -33,7 +33,7 @@ namespace UnityEngine.InputSystem {
 			mouse.position.Set(new Vector2(x, y));
 		});
 
-		// Key names ("Escape", "Space", "A", "Digit1" or "1", "F1"...), mouse buttons ("leftButton", "mouse0"...) or a control path ("<Keyboard>/space").
+		// Key names ("Escape", "Space", "A", "Digit1" or "1", "F1"...; see Key), mouse buttons ("leftButton", "mouse0"...) or a control path ("<Keyboard>/space").
 		public static ButtonControl Find(string name) {
 			string n = (name ?? "").Trim();
 			switch (n.ToLowerInvariant()) {
@@ -42,7 +42,7 @@ namespace UnityEngine.InputSystem {
 				case "middlebutton": case "mouse2": return mouse.middleButton;
 			}
 			if (n.Length == 1 && char.IsDigit(n[0])) n = "Digit" + n;
-			if (n.Length > 0 && char.IsLetter(n[0]) && Enum.TryParse(n, true, out Key k) && k != Key.None && Enum.IsDefined(typeof(Key), k)) return keyboard[k];
+			if (n.Length > 0 && char.IsLetter(n[0]) && Enum.TryParse(n, true, out Key k) && Enum.IsDefined(typeof(Key), k)) return keyboard[k];
 			if (Resolve(n) is ButtonControl c) return c;
 			throw new ArgumentException("No key or mouse button named '" + name + "'");
 		}

@@ -1,97 +1,87 @@
-// Part of the stand-in for the Unity engine: the input system's "Rebinding UI" sample component, as the game uses it.
+// Part of the stand-in for the Unity engine: the input system's "Rebinding UI" sample component, as the options menu uses it:
+// it shows an action's name and one of its bindings, puts that binding back to the asset's path, and binds it to the next key pressed.
 using System;
 using UnityEngine.UI;
 
 namespace UnityEngine.InputSystem.Samples.RebindUI {
 	public class RebindActionUI : MonoBehaviour {
-		InputActionReference m_Action;
-		string m_BindingId;
-		Text m_ActionLabel, m_BindingText, m_RebindText;
-		GameObject m_RebindOverlay;
-		InputActionRebindingExtensions.RebindingOperation m_RebindOperation;
+		InputActionReference reference;
+		string id;
+		Text nameText, keyText, promptText;
+		GameObject overlay;
+		InputActionRebindingExtensions.RebindingOperation rebind;
 
-		public InputActionReference actionReference { get => m_Action; set { m_Action = value; UpdateActionLabel(); UpdateBindingDisplay(); } }
-		public string bindingId { get => m_BindingId; set { m_BindingId = value; UpdateBindingDisplay(); } }
-		public Text actionLabel { get => m_ActionLabel; set { m_ActionLabel = value; UpdateActionLabel(); } }
-		public Text bindingText { get => m_BindingText; set { m_BindingText = value; UpdateBindingDisplay(); } }
-		public Text rebindPrompt { get => m_RebindText; set => m_RebindText = value; }
-		public GameObject rebindOverlay { get => m_RebindOverlay; set => m_RebindOverlay = value; }
+		public InputActionReference actionReference { get => reference; set { reference = value; ShowName(); ShowBinding(); } }
+		public string bindingId { get => id; set { id = value; ShowBinding(); } }
+		public Text actionLabel { get => nameText; set { nameText = value; ShowName(); } }
+		public Text bindingText { get => keyText; set { keyText = value; ShowBinding(); } }
+		public Text rebindPrompt { get => promptText; set => promptText = value; }
+		// Shown while a rebind waits for its key.
+		public GameObject rebindOverlay { get => overlay; set => overlay = value; }
 
-		public bool ResolveActionAndBinding(out InputAction action, out int bindingIndex) {
-			bindingIndex = -1;
-			action = m_Action?.action;
-			if (action == null || string.IsNullOrEmpty(m_BindingId)) return false;
-			Guid id = new Guid(m_BindingId);
-			for (int i = 0; i < action.bindings.Count && bindingIndex < 0; i++) if (action.bindings[i].id == id) bindingIndex = i;
-			if (bindingIndex == -1) { Debug.LogError("Cannot find binding with ID '" + id + "' on '" + action + "'"); return false; }
-			return true;
+		// The action and the index of the binding whose id this component holds.
+		bool Binding(out InputAction action, out int index) {
+			action = reference?.action;
+			index = -1;
+			if (action == null || string.IsNullOrEmpty(id)) return false;
+			Guid g = new Guid(id);
+			for (int i = 0; i < action.bindings.Count && index < 0; i++) if (action.bindings[i].id == g) index = i;
+			return index >= 0;
 		}
 
-		public void UpdateBindingDisplay() {
-			string display = "";
-			if (m_Action?.action != null && !string.IsNullOrEmpty(m_BindingId) && ResolveActionAndBinding(out InputAction action, out int index))
-				display = action.GetBindingDisplayString(index);
-			if (m_BindingText != null) m_BindingText.text = display;
+		void ShowName() {
+			if (nameText != null) nameText.text = reference?.action != null ? reference.action.name : "";
+		}
+		void ShowBinding() {
+			if (keyText != null) keyText.text = Binding(out InputAction action, out int index) ? action.GetBindingDisplayString(index) : "";
 		}
 
+		// A composite binding is reset through its parts.
 		public void ResetToDefault() {
-			if (!ResolveActionAndBinding(out InputAction action, out int bindingIndex)) return;
-			if (action.bindings[bindingIndex].isComposite) {
-				for (int i = bindingIndex + 1; i < action.bindings.Count && action.bindings[i].isPartOfComposite; ++i) action.RemoveBindingOverride(i);
-			} else action.RemoveBindingOverride(bindingIndex);
-			UpdateBindingDisplay();
+			if (!Binding(out InputAction action, out int index)) return;
+			if (action.bindings[index].isComposite) {
+				for (int i = index + 1; i < action.bindings.Count && action.bindings[i].isPartOfComposite; i++) action.RemoveBindingOverride(i);
+			} else action.RemoveBindingOverride(index);
+			ShowBinding();
 		}
 
+		// A composite binding is rebound part after part.
 		public void StartInteractiveRebind() {
-			if (!ResolveActionAndBinding(out InputAction action, out int bindingIndex)) return;
-			if (action.bindings[bindingIndex].isComposite) {
-				int first = bindingIndex + 1;
-				if (first < action.bindings.Count && action.bindings[first].isPartOfComposite) PerformInteractiveRebind(action, first, true);
-			} else PerformInteractiveRebind(action, bindingIndex);
+			if (!Binding(out InputAction action, out int index)) return;
+			if (!action.bindings[index].isComposite) Rebind(action, index, false);
+			else if (index + 1 < action.bindings.Count && action.bindings[index + 1].isPartOfComposite) Rebind(action, index + 1, true);
 		}
 
-		void PerformInteractiveRebind(InputAction action, int bindingIndex, bool allCompositeParts = false) {
-			m_RebindOperation?.Cancel();
-			void CleanUp() {
-				m_RebindOperation?.Dispose();
-				m_RebindOperation = null;
+		void Rebind(InputAction action, int index, bool thenNextPart) {
+			rebind?.Cancel();
+			void Done() {
+				if (overlay != null) overlay.SetActive(false);
+				ShowBinding();
+				rebind?.Dispose();
+				rebind = null;
 				action.Enable();
 			}
 			action.Disable();
-			m_RebindOperation = action.PerformInteractiveRebinding(bindingIndex)
-				.OnCancel(operation => {
-					if (m_RebindOverlay != null) m_RebindOverlay.SetActive(false);
-					UpdateBindingDisplay();
-					CleanUp();
-				})
+			rebind = action.PerformInteractiveRebinding(index)
+				.OnCancel(operation => Done())
 				.OnComplete(operation => {
-					if (m_RebindOverlay != null) m_RebindOverlay.SetActive(false);
-					UpdateBindingDisplay();
-					CleanUp();
-					if (allCompositeParts) {
-						int next = bindingIndex + 1;
-						if (next < action.bindings.Count && action.bindings[next].isPartOfComposite) PerformInteractiveRebind(action, next, true);
-					}
+					Done();
+					if (thenNextPart && index + 1 < action.bindings.Count && action.bindings[index + 1].isPartOfComposite) Rebind(action, index + 1, true);
 				});
-			string partName = action.bindings[bindingIndex].isPartOfComposite ? "Binding '" + action.bindings[bindingIndex].name + "'. " : "";
-			if (m_RebindOverlay != null) m_RebindOverlay.SetActive(true);
-			if (m_RebindText != null)
-				m_RebindText.text = !string.IsNullOrEmpty(m_RebindOperation.expectedControlType)
-					? partName + "Waiting for " + m_RebindOperation.expectedControlType + " input..." : partName + "Waiting for input...";
-			if (m_RebindOverlay == null && m_RebindText == null && m_BindingText != null) m_BindingText.text = "<Waiting...>";
-			m_RebindOperation.Start();
+			if (overlay != null) overlay.SetActive(true);
+			if (promptText != null) {
+				InputBinding b = action.bindings[index];
+				promptText.text = "Press the new key for " + action.name + (b.isPartOfComposite ? " (" + b.name + ")" : "");
+			}
+			rebind.Start();
 		}
 
 		void OnEnable() => InputHost.bindingsChanged += OnBindingsChanged;
 		void OnDisable() {
-			m_RebindOperation?.Dispose();
-			m_RebindOperation = null;
+			rebind?.Dispose();
+			rebind = null;
 			InputHost.bindingsChanged -= OnBindingsChanged;
 		}
-		void OnBindingsChanged(InputAction action) { if (m_Action != null && m_Action.action == action) UpdateBindingDisplay(); }
-
-		void UpdateActionLabel() {
-			if (m_ActionLabel != null) m_ActionLabel.text = m_Action?.action != null ? m_Action.action.name : "";
-		}
+		void OnBindingsChanged(InputAction action) { if (reference != null && reference.action == action) ShowBinding(); }
 	}
 }

@@ -24,10 +24,6 @@ namespace UnityEngine.InputSystem {
 
 		public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1) {
 			var op = new RebindingOperation { action = action, bindingIndex = bindingIndex };
-			if (bindingIndex >= 0) {
-				if (bindingIndex >= action.bindingArray.Length) throw new ArgumentOutOfRangeException(nameof(bindingIndex));
-				if (action.bindingArray[bindingIndex].isComposite) throw new InvalidOperationException("Cannot perform rebinding on composite binding of '" + action + "'");
-			}
 			op.expectedControlType = bindingIndex >= 0 && action.bindingArray[bindingIndex].isPartOfComposite ? "Button"
 				: !string.IsNullOrEmpty(action.expectedControlType) ? action.expectedControlType
 				: action.type == InputActionType.Button ? "Button" : null;
@@ -39,19 +35,16 @@ namespace UnityEngine.InputSystem {
 		public sealed class RebindingOperation : IDisposable {
 			Action<RebindingOperation> onComplete, onCancel;
 			string cancelPath;
-			public InputAction action { get; internal set; }
+			internal InputAction action;
 			internal int bindingIndex;
-			public string expectedControlType { get; internal set; }
-			public bool started { get; private set; }
-			public bool completed { get; private set; }
-			public bool canceled { get; private set; }
+			bool started, completed, canceled;
+			internal string expectedControlType;
 
 			public RebindingOperation WithCancelingThrough(string binding) { cancelPath = binding; return this; }
 			public RebindingOperation OnComplete(Action<RebindingOperation> callback) { onComplete = callback; return this; }
 			public RebindingOperation OnCancel(Action<RebindingOperation> callback) { onCancel = callback; return this; }
 			public RebindingOperation Start() {
 				if (started) return this;
-				if (action.enabled) throw new InvalidOperationException("Cannot rebind action '" + action + "' while it is enabled");
 				started = true; completed = canceled = false;
 				InputHost.rebinds.Add(this);
 				return this;
