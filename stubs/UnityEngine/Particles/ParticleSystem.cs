@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum ParticleSystemRenderMode { Billboard = 0, Mesh = 4 }
-	public enum ParticleSystemStopAction { None = 0, Destroy = 2 }
+	public enum ParticleSystemRenderMode { Billboard, Mesh }
+	public enum ParticleSystemStopAction { None, Destroy }
 
 	// The scripts give every curve as a constant.
 	public struct MinMaxCurve {
@@ -21,13 +21,12 @@ namespace UnityEngine {
 	}
 
 	public sealed class ParticleSystem : Component {
-		// Settings (plain fields, so that copies made by Instantiate carry them).
-		float _duration = 5f, _emitted, _time;
+		// Settings (plain fields, so that copies made by Instantiate carry them); a system the scripts leave as it is loops and emits nothing.
+		float _duration, _emitted, _time;
 		bool _loop = true;
-		MinMaxCurve _startLifetime = 5f, _startSpeed = 5f, _startSize = 1f, _rateOverTime = 10f, _rateOverDistance = 0f;
-		MinMaxGradient _startColor = Color.white;
+		MinMaxCurve _startLifetime, _rateOverTime, _rateOverDistance;
+		MinMaxGradient _startColor;
 		ParticleSystemStopAction _stopAction;
-		const int maxParticles = 1000;
 		// State.
 		bool playing, emitting, awake;
 		Vector3 lastPosition;
@@ -39,8 +38,6 @@ namespace UnityEngine {
 			public float duration { get => s._duration; set => s._duration = value; }
 			public bool loop { get => s._loop; set => s._loop = value; }
 			public MinMaxCurve startLifetime { get => s._startLifetime; set => s._startLifetime = value; }
-			public MinMaxCurve startSpeed { get => s._startSpeed; set => s._startSpeed = value; }
-			public MinMaxCurve startSize { get => s._startSize; set => s._startSize = value; }
 			public MinMaxGradient startColor { get => s._startColor; set => s._startColor = value; }
 			public ParticleSystemStopAction stopAction { get => s._stopAction; set => s._stopAction = value; }
 		}
@@ -73,9 +70,9 @@ namespace UnityEngine {
 				if (p.lives.Count == 0) p.Stopped();
 			}
 		}
-		public void Emit(int count) {
+		void Emit(int count) {
 			awake = true;
-			for (int i = 0; i < count && lives.Count < maxParticles; i++) lives.Add(Math.Max(0f, _startLifetime.constantMax));
+			for (int i = 0; i < count; i++) lives.Add(Math.Max(0f, _startLifetime.constantMax));
 		}
 		void Stopped() {
 			bool was = playing;
@@ -120,13 +117,8 @@ namespace UnityEngine {
 	}
 
 	public sealed class ParticleSystemRenderer : Renderer {
-		public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
+		public ParticleSystemRenderMode renderMode { get; set; }
 		public Mesh mesh { get; set; }
 		public Material trailMaterial { get; set; }
-		internal override Bounds LocalBounds() {
-			ParticleSystem ps = GetComponent<ParticleSystem>();
-			float r = ps == null ? 0f : ps.main.startSpeed.constantMax * ps.main.startLifetime.constantMax + ps.main.startSize.constantMax;
-			return new Bounds(Vector3.zero, Vector3.one * 2f * r);
-		}
 	}
 }

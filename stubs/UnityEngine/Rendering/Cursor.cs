@@ -2,7 +2,7 @@
 using System.Globalization;
 
 namespace UnityEngine {
-	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+	public enum CursorLockMode { None, Locked, Confined }
 	public static class Cursor {
 		public static CursorLockMode lockState;
 		public static bool visible = true;

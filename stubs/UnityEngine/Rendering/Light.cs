@@ -1,7 +1,7 @@
 // Part of the stand-in for the Unity engine: lights, flares, quality levels and resolutions hold their values; GL draws nothing.
 namespace UnityEngine {
-	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-	public enum LightShadows { None = 0, Hard = 1 }
+	public enum LightType { Spot, Directional, Point }
+	public enum LightShadows { None, Hard }
 
 	public sealed class Light : Behaviour {
 		public LightType type { get; set; } = LightType.Point;
@@ -17,9 +17,9 @@ namespace UnityEngine {
 
 	public sealed class Flare : Object { }
 
-	// Two levels, as the game reads them (level 1 is full graphics); the level is kept in PlayerPrefs as Unity does.
+	// Two levels, as the game reads them (level 1 is full graphics); the level chosen is kept in PlayerPrefs for the next start.
 	public static class QualitySettings {
-		const string key = "UnityGraphicsQuality";
+		const string key = "qualityLevel";
 		public static string[] names => new[] { "Fast", "Fancy" };
 		public static int GetQualityLevel() => Mathf.Clamp(PlayerPrefs.GetInt(key, names.Length - 1), 0, names.Length - 1);
 		public static void SetQualityLevel(int index) => PlayerPrefs.SetInt(key, Mathf.Clamp(index, 0, names.Length - 1));

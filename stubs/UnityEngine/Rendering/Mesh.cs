@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine {
 	public enum PrimitiveType { Sphere, Cube }
-	namespace Rendering { public enum IndexFormat { UInt16 = 0, UInt32 = 1 } }
+	namespace Rendering { public enum IndexFormat { UInt16, UInt32 } }
 
 	public sealed class Mesh : Object {
 		Vector3[] _vertices = new Vector3[0];

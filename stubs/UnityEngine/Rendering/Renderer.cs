@@ -2,13 +2,13 @@
 using System.Collections.Generic;
 
 namespace UnityEngine.Rendering {
-	public enum ShadowCastingMode { Off = 0, On = 1, ShadowsOnly = 3 }
-	public enum LightShadowResolution { FromQualitySettings = -1 }
+	public enum ShadowCastingMode { Off, On, ShadowsOnly }
+	public enum LightShadowResolution { FromQualitySettings }
 }
 
 namespace UnityEngine {
-	public enum LineTextureMode { Stretch = 0, Tile = 1, Static = 4 }
-	public enum LineAlignment { View = 0, TransformZ = 1 }
+	public enum LineTextureMode { Stretch, Tile, Static }
+	public enum LineAlignment { View, TransformZ }
 
 	public class Renderer : Component {
 		Material[] _materials = new Material[0];

@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine {
 	public enum TextAnchor { UpperLeft, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+	public enum TextureWrapMode { Repeat, Clamp }
+	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object {
 		int _width, _height;
@@ -17,7 +17,6 @@ namespace UnityEngine {
 
 	public class Texture2D : Texture {
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public static Texture2D whiteTexture => new Texture2D(4, 4);
 	}
 
 	public class RenderTexture : Texture {

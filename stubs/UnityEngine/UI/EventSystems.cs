@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: the EventSystem, pointer event data, handler interfaces and EventTrigger.
+// Part of the stand-in for the Unity engine: the EventSystem, pointer event data, handler interfaces and EventTrigger (its entries only).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -42,16 +42,11 @@ namespace UnityEngine.EventSystems {
 		public void SetSelectedGameObject(GameObject selected) { }
 	}
 
-	public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerClick = 4 }
-	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {
+	// The one script that names EventTrigger (RectTransformToolTip.AddEventTrigger, never called) only adds entries: nothing fires them.
+	public enum EventTriggerType { }
+	public class EventTrigger : MonoBehaviour {
 		[Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
-		[Serializable] public class Entry { public EventTriggerType eventID = EventTriggerType.PointerClick; public TriggerEvent callback = new TriggerEvent(); }
+		[Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback; }
 		public List<Entry> triggers = new List<Entry>();
-		void Execute(EventTriggerType id, BaseEventData eventData) {
-			foreach (Entry e in triggers.ToArray()) if (e.eventID == id) e.callback?.Invoke(eventData);
-		}
-		public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
-		public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
-		public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
 	}
 }

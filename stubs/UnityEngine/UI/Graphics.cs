@@ -5,9 +5,9 @@ using System.Text.RegularExpressions;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine {
-	public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-	public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
-	public enum StandaloneRenderResize { Enabled = 0, Disabled = 1 }
+	public enum HorizontalWrapMode { Wrap, Overflow }
+	public enum VerticalWrapMode { Truncate, Overflow }
+	public enum StandaloneRenderResize { Enabled, Disabled }
 
 	public sealed class Canvas : Behaviour {
 		public delegate void WillRenderCanvases();
@@ -36,14 +36,13 @@ namespace UnityEngine.UI {
 			get => m_Material != null ? m_Material : s_DefaultUI != null ? s_DefaultUI : s_DefaultUI = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
 			set => m_Material = value;
 		}
-		public virtual Texture mainTexture => Texture2D.whiteTexture;
 	}
 
 	public class Text : Graphic {
 		string m_Text = "";
 		public string text { get => m_Text; set => m_Text = value ?? ""; }
 		public Font font;
-		public int fontSize = 14;
+		public int fontSize;
 		public TextAnchor alignment;
 		public bool supportRichText = true;
 		public HorizontalWrapMode horizontalOverflow;
@@ -57,24 +56,24 @@ namespace UnityEngine.UI {
 	}
 
 	public class Image : Graphic {
-		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Radial360 = 4 }
+		public enum Type { Simple, Sliced, Tiled, Filled }
+		public enum FillMethod { Horizontal, Radial360 }
 		float m_FillAmount = 1f;
 		public Sprite sprite;
 		public Type type;
 		public FillMethod fillMethod = FillMethod.Radial360;
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-		public override Texture mainTexture => sprite != null && sprite.texture != null ? sprite.texture : base.mainTexture;
+		// The scripts size an image to its sprite's texture.
+		public Texture mainTexture => sprite != null ? sprite.texture : null;
 	}
 
 	public class RawImage : Graphic {
 		public Texture texture;
-		public override Texture mainTexture => texture != null ? texture : base.mainTexture;
 	}
 
 	public class Shadow : UIBehaviour {
-		public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-		public Vector2 effectDistance = new Vector2(1f, -1f);
+		public Color effectColor;
+		public Vector2 effectDistance;
 	}
 	public class Outline : Shadow { }
 
@@ -83,8 +82,8 @@ namespace UnityEngine.UI {
 	}
 
 	public class CanvasScaler : UIBehaviour {
-		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
+		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
 		public ScaleMode uiScaleMode;
-		public Vector2 referenceResolution = new Vector2(800f, 600f);
+		public Vector2 referenceResolution;
 	}
 }

@@ -38,7 +38,7 @@ namespace UnityEngine.UI {
 	}
 
 	public class ContentSizeFitter : UIBehaviour {
-		public enum FitMode { Unconstrained = 0, PreferredSize = 2 }
+		public enum FitMode { Unconstrained, PreferredSize }
 		public FitMode horizontalFit, verticalFit;
 	}
 }

@@ -15,11 +15,10 @@ namespace UnityEngine.UI {
 	}
 
 	public class Selectable : UIBehaviour {
-		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2 }
-		public Transition transition = Transition.ColorTint;
-		public ColorBlock colors = new ColorBlock {
-			normalColor = Color.white, highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f), pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
-			selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f), disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f), colorMultiplier = 1f, fadeDuration = 0.1f };
+		public enum Transition { None, ColorTint, SpriteSwap }
+		// Set by the scripts, read by nothing: no control is drawn.
+		public Transition transition;
+		public ColorBlock colors;
 		public SpriteState spriteState;
 		public Image image;
 		public bool interactable = true;
@@ -74,8 +73,8 @@ namespace UnityEngine.UI {
 	}
 
 	public class InputField : Selectable {
-		public enum ContentType { Standard = 0, IntegerNumber = 2 }
-		public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
+		public enum ContentType { Standard, IntegerNumber }
+		public enum LineType { SingleLine, MultiLineNewline }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		public SubmitEvent onEndEdit = new SubmitEvent();
@@ -160,11 +159,11 @@ namespace UnityEngine.UI {
 	}
 
 	public class ScrollRect : UIBehaviour {
-		public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-		public enum ScrollbarVisibility { Permanent = 0 }
+		public enum MovementType { Unrestricted, Clamped }
+		public enum ScrollbarVisibility { Permanent }
 		public RectTransform content;
-		public MovementType movementType = MovementType.Elastic;
-		public float elasticity = 0.1f, scrollSensitivity = 1f;
+		public MovementType movementType;
+		public float elasticity, scrollSensitivity;
 		public Scrollbar verticalScrollbar;
 		public ScrollbarVisibility verticalScrollbarVisibility;
 		float m_Vertical = 1f;
