@@ -2,7 +2,7 @@
 using System;
 
 namespace UnityEngine {
-	public enum RigidbodyConstraints { None = 0, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112 }
+	public enum RigidbodyConstraints { FreezeRotation }
 
 	public class Collider : Component {
 		public bool enabled { get; set; } = true;
@@ -133,31 +133,13 @@ namespace UnityEngine {
 		}
 	}
 
+	// The game's bodies stay where their scripts put them (kinematic, or without gravity, with infinite drag and
+	// no rotation), so the body only keeps its settings; a collision needs a non-kinematic one (Physics.Simulate).
 	public class Rigidbody : Component {
-		public Vector3 velocity { get; set; }
-		public Vector3 angularVelocity { get; set; }
 		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
-		public bool useGravity { get; set; } = true;
+		public float angularDrag { get; set; }
+		public bool useGravity { get; set; }
 		public bool isKinematic { get; set; }
-		public bool detectCollisions { get; set; } = true;
 		public RigidbodyConstraints constraints { get; set; }
-		public float maxAngularVelocity { get; set; } = 7f;
-
-		// One simulation step: gravity, drag, the frozen axes, then the move.
-		internal void Integrate(float dt) {
-			if (isKinematic) return;
-			Vector3 v = velocity + (useGravity ? Physics.gravity : Vector3.zero) * dt;
-			v *= float.IsInfinity(drag) ? 0f : 1f / (1f + drag * dt);
-			velocity = v;
-			Vector3 w = angularVelocity * (float.IsInfinity(angularDrag) ? 0f : 1f / (1f + angularDrag * dt));
-			if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0f;
-			if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0f;
-			if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0f;
-			if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
-			angularVelocity = w;
-			if (v != Vector3.zero) transform.position += v * dt;
-			if (w != Vector3.zero) transform.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized) * transform.rotation;
-		}
 	}
 }

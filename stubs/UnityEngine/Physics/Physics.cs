@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: physics queries on the colliders' shapes, layers, and the fixed step (rigidbodies, trigger/collision messages).
+// Part of the stand-in for the Unity engine: physics queries on the colliders' shapes, layers, and the fixed step (trigger/collision messages).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,15 +6,10 @@ using System.Linq;
 namespace UnityEngine {
 	public struct LayerMask {
 		int m_Mask;
-		// Unity's built-in layers, then the game's own as its code uses them (10 units, 13 C3, 14 regions, 15 2D paths).
-		static readonly string[] names = {
-			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-			"", "", "Mech", "", "Projectile", "C3", "Region", "2DPath",
-			"", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 		public static implicit operator int(LayerMask mask) => mask.m_Mask;
 		public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-		public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-		public override string ToString() => m_Mask.ToString();
+		// The one layer the game looks up by name: its units' colliders, layer 10 (Main.layer_damageCollider).
+		public static int NameToLayer(string layerName) => layerName == "Mech" ? 10 : -1;
 	}
 
 	public struct RaycastHit {
@@ -33,9 +28,9 @@ namespace UnityEngine {
 	}
 
 	public static class Physics {
-		public const int DefaultRaycastLayers = -5, AllLayers = -1;
+		// Without a mask, rays pass layer 2, which the game gives the objects they should ignore.
+		public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = -1;
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-		public static bool autoSimulation { get; set; } = true;
 
 		internal static Bounds WorldBounds(Bounds local, Matrix4x4 m) {
 			Vector3 c = m.MultiplyPoint3x4(local.center), e = local.extents;
@@ -90,24 +85,23 @@ namespace UnityEngine {
 		}
 
 		static Dictionary<(Collider, Collider), bool> contacts = new Dictionary<(Collider, Collider), bool>();
-		// One physics step: rigidbodies move, then pairs touching now are compared with the last step's to send
+		// One physics step: pairs touching now are compared with the last step's to send
 		// OnTriggerEnter/Stay/Exit(Collider) and OnCollisionEnter/Stay/Exit(Collision). As in Unity, a pair needs a
 		// Rigidbody on one side; a collision (no trigger) needs a non-kinematic one; no Exit is sent for a collider
 		// that was disabled or destroyed.
-		public static void Simulate(float step) {
-			foreach (Rigidbody rb in Live<Rigidbody>()) rb.Integrate(step);
+		internal static void Simulate() {
 			List<Collider> all = Live<Collider>();
 			var bounds = all.ToDictionary(c => c, c => c.WorldBounds());
 			var bodies = all.ToDictionary(c => c, c => c.attachedRigidbody);
 			var now = new Dictionary<(Collider, Collider), bool>();
 			foreach (Collider a in all) {
 				Rigidbody ra = bodies[a];
-				if (ra == null || !ra.detectCollisions) continue;
+				if (ra == null) continue;
 				foreach (Collider b in all) {
 					if (a == b) continue;
 					Rigidbody rb = bodies[b];
 					if (rb == ra) continue;
-					if (rb != null && rb.detectCollisions && b.GetInstanceID() < a.GetInstanceID()) continue;
+					if (rb != null && b.GetInstanceID() < a.GetInstanceID()) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && ra.isKinematic && (rb == null || rb.isKinematic)) continue;
 					if (Overlaps(a, bounds[a], b, bounds[b])) now[Key(a, b)] = trigger;
@@ -139,8 +133,8 @@ namespace UnityEngine {
 
 		// What the player loop runs after each FixedUpdate: the 3D and 2D physics steps.
 		internal static void FixedStep() {
-			if (autoSimulation) Simulate(Time.fixedDeltaTime);
-			if (Physics2D.autoSimulation) Physics2D.Simulate(Time.fixedDeltaTime);
+			Simulate();
+			Physics2D.Simulate();
 		}
 	}
 }

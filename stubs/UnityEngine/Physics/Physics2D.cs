@@ -4,19 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1 }
-
+	// The game's 2D bodies are kinematic: they carry their colliders into the trigger tests and do not move.
 	public class Rigidbody2D : Component {
-		public RigidbodyType2D bodyType { get; set; }
-		public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-		public bool simulated { get; set; } = true;
-		public Vector2 velocity { get; set; }
-		public float gravityScale { get; set; } = 1f;
-		internal void Integrate(float dt) {
-			if (bodyType != RigidbodyType2D.Dynamic) return;
-			velocity += Physics2D.gravity * gravityScale * dt;
-			if (velocity != Vector2.zero) transform.position += (Vector3)(velocity * dt);
-		}
+		public bool isKinematic { get; set; }
 	}
 
 	public class Collider2D : Behaviour {
@@ -51,9 +41,6 @@ namespace UnityEngine {
 	}
 
 	public static class Physics2D {
-		public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
-		public static bool autoSimulation { get; set; } = true;
-
 		internal static bool Inside(Vector2 p, Vector2[] poly) {
 			if (poly.Length < 3) return false;
 			bool inside = false;
@@ -93,18 +80,17 @@ namespace UnityEngine {
 
 		static HashSet<(Collider2D, Collider2D)> contacts = new HashSet<(Collider2D, Collider2D)>();
 		static (Collider2D, Collider2D) Key(Collider2D a, Collider2D b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
-		public static bool Simulate(float step) {
-			foreach (Rigidbody2D rb in Physics.Live<Rigidbody2D>()) if (rb.simulated) rb.Integrate(step);
+		internal static void Simulate() {
 			List<Collider2D> all = Physics.Live<Collider2D>();
 			var bodies = all.ToDictionary(c => c, c => c.attachedRigidbody);
 			var now = new HashSet<(Collider2D, Collider2D)>();
 			foreach (Collider2D a in all) {
 				Rigidbody2D ra = bodies[a];
-				if (ra == null || !ra.simulated) continue;
+				if (ra == null) continue;
 				foreach (Collider2D b in all) {
 					Rigidbody2D rb = bodies[b];
 					if (a == b || rb == ra || !(a.isTrigger || b.isTrigger)) continue;
-					if (rb != null && rb.simulated && b.GetInstanceID() < a.GetInstanceID()) continue;
+					if (rb != null && b.GetInstanceID() < a.GetInstanceID()) continue;
 					if (Overlaps(a, b)) now.Add(Key(a, b));
 				}
 			}
@@ -113,7 +99,6 @@ namespace UnityEngine {
 			foreach (var p in now) { string m = before.Contains(p) ? "OnTriggerStay2D" : "OnTriggerEnter2D"; Physics.Message(p.Item1, m, p.Item2); Physics.Message(p.Item2, m, p.Item1); }
 			foreach (var p in before)
 				if (!now.Contains(p) && p.Item1.live && p.Item2.live) { Physics.Message(p.Item1, "OnTriggerExit2D", p.Item2); Physics.Message(p.Item2, "OnTriggerExit2D", p.Item1); }
-			return true;
 		}
 	}
 }
