@@ -41,7 +41,7 @@ namespace UnityEngine {
 		bool playing;
 		float startAt, offset;
 		List<float> oneShotsUntil = new List<float>();
-		// Audio runs on the player's frame clock, unscaled, as Unity's audio ignores timeScale.
+		// Audio runs on the player's frame clock.
 		static float Now => Time.unscaledTime;
 		float Rate => Math.Abs(pitch) < 1e-6f ? 1e-6f : Math.Abs(pitch);
 
@@ -89,7 +89,7 @@ namespace UnityEngine {
 			AudioSource source = go.AddComponent<AudioSource>();
 			source.clip = clip; source.spatialBlend = 1f; source.volume = volume;
 			source.Play();
-			Destroy(go, clip.length * (Time.timeScale < 0.01f ? 0.01f : Time.timeScale));
+			Destroy(go, clip.length);
 		}
 		internal override void ActiveStateChanged(bool goActive) {
 			bool was = isEnabledNow;

@@ -21,28 +21,17 @@ namespace UnityEngine {
 		}
 		public static string persistentDataPath {
 			get {
-				string p = Setting("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unity3d", companyName, productName)).Replace('\\', '/');
+				string p = Setting("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MechWarrior 3")).Replace('\\', '/');
 				Directory.CreateDirectory(p);
 				return p;
 			}
 		}
 		public static string version => Setting("UNITY_APP_VERSION", "1.0");
-		public static string productName => Setting("UNITY_PRODUCT_NAME", "MechWarrior 3");
-		public static string companyName => Setting("UNITY_COMPANY_NAME", "DefaultCompany");
 		public static bool isFocused => true;
 		public static bool isBatchMode => false;
-		public static int targetFrameRate { get; set; } = -1;
+		public static int targetFrameRate { get; set; }
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static event Action quitting;
-		public static event Func<bool> wantsToQuit;
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-		public static event LogCallback logMessageReceived;
-		internal static void RaiseLog(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
-		public static void Quit() {
-			if (wantsToQuit != null) foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
-			quitting?.Invoke();
-			EngineLoop.quitRequested = true;
-		}
+		public static void Quit() => EngineLoop.quitRequested = true;
 	}
 }
 

@@ -58,7 +58,7 @@ namespace UnityEngine {
 		public Coroutine StartCoroutine(IEnumerator routine) {
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (gameObject == null || !gameObject.activeInHierarchy) {
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("No coroutine on the inactive object " + name + ".");
 				return null;
 			}
 			var co = new Coroutine(this, routine);

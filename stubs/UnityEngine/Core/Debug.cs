@@ -2,13 +2,10 @@
 using System;
 
 namespace UnityEngine {
-	public enum LogType { Error, Warning, Log, Exception }
-
 	public static class Debug {
 		static void Write(string kind, object message) {
 			string text = kind + (message == null ? "Null" : message.ToString());
 			lock (Console.Out) Console.Out.WriteLine(text);
-			Application.RaiseLog(message?.ToString() ?? "Null", "", kind == "" ? LogType.Log : kind.StartsWith("Warning") ? LogType.Warning : kind.StartsWith("Exception") ? LogType.Exception : LogType.Error);
 		}
 		public static void Log(object message) => Write("", message);
 		public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));

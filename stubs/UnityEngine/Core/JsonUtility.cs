@@ -19,9 +19,9 @@ namespace UnityEngine {
 		public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
 		public static object FromJson(string json, Type type) {
 			if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
-			if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+			if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("FromJson makes no engine objects (" + type.Name + ").");
 			object target = Activator.CreateInstance(type, true);
-			Read(JsonNode.Parse(json) as JsonObject ?? throw new ArgumentException("JSON parse error: Invalid value."), target);
+			Read(JsonNode.Parse(json) as JsonObject ?? throw new ArgumentException("Not a JSON object."), target);
 			return target;
 		}
 

@@ -40,7 +40,7 @@ namespace UnityEngine {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			// as in Unity, only a root object is kept; for a child it warns and does nothing
 			if (go != null && go.transform.parent == null) go.dontDestroy = true;
-			else if (go != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+			else if (go != null) Debug.LogWarning("DontDestroyOnLoad keeps root objects only, not " + go.name + ".");
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T), false).Cast<T>().ToArray();
