@@ -1,11 +1,10 @@
 // Part of the stand-in for the Unity engine: Bounds, an axis-aligned box by its center and extents.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Bounds : IEquatable<Bounds>, IFormattable
+    public struct Bounds : IEquatable<Bounds>
     {
         [SerializeField] Vector3 m_Center, m_Extent;
 
@@ -59,13 +58,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Bounds b && Equals(b);
         public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extent.Equals(other.m_Extent);
-        public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extent.GetHashCode() << 2);
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format("Center: {0}, Extents: {1}", m_Center.ToString(format, formatProvider), m_Extent.ToString(format, formatProvider));
-        }
+        public override int GetHashCode() => HashCode.Combine(m_Center, m_Extent);
+        public override string ToString() => "(center " + m_Center + ", extents " + m_Extent + ")";
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Color32 : IFormattable
+    public struct Color32
     {
         public byte r, g, b, a;
 
@@ -12,9 +12,6 @@ namespace UnityEngine
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider) =>
-            string.Format("RGBA({0}, {1}, {2}, {3})", r.ToString(format, formatProvider), g.ToString(format, formatProvider),
-                b.ToString(format, formatProvider), a.ToString(format, formatProvider));
+        public override string ToString() => $"({r}, {g}, {b}, {a})";
     }
 }

@@ -1,23 +1,22 @@
-// Part of the stand-in for the Unity engine: Matrix4x4, a column-major 4x4 transformation matrix.
+// Part of the stand-in for the Unity engine: Matrix4x4, a column-major 4x4 transformation matrix, as Transform and the colliders use it.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
+    public struct Matrix4x4
     {
         public float m00, m10, m20, m30;
         public float m01, m11, m21, m31;
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public float this[int row, int column]
+        internal float this[int row, int column]
         {
             get => this[row + column * 4];
             set => this[row + column * 4] = value;
         }
-        public float this[int index]
+        float this[int index]
         {
             get
             {
@@ -27,7 +26,7 @@ namespace UnityEngine
                     case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
                     case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
                     case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                    default: throw new IndexOutOfRangeException();
                 }
             }
             set
@@ -38,16 +37,12 @@ namespace UnityEngine
                     case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
                     case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
                     case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
+                    default: throw new IndexOutOfRangeException();
                 }
             }
         }
 
-        public static Matrix4x4 zero => new Matrix4x4();
-
-        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-
-        public static Matrix4x4 Rotate(Quaternion q)
+        static Matrix4x4 Rotate(Quaternion q)
         {
             float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
             float xx = q.x * x, yy = q.y * y, zz = q.z * z;
@@ -106,7 +101,7 @@ namespace UnityEngine
                 inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
                 inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
                 float det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
-                if (det == 0f) return zero;
+                if (det == 0f) return new Matrix4x4();
                 Matrix4x4 r = new Matrix4x4();
                 for (int i = 0; i < 16; i++) r[i % 4, i / 4] = inv[i] / det;
                 return r;
@@ -129,23 +124,6 @@ namespace UnityEngine
                 for (int col = 0; col < 4; col++)
                     r[row, col] = lhs[row, 0] * rhs[0, col] + lhs[row, 1] * rhs[1, col] + lhs[row, 2] * rhs[2, col] + lhs[row, 3] * rhs[3, col];
             return r;
-        }
-
-        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
-        public bool Equals(Matrix4x4 other) =>
-            GetColumn(0).Equals(other.GetColumn(0)) && GetColumn(1).Equals(other.GetColumn(1)) && GetColumn(2).Equals(other.GetColumn(2)) && GetColumn(3).Equals(other.GetColumn(3));
-        public override int GetHashCode() =>
-            GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F5";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            var sb = new System.Text.StringBuilder();
-            for (int row = 0; row < 4; row++)
-                sb.Append(string.Join("\t", this[row, 0].ToString(format, formatProvider), this[row, 1].ToString(format, formatProvider),
-                    this[row, 2].ToString(format, formatProvider), this[row, 3].ToString(format, formatProvider))).Append('\n');
-            return sb.ToString();
         }
     }
 }

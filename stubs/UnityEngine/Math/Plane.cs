@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Plane : IFormattable
+    public struct Plane
     {
         Vector3 m_Normal;
         float m_Distance;
@@ -20,12 +20,6 @@ namespace UnityEngine
             return enter > 0f;
         }
 
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format("(normal:{0}, distance:{1})", m_Normal.ToString(format, formatProvider), m_Distance.ToString(format, formatProvider));
-        }
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(normal {0}, distance {1})", m_Normal, m_Distance);
     }
 }

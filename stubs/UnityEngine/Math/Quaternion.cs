@@ -7,7 +7,8 @@ namespace UnityEngine
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>, IFormattable
     {
-        public const float kEpsilon = 0.000001f;
+        // Rotations whose dot product is this close to 1 are the same.
+        const float Same = 1e-6f;
         public float x, y, z, w;
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
@@ -22,7 +23,6 @@ namespace UnityEngine
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        static bool IsEqualUsingDot(float dot) => dot > 1f - kEpsilon;
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
 
         public static Quaternion Euler(float x, float y, float z)
@@ -71,7 +71,7 @@ namespace UnityEngine
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             float mag = axis.magnitude;
-            if (mag < Vector3.kEpsilon) return identity;
+            if (mag < Vector3.Tiny) return identity;
             axis /= mag;
             float half = angle * Mathf.Deg2Rad * 0.5f, s = (float)Math.Sin(half);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
@@ -92,8 +92,8 @@ namespace UnityEngine
             Vector3 from = fromDirection.normalized, to = toDirection.normalized;
             if (from == Vector3.zero || to == Vector3.zero) return identity;
             float d = Vector3.Dot(from, to);
-            if (d >= 1f - kEpsilon) return identity;
-            if (d <= -1f + kEpsilon)
+            if (d >= 1f - Same) return identity;
+            if (d <= -1f + Same)
             {
                 Vector3 axis = Vector3.OrthoNormal(from);
                 return new Quaternion(axis.x, axis.y, axis.z, 0f);
@@ -106,11 +106,11 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             float mag = forward.magnitude;
-            if (mag < Vector3.kEpsilon) return identity;
+            if (mag < Vector3.Tiny) return identity;
             Vector3 z = forward / mag;
             Vector3 x = Vector3.Cross(upwards, z);
             float xm = x.magnitude;
-            if (xm < Vector3.kEpsilon) return FromToRotation(Vector3.forward, z);
+            if (xm < Vector3.Tiny) return FromToRotation(Vector3.forward, z);
             x /= xm;
             Vector3 y = Vector3.Cross(z, x);
             return FromMatrix(x.x, y.x, z.x, x.y, y.y, z.y, x.z, y.z, z.z);
@@ -162,7 +162,7 @@ namespace UnityEngine
         public static float Angle(Quaternion a, Quaternion b)
         {
             float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return IsEqualUsingDot(dot) ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
+            return dot > 1f - Same ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
         }
         public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
         {
@@ -190,7 +190,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
         public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
         public override string ToString() => ToString(null, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {

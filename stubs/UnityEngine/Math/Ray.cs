@@ -1,10 +1,8 @@
 // Part of the stand-in for the Unity engine: Ray, an origin and a unit direction.
-using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Ray : IFormattable
+    public struct Ray
     {
         Vector3 m_Origin, m_Direction;
 
@@ -14,12 +12,6 @@ namespace UnityEngine
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format("Origin: {0}, Dir: {1}", m_Origin.ToString(format, formatProvider), m_Direction.ToString(format, formatProvider));
-        }
+        public override string ToString() => "(from " + m_Origin + " towards " + m_Direction + ")";
     }
 }

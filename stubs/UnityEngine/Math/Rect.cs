@@ -39,7 +39,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Rect r && Equals(r);
         public bool Equals(Rect other) => x.Equals(other.x) && y.Equals(other.y) && width.Equals(other.width) && height.Equals(other.height);
-        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(x, y, width, height);
         public override string ToString() => ToString(null, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>, IFormattable
     {
-        public const float kEpsilon = 0.00001f;
         public float x, y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
@@ -31,7 +30,7 @@ namespace UnityEngine
         public static bool operator ==(Vector2 lhs, Vector2 rhs)
         {
             float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y;
-            return dx * dx + dy * dy < kEpsilon * kEpsilon;
+            return dx * dx + dy * dy < Vector3.Tiny * Vector3.Tiny;
         }
         public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
@@ -39,7 +38,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+        public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => ToString(null, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {

@@ -5,10 +5,10 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>, IFormattable
+    public struct Vector3 : IEquatable<Vector3>
     {
-        public const float kEpsilon = 0.00001f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
+        // Below this length a vector counts as zero; two vectors closer than it are ==.
+        internal const float Tiny = 1e-5f;
         public float x, y, z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
@@ -23,7 +23,7 @@ namespace UnityEngine
                     case 0: return x;
                     case 1: return y;
                     case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                    default: throw new IndexOutOfRangeException();
                 }
             }
             set
@@ -33,7 +33,7 @@ namespace UnityEngine
                     case 0: x = value; break;
                     case 1: y = value; break;
                     case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                    default: throw new IndexOutOfRangeException();
                 }
             }
         }
@@ -54,7 +54,7 @@ namespace UnityEngine
         public static Vector3 Normalize(Vector3 value)
         {
             float mag = value.magnitude;
-            return mag > kEpsilon ? value / mag : zero;
+            return mag > Tiny ? value / mag : zero;
         }
         public static float Dot(Vector3 lhs, Vector3 rhs) => lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
         public static Vector3 Cross(Vector3 lhs, Vector3 rhs) =>
@@ -69,7 +69,7 @@ namespace UnityEngine
         public static float Angle(Vector3 from, Vector3 to)
         {
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < kEpsilonNormalSqrt) return 0f;
+            if (denominator == 0f) return 0f;
             float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
@@ -94,7 +94,7 @@ namespace UnityEngine
             return current + to / (float)Math.Sqrt(sqdist) * maxDistanceDelta;
         }
 
-        // Unity's OrthoNormalVectorFast: some unit vector perpendicular to n.
+        // Some unit vector perpendicular to n.
         internal static Vector3 OrthoNormal(Vector3 n)
         {
             if (Math.Abs(n.z) > 0.70710678f)
@@ -124,25 +124,25 @@ namespace UnityEngine
         public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             float aMag = a.magnitude, bMag = b.magnitude;
-            if (aMag < kEpsilon || bMag < kEpsilon) return LerpUnclamped(a, b, t);
+            if (aMag < Tiny || bMag < Tiny) return LerpUnclamped(a, b, t);
             float lerpedMagnitude = aMag + (bMag - aMag) * t;
             float dot = Dot(a, b) / (aMag * bMag);
-            if (dot > 1f - kEpsilon) return LerpUnclamped(a, b, t);
+            if (dot > 1f - Tiny) return LerpUnclamped(a, b, t);
             Vector3 aNorm = a / aMag;
-            if (dot < -1f + kEpsilon) return RotateAround(aNorm, OrthoNormal(aNorm), Mathf.PI * t) * lerpedMagnitude;
+            if (dot < -1f + Tiny) return RotateAround(aNorm, OrthoNormal(aNorm), Mathf.PI * t) * lerpedMagnitude;
             Vector3 axis = Normalize(Cross(a, b));
             return RotateAround(aNorm, axis, (float)Math.Acos(dot) * t) * lerpedMagnitude;
         }
         public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
         {
             float curMag = current.magnitude, tarMag = target.magnitude;
-            if (curMag > kEpsilon && tarMag > kEpsilon)
+            if (curMag > Tiny && tarMag > Tiny)
             {
                 Vector3 curNorm = current / curMag, tarNorm = target / tarMag;
                 float dot = Dot(curNorm, tarNorm);
-                if (dot > 1f - kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+                if (dot > 1f - Tiny) return MoveTowards(current, target, maxMagnitudeDelta);
                 Vector3 rotated;
-                if (dot < -1f + kEpsilon) rotated = RotateAround(curNorm, OrthoNormal(curNorm), maxRadiansDelta);
+                if (dot < -1f + Tiny) rotated = RotateAround(curNorm, OrthoNormal(curNorm), maxRadiansDelta);
                 else rotated = RotateAround(curNorm, Normalize(Cross(curNorm, tarNorm)), Math.Min(maxRadiansDelta, (float)Math.Acos(dot)));
                 return rotated * ClampedMove(curMag, tarMag, maxMagnitudeDelta);
             }
@@ -158,19 +158,13 @@ namespace UnityEngine
         public static bool operator ==(Vector3 lhs, Vector3 rhs)
         {
             float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y, dz = lhs.z - rhs.z;
-            return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+            return dx * dx + dy * dy + dz * dz < Tiny * Tiny;
         }
         public static bool operator !=(Vector3 lhs, Vector3 rhs) => !(lhs == rhs);
 
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format("({0}, {1}, {2})", x.ToString(format, formatProvider), y.ToString(format, formatProvider), z.ToString(format, formatProvider));
-        }
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", x, y, z);
     }
 }
