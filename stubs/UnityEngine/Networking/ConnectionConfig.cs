@@ -7,37 +7,19 @@ namespace UnityEngine.Networking {
 
 	public class ConnectionConfig {
 		readonly List<QosType> channels = new List<QosType>();
-		public uint DisconnectTimeout { get; set; } = 2000;        // ms of silence before the peer counts as gone
-		public uint PingTimeout { get; set; } = 500;              // ms without sending before a keepalive ping
-		public uint ConnectTimeout { get; set; } = 500;           // ms between connect requests
-		public byte MaxConnectionAttempt { get; set; } = 10;      // connect requests before the connect fails
-		public ushort MaxSentMessageQueueSize { get; set; } = 512; // reliable messages waiting or unacknowledged, per connection
+		public uint DisconnectTimeout { get; set; } // ms of silence before the peer counts as gone
 
-		public ConnectionConfig() { }
-		public ConnectionConfig(ConnectionConfig config) {
-			if (config == null) throw new NullReferenceException("config is not defined");
-			channels.AddRange(config.channels);
-			DisconnectTimeout = config.DisconnectTimeout; PingTimeout = config.PingTimeout; ConnectTimeout = config.ConnectTimeout;
-			MaxConnectionAttempt = config.MaxConnectionAttempt; MaxSentMessageQueueSize = config.MaxSentMessageQueueSize;
-		}
-		public int ChannelCount => channels.Count;
+		internal QosType[] Channels => channels.ToArray();
 		public byte AddChannel(QosType value) {
-			if (channels.Count > 255) throw new ArgumentOutOfRangeException(nameof(value), "channels count should be less than 256");
 			channels.Add(value);
 			return (byte)(channels.Count - 1);
 		}
-		public QosType GetChannel(byte idx) {
-			if (idx >= channels.Count) throw new ArgumentOutOfRangeException(nameof(idx), "requested index greater than maximum channels count");
-			return channels[idx];
-		}
+		public QosType GetChannel(byte idx) => channels[idx];
 	}
 
 	public class HostTopology {
 		public HostTopology(ConnectionConfig defCfg, int maxDefaultConnections) {
-			if (defCfg == null) throw new NullReferenceException("config is not defined");
-			if (maxDefaultConnections <= 0) throw new ArgumentOutOfRangeException(nameof(maxDefaultConnections), "count connection should be > 0");
-			if (maxDefaultConnections > 65535) throw new ArgumentOutOfRangeException(nameof(maxDefaultConnections), "count connection should be < 65535");
-			DefaultConfig = new ConnectionConfig(defCfg);
+			DefaultConfig = defCfg;
 			MaxDefaultConnections = maxDefaultConnections;
 		}
 		public ConnectionConfig DefaultConfig { get; }

@@ -16,6 +16,11 @@ namespace UnityEngine.Networking {
 		const byte Magic = 0x55;
 		const byte KConnect = 1, KAccept = 2, KReject = 3, KDisconnect = 4, KPing = 5, KData = 6, KAck = 7;
 		const int DataHeader = 11, MaxMessageSize = 4096, Window = 64;
+		// The pace of a connection (ms): a keepalive after PingAfter without sending; a connect request every
+		// RetryConnect, ConnectTries of them before the connect fails. QueueLimit: reliable messages waiting or
+		// unacknowledged on one connection before a send says NoResources.
+		const long PingAfter = 500, RetryConnect = 500;
+		const int ConnectTries = 10, QueueLimit = 512;
 
 		enum State { Connecting, Connected, Closed }
 		class Host {
@@ -59,7 +64,6 @@ namespace UnityEngine.Networking {
 		}
 
 		public static int AddHost(HostTopology topology, int port = 0, string ip = null) {
-			if (topology == null) throw new NullReferenceException("topology is not defined");
 			IPAddress address = IPAddress.Loopback;
 			if (!string.IsNullOrEmpty(ip) && !IPAddress.TryParse(ip, out address)) { Debug.LogError("AddHost: bad ip " + ip); return -1; }
 			Socket s = new Socket(address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
@@ -72,9 +76,8 @@ namespace UnityEngine.Networking {
 				Debug.LogError("Cannot open socket on ip " + address + " and port " + port + ": " + e.Message);
 				return -1;
 			}
-			Host h = new Host { socket = s, maxConnections = topology.MaxDefaultConnections, config = new ConnectionConfig(topology.DefaultConfig) };
-			h.qos = new QosType[h.config.ChannelCount];
-			for (byte i = 0; i < h.qos.Length; i++) h.qos[i] = h.config.GetChannel(i);
+			Host h = new Host { socket = s, maxConnections = topology.MaxDefaultConnections, config = topology.DefaultConfig };
+			h.qos = h.config.Channels;
 			lock (Sync) {
 				while (Hosts.ContainsKey(h.id)) h.id++;
 				Hosts[h.id] = h;
@@ -133,7 +136,7 @@ namespace UnityEngine.Networking {
 					foreach (KeyValuePair<long, Out> kv in c.inflight) if (kv.Value.ch == channelId) (old ??= new List<long>()).Add(kv.Key);
 					if (old != null) foreach (long k in old) c.inflight.Remove(k);
 				}
-				if (c.queued.Count + c.inflight.Count >= h.config.MaxSentMessageQueueSize) return Fail(out error, NetworkError.NoResources);
+				if (c.queued.Count + c.inflight.Count >= QueueLimit) return Fail(out error, NetworkError.NoResources);
 				int seq = ++c.sendSeq[channelId];
 				c.queued.AddLast(new Out { ch = (byte)channelId, seq = seq, datagram = DataGram(c, channelId, seq, buffer, size) });
 				Flush(h, c, Now);
@@ -331,8 +334,8 @@ namespace UnityEngine.Networking {
 			foreach (Conn c in h.conns.Values) {
 				if (c.state == State.Closed) continue;
 				if (c.state == State.Connecting) {
-					if (now - c.lastAttempt < h.config.ConnectTimeout) continue;
-					if (c.attempts >= h.config.MaxConnectionAttempt) { Close(h, c, NetworkError.Timeout); continue; }
+					if (now - c.lastAttempt < RetryConnect) continue;
+					if (c.attempts >= ConnectTries) { Close(h, c, NetworkError.Timeout); continue; }
 					c.attempts++; c.lastAttempt = now;
 					ConnectRequest(h, c);
 					continue;
@@ -342,7 +345,7 @@ namespace UnityEngine.Networking {
 				foreach (Out o in c.inflight.Values)
 					if (now - o.lastSent >= rto * Math.Min(o.tries, 8)) { o.lastSent = now; o.tries++; Transmit(h, c, o.datagram); }
 				Flush(h, c, now);
-				if (now - c.lastSent >= h.config.PingTimeout) Control(h, c, KPing);
+				if (now - c.lastSent >= PingAfter) Control(h, c, KPing);
 			}
 		}
 	}
