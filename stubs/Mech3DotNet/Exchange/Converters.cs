@@ -8,12 +8,11 @@ namespace Mech3DotNet.Exchange
     public sealed class TypeConverter<T>
     {
         internal readonly Func<Deserializer, T> deserialize;
-        internal readonly Action<T, Serializer> serialize;
 
+        // The serialize half is taken and not kept: nothing writes through a converter here.
         public TypeConverter(Func<Deserializer, T> deserialize, Action<T, Serializer> serialize)
         {
             this.deserialize = deserialize ?? throw new ArgumentNullException(nameof(deserialize));
-            this.serialize = serialize ?? throw new ArgumentNullException(nameof(serialize));
         }
     }
 
@@ -21,17 +20,16 @@ namespace Mech3DotNet.Exchange
     {
         internal readonly Type type;
         internal readonly Func<Deserializer, object> deserialize;
-        internal readonly Action<object, Serializer> serialize;
 
-        TypeConverter(Type type, Func<Deserializer, object> deserialize, Action<object, Serializer> serialize)
+        TypeConverter(Type type, Func<Deserializer, object> deserialize)
         {
-            this.type = type; this.deserialize = deserialize; this.serialize = serialize;
+            this.type = type; this.deserialize = deserialize;
         }
 
         public static TypeConverter From<T>(TypeConverter<T> converter)
         {
             if (converter == null) throw new ArgumentNullException(nameof(converter));
-            return new TypeConverter(typeof(T), d => converter.deserialize(d), (v, s) => converter.serialize((T)v, s));
+            return new TypeConverter(typeof(T), d => converter.deserialize(d));
         }
 
         internal static TypeConverter Find(Type type)
