@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Rect : IEquatable<Rect>, IFormattable
+    public struct Rect : IEquatable<Rect>
     {
         [SerializeField] float m_XMin, m_YMin, m_Width, m_Height;
 
@@ -40,13 +40,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Rect r && Equals(r);
         public bool Equals(Rect other) => x.Equals(other.x) && y.Equals(other.y) && width.Equals(other.width) && height.Equals(other.height);
         public override int GetHashCode() => HashCode.Combine(x, y, width, height);
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format("(x:{0}, y:{1}, width:{2}, height:{3})", x.ToString(format, formatProvider), y.ToString(format, formatProvider),
-                width.ToString(format, formatProvider), height.ToString(format, formatProvider));
-        }
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2} by {3})", x, y, width, height);
     }
 }

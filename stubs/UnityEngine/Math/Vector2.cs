@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>, IFormattable
+    public struct Vector2 : IEquatable<Vector2>
     {
         public float x, y;
 
@@ -39,12 +39,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public bool Equals(Vector2 other) => x == other.x && y == other.y;
         public override int GetHashCode() => HashCode.Combine(x, y);
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return string.Format("({0}, {1})", x.ToString(format, formatProvider), y.ToString(format, formatProvider));
-        }
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x, y);
     }
 }
