@@ -7,7 +7,7 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
 	public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
 	public sealed class SpaceAttribute : PropertyAttribute { }
-	public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1 }
+	public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute {
 		public RuntimeInitializeLoadType loadType { get; }

@@ -14,7 +14,7 @@ namespace UnityEngine {
 		public int layer;
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
+		public GameObject() : this("GameObject") { }
 		public GameObject(string name) : this(name, new Type[0]) { }
 		public GameObject(string name, params Type[] components) {
 			this.name = name;

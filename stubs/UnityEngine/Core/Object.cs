@@ -63,7 +63,7 @@ namespace UnityEngine {
 		public static Object Instantiate(Object original) => Clone(original, null, true, null, null);
 
 		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) {
-			if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			if (!Alive(original)) throw new ArgumentException("Nothing to instantiate: the original is null or destroyed.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null) {
 				Object copy = original.ShallowCopy();

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public enum Space { World = 0, Self = 1 }
+	public enum Space { World, Self }
 
 	public class Transform : Component, IEnumerable {
 		internal Transform parentInternal;
