@@ -40,7 +40,7 @@ namespace UnityEngine {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			// as in Unity, only a root object is kept; for a child it warns and does nothing
 			if (go != null && go.transform.parent == null) go.dontDestroy = true;
-			else if (go != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+			else if (go != null) Debug.LogWarning("DontDestroyOnLoad keeps root objects only, not " + go.name + ".");
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T), false).Cast<T>().ToArray();
@@ -63,7 +63,7 @@ namespace UnityEngine {
 		public static Object Instantiate(Object original) => Clone(original, null, true, null, null);
 
 		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) {
-			if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			if (!Alive(original)) throw new ArgumentException("Nothing to instantiate: the original is null or destroyed.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcGo == null) {
 				Object copy = original.ShallowCopy();
