@@ -35,12 +35,18 @@ namespace AssemblyCSharp.Tests {
 			Assert.True(File.Exists(Path.Combine(server.dataDir, "lastsession.json")));
 		}
 
-		// -ar restores lastsession.json beside dataPath and hosts with its settings; an unreadable one is reported.
+		// The server saves its session as it quits; -ar restores it from beside dataPath and hosts with its settings; an
+		// unreadable one is reported.
 		[Fact]
-		public void RestoreHostsWithTheLastSessionAndReportsAnUnreadableOne() {
-			string dir = Directory.CreateTempSubdirectory("player").FullName;
-			string port = FreePort().ToString();
-			File.WriteAllText(Path.Combine(dir, "lastsession.json"), "{\"serverInfo\":{\"sessionName\":\"Restored arena\",\"port\":" + port + "}}");
+		public void RestoreHostsWithTheSavedSessionAndReportsAnUnreadableOne() {
+			string port = FreePort().ToString(), dir;
+			using (var server = new PlayerProcess("NetBench")) {
+				dir = server.dataDir;
+				server.Send("type Session_name: Restored arena", "type Host_port: " + port, "click Host server", "wait 10");
+				Assert.Contains("Hosting on port " + port, server.ScreenUntil(x => x.Contains("Hosting on port " + port)));
+				server.Send("quit");
+				Assert.True(server.WaitForExit(20));
+			}
 			using (var server = new PlayerProcess("NetBench", dir, "-ar")) {
 				string s = server.ScreenUntil(x => x.Contains("Restored arena"));
 				Assert.Contains("Restored arena", s);

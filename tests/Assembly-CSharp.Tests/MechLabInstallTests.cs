@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 namespace AssemblyCSharp.Tests {
-	// Issue 4, the rules the game plays by, run in the game started in this process (GameFixture).
+	// The mechlab's install rules, run in the game started in this process (GameFixture).
 	// Job 12: items go in through the mechlab's stockpile (CriticalLabItem, Stockpile branch) onto the selected part of the
 	// lab's variant, a fresh stock Annihilator (100 t, engine 200).
 	[Collection("Game")]
@@ -36,6 +36,8 @@ namespace AssemblyCSharp.Tests {
 			lab.stockpileUI.items.Single(i => i.blueprint != null && i.blueprint.id == id).main.GetComponent<Button>().onClick.Invoke();
 			return v.criticals.Except(before).SingleOrDefault(c => c.blueprint.id == id);
 		}
+		// Clicks the item where the diagram shows it installed, which takes it out as the player's click does.
+		void Remove(Critical c) => lab.diagram.items.First(i => i.critical == c).main.GetComponent<Button>().onClick.Invoke();
 		static string LastMessage() => UnityEngine.Object.FindObjectsOfType<MessageBox>().LastOrDefault()?.messageText;
 
 		// A weapon never goes into a leg; a part takes what its free critical slots hold, to the last slot.
@@ -53,8 +55,7 @@ namespace AssemblyCSharp.Tests {
 		// goes in beside the cockpit it belongs to, once.
 		[Fact]
 		public void EngineNeedsGyroJumpJetsNeedEngineAndLifeSupportPairsWithItsCockpit() {
-			v.engine.owner = null;
-			v.gyro.owner = null;
+			Remove(v.gyro);
 			Assert.Null(Install(Critical.MechPart.LegL, 402));
 			Assert.Equal("An engine should go in before\ninstalling jumpjets.", LastMessage());
 			Assert.Null(Install(Critical.MechPart.TorsoC, 600));
@@ -64,7 +65,7 @@ namespace AssemblyCSharp.Tests {
 			Assert.NotNull(Install(Critical.MechPart.TorsoC, 600));
 			Assert.Equal(200, v.engine.engineRate);
 
-			v.lifeSupport.owner = null;
+			Remove(v.lifeSupport);
 			Assert.Equal(Critical.MechPart.Head, Install(Critical.MechPart.Head, 625)?.mechPart);
 			Assert.Null(Install(Critical.MechPart.Head, 625));
 		}
