@@ -63,6 +63,24 @@ namespace AssemblyCSharp.Tests {
 			Assert.Contains("[M E C H L A B]", s);
 			Assert.DoesNotContain("KMPH", s);
 		}
+
+		// Job 38: a Pirate's Moon world (the sample c1 as c2, only in a Pirate's Moon folder, without its ground texture) loads
+		// from that folder to the HUD: it has no animations, and the missing texture takes the bogus one.
+		[Fact]
+		public void APiratesMoonWorldMissingATextureLoadsToTheHud() {
+			string mw = Path.Combine(PlayerProcess.RepoRoot, "stubs", "mech3"), dir = Directory.CreateTempSubdirectory("player").FullName, zbd = Path.Combine(dir, "pm", "zbd");
+			Directory.CreateDirectory(Path.Combine(zbd, "c2"));
+			foreach (string f in Directory.GetFiles(Path.Combine(mw, "pm", "zbd"))) File.Copy(f, Path.Combine(zbd, Path.GetFileName(f)));
+			foreach (string f in Directory.GetFiles(Path.Combine(mw, "zbd", "c1")))
+				File.WriteAllLines(Path.Combine(zbd, "c2", Path.GetFileName(f)), File.ReadLines(f).Where(l => !l.Contains("{\"name\": \"ground_c1\"")).Select(l => l.Replace("\"game\": \"MW\"", "\"game\": \"PM\"")));
+			Directory.CreateDirectory(Path.Combine(dir, "persistent"));
+			File.WriteAllText(Path.Combine(dir, "persistent", "quicksettings.json"), "{\"mech3GameLocation\": \"" + mw + "\", \"map\": \"c2\", \"pmLocation\": \"" + Path.Combine(dir, "pm") + "\", \"usePMData\": true}");
+			using var game = new PlayerProcess("Game", dir);
+			game.Send("wait 100", "click M E C H L A B", "wait 60", "click Timber Wolf 75", "wait 10", "click Prime", "wait 10", "key Escape", "wait 30",
+				"click I N S T A N T   A C T I O N", "wait 60", "click LAUNCH");
+			Assert.Contains("Heat:", game.ScreenUntil(x => x.Contains("Heat:"), 90));
+			Assert.Contains("Texture 'ground_c1' not found", game.Output);
+		}
 	}
 
 	public class MechlabTests {

@@ -1,7 +1,7 @@
 using Xunit;
 
 namespace AssemblyCSharp.Tests {
-	// Issue 5, the game starts: the player runs the game as a user does.
+	// The game starts: the player runs the game as a user does.
 	public class GameStartTests {
 		// Jobs 1 and 2: the splash gives way to the main menu; Multiplayer and Options slide their pages in and Escape
 		// brings the menu back; Quit ends the program, and the settings it saves are read back at the next start.

@@ -95,22 +95,17 @@ namespace AssemblyCSharp.Tests {
 		}
 
 		// The AI Owens takes the AStar way over the world's net towards the player: its waypoints are the net's nodes, each next to
-		// the one before, and it reaches the first before heading for the second (37). The lasers (groups 1 and 2) held on the turret
-		// bring it down and its destroy animation swaps it for its wreck (36); the heat they leave shuts the mech down until it cools.
-		// Next Enemy targets Owens, whose damage panel the HUD shows; it is on the radar (33). Held on Owens, the lasers fill a part's
-		// armour, then go into its structure and destroy a critical there (31). Betty announces the power-up, the critical heat, the
-		// shutdown and the group fire mode (35).
+		// the one before, and it reaches the first before heading for the second (37); the large lasers held on its torso there, out
+		// of its own missiles' reach, take its torso armour (31). The lasers (groups 1 and 2) held on the turret bring it down and its
+		// destroy animation swaps it for its wreck (36); the heat they leave shuts the mech down until it cools. Next Enemy targets
+		// Owens, whose damage panel the HUD shows; it is on the radar (33). Held on Owens, the lasers fill a part's armour, then go
+		// into its structure and destroy a critical there (31). Betty announces the power-up, the critical heat, the shutdown and the
+		// group fire mode (35).
 		[Fact]
 		public void OwensFollowsTheNetAndThePlayersShotsBringDownTheTurretAndOwensAsBettyAnnounces() {
-			Assert.True(UIHost.Click("M E C H L A B"), "no main menu on the screen");
-			// the chassis goes by its Clan name or its Inner Sphere one, as the player's team has it
-			Assert.True(GameFixture.Until(() => UIHost.Click("Timber Wolf 75") || UIHost.Click("Madcat 75")) && GameFixture.Until(() => UIHost.Click("Prime")));
-			InputHost.Press("Escape");
-			GameFixture.Frames(30);
 			int heard = AudioSource.playLog.Count;
-			Assert.True(UIHost.Click("I N S T A N T   A C T I O N") && GameFixture.Until(() => UIHost.Click("LAUNCH")));
 			try {
-				Assert.True(Run(() => MainUI.mainUI.stage == MainUI.Stage.InGame, 1200));
+				Launch("Prime", "Timber Wolf 75", "Madcat 75");
 				Mech player = Main.reader.playerMech, owens = Main.reader.mechs.Single(m => m != player);
 				AStar.Net net = Main.reader.world.aiNets.Single();
 				List<AStar.Node> way = owens.path.currentPath.ToList();
@@ -121,6 +116,10 @@ namespace AssemblyCSharp.Tests {
 				Vector3 reached = owens.mNode.transform.position - first.position;
 				Assert.InRange(new Vector2(reached.x, reached.z).magnitude, 0f, owens.path.checkDistance + 1f);
 				Assert.Same(second, owens.path.currentPath.Last.Value);
+				Func<float> torso = () => new[] { Critical.ArmorPointLocation.TorsoL, Critical.ArmorPointLocation.TorsoC, Critical.ArmorPointLocation.TorsoR }.Sum(owens.variant.GetDamage_Total);
+				InputHost.Hold("F1");
+				Assert.True(Run(() => torso() > 0f, 600, () => owens.torsoPolygons.position));
+				InputHost.Release("F1");
 
 				GameObject turret = Main.reader.world.nodes.Values.Single(n => n.name == "turret").unityOb, wreck = Main.reader.world.nodes.Values.Single(n => n.name == "destroyed").unityOb;
 				InputHost.Hold("F1");
@@ -149,13 +148,45 @@ namespace AssemblyCSharp.Tests {
 				string[] betty = { "b_powerup", "b_heatcrit", "b_shutdown", "b_groupfire" };
 				Assert.Equal(betty, AudioSource.playLog.Skip(heard).Where(betty.Contains).Distinct());
 			} finally {
-				InputHost.Release("F1");
-				InputHost.Release("F2");
-				InputHost.Press("Escape");
-				GameFixture.Frames(10);
-				UIHost.Click("Exit");
-				Run(() => MainUI.mainUI.stage == MainUI.Stage.Main, 600);
+				Leave("F1", "F2");
 			}
+		}
+
+		// Job 30: the Annihilator's four LB 10-X in linked fire, the trigger held for a burst of four shots: each shot's recoil
+		// twists the torso off where the mouse holds it by a couple of degrees, the whole burst by a few.
+		[Fact]
+		public void AnAutocannonBurstTwistsTheTorsoAFewDegreesAtMost() {
+			try {
+				Launch("Standard", "Annihilator 100");
+				Mech player = Main.reader.playerMech;
+				InputHost.MoveMouse(640, 360);
+				Assert.True(Run(() => player.power, 600));
+				float most = 0f;
+				InputHost.Hold("leftButton");
+				Run(() => (most = Mathf.Max(most, Quaternion.Angle(player.torsoTwistRotation, Quaternion.Euler(player.torsoTwist.y, player.torsoTwist.x, 0)))) < 0f, 80);
+				Assert.InRange(most, 0.5f, 10f);
+			} finally {
+				Leave("leftButton");
+			}
+		}
+
+		// From the main menu: the chassis (by its Clan or Inner Sphere name, as the player's team has it) and its variant in
+		// the mechlab, then Instant Action into the HUD.
+		static void Launch(string variant, params string[] chassis) {
+			Assert.True(UIHost.Click("M E C H L A B"), "no main menu on the screen");
+			Assert.True(GameFixture.Until(() => chassis.Any(UIHost.Click)) && GameFixture.Until(() => UIHost.Click(variant)));
+			InputHost.Press("Escape");
+			GameFixture.Frames(30);
+			Assert.True(UIHost.Click("I N S T A N T   A C T I O N") && GameFixture.Until(() => UIHost.Click("LAUNCH")));
+			Assert.True(Run(() => MainUI.mainUI.stage == MainUI.Stage.InGame, 1200));
+		}
+		// Lets the keys go and exits the mission to the main menu.
+		static void Leave(params string[] held) {
+			foreach (string key in held) InputHost.Release(key);
+			InputHost.Press("Escape");
+			GameFixture.Frames(10);
+			UIHost.Click("Exit");
+			Run(() => MainUI.mainUI.stage == MainUI.Stage.Main, 600);
 		}
 	}
 }

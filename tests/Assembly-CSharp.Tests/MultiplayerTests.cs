@@ -10,10 +10,12 @@ namespace AssemblyCSharp.Tests {
 	// nothing listening; both join and chat; Bravo changes team; Alpha logs in as admin, sets a flag and a variable, authors
 	// two areas; Bravo's overweight lance is refused, a legal one launched; in the area Alpha walks ahead, Bravo (admin too)
 	// hits Alpha's mech, walks past it, and finishes it with kersnap, which credits the kill to the last hitter and ends the
-	// match at the score limit of 1; CONTINUE, and Bravo leaves; Alpha, alone, launches again, ejects and respawns. Each step
-	// keeps the screen it waited for; after a step whose screen never came, the rest are not waited for.
+	// match at the score limit of 1; CONTINUE, and Bravo leaves; Alpha, alone, launches again, ejects and respawns, and at its
+	// next start joins again. Each step keeps the screen it waited for; after a step whose screen never came, the rest are not
+	// waited for.
 	public sealed class MultiplayerSession : IDisposable {
 		internal readonly PlayerProcess server = new PlayerProcess("NetBench"), alpha = new PlayerProcess("Game"), bravo = new PlayerProcess("Game");
+		PlayerProcess alphaAgain;
 		internal readonly Dictionary<string, string> seen = new Dictionary<string, string>();
 		bool broken;
 
@@ -32,6 +34,7 @@ namespace AssemblyCSharp.Tests {
 		static string[] Seq(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
 		static readonly string[] Console = { "key Backquote", "wait 30" };
 		static string[] Typed(params string[] commands) => commands.Select(c => "type InputField(Clone) " + c).Append("wait 10").ToArray();
+		internal static readonly string[] MenuButtons = { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" };
 
 		public MultiplayerSession() {
 			string port = NetBenchTests.FreePort().ToString(), nowhere = NetBenchTests.FreePort().ToString();
@@ -97,7 +100,7 @@ namespace AssemblyCSharp.Tests {
 			See("lost", alpha, x => x.Contains("[CONTINUE]"));
 
 			bravo.Send("click CONTINUE", "wait 30");
-			See("after continue", bravo, x => true); // half way from the highlight back to the lobby
+			See("after continue", bravo, x => MenuButtons.All(x.Contains)); // half way from the highlight back to the lobby
 			See("lobby again", bravo, x => x.Contains("[LAUNCH]"));
 			alpha.Send("click CONTINUE");
 			See("scores", alpha, x => x.Contains("Bravo  1  0"));
@@ -114,12 +117,20 @@ namespace AssemblyCSharp.Tests {
 			See("fell", alpha, x => Coord(x) != null);
 			alpha.Send(Seq(Console, "hold LeftCtrl", "key E", "release LeftCtrl", "wait 10"));
 			See("ejected", alpha, x => x.Contains("doesn't like you"));
-			See("respawned", alpha, x => x.Contains("KMPH"));
+			See("respawned", alpha, x => x.Contains("Press fire button to respawn.") && x.Contains("KMPH") && x.Contains("1km range"));
 			alpha.Send(Seq(Console, Typed("coord")));
 			See("back", alpha, x => Regex.Matches(x, @"coord -?\d").Count > 1);
+
+			// Alpha's next start: the lance it chose in the lobby (usermechs.json) is in its lobby slot again.
+			alpha.Send("quit");
+			alpha.WaitForExit(20, closeInput: false);
+			alphaAgain = new PlayerProcess("Game", alpha.dataDir);
+			alphaAgain.Send("wait 100", "click M U L T I P L A Y E R", "wait 30", "type ServerAddress 127.0.0.1", "type ServerPort " + port, "click CONNECT");
+			See("lance again", alphaAgain, x => x.Contains("[LAUNCH]"));
 		}
 
 		public void Dispose() {
+			alphaAgain?.Dispose();
 			bravo.Dispose();
 			alpha.Dispose();
 			server.Dispose();
@@ -132,7 +143,8 @@ namespace AssemblyCSharp.Tests {
 
 		// Job 19: CONNECT where nothing listens says so and stays at the menu; a join reaches the lobby and the server's list;
 		// BACK leaves: the menu again, the server drops the client. Job 23: each lobby lists both players, and the other's
-		// list drops the one who left; the scores count Bravo's kill.
+		// list drops the one who left; the scores count Bravo's kill. Job 9: the lance Alpha chose in the lobby's lab is in its
+		// slot again at its next start.
 		[Fact]
 		public void JoinListsBothPlayersAndLeavingDropsOne() {
 			Assert.Contains("[Could not connect to the server.]", seen["nothing listens"]);
@@ -145,6 +157,7 @@ namespace AssemblyCSharp.Tests {
 			Assert.False(MultiplayerSession.Listed(seen["alpha after leave"], "Bravo"));
 			Assert.True(MultiplayerSession.Listed(seen["alpha after leave"], "Alpha"));
 			Assert.DoesNotContain("2 Bravo 127.0.0.1", seen["server after leave"]);
+			Assert.Contains("[75ton Brawler]", seen["lance again"]);
 		}
 
 		// Job 20: a line typed in one lobby's chat shows in the other's chat log under its sender's name, both ways.
@@ -208,8 +221,7 @@ namespace AssemblyCSharp.Tests {
 		public void TheKillThatReachesTheScoreLimitEndsTheMatchAndContinueReturns() {
 			Assert.Contains("Bravo\nTrial phase successful.\nThe Keshik is pleased with your performance.\n[CONTINUE]", seen["won"]);
 			Assert.Contains("Bravo\nYou fell in honorable combat against Jade Falcon Bravo\n[CONTINUE]", seen["lost"]);
-			foreach (string item in new[] { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" })
-				Assert.Contains(item, seen["after continue"]);
+			foreach (string item in MultiplayerSession.MenuButtons) Assert.Contains(item, seen["after continue"]);
 			Assert.Contains("[LAUNCH]", seen["lobby again"]);
 		}
 

@@ -46,7 +46,7 @@ public class Main : MonoBehaviour
 	public static EnginesReader engines;
 	public static UnityEngine.Material defaultMaterial, defaultMaterialAlpha, defaultColored, dummyMaterial;
 	public const int layer_solidGround = 1 << 0;
-	public const int layer_noWeaponCollidees = ~(1 << 2 | 1 << 12 | 1 << 13 | 1 << 14 | 1 << 15);
+	public const int layer_noWeaponCollidees = ~(1 << 2 | 1 << 11 | 1 << 12 | 1 << 13 | 1 << 14 | 1 << 15);
 	public const int layer_damageCollider = 1 << 10;
 	static int lanceSlot;
 

@@ -8,8 +8,9 @@ namespace UnityEngine {
 		int m_Mask;
 		public static implicit operator int(LayerMask mask) => mask.m_Mask;
 		public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-		// The one layer the game looks up by name: its units' colliders, layer 10 (Main.layer_damageCollider).
-		public static int NameToLayer(string layerName) => layerName == "Mech" ? 10 : -1;
+		// The one layer the game looks up by name: a mech's torso box, beside its damage colliders (10, Main.layer_damageCollider);
+		// weapons pass through it (Main.layer_noWeaponCollidees), as nothing takes their damage there.
+		public static int NameToLayer(string layerName) => layerName == "Mech" ? 11 : -1;
 	}
 
 	public struct RaycastHit {
