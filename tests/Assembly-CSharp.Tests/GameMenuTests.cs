@@ -7,6 +7,8 @@ namespace AssemblyCSharp.Tests {
 	// The game's menus, mechlab, options and a mission, run through the player as a user does (PlayerProcess).
 	// Each class runs on its own (xunit runs classes side by side), so each flow has its own player and data folder.
 	static class Screens {
+		// The main menu's buttons.
+		public static readonly string[] MenuButtons = { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" };
 		// The first "name=<value>" line after the line that is exactly label.
 		public static string ValueAfter(string screen, string label) {
 			string[] lines = screen.Split('\n');

@@ -12,8 +12,7 @@ namespace AssemblyCSharp.Tests {
 				dir = game.dataDir;
 				game.Send("wait 100");
 				string s = game.ScreenUntil(x => x.Contains("[Q U I T]"));
-				foreach (string item in new[] { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" })
-					Assert.Contains(item, s);
+				foreach (string item in Screens.MenuButtons) Assert.Contains(item, s);
 
 				game.Send("click M U L T I P L A Y E R", "wait 30");
 				s = game.ScreenUntil(x => x.Contains("[CONNECT]"));

@@ -163,7 +163,10 @@ namespace AssemblyCSharp.Tests {
 				Assert.True(Run(() => player.power, 600));
 				float most = 0f;
 				InputHost.Hold("leftButton");
-				Run(() => (most = Mathf.Max(most, Quaternion.Angle(player.torsoTwistRotation, Quaternion.Euler(player.torsoTwist.y, player.torsoTwist.x, 0)))) < 0f, 80);
+				for (int i = 0; i < 80; i++) {
+					EngineLoop.Frame();
+					most = Mathf.Max(most, Quaternion.Angle(player.torsoTwistRotation, Quaternion.Euler(player.torsoTwist.y, player.torsoTwist.x, 0)));
+				}
 				Assert.InRange(most, 0.5f, 10f);
 			} finally {
 				Leave("leftButton");

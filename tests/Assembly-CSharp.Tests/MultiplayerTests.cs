@@ -34,7 +34,6 @@ namespace AssemblyCSharp.Tests {
 		static string[] Seq(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
 		static readonly string[] Console = { "key Backquote", "wait 30" };
 		static string[] Typed(params string[] commands) => commands.Select(c => "type InputField(Clone) " + c).Append("wait 10").ToArray();
-		internal static readonly string[] MenuButtons = { "[M E C H L A B]", "[I N S T A N T   A C T I O N]", "[M U L T I P L A Y E R]", "[O P T I O N S]", "[Q U I T]" };
 
 		public MultiplayerSession() {
 			string port = NetBenchTests.FreePort().ToString(), nowhere = NetBenchTests.FreePort().ToString();
@@ -100,7 +99,7 @@ namespace AssemblyCSharp.Tests {
 			See("lost", alpha, x => x.Contains("[CONTINUE]"));
 
 			bravo.Send("click CONTINUE", "wait 30");
-			See("after continue", bravo, x => MenuButtons.All(x.Contains)); // half way from the highlight back to the lobby
+			See("after continue", bravo, x => Screens.MenuButtons.All(x.Contains)); // half way from the highlight back to the lobby
 			See("lobby again", bravo, x => x.Contains("[LAUNCH]"));
 			alpha.Send("click CONTINUE");
 			See("scores", alpha, x => x.Contains("Bravo  1  0"));
@@ -221,7 +220,7 @@ namespace AssemblyCSharp.Tests {
 		public void TheKillThatReachesTheScoreLimitEndsTheMatchAndContinueReturns() {
 			Assert.Contains("Bravo\nTrial phase successful.\nThe Keshik is pleased with your performance.\n[CONTINUE]", seen["won"]);
 			Assert.Contains("Bravo\nYou fell in honorable combat against Jade Falcon Bravo\n[CONTINUE]", seen["lost"]);
-			foreach (string item in MultiplayerSession.MenuButtons) Assert.Contains(item, seen["after continue"]);
+			foreach (string item in Screens.MenuButtons) Assert.Contains(item, seen["after continue"]);
 			Assert.Contains("[LAUNCH]", seen["lobby again"]);
 		}
 
