@@ -152,24 +152,25 @@ namespace AssemblyCSharp.Tests {
 			}
 		}
 
-		// Job 30: the Annihilator's four LB 10-X in linked fire, the trigger held for a burst of four shots: each shot's recoil
-		// twists the torso off where the mouse holds it by a couple of degrees, the whole burst by a few.
+		// Job 30: the Annihilator's LB 10-X in linked fire, four shots 20 frames apart with the mouse held on the turret: each shot's
+		// recoil twists the torso, and with it the reticle, by less than the turret's width, so all four hit.
 		[Fact]
-		public void AnAutocannonBurstTwistsTheTorsoAFewDegreesAtMost() {
+		public void ALinkedAutocannonBurstAtTheTurretAllHits() {
 			try {
 				Launch("Standard", "Annihilator 100");
 				Mech player = Main.reader.playerMech;
-				InputHost.MoveMouse(640, 360);
-				Assert.True(Run(() => player.power, 600));
-				float most = 0f;
-				InputHost.Hold("leftButton");
-				for (int i = 0; i < 80; i++) {
+				Turret turret = Main.reader.world.nodes.Values.Select(n => n.unityOb?.GetComponent<Turret>()).Single(t => t != null);
+				Assert.True(Run(() => player.power, 600, () => turret.transform.position + Vector3.up * 0.6f));
+				float health = turret.health;
+				int hits = 0;
+				for (int i = 0; i < 5 * 20; i++) {
+					if (i % 20 == 0 && i < 4 * 20) InputHost.Press("leftButton");
 					EngineLoop.Frame();
-					most = Mathf.Max(most, Quaternion.Angle(player.torsoTwistRotation, Quaternion.Euler(player.torsoTwist.y, player.torsoTwist.x, 0)));
+					if (turret.health < health) { hits++; health = turret.health; }
 				}
-				Assert.InRange(most, 0.5f, 10f);
+				Assert.Equal(4, hits);
 			} finally {
-				Leave("leftButton");
+				Leave();
 			}
 		}
 
