@@ -103,7 +103,7 @@ public class MPAreaTabUI : MonoBehaviour
                 }
                 else
                 {
-                    if (IFF.teams[opn.iff] == NetWrapper.uriData.team) existing.Add(opn);
+                    if (opn.iff > -1 && IFF.teams[opn.iff] == NetWrapper.uriData.team) existing.Add(opn);
                 }
             }
 
