@@ -333,7 +333,7 @@ public partial class MainUI : MonoBehaviour
 														while (true) {
 															futureTry = Critical.AdjacentPart_Outward(futureTry);
 															if (futureTry != critical.mechPart) {
-																if (Critical.AvailableCriticalSpaceOnPart(critical.ownerVariant, mechLab.diagram.mechPart) >= critical.criticals) {
+																if (Critical.AvailableCriticalSpaceOnPart(critical.ownerVariant, futureTry) >= critical.criticals) {
 																	break;
 																}
 															}
