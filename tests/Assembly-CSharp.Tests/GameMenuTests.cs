@@ -89,8 +89,8 @@ namespace AssemblyCSharp.Tests {
 		const string engineArrows = "MainUI/Rect/Left/Rect/InstalledItems (Vanilla style)/Viewport/Content/Rect/Column/Rect/ItemTab(Clone)/Rect/Rect/Rect";
 
 		// Jobs 9-11 and 14: NAME and TONS sort the chassis list; a stock variant's Save is refused; Clone writes a user
-		// variant; the engine arrows step the rating by 5 and the walking km/h with it; Save keeps it, Escape closes the lab,
-		// and the next start lists the variant again with its engine.
+		// variant, and New under its name is refused; the engine arrows step the rating by 5 and the walking km/h with it;
+		// Save keeps it, Escape closes the lab, and the next start lists the variant again with its engine.
 		[Fact]
 		public void SortsChassisClonesAStockVariantChangesItsEngineAndListsItAtTheNextStart() {
 			string dir;
@@ -114,6 +114,11 @@ namespace AssemblyCSharp.Tests {
 				string s = game.ScreenUntil(x => x.Contains("Madcat: Hunter"));
 				Assert.Contains("[Hunter]\n[Prime]\n[Brawler]", s);
 				Assert.True(File.Exists(Path.Combine(madcats, "Hunter.json")));
+				// New under a taken name is refused and leaves the saved variant as it was
+				game.Send("click New", "wait 10", "type InputField(Clone) Hunter", "wait 10");
+				Assert.Contains("[That name already exists!]", game.ScreenUntil(x => x.Contains("That name already exists!")));
+				Assert.Contains("long-range missiles", File.ReadAllText(Path.Combine(madcats, "Hunter.json")));
+				game.Send("click That name already exists!", "wait 5");
 
 				game.Send("click Customize", "wait 10", "click " + engineArrows + "[1]", "wait 5");
 				Assert.Contains("[XL Fusion Engine Rate: 380 Walking Km/h: 54.72 Running Km/h: 86.4", game.ScreenUntil(x => x.Contains("Rate: 380")));

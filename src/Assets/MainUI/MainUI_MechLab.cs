@@ -277,6 +277,11 @@ public partial class MainUI : MonoBehaviour
 					iField.characterLimit = 24;
 					iField.onEndEdit.AddListener(delegate (string a)
 					{
+						if (allVariants.TryGetValue(workingChassis, out var outVariants) && outVariants.ContainsKey(iField.text))
+						{
+							MessageBox.QuickMessageBox("That name already exists!");
+							return;
+						}
 						Variant newVariant = new Variant(workingChassis, true); // Create a new variant
 						newVariant.name = iField.text;
 
