@@ -273,7 +273,7 @@ public partial class MainUI : MonoBehaviour
                                 if (CANOVERRIDE)
                                 {
                                     forChassisOut.Add(vMini.name, vNew);
-                                    forChassisOut[vMini.name].name = Path.GetFileNameWithoutExtension(vMini.name);
+                                    forChassisOut[vMini.name].name = vMini.name;
                                     forChassisOut[vMini.name].filename = file;
                                 }
                             }
