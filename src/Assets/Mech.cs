@@ -734,7 +734,7 @@ public partial class Mech : MonoBehaviour
 
                     netVars.oldTSspeed = mNode.turningSpeedStick;
                 }
-                _lastPacketType = LastPacketType.Coordinates;
+                _lastPacketType = LastPacketType.Heat;
             }
         }
         if (_lastPacketType == LastPacketType.Heat)
