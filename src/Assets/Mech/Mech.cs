@@ -1264,8 +1264,8 @@ public partial class Mech:MonoBehaviour
                     var s = targetStructure.parentAnimDef.activation;
                     if(!(s==AnimDef.AnimActivation.WeaponHit||s==AnimDef.AnimActivation.ActionedThenIdle||s==AnimDef.AnimActivation.WeaponOrCollideHit))
                     {
-                        //Is on non attackable animation, which means that it should be a target
-                        target = aimedZAnimRef;
+                        //Is on non attackable animation, which means that it should not be a target
+                        target = null;
                     }
                 }
             }
