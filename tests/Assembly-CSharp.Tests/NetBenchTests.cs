@@ -35,8 +35,8 @@ namespace AssemblyCSharp.Tests {
 			Assert.True(File.Exists(Path.Combine(server.dataDir, "lastsession.json")));
 		}
 
-		// The server saves its session as it quits; -ar restores it from beside dataPath and hosts with its settings; an
-		// unreadable one is reported.
+		// A version typed under the empty allowed list is added to it. The server saves its session as it quits; -ar restores
+		// it from beside dataPath and hosts with its settings; an unreadable one is reported.
 		[Fact]
 		public void RestoreHostsWithTheSavedSessionAndReportsAnUnreadableOne() {
 			string port = FreePort().ToString(), dir;
@@ -44,6 +44,8 @@ namespace AssemblyCSharp.Tests {
 				dir = server.dataDir;
 				server.Send("type Session_name: Restored arena", "type Host_port: " + port, "click Host server", "wait 10");
 				Assert.Contains("Hosting on port " + port, server.ScreenUntil(x => x.Contains("Hosting on port " + port)));
+				server.Send("type Autodetect_from_first_client 1.0", "click Done", "wait 10");
+				Assert.Contains("Allowed application versions:\n1.0  [-]", server.ScreenUntil(x => x.Contains("1.0  [-]")));
 				server.Send("quit");
 				Assert.True(server.WaitForExit(20));
 			}

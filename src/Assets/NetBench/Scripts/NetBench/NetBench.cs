@@ -830,6 +830,11 @@ public class NetBench : MonoBehaviour {
         }
     }
 
+    private bool InsideCacheFiles(string path) {
+        string root = Path.GetFullPath(Application.persistentDataPath + "/" + ntCacheDir + "/files/");
+        return Path.GetFullPath(path).StartsWith(root);
+    }
+
     private void PendingUPD_DoneOnServer(NetBenchPersistentData upd, string filename, int issuingClient) {
         //toggle off build mode
         upd.lockedToID = 0;
@@ -839,6 +844,10 @@ public class NetBench : MonoBehaviour {
         //write away to disk
         string cache_dir = Application.persistentDataPath + "/" + ntCacheDir + "/files/";
         string full_path = cache_dir + "/" + filename;
+        if (!InsideCacheFiles(full_path)) {
+            Log("ERROR: Cache ID " + filename + " is not a valid file name.");
+            return;
+        }
         string path_to_make = Path.GetDirectoryName(full_path);
         if (!Directory.Exists(path_to_make)) {
             Directory.CreateDirectory(path_to_make);
@@ -989,6 +998,7 @@ public class NetBench : MonoBehaviour {
                         }
                     }
                     yield return null;
+                    upd.pendingStreams.TryGetValue(destiny, out pis);
                 }
 
                 //mark it down every byte of this data is according to index
@@ -1283,7 +1293,8 @@ public class NetBench : MonoBehaviour {
     }
 
     internal void KillSoftCache() {
-        var fileEntries = Directory.GetFiles(Application.persistentDataPath + "/" + ntCacheDir);
+        string killDir = Application.persistentDataPath + "/" + ntCacheDir + "/files";
+        var fileEntries = Directory.Exists(killDir) ? Directory.GetFiles(killDir) : new string[0];
         foreach (string fPath in fileEntries) {
             Log("Deleting " + fPath);
             File.Delete(fPath);
@@ -1933,7 +1944,7 @@ public class NetBench : MonoBehaviour {
                     cachedData.TryGetValue(filename, out ccache);
                     if (ccache == null) {
                         string path = Application.persistentDataPath + "/" + ntCacheDir + "/files/" + filename;
-                        if (File.Exists(path)) {
+                        if (InsideCacheFiles(path) && File.Exists(path)) {
                             ccache = new NetBenchPersistentData();
                             ccache.data0 = File.ReadAllBytes(path);
                             cachedData.Add(filename, ccache);
@@ -2017,7 +2028,7 @@ public class NetBench : MonoBehaviour {
                                         cachedData.TryGetValue(file, out cache);
                                         if (cache == null) {
                                             string path = Application.persistentDataPath + "/" + ntCacheDir + "/files/" + file;
-                                            if (File.Exists(path)) {
+                                            if (InsideCacheFiles(path) && File.Exists(path)) {
                                                 cache = new NetBenchPersistentData();
                                                 cache.data0 = File.ReadAllBytes(path);
                                                 cachedData.Add(file, cache);
@@ -2080,7 +2091,7 @@ public class NetBench : MonoBehaviour {
                                     cachedData.TryGetValue(file2, out cache2);
                                     if (cache2 == null) {
                                         string path = Application.persistentDataPath + "/" + ntCacheDir + "/files/" + file2;
-                                        if (File.Exists(path)) {
+                                        if (InsideCacheFiles(path) && File.Exists(path)) {
                                             cache2 = new NetBenchPersistentData();
                                             cache2.data0 = File.ReadAllBytes(path);
                                             cachedData.Add(file2, cache2);
@@ -2441,7 +2452,9 @@ public class NetBench : MonoBehaviour {
                     if (pdu != null) {
                         int id = (int)pdu;
                         NetBenchPersistentData Npdu = null;
-                        persistentData.TryGetValue(id, out Npdu);
+                        if (!persistentData.TryGetValue(id, out Npdu) || Npdu == null) {
+                            break;
+                        }
                         if (_localConnectionIndex == 0) {
                             pendingPDUsToFreeze.Add(Npdu);//added onto a "pending to verify and store" list
                         } else {
@@ -2460,9 +2473,10 @@ public class NetBench : MonoBehaviour {
                         NetBenchPersistentData Npdu = null;
                         persistentData.TryGetValue(id, out Npdu);
 
-                        if (Npdu != null) {
-                            Log("Client " + fromID + " requesting storage of PDU " + Npdu);
+                        if (Npdu == null) {
+                            break;
                         }
+                        Log("Client " + fromID + " requesting storage of PDU " + Npdu);
                         if (_localConnectionIndex == 0) {
                             PDUCollection.RemPDU(Npdu);
                             //relay to other clients
@@ -2620,10 +2634,13 @@ public class NetBench : MonoBehaviour {
                 }
                 break;
             case NetBenchPacket.MessageType.PersistentDataNuke:
-                PersistentDataClear();
                 if (_localConnectionIndex == 0) {
-
+                    NetBenchClient nukeClient = null;
+                    if (clients.TryGetValue(fromID, out nukeClient) && nukeClient.keepAlive) {
+                        PersistentDataClear();
+                    }
                 } else {//pass along
+                    PersistentDataClear();
                     dataPackets.Add(packet);
                 }
                 break;
@@ -2688,7 +2705,7 @@ public class NetBench : MonoBehaviour {
 
                     object d = DeserializeData(packet.data1);
                     if (d is string) {
-                        if (gArray1 == (string)d) {
+                        if (!string.IsNullOrEmpty(gArray1) && gArray1 == (string)d) {
                             NetBenchPacket bk = new NetBenchPacket() { msgType = NetBenchPacket.MessageType.GRarrayConvert };
 
                             NetBenchClient client = null;
@@ -3083,7 +3100,10 @@ public class NetBench : MonoBehaviour {
                 break;
             case NetBenchPacket.MessageType.KillSoftCache:
                 if (_localConnectionIndex == 0) {
-                    KillSoftCache();
+                    NetBenchClient killClient = null;
+                    if (clients.TryGetValue(fromID, out killClient) && killClient.keepAlive) {
+                        KillSoftCache();
+                    }
                 }
                 break;
             case NetBenchPacket.MessageType.BanList:
@@ -3808,6 +3828,9 @@ public class NetBench : MonoBehaviour {
                                 GUILayout.FlexibleSpace();
                                 if (GUILayout.Button("Done")) {
                                     addNewVersion = false;
+                                    if (appVersions == null) {
+                                        appVersions = new LinkedList<string>();
+                                    }
                                     appVersions.AddLast(addingNewVersion);
                                     addingNewVersion = "Add new...";
                                 }
