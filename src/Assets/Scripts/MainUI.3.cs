@@ -421,6 +421,10 @@ public partial class MainUI : MonoBehaviour
 									{
 										c.main.gameObject.SetActive(true);
 									}
+									else
+									{
+										c.main.gameObject.SetActive(false);
+									}
 								}
 								else
 								{
