@@ -285,7 +285,7 @@ public partial class Mech : MonoBehaviour
 
                         case CameraMode.Ejected:
                             camEjectAccel =
-                                Mathf.MoveTowards(camEjectAccel, 0f, Time.deltaTime * Physics.gravity.y);
+                                Mathf.MoveTowards(camEjectAccel, 0f, Time.deltaTime * Mathf.Abs(Physics.gravity.y));
                             cam.transform.Translate(
                                 Vector3.Lerp(new Vector3(0f, 30f, 0f), new Vector3(0f, 1f, 0f), 1f - camEjectAccel) *
                                 Time.deltaTime, Space.World);
