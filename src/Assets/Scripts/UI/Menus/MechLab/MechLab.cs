@@ -116,7 +116,7 @@ public partial class MainUI : MonoBehaviour
                         var blueprint = item.blueprint;
                         if (blueprint != null)
                         {
-                            if (blueprint.equipmentType == value)
+                            if (value == CriticalBlueprint.EquipmentType.All || blueprint.equipmentType == value)
                             {
                                 item.main.gameObject.SetActive(true);
                             }
