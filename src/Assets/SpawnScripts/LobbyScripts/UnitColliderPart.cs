@@ -179,20 +179,26 @@ public class UnitColliderPart : MonoBehaviour
                 }
                 if(broadcast)
                 {
-                    if(unit.remoteAIorOnlinePlayer)
+                    if(unit.remoteAIorOnlinePlayer && fromWeapon == null)
                     {
-                        Dictionary<MechPart, WeaponHitInfo> partHits = null;
+                        mechOwner.Network_DamageSend(damage, knockVector, apl, bp, -2);
+                        if(heat != 0)
+                            mechOwner.Network_InflictedHeatSend(heat, -2);
+                    }
+                    else if(unit.remoteAIorOnlinePlayer)
+                    {
+                        Dictionary<ArmorPointLocation, WeaponHitInfo> partHits = null;
                         accumulatedHits.TryGetValue(fromWeapon, out partHits);
                         if(partHits == null)
                         {
-                            partHits = new Dictionary<MechPart, WeaponHitInfo>();
-                            partHits.Add(part, new WeaponHitInfo() { part = apl, damage = damage, heatInflicted = heat, knockBack = knockVector, localizedPoint = bp, weapon = fromWeapon });
+                            partHits = new Dictionary<ArmorPointLocation, WeaponHitInfo>();
+                            partHits.Add(apl, new WeaponHitInfo() { part = apl, damage = damage, heatInflicted = heat, knockBack = knockVector, localizedPoint = bp, weapon = fromWeapon });
                             accumulatedHits.Add(fromWeapon, partHits);
                         }
                         else
                         {
                             WeaponHitInfo hInfo = null;
-                            partHits.TryGetValue(part, out hInfo);
+                            partHits.TryGetValue(apl, out hInfo);
                             if(hInfo == null)
                             {
                                 hInfo = new WeaponHitInfo()
@@ -204,7 +210,7 @@ public class UnitColliderPart : MonoBehaviour
                                     localizedPoint = bp,
                                     weapon = fromWeapon,
                                 };
-                                partHits.Add(part, hInfo);
+                                partHits.Add(apl, hInfo);
                             }
                             else
                             {
@@ -276,13 +282,13 @@ public class UnitColliderPart : MonoBehaviour
         public int stack = 1;
     }
 
-    Dictionary<Weapon, Dictionary<MechPart, WeaponHitInfo>> _accumulatedHits = null;
-    public Dictionary<Weapon, Dictionary<MechPart, WeaponHitInfo>> accumulatedHits
+    Dictionary<Weapon, Dictionary<ArmorPointLocation, WeaponHitInfo>> _accumulatedHits = null;
+    public Dictionary<Weapon, Dictionary<ArmorPointLocation, WeaponHitInfo>> accumulatedHits
     {
         get
         {
             if(_accumulatedHits == null)
-                _accumulatedHits = new Dictionary<Weapon, Dictionary<MechPart, WeaponHitInfo>>();
+                _accumulatedHits = new Dictionary<Weapon, Dictionary<ArmorPointLocation, WeaponHitInfo>>();
             return _accumulatedHits;
         }
     }
