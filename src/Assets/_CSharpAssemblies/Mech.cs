@@ -587,7 +587,7 @@ public partial class Mech : MonoBehaviour
                 {
                     case UnitEntity.ControlMode.AI:
                     case UnitEntity.ControlMode.NetAILocal:
-                        if (targetUnit.targetUnit != this)
+                        if (targetUnit.targetUnit != unit)
                         {
                             foreach (Mech m in Main.reader.mechs)
                             {
@@ -599,7 +599,7 @@ public partial class Mech : MonoBehaviour
                                         {
                                             if (m.power)
                                             {
-                                                if (m.targetUnit == this)
+                                                if (m.targetUnit == unit)
                                                 {
                                                     target = m;
                                                     break;
@@ -1189,13 +1189,13 @@ public partial class Mech : MonoBehaviour
                     if (power)
                     {
                         heat +=
-                            Outside_Heatpoints +
+                            Outside_Heatpoints * delta +
                             (mNode.absoluteSpeed * 3 / mNode.topForwardSpeed * delta) -
                             (delta * heatsinkPower);
                     }
                     else
                     {
-                        heat += Outside_Heatpoints - 2 * delta * heatsinkPower;
+                        heat += Outside_Heatpoints * delta - 2 * delta * heatsinkPower;
                     }
                 }
                 else
