@@ -105,7 +105,7 @@ public partial class Mech : MonoBehaviour
                         {
                             if ((keyVal.Value.crit.group & prev.crit.group) != 0)
                             {
-                                if (keyVal.Value.crit.functional)
+                                if (keyVal.Value.crit.functional || keyVal.Value == prev)
                                     weaponsIterate.Add(keyVal.Key, keyVal.Value);
                             }
                         }
