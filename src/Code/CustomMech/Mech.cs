@@ -308,11 +308,18 @@ public partial class Mech : MonoBehaviour
 
     public void FirepointsReset()
     {
+        _firePoints_Head = null;
         _firePoints_armL = null;
         _firePoints_armR = null;
         _firePoints_TorC = null;
         _firePoints_TorL = null;
         _firePoints_TorR = null;
+        lastUsed_Head = null;
+        lastUsed_ArmL = null;
+        lastUsed_ArmR = null;
+        lastUsed_TorC = null;
+        lastUsed_TorL = null;
+        lastUsed_TorR = null;
     }
 
     public LinkedList<Firepoint> firePoints_Head
@@ -478,7 +485,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
                 }
-                return lastUsed_ArmR.Value;
+                return lastUsed_ArmR?.Value;
             case Critical.MechPart.ArmL:
                 if (lastUsed_ArmL == null)
                 {
@@ -498,7 +505,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
                 }
-                return lastUsed_ArmL.Value;
+                return lastUsed_ArmL?.Value;
             case Critical.MechPart.TorsoC:
                 if (lastUsed_TorC == null)
                 {
@@ -518,7 +525,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
                 }
-                return lastUsed_TorC.Value;
+                return lastUsed_TorC?.Value;
             case Critical.MechPart.TorsoL:
                 if (lastUsed_TorL == null)
                 {
@@ -538,7 +545,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
                 }
-                return lastUsed_TorL.Value;
+                return lastUsed_TorL?.Value;
             case Critical.MechPart.TorsoR:
                 if (lastUsed_TorR == null)
                 {
@@ -558,7 +565,7 @@ public partial class Mech : MonoBehaviour
                         }
                     }
                 }
-                return lastUsed_TorR.Value;
+                return lastUsed_TorR?.Value;
         }
         return null;
     }
