@@ -140,7 +140,7 @@ public class Turret : MonoBehaviour
                             }
                         }
 
-                        weapons.Add(1, Weapon.Mount(c, f));
+                        weapons.Add(weapons.Count + 1, Weapon.Mount(c, f));
 
                     }
                 } 
