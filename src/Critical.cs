@@ -67,7 +67,7 @@ public class Critical {
 			bool wasWorking = this.functional;
 			this._hits = value;
 
-			if ( this.ownerMech.networkedLocalPlayer ) {
+			if ( this.ownerMech != null && this.ownerMech.networkedLocalPlayer ) {
 				foreach ( KeyValuePair<int,Critical> orderedPair in this.ownerVariant.orderedCriticals ) {
 					if ( orderedPair.Value == this ) {
 						this.ownerMech.Network_CriticalHitInfo(orderedPair.Key, value, -2);
@@ -1521,7 +1521,7 @@ public class Critical {
 									break;
 								}
 							case CriticalBlueprint.SpecificType.Engine: {
-									this.ownerVariant.engine = this;
+									this.ownerVariant.engine = null;
 									LinkedList<Critical> heatCriticals = null;
 									foreach ( Critical c in this.ownerVariant.criticals ) {
 										if ( c.engineHeatsink || c.extraEngineHeatsink ) {
@@ -1568,7 +1568,7 @@ public class Critical {
 					if ( !Main.minimal ) {
 						if ( MainUI.mainUI != null ) {
 							if ( MainUI.mainUI.mechLab != null ) {
-								if ( MainUI.mainUI.mechLab.diagram.variant == this.ownerVariant ) {
+								if ( MainUI.mainUI.mechLab.diagram != null && MainUI.mainUI.mechLab.diagram.variant == this.ownerVariant ) {
 									this.ownerVariant.modified = true;
 								}
 							}
