@@ -239,7 +239,7 @@ public partial class Mech : MonoBehaviour {
 				}
 				
 				cockpit.localRotation = Quaternion.identity;
-				if (cockpit.childCount > 0) {
+				if (cockpit.childCount > 1) {
 					foreach (Transform child in cockpit.GetChild(1)) {
 						if (child.gameObject.name.Contains("crack") || child.gameObject.name.Contains("ding")) {
 							child.gameObject.SetActive(false); //Both of our collider-wise active "damage decals" should be off on start.
