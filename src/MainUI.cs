@@ -816,7 +816,7 @@ public partial class MainUI : MonoBehaviour
                 GroupCheckboxes_DisplayToggle(false);
                 StatsLabels_DisplayToggle(false);
             }
-            else
+            else if (mechLab != null)
             {
                 GroupCheckboxes_DisplayToggle((mechLab.page == MechLab.Page.Groups));
                 StatsLabels_DisplayToggle(!(mechLab.page == MechLab.Page.Groups));
