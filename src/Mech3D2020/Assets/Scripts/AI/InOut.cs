@@ -16,11 +16,11 @@ public class InOut
 				{
 					meshList.AddLast(t);
 				}
+			}
 
-				foreach (Transform child in t)
-				{
-					ReadHierarchy(child, meshList);
-				}
+			foreach (Transform child in t)
+			{
+				ReadHierarchy(child, meshList);
 			}
 		}
 	}
@@ -127,7 +127,7 @@ public class InOut
 
 						for (int i = 0; i < meshF.sharedMesh.vertices.Length; i++)
 						{
-							var vert = meshF.sharedMesh.vertices[i];
+							var vert = meshF.sharedMesh.vertices[i] + t.gameObject.transform.position;
 
 							{
 								if (!vertsList.Contains(vert))
@@ -169,7 +169,7 @@ public class InOut
 
 							for (int i = 0; i < meshF.sharedMesh.vertices.Length; i++)
 							{
-								var vert = meshF.sharedMesh.vertices[i];
+								var vert = meshF.sharedMesh.vertices[i] + t.gameObject.transform.position;
 
 								{
 									if (!vertsList.Contains(vert))
