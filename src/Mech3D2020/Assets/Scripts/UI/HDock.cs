@@ -322,6 +322,7 @@ public class HDock : MonoBehaviour
 			}
 
 			obj.text = t;
+			lineEntries.RemoveAll(e => e == null);
 			if (lineEntries.Count > 8)
 			{
 				Destroy(lineEntries[0].gameObject);
