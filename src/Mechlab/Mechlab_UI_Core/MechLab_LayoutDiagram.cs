@@ -110,8 +110,8 @@ public partial class MainUI : MonoBehaviour
                     UnityEngine.Object.Destroy(mainUI.mechLab.armorUI.main.gameObject);
                 }
             }
-            UnityEngine.Object.Destroy(this.main);
-            UnityEngine.Object.Destroy(this.mainContainer);
+            UnityEngine.Object.Destroy(this.main.gameObject);
+            UnityEngine.Object.Destroy(this.mainContainer.gameObject);
             _destroyed = true;
         }
 
@@ -254,7 +254,7 @@ public partial class MainUI : MonoBehaviour
                 }
 
             }
-            else
+            else if (_destroyed == false)
             {
                 mainContainer.gameObject.SetActive(false);
             }
