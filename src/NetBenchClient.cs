@@ -211,7 +211,6 @@ using UnityEngine;
 		if(forcedRelayQue.Count>0){
 			foreach(NetBenchPacket fnp in forcedRelayQue){
 					NetBench.globalNetBench.Send(fnp,NetBench.globalNetBench.m_Channel_UnreliableSequenced,fnp.to);
-					break;
 			}
 			forcedRelayQue.Clear();
 		}
