@@ -606,6 +606,11 @@ public class NetWrapper : MonoBehaviour
                                                 if (o is CustomAreaData)
                                                 {
                                                     cArea = (CustomAreaData)o;
+                                                    CustomAreaData cAreaOld = null;
+                                                    if (customAreas.TryGetValue(cArea.ID, out cAreaOld) && cAreaOld != null)
+                                                    {
+                                                        cArea = cAreaOld;
+                                                    }
                                                     bool oldLaunch = cArea.launched;
                                                     bool oldHidden = cArea.hidden;
                                                     object o2 = netBench.DeserializeData(pdu.data0);
