@@ -458,6 +458,7 @@ public partial class MainUI : MonoBehaviour
                 htalPlayer.transform.SetParent(HUD.transform, false);
                 htalPlayer.rectTransform.pivot = new Vector2(1.25f, -0.25f);
                 htalPlayer.transform.localPosition = new Vector3(uiWidth / 2, -uiHeight / 2, 0f);
+                htalPlayer.subject = Main.reader.playerMech.variant;
             }
         }
         else
