@@ -739,6 +739,7 @@ public class AnimDef
                 }
 
                 FullStop();
+                timesRunning = 0;
                 KickStart();
             }
         }
@@ -834,7 +835,7 @@ public class AnimDef
                                     {
                                         ev.data.loop.loop_count += 1;
                                         foundLoop = true;
-                                        index = ev.data.loop.goToEventIndex - 1; //go to index entry minus 1, so when we increment [index] in a bit. its the same.
+                                        index = ev.data.loop.goToEventIndex; //go to index entry directly, foundLoop skips the increment of [index] below.
                                     }
                                 }
                                 break;
@@ -1602,16 +1603,15 @@ public class AnimDef
                             if (soundSetValue[0] == results.common.name)
                             {
                                 fn = Path.GetFileNameWithoutExtension(soundSetValue[1]);
-                                break;
-                            }
 
-
-                            foreach (KeyValuePair<string, JSONNode> flags in soundSetValue)
-                            {
-                                if (((JSONNode)flags).Value == "LOOPED")
+                                foreach (KeyValuePair<string, JSONNode> flags in soundSetValue)
                                 {
-                                    isLooping = true;
+                                    if (((JSONNode)flags).Value == "LOOPED")
+                                    {
+                                        isLooping = true;
+                                    }
                                 }
+                                break;
                             }
                         }
                     }
@@ -3244,7 +3244,7 @@ public class AnimDef
                                 hasPermission = true;
                                 break;
                             case AnimDef.Execution.ExecType.ByRange:
-                                if (reader.playerMech != null)
+                                if (reader.playerMech != null && cachedAnimDef.mainManagerNode != null)
                                 {
                                     float distanceScale = Vector3.Distance(cachedAnimDef.mainManagerNode.unityOb.transform.position, reader.playerMech.transform.position);
                                     if (distanceScale > cachedAnimDef.execution.ByRange.x && distanceScale < cachedAnimDef.execution.ByRange.y)
