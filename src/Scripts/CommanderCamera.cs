@@ -55,6 +55,7 @@ public class CommanderCamera: MonoBehaviour
 				chasis.onValueChanged.AddListener( ( a ) => {
 					chas = (Mech.Chassis)chasis.value;
 					if( Mech.ChassisAvailable( chas ) ) VariantsRefill( variants );
+					else { variants.ClearOptions(); vari = null; }
 				} );
 			}
 
@@ -66,11 +67,11 @@ public class CommanderCamera: MonoBehaviour
 				if( Mech.ChassisAvailable( chas ) )
 				{
 					VariantsRefill( variants );
-					variants.onValueChanged.AddListener( ( a ) => {
-						vari = (VariantMini)MainUI.MechLab.allVariants[chas].ElementAt( variants.value ).Value;
-						variIndex = variants.value;
-					} );
 				}
+				variants.onValueChanged.AddListener( ( a ) => {
+					vari = (VariantMini)MainUI.MechLab.allVariants[chas].ElementAt( variants.value ).Value;
+					variIndex = variants.value;
+				} );
 			}
 		}
 
