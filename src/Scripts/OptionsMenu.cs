@@ -59,7 +59,7 @@ public class OptionsMenu : MonoBehaviour
             TabChange(Section.System);
         });
         
-        pmLocation.onValueChanged.AddListener((a) =>
+        pmLocation.onEndEdit.AddListener((a) =>
         {
             if (!TestPMLocation(pmLocation.text))
             {
@@ -472,13 +472,13 @@ public class OptionsMenu : MonoBehaviour
                                 {
                                     if (horrible.isComposite)
                                     {
-                                        for (; ; )
+                                        for (int part = inputSystemIsTerrible; ; )
                                         {
-                                            inputSystemIsTerrible++;
-                                            if (inputSystemIsTerrible < action.bindings.Count &&
-                                                action.bindings[inputSystemIsTerrible].isPartOfComposite)
+                                            part++;
+                                            if (part < action.bindings.Count &&
+                                                action.bindings[part].isPartOfComposite)
                                             {
-                                                action.ApplyBindingOverride(inputSystemIsTerrible, "");
+                                                action.ApplyBindingOverride(part, "");
                                             }
                                             else
                                             {
@@ -1163,6 +1163,8 @@ public class OptionsMenu : MonoBehaviour
                             string x = Path.GetDirectoryName(paths[0]);
                             if (TestPMLocation(x))
                             {
+                                reader.quickSettings.pmLocation = x;
+                                Main.reader.SaveSettings();
                             }
                     }
                 }
