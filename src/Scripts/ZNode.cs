@@ -336,7 +336,7 @@ public class ZNode
                 {
                     mc.enabled = enal;
                 }
-                object3D.flags.intersect_surface = false;
+                object3D.flags.altitude_surface = enal;
             }
 
             foreach (Transform child in unityOb.transform)
@@ -344,7 +344,7 @@ public class ZNode
                 var temp = child.gameObject.GetComponent<ZNodeInstance>();
                 if (temp != null)
                 {
-                    temp.zNode.SetIntersectSurface(enal, recursive);
+                    temp.zNode.SetAltitudeSurface(enal, recursive);
                 }
             }
         }
