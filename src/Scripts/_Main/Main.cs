@@ -207,14 +207,14 @@ public class Main : MonoBehaviour
 
 	void Update()
 	{
-		mousePosition = Mouse.current.position.ReadValue();
+		mousePosition = Mouse.current?.position.ReadValue() ?? mousePosition;
 		InputActionAsset a = inputs.actions;
 		inputAxes.leftRight = a["Turn"].ReadValue<float>();
 		inputAxes.upDown = a["Throttle"].ReadValue<float>();
 		inputAxes.twist = a["Torso twist"].ReadValue<float>();
 		inputAxes.pitch = a["Torso pitch"].ReadValue<float>();
 		inputAxes.throttleSlider = a["Throttle slider"].ReadValue<float>();
-		inputAxes.mouseAxis = Mouse.current.delta.ReadValue();
+		inputAxes.mouseAxis = Mouse.current?.delta.ReadValue() ?? Vector2.zero;
 		if (playerMech == null) // a respawn (Mech.Respawn) gives the player a new mech, which the HUD then follows
 		{
 			playerMech = mechs.Find(m => m.controlMode == UnitEntity.ControlMode.Player);
