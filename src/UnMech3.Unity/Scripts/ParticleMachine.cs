@@ -97,7 +97,7 @@ public class ParticleMachine
             if (_bullet == null)
             {
                 _bullet = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                GameObject.DestroyImmediate(_bullet.GetComponent<MeshCollider>());
+                GameObject.DestroyImmediate(_bullet.GetComponent<SphereCollider>());
                 _bullet.GetComponent<MeshRenderer>().material = mat_bullet;
 
                 Material bt_mat = new Material(Shader.Find(m3shader_Add));
@@ -112,7 +112,7 @@ public class ParticleMachine
                 }
 
                 GameObject beam = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                GameObject.DestroyImmediate(beam.GetComponent<MeshCollider>());
+                GameObject.DestroyImmediate(beam.GetComponent<SphereCollider>());
                 beam.GetComponent<MeshRenderer>().material = bt_mat;
                 beam.transform.SetParent(_bullet.transform);
                 beam.transform.localScale = new Vector3(12, 0.75f, 0.75f);
@@ -121,7 +121,7 @@ public class ParticleMachine
 
 
                 GameObject beam2 = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                GameObject.DestroyImmediate(beam2.GetComponent<MeshCollider>());
+                GameObject.DestroyImmediate(beam2.GetComponent<SphereCollider>());
                 beam2.GetComponent<MeshRenderer>().material = bt_mat;
                 beam2.transform.SetParent(_bullet.transform);
                 beam2.transform.localScale = new Vector3(12, 0.75f, 0.75f);
@@ -1149,7 +1149,7 @@ public class ParticleMachine
     public static GameObject QuickExplosion(bool autoDel = true)
     {
         GameObject expl2 = explosion2;
-        GameObject expl1 = explosion1;
+        GameObject expl1 = fullGraphics ? explosion1 : null;
 
         if (fullGraphics)
             expl1.transform.SetParent(expl2.transform);

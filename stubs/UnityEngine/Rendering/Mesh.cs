@@ -91,14 +91,14 @@ namespace UnityEngine {
 			return primitives[type] = mesh;
 		}
 		// What GameObject.CreatePrimitive makes: the mesh, a MeshRenderer with the default material, and the collider its callers
-		// remove (a BoxCollider on a cube, a MeshCollider on a sphere).
+		// remove (a BoxCollider on a cube, a SphereCollider on a sphere).
 		internal static GameObject CreatePrimitive(PrimitiveType type) {
 			var go = new GameObject(type.ToString());
 			go.AddComponent<MeshFilter>().sharedMesh = Primitive(type);
 			go.AddComponent<MeshRenderer>().sharedMaterial = Material.defaultMaterial;
 			switch (type) {
 				case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
-				case PrimitiveType.Sphere: go.AddComponent<MeshCollider>(); break;
+				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
 			}
 			return go;
 		}
