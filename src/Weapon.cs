@@ -1495,7 +1495,7 @@ public class Weapon
                                     else if (f <= 0.5f) { ac = ParticleMachine.snd_ac2_hit.clip; }
                                     else if (f <= 0.75f) { ac = ParticleMachine.snd_ac5_hit.clip; }
                                     else if (f <= 1f) { ac = ParticleMachine.snd_ac10_hit.clip; }
-                                    else if (f <= 1.5f) { ac = ParticleMachine.snd_ac20_hit.clip; }
+                                    else { ac = ParticleMachine.snd_ac20_hit.clip; }
 
                                     ParticleMachine.QuickRicochet().transform.position = bullet.transform.position;
                                     ParticleMachine.QuickRicochet().transform.position = bullet.transform.position;
@@ -1560,7 +1560,7 @@ public class Weapon
                     }
                     if (ucp.mechOwner != null)
                     {
-                        ucp.mechOwner.Threat(fromWeapon.mechOwner.unit, damage);
+                        ucp.mechOwner.Threat(fromWeapon.unit, damage);
                     }
                     if (owner.controlMode == UnitEntity.ControlMode.Player)
                     {
