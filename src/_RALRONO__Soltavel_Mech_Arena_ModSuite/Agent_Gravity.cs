@@ -222,7 +222,7 @@ public class MovementNode : MonoBehaviour
     {
         get
         {
-            return (Mathf.Abs(speedForward) / topForwardSpeed) - (Mathf.Abs(speedBackward) / topBackwardSpeed);
+            return (Mathf.Abs(speedForward) / topForwardSpeed) - (Mathf.Abs(speedBackward) / Mathf.Abs(topBackwardSpeed));
         }
     }
 
