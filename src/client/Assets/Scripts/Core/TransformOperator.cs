@@ -85,7 +85,8 @@ public class TransformOperator
         if (inUse)
         {
             inUse = false;
-            tOperator.transform.SetParent(null);
+            if (tOperator != null)
+                tOperator.transform.SetParent(null);
         }
     }
 
