@@ -576,7 +576,7 @@ public class ZRoot
                             string nodeName = k[i];
 
                             Vector3 prePos = cse[1];
-                            Vector3 pos = Vector3.Reflect(prePos, Vector3.right);
+                            Vector3 pos = Main.mirrorData ? Vector3.Reflect(prePos, Vector3.right) : prePos;
 
                             AStar.Node newNode = new AStar.Node(net, pos);
 
