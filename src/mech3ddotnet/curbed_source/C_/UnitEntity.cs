@@ -296,7 +296,7 @@ public class UnitEntity : MonoBehaviour
                         }
                     }
                 }
-                else // we need to establish a group by finding the first weapon that is a member of the previously selected group
+                else if (currentWeapon != null) // we need to establish a group by finding the first weapon that is a member of the previously selected group
                 {
                     foreach (Weapon w in weapons.Values)
                     {
@@ -968,7 +968,7 @@ public class UnitEntity : MonoBehaviour
         {
             if (targetUnit.remoteAIorOnlinePlayer)
             {
-                id = targetUnit.myNetworkController.myClientData.id;
+                id = targetUnit.validNetworkID;
                 subID = targetUnit.myNetSubID;
             }
             else if (targetUnit.networkedLocalPlayer)
