@@ -71,7 +71,7 @@ public class Valve : MonoBehaviour
         if (delayedUpdates.Count > 0)
         {
             List<DelayedUpdate> removals = null;
-            foreach (DelayedUpdate du in delayedUpdates)
+            foreach (DelayedUpdate du in new List<DelayedUpdate>(delayedUpdates))
             {
                 du.Update();
                 if (du.duration == 0)
