@@ -609,7 +609,7 @@ public class NetBench : MonoBehaviour {
                 }
                 data = ms.ToArray();
             }
-            hashID = RCU.RCUGC(data).ToString(Char.ConvertFromUtf32(0x78) + Char.ConvertFromUtf32(0x38));
+            hashID = Crc32.Compute(data).ToString(Char.ConvertFromUtf32(0x78) + Char.ConvertFromUtf32(0x38));
         }
 
         internal static void AddPDU(NetBenchPersistentData chosen, bool reserializeImmediately = true) {
@@ -1188,17 +1188,17 @@ public class NetBench : MonoBehaviour {
         public byte data;
     }
 
-    public class RCU {
+    public class Crc32 {
 
-        private const uint RCUS = 0xFFFFFFFF;
-        private const uint RCUFX = 0xFFFFFFFF;
+        private const uint Seed = 0xFFFFFFFF;
+        private const uint FinalXor = 0xFFFFFFFF;
         //polynomial for CRC
-        private const uint RCUP = 0xEDB88320;
+        private const uint Polynomial = 0xEDB88320;
 
         private static uint[] _table;
 
         //make the computation table
-        private static void RCUCT() {
+        private static void MakeTable() {
             _table = new uint[256];
             uint c;
             for (uint n = 0; n < 256; n++) {
@@ -1206,7 +1206,7 @@ public class NetBench : MonoBehaviour {
                 for (byte k = 0; k < 8; k++) {
                     if ((c & 1) != 0) {
                         c >>= 1;
-                        c ^= RCUP;
+                        c ^= Polynomial;
                     } else {
                         c >>= 1;
                     }
@@ -1215,16 +1215,16 @@ public class NetBench : MonoBehaviour {
             }
         }
 
-        public static uint RCUGC(byte[] input) {
+        public static uint Compute(byte[] input) {
             if (_table == null) {
-                RCUCT();
+                MakeTable();
             }
-            uint crc = RCUS;
+            uint crc = Seed;
             int length = input.Length;
             for (int n = 0; n < input.Length; n++) {
                 crc = _table[(byte)crc ^ input[n]] ^ (crc >> 8);
             }
-            return crc ^ RCUS;
+            return crc ^ Seed;
         }
 
     }
@@ -1235,7 +1235,7 @@ public class NetBench : MonoBehaviour {
         using (MemoryStream ms = new MemoryStream()) {
             using (BinaryWriter bw = new BinaryWriter(ms)) {
                 bw.Write(filename);
-                bw.Write(RCU.RCUGC(bundle));
+                bw.Write(Crc32.Compute(bundle));
             }
             ms.Flush();
             bundle = ms.GetBuffer();
@@ -1953,7 +1953,7 @@ public class NetBench : MonoBehaviour {
 
                     bool crcCorrect = false;
                     if (ccache != null) {
-                        uint crc2 = RCU.RCUGC(ccache.data0);
+                        uint crc2 = Crc32.Compute(ccache.data0);
                         if (crc2 == crc) {
                             crcCorrect = true;
                             Log("Server has the same " + filename + " of hash " + crc2);
