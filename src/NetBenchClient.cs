@@ -23,7 +23,7 @@ using UnityEngine;
         public float customFloat2=0;
         public float customFloat3=0;
 
-        public bool keepAlive=true;
+        public bool isAdmin=true;
 	
 	bool _serverVersionVerified=false;
 	public bool serverVersionVerified{

@@ -861,7 +861,7 @@ public class NetWrapper : MonoBehaviour
                                 MPScreen.RefreshPlayerList();
                             }
                             break;
-                        case NetBenchPacket.MessageType.GRarrayConvert:
+                        case NetBenchPacket.MessageType.AdminGranted:
                             admin = true;
                             MessageBox.QuickMessageBox("Logged in as admin.");
                             break;
@@ -2671,7 +2671,7 @@ public class NetWrapper : MonoBehaviour
     {
         if (!admin && networked)
         {
-            NetBenchPacket c = new NetBenchPacket() { msgType = NetBenchPacket.MessageType.RQusConvArray, data1 = reader.network.SerializeData(rest).ToArray() };
+            NetBenchPacket c = new NetBenchPacket() { msgType = NetBenchPacket.MessageType.AdminLogin, data1 = reader.network.SerializeData(rest).ToArray() };
             reader.network.SendReliableFile(c);
         }
     }

@@ -2636,7 +2636,7 @@ public class NetBench : MonoBehaviour {
             case NetBenchPacket.MessageType.PersistentDataNuke:
                 if (_localConnectionIndex == 0) {
                     NetBenchClient nukeClient = null;
-                    if (clients.TryGetValue(fromID, out nukeClient) && nukeClient.keepAlive) {
+                    if (clients.TryGetValue(fromID, out nukeClient) && nukeClient.isAdmin) {
                         PersistentDataClear();
                     }
                 } else {//pass along
@@ -2700,18 +2700,18 @@ public class NetBench : MonoBehaviour {
                     }
                 }
                 break;
-            case NetBenchPacket.MessageType.RQusConvArray:
+            case NetBenchPacket.MessageType.AdminLogin:
                 if (_localConnectionIndex == 0) {
 
                     object d = DeserializeData(packet.data1);
                     if (d is string) {
-                        if (!string.IsNullOrEmpty(gArray1) && gArray1 == (string)d) {
-                            NetBenchPacket bk = new NetBenchPacket() { msgType = NetBenchPacket.MessageType.GRarrayConvert };
+                        if (!string.IsNullOrEmpty(serverInfo.adminPassword) && serverInfo.adminPassword == (string)d) {
+                            NetBenchPacket bk = new NetBenchPacket() { msgType = NetBenchPacket.MessageType.AdminGranted };
 
                             NetBenchClient client = null;
                             clients.TryGetValue(fromID, out client);
                             if (client != null) {
-                                client.keepAlive = true;
+                                client.isAdmin = true;
                             }
 
                             Send(bk, m_Channel_ReliableSequenced, fromID);
@@ -2719,7 +2719,7 @@ public class NetBench : MonoBehaviour {
                     }
                 }
                 break;
-            case NetBenchPacket.MessageType.GRarrayConvert:
+            case NetBenchPacket.MessageType.AdminGranted:
                 if (_localConnectionIndex != 0) {
                     dataPackets.Add(packet);
                 }
@@ -2728,7 +2728,7 @@ public class NetBench : MonoBehaviour {
                 if (_localConnectionIndex == 0) {
                     NetBenchClient client;
                     if (clients.TryGetValue(fromID, out client)) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
                             //admin
                             if (packet.data1 != null) {
                                 object d = DeserializeData(packet.data1);
@@ -2787,7 +2787,7 @@ public class NetBench : MonoBehaviour {
                 if (_localConnectionIndex == 0) {
                     NetBenchClient client;
                     if (clients.TryGetValue(fromID, out client)) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
                             //admin
                             if (packet.data1 != null) {
                                 object d = DeserializeData(packet.data1);
@@ -2819,7 +2819,7 @@ public class NetBench : MonoBehaviour {
                 if (_localConnectionIndex == 0) {
                     NetBenchClient client;
                     if (clients.TryGetValue(fromID, out client)) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
                             //admin
                             if (packet.data1 != null) {
                                 NetBenchClient ext = null;
@@ -2853,7 +2853,7 @@ public class NetBench : MonoBehaviour {
                     NetBenchClient client = null;
                     clients.TryGetValue(fromID, out client);
                     if (client != null) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
                             RelieveAllQuotas();
                         }
                     }
@@ -2865,7 +2865,7 @@ public class NetBench : MonoBehaviour {
                     NetBenchClient client = null;
                     clients.TryGetValue(fromID, out client);
                     if (client != null) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
                             foreach (KeyValuePair<int, NetBenchClient> kv in clients) {
                                 NetworkTransport.Disconnect(ID_Host, kv.Value.id, out byte disconnectError);
                             }
@@ -3101,7 +3101,7 @@ public class NetBench : MonoBehaviour {
             case NetBenchPacket.MessageType.KillSoftCache:
                 if (_localConnectionIndex == 0) {
                     NetBenchClient killClient = null;
-                    if (clients.TryGetValue(fromID, out killClient) && killClient.keepAlive) {
+                    if (clients.TryGetValue(fromID, out killClient) && killClient.isAdmin) {
                         KillSoftCache();
                     }
                 }
@@ -3111,7 +3111,7 @@ public class NetBench : MonoBehaviour {
                     NetBenchClient client = null;
                     clients.TryGetValue(fromID, out client);
                     if (client != null) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
 
                             //blacklist loop
                             StartCoroutine(SendbanList(client));
@@ -3330,7 +3330,7 @@ public class NetBench : MonoBehaviour {
                     NetBenchClient client = null;
                     clients.TryGetValue(fromID, out client);
                     if (client != null) {
-                        if (client.keepAlive) {
+                        if (client.isAdmin) {
                             StartCoroutine(SendAllTickets(client));
                             Log("Ticket list requested by client " + packet.from);
                         }
@@ -3351,11 +3351,11 @@ public class NetBench : MonoBehaviour {
                         if (_localConnectionIndex == 0) {
                             NetBenchClient client = null;
                             if (clients.TryGetValue(fromID, out client)) {
-                                if (client.keepAlive) {
+                                if (client.isAdmin) {
                                     //relay to other clients
                                     byte chan = (byte)channelId;
                                     foreach (NetBenchClient other in clients.Values) {
-                                        if (other.keepAlive) {
+                                        if (other.isAdmin) {
                                             Log("Informing peer " + fromID + " about the ticket removal...");
                                             packet.to = other.id;
                                             Send(packet, chan, other.id);
@@ -3370,12 +3370,6 @@ public class NetBench : MonoBehaviour {
                     }
                 }
                 break;
-        }
-    }
-
-    public string gArray1 {
-        get {
-            return byteStreamAsString;
         }
     }
 
@@ -4224,12 +4218,6 @@ public class NetBench : MonoBehaviour {
         foreach (NetBenchClient client in clients.Values) {
             packet.to = client.id;
             SendReliableFile(packet, client.id);
-        }
-    }
-
-    public string byteStreamAsString {
-        get {
-            return serverInfo.adminPassword;
         }
     }
 
