@@ -432,7 +432,7 @@ public class OptionsMenu : MonoBehaviour
                     };
                     if (action.bindings.Count > 0)
                     {
-                        int inputSystemNotSmart = 0;
+                        int bindingIndex = 0;
                         foreach (var binding in action.bindings)
                         {
                             if (!binding.isPartOfComposite)
@@ -466,13 +466,13 @@ public class OptionsMenu : MonoBehaviour
                                 MainUI.SetRectSize(resize.rectTransform, 18, 18);
                                 resize.sprite = ui.sprite_unchecked;
                                 var resizeButton = resize.gameObject.AddComponent<Button>();
-                                int inputSystemIsTerrible = inputSystemNotSmart;
-                                var horrible = binding;
+                                int thisBindingIndex = bindingIndex;
+                                var thisBinding = binding;
                                 resizeButton.onClick.AddListener(() =>
                                 {
-                                    if (horrible.isComposite)
+                                    if (thisBinding.isComposite)
                                     {
-                                        for (int part = inputSystemIsTerrible; ; )
+                                        for (int part = thisBindingIndex; ; )
                                         {
                                             part++;
                                             if (part < action.bindings.Count &&
@@ -488,7 +488,7 @@ public class OptionsMenu : MonoBehaviour
                                         return;
                                     }
                                     rau.actionReference.action.Disable();
-                                    action.ApplyBindingOverride(inputSystemIsTerrible, "");
+                                    action.ApplyBindingOverride(thisBindingIndex, "");
                                     action.Enable();
                                 });
                                 RectTransformToolTip.Create("Clear this binding", resize.rectTransform);
@@ -528,7 +528,7 @@ public class OptionsMenu : MonoBehaviour
                                 resize.transform.SetAsLastSibling();
                                 restore.transform.SetAsLastSibling();
                             }
-                            inputSystemNotSmart++;
+                            bindingIndex++;
                         }
                     }
                     Image e1 = MainUI.CreateImageRect(rect);
