@@ -581,10 +581,10 @@ public class ZRoot
                             AStar.Node newNode = new AStar.Node(net, pos);
 
 
-                            newNode.strangeIndex = new int[cse[2].Count];
-                            for (int y = 0; y < newNode.strangeIndex.Length; y++)
+                            newNode.neighborIndices = new int[cse[2].Count];
+                            for (int y = 0; y < newNode.neighborIndices.Length; y++)
                             {
-                                newNode.strangeIndex[y] = cse[2][y];
+                                newNode.neighborIndices[y] = cse[2][y];
                             }
 
                             if (nodeName.Substring(0, 5) == "node_")
@@ -630,7 +630,7 @@ public class ZRoot
                         {
                             if (b != a)
                             {
-                                foreach (int index in b.strangeIndex)
+                                foreach (int index in b.neighborIndices)
                                 {
                                     if (a.myIndex == index)
                                     {

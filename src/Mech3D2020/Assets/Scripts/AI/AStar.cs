@@ -26,7 +26,7 @@ public class AStar
 		// as read from the reader net: the entry name, its number, the numbers of the nodes it links to, its labels
 		public string nameInArray;
 		public int myIndex;
-		public int[] strangeIndex;
+		public int[] neighborIndices;
 		public string name;
 		public string auxname;
 		public string arrangenodes;
