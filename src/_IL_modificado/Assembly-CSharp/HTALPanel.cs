@@ -52,11 +52,6 @@ public class HTALPanel : MonoBehaviour
 			box.rectTransform.anchoredPosition = new Vector2(l.Value.x, l.Value.y);
 			panel.parts.Add(l.Key, box);
 		}
-		// the player's own panel until the caller says otherwise
-		if (Main.reader != null && Main.reader.playerMech != null)
-		{
-			panel.subject = Main.reader.playerMech.variant;
-		}
 		return panel;
 	}
 
