@@ -329,9 +329,9 @@ public partial class MainUI : MonoBehaviour
                     reader.playerMech.ThrottleSetAuto(0f, true);
                 }
                 page_Main.localPosition = new Vector3(0, uiHeight * 2, 0); //Resets the position so is kinda nice for the options screen
-                var homasdyNW = new Dictionary<string, UnityEngine.Events.UnityAction>();
-                homasdyNW.Add("Resume", new UnityEngine.Events.UnityAction(() => { if (stage == Stage.Pause) stage = Stage.InGame; }));
-                homasdyNW.Add("Options", new UnityEngine.Events.UnityAction(() =>
+                var pauseMenuActions = new Dictionary<string, UnityEngine.Events.UnityAction>();
+                pauseMenuActions.Add("Resume", new UnityEngine.Events.UnityAction(() => { if (stage == Stage.Pause) stage = Stage.InGame; }));
+                pauseMenuActions.Add("Options", new UnityEngine.Events.UnityAction(() =>
                 {
                     if (stage == Stage.Pause)
                     {
@@ -341,8 +341,8 @@ public partial class MainUI : MonoBehaviour
                         optionsMenu.TabChange(OptionsMenu.Section.Controls);
                     }
                 }));
-                homasdyNW.Add("Exit", new UnityEngine.Events.UnityAction(() => { if (stage == Stage.Pause) stage = Stage.BackToMain; }));
-                homasdyNW.Add("Quit to desktop", new UnityEngine.Events.UnityAction(() =>
+                pauseMenuActions.Add("Exit", new UnityEngine.Events.UnityAction(() => { if (stage == Stage.Pause) stage = Stage.BackToMain; }));
+                pauseMenuActions.Add("Quit to desktop", new UnityEngine.Events.UnityAction(() =>
                 {
                     if (networked)
                     {
@@ -352,8 +352,8 @@ public partial class MainUI : MonoBehaviour
                     StartCoroutine(AutoSwipeClose(true));
                 }));
                 stage = Stage.Pause;
-                mBox = MessageBox.QuickMiniMenu(homasdyNW);
-                mBox.miniMenuClose = homasdyNW["Resume"];
+                mBox = MessageBox.QuickMiniMenu(pauseMenuActions);
+                mBox.miniMenuClose = pauseMenuActions["Resume"];
             }
             #endregion
             break;

@@ -207,41 +207,41 @@ public partial class MainUI : MonoBehaviour
                 MPScreen.main.worlds.ClearOptions();
                 MPScreen.main.selectedOpPoint = null;
                 //Go through all the areas, take only visible ones, add them
-                var toSuperSort = new List<Dropdown.OptionData>();
-                var reallyStupid = new Dictionary<int, int>();
-                var lol = 0;
-                var currentlySelectedLol = -1;
+                var areaOptions = new List<Dropdown.OptionData>();
+                var optionAreaIds = new Dictionary<int, int>();
+                var optionIndex = 0;
+                var selectedOption = -1;
                 foreach (var area in reader.netBenchWrapper.customAreas)
                 {
                     if (!area.Value.hidden)
                     {
                         var optionData = new Dropdown.OptionData();
                         optionData.text = area.Value.name;
-                        toSuperSort.Add(optionData);
-                        reallyStupid.Add(lol, area.Key);
+                        areaOptions.Add(optionData);
+                        optionAreaIds.Add(optionIndex, area.Key);
                         if (MPScreen.main.area != null)
                         {
                             if (MPScreen.main.area == area.Value)
                             {
-                                currentlySelectedLol = lol;
+                                selectedOption = optionIndex;
                             }
                         }
 
-                        lol++;
+                        optionIndex++;
                     }
                 }
 
                 //Put the new results into the dropdown!
-                MPScreen.main.worlds.options = toSuperSort;
+                MPScreen.main.worlds.options = areaOptions;
                 MPScreen.main.worlds.onValueChanged.RemoveAllListeners();
                 MPScreen.main.worlds.onValueChanged.AddListener((int a) =>
                 {
-                    MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[MPScreen.main.worlds.value]];
+                    MPScreen.main.area = reader.netBenchWrapper.customAreas[optionAreaIds[MPScreen.main.worlds.value]];
                 });
                 //Ensure correct dropdown is selected
-                if (currentlySelectedLol != -1)
+                if (selectedOption != -1)
                 {
-                    MPScreen.main.worlds.SetValueWithoutNotify(currentlySelectedLol);
+                    MPScreen.main.worlds.SetValueWithoutNotify(selectedOption);
                 }
 
                 //And refresh the editor tab dropnodes!
