@@ -564,11 +564,11 @@ public partial class Mech : MonoBehaviour {
 		foreach (Weapon w in weapons.Values) {
 			if ((w.crit.group & newG) != 0) {
 				if (w.crit.bettySound != null) {
-					if (whatSheSaid == w.crit.bettySound) {
+					if (lastBettySound == w.crit.bettySound) {
 						// already read
 						continue;
 					} else {
-						whatSheSaid = w.crit.bettySound;
+						lastBettySound = w.crit.bettySound;
 						if (!sounds.Contains(w.crit.bettySound)){
 							sounds.Add(w.crit.bettySound);
 						}
@@ -586,10 +586,10 @@ public partial class Mech : MonoBehaviour {
 	IEnumerator ChangeWeapon_Say(Weapon w) {
 		yield return new WaitForSeconds(0.25f);
 		if (w.crit.bettySound != null) {
-			if (whatSheSaid == w.crit.bettySound) {
+			if (lastBettySound == w.crit.bettySound) {
 				// already read
 			} else {
-				whatSheSaid = w.crit.bettySound;
+				lastBettySound = w.crit.bettySound;
 				betty.Play(w.crit.bettySound);
 			}
 		}

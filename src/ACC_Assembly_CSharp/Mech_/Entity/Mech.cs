@@ -55,7 +55,7 @@ public partial class Mech : MonoBehaviour
     public bool footR_planted = true;
     public bool footL_planted = true;
     public Quaternion torsoRecoil = Quaternion.identity;
-    private ZSound whatSheSaid = null;//used to display multiplayer chat on the mech in question
+    private ZSound lastBettySound = null;//the weapon announcement Betty read last, so that it is not read again
     private Vector3 legSlouch = default(Vector3);
 
     public void AnimUpdate()
