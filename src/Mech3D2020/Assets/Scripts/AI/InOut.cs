@@ -200,7 +200,7 @@ public class InOut
 					n.hasCoordinates = true;
 					netNodes.AddLast(n);
 				}
-				Ugh(netNodes, edgesList, net);
+				LinkNodesWithoutCrossings(netNodes, edgesList, net);
 			}
 
 			if (net != null)
@@ -213,7 +213,7 @@ public class InOut
 		return net;
 	}
 
-	public static void Ugh(LinkedList<AStar.Node> veclist, LinkedList<Edge> edges, AStar.Net theNet)
+	public static void LinkNodesWithoutCrossings(LinkedList<AStar.Node> veclist, LinkedList<Edge> edges, AStar.Net theNet)
 	{
 		if (theNet != null)
 		{
@@ -253,7 +253,7 @@ public class InOut
 
 									foreach (Edge e in edges)
 									{
-										if (ALI(edge, e))
+										if (EdgesIntersect(edge, e))
 										{
 											itersects = true;
 											break;
@@ -267,7 +267,7 @@ public class InOut
 										foreach (Edge e in accepted)
 										{
 											{
-												if (ALI(edge, e))
+												if (EdgesIntersect(edge, e))
 												{
 													if (edge.length <= e.length)
 													{
@@ -326,7 +326,7 @@ public class InOut
 		}
 	}
 
-	public static bool ALI(Edge a, Edge b)
+	public static bool EdgesIntersect(Edge a, Edge b)
 	{
 		if (a.aVec2 == b.aVec2 && a.bVec2 == b.bVec2)
 		{
