@@ -570,11 +570,11 @@ public class MovementNode : MonoBehaviour
     }
 
     private Vector3 ComputeSlideVector() {
-        var bruh = slopeNode.rotation;
+        var savedRotation = slopeNode.rotation;
         var angleTarget = Quaternion.LookRotation(realSlopeNormal, Vector3.down);
         slopeNode.rotation = angleTarget;
         var results = slopeNode.up;
-        slopeNode.rotation = bruh;
+        slopeNode.rotation = savedRotation;
         return results;
     }
 

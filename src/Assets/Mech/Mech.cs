@@ -171,7 +171,7 @@ public partial class Mech:MonoBehaviour
                             if(!node.localAsset.contested||(node.localAsset.contested&&node.localAsset.deployProgress==1f))//Not contested varient means it's deployed and should not be contested
                             {
                                 //Check for close enemies
-                                bool ensafe = false;
+                                bool enemyNearby = false;
                                 foreach(Mech m in reader.mechs)
                                 {
                                     if(m!=this)
@@ -181,13 +181,13 @@ public partial class Mech:MonoBehaviour
                                             if(Vector3.Distance(m.mNode.transform.position,node.transform.position)<120f)//120 Max safe range
                                             {
                                                 //dangerously close
-                                                ensafe = true;
+                                                enemyNearby = true;
                                                 break;
                                             }
                                         }
                                     }
                                 }
-                                if(!ensafe)
+                                if(!enemyNearby)
                                 {
                                     //Compare relative to previous position
                                     float distance = Vector3.Distance(node.transform.position,transform.position);
@@ -1144,7 +1144,7 @@ public partial class Mech:MonoBehaviour
                             //Now this, ignore parts of ourselves for the ray
                             if(fixedRay)
                             {
-                                bool breakick = true;
+                                bool hitOtherObject = true;
                                 if(aimRay.collider.gameObject!=null)//Null check in the case that is unfinished
                                 {
                                     if(aimRay.collider.gameObject.layer==10)//Mech collider
@@ -1157,12 +1157,12 @@ public partial class Mech:MonoBehaviour
                                                 //Match ray from new position
                                                 lastPosition = (aimRay.point + (aimPoint.position - lastPosition).normalized * 0.125f);
                                                 fixedRay = false;
-                                                breakick = false;
+                                                hitOtherObject = false;
                                             }
                                         }
                                     }
                                 }
-                                if(breakick)
+                                if(hitOtherObject)
                                 {
                                     break;
                                 }

@@ -203,10 +203,10 @@ public partial class Mech : MonoBehaviour
                 NextWeapon();
                 break;
             case UnitEntity.FireMode.Group:
-                int tristanDaCunha = 10;//fail counter
+                int triesLeft = 10;//fail counter
                 while (true)
                 {
-                    tristanDaCunha--;
+                    triesLeft--;
                     switch (weaponGroup)
                     {
                         case Critical.Group.Group1:
@@ -259,7 +259,7 @@ public partial class Mech : MonoBehaviour
                     {
                         break;
                     }
-                    if (tristanDaCunha <= 0)
+                    if (triesLeft <= 0)
                     {
                         break;
                     }
@@ -634,40 +634,40 @@ public partial class Mech : MonoBehaviour
                         }
                     }
 
-                    LinkedListNode<UnitEntity> aboba = list.Find(targetUnit);
+                    LinkedListNode<UnitEntity> candidate = list.Find(targetUnit);
 
                     while (true)//find next target
                     {
-                        if (aboba != null)
+                        if (candidate != null)
                         {
-                            if (aboba != aboba.List.Last)
+                            if (candidate != candidate.List.Last)
                             {
-                                aboba = aboba.Next;
+                                candidate = candidate.Next;
                             }
                             else
                             {
-                                aboba = aboba.List.First;
+                                candidate = candidate.List.First;
                             }
                         }
                         else
                         {
                             break;
                         }
-                        if (aboba.Value == currentTarget)//back to current value
+                        if (candidate.Value == currentTarget)//back to current value
                         {
                             break;
                         }
-                        if (aboba.Value.iff.IsEnemy(iff))
+                        if (candidate.Value.iff.IsEnemy(iff))
                         {
-                            if (aboba.Value.power || (!aboba.Value.power && activeProbe))
+                            if (candidate.Value.power || (!candidate.Value.power && activeProbe))
                             {
                                 break;
                             }
                         }
                     }
-                    if (aboba != null)
+                    if (candidate != null)
                     {
-                        target = aboba.Value;
+                        target = candidate.Value;
                     }
                 }
             }
