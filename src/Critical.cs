@@ -745,7 +745,7 @@ public class Critical {
 								}
 								EngineHeatsinks_Setup(this.ownerVariant);
 								List<Critical> newJumpJets = null;
-								List<Critical> nonsenseJumpJets = null;
+								List<Critical> excessJumpJets = null;
 								int ijumpJetsDone = 0;
 								int jumpJetMax = this.ownerVariant.maxAllowedJumpJets;
 								foreach ( Critical c in this.ownerVariant.criticals ) {
@@ -755,13 +755,13 @@ public class Critical {
 											if ( newJumpJets == null ) newJumpJets = new List<Critical>();
 											newJumpJets.Add(c);
 										} else {
-											if ( nonsenseJumpJets == null ) nonsenseJumpJets = new List<Critical>();
-											nonsenseJumpJets.Add(c);
+											if ( excessJumpJets == null ) excessJumpJets = new List<Critical>();
+											excessJumpJets.Add(c);
 										}
 									}
 								}
-								if ( nonsenseJumpJets != null ) {
-									foreach ( Critical c in nonsenseJumpJets ) {
+								if ( excessJumpJets != null ) {
+									foreach ( Critical c in excessJumpJets ) {
 										c.owner = null;
 									}
 									if ( this.mechLab != null ) {

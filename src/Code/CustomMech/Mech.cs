@@ -999,7 +999,7 @@ public partial class Mech : MonoBehaviour
                                     {
                                         if (shutdownOverride && power)
                                         {
-                                            bool crashems = false;
+                                            bool ammoExploded = false;
                                             foreach (Critical c in variant.criticals) //override on
                                             {
                                                 if (c.functional)
@@ -1012,13 +1012,13 @@ public partial class Mech : MonoBehaviour
                                                                 if (c.blueprint.ammoExplodes)
                                                                 {
                                                                     c.hits += Critical.criticalHitMultiplier * value;
-                                                                    crashems = true;
+                                                                    ammoExploded = true;
                                                                 }
                                                                 break;
                                                             }
                                                     }
                                                 }
-                                                if (crashems)
+                                                if (ammoExploded)
                                                 {
                                                     break;
                                                 }

@@ -307,7 +307,7 @@ public partial class MainUI : MonoBehaviour
             }
             if (thisDict.Count > 0)
             {
-                Dictionary<Variant, VariantListItem> variantsAndTheirButt = new Dictionary<Variant, VariantListItem>();
+                Dictionary<Variant, VariantListItem> variantListItems = new Dictionary<Variant, VariantListItem>();
                 foreach (var thisVariant in thisDict)
                 {
                     out_loadVariant = thisVariant.Value;    // Variant stuffed inside
@@ -364,11 +364,11 @@ public partial class MainUI : MonoBehaviour
                                             Variant v = (Variant)vmret;
                                             v.filename = realFilename;
                                             allVariants[diagram.variant.chassis][diagram.variant.name] = v;
-                                            if (variantsAndTheirButt.TryGetValue(diagram.variant,out var oldItem))
+                                            if (variantListItems.TryGetValue(diagram.variant,out var oldItem))
                                             {
-                                                variantsAndTheirButt.Remove(diagram.variant);
+                                                variantListItems.Remove(diagram.variant);
                                                 oldItem.myVariant = v;
-                                                variantsAndTheirButt.Add(v, oldItem);
+                                                variantListItems.Add(v, oldItem);
                                             }
                                         }
                                         else
@@ -396,7 +396,7 @@ public partial class MainUI : MonoBehaviour
                     LayoutElement gapLayout = gap.gameObject.AddComponent<LayoutElement>();
                     gapLayout.flexibleWidth = 1;
                     varInd.rectTransform.SetAsFirstSibling();
-                    variantsAndTheirButt.Add(thisVariant.Value, vli);
+                    variantListItems.Add(thisVariant.Value, vli);
                 }
                 
             }

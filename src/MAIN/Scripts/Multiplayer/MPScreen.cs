@@ -467,9 +467,9 @@ public class MPScreen:MonoBehaviour
             }
 
             float totalTons = 0;
-            foreach(Variant makesNoSense in Main.variantSelection)
+            foreach(Variant selectedVariant in Main.variantSelection)
             {
-                totalTons += Mech.TonnageFromDFN(makesNoSense.chassis, Mech.GetMechDFN(makesNoSense.chassis));
+                totalTons += Mech.TonnageFromDFN(selectedVariant.chassis, Mech.GetMechDFN(selectedVariant.chassis));
             }
             yourMechsTitle.text = "\tY O U R   M E C H S - " + Mathf.RoundToInt(totalTons) + "ton";
         }
