@@ -1488,8 +1488,8 @@ public class NetWrapper : MonoBehaviour
                                                         }
                                                         if (f.dType == DataType.CompileVariant)
                                                         {
-                                                            IFF tezm = IFF.teams[cli.customInt4];
-                                                            if (tezm.teamType == IFF.TeamType.Pirate)
+                                                            IFF clientTeam = IFF.teams[cli.customInt4];
+                                                            if (clientTeam.teamType == IFF.TeamType.Pirate)
                                                             {
                                                                 v.skin = -1;
                                                             }
@@ -2032,10 +2032,10 @@ public class NetWrapper : MonoBehaviour
             byte[] d = null;
             using (MemoryStream f = new MemoryStream())
             {
-                using (BinaryWriter reader = new BinaryWriter(f))
+                using (BinaryWriter writer = new BinaryWriter(f))
                 {
-                    reader.Write(name);
-                    reader.Write(value);
+                    writer.Write(name);
+                    writer.Write(value);
                 }
                 f.Flush();
                 d = f.GetBuffer();
@@ -3321,9 +3321,9 @@ public class NetWrapper : MonoBehaviour
         byte[] data = null;
         using (MemoryStream f = new MemoryStream())
         {
-            using (BinaryWriter reader = new BinaryWriter(f))
+            using (BinaryWriter writer = new BinaryWriter(f))
             {
-                reader.Write(index);
+                writer.Write(index);
             }
             data = f.ToArray();
             f.Flush();
@@ -3345,11 +3345,11 @@ public class NetWrapper : MonoBehaviour
             byte[] d = null;
             using (MemoryStream f = new MemoryStream())
             {
-                using (BinaryWriter reader = new BinaryWriter(f))
+                using (BinaryWriter writer = new BinaryWriter(f))
                 {
-                    reader.Write(filename);
-                    reader.Write(allowOverwrite);
-                    reader.Write((uint)cachedObj.data0.Length);
+                    writer.Write(filename);
+                    writer.Write(allowOverwrite);
+                    writer.Write((uint)cachedObj.data0.Length);
                 }
                 d = f.ToArray();
                 f.Flush();

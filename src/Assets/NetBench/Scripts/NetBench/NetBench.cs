@@ -2588,11 +2588,11 @@ public class NetBench : MonoBehaviour {
                             dataPackets.Add(packet);
                         }
                     } else { //batch deletion
-                        List<int> peedies = new List<int>();
+                        List<int> pduIdsToDelete = new List<int>();
                         using (MemoryStream ms = new MemoryStream(packet.data1)) {
                             using (BinaryReader br = new BinaryReader(ms)) {
                                 while (true) {
-                                    peedies.Add(br.ReadInt32());
+                                    pduIdsToDelete.Add(br.ReadInt32());
                                     if (br.BaseStream.Position >= br.BaseStream.Length) {
                                         break;
                                     }
@@ -2601,9 +2601,9 @@ public class NetBench : MonoBehaviour {
                             ms.Flush();
                         }
                         if (_localConnectionIndex == 0) {
-                            Log("Client " + fromID + " requesting deletion of " + peedies.Count + " PDUs");
+                            Log("Client " + fromID + " requesting deletion of " + pduIdsToDelete.Count + " PDUs");
                         }
-                        foreach (int id in peedies) {
+                        foreach (int id in pduIdsToDelete) {
                             NetBenchPersistentData pdu = null;
                             persistentData.TryGetValue(id, out pdu);
                             if (pdu != null) {
