@@ -1518,10 +1518,10 @@ public class Weapon
                                             //"shield" protect the camera for obvious reasons.
                                             if (Vector3.Distance(Camera.main.transform.position, collisionPoint) >= 5)
                                             {
-                                                GameObject gid = ParticleMachine.QuickSizzle();
-                                                gid.transform.position = collisionPoint;
-                                                gid.transform.SetParent(impactGameObject.transform);
-                                                Object.Destroy(gid, 20);
+                                                GameObject sizzle = ParticleMachine.QuickSizzle();
+                                                sizzle.transform.position = collisionPoint;
+                                                sizzle.transform.SetParent(impactGameObject.transform);
+                                                Object.Destroy(sizzle, 20);
                                             }
                                         }
                                     }

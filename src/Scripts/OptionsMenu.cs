@@ -208,19 +208,19 @@ public class OptionsMenu : MonoBehaviour
                             }
                             else
                             {
-                                int ak = -1;
-                                int sou = 0;
+                                int resolutionKey = -1;
+                                int optionIndex = 0;
                                 foreach (var resolution in resolutions)
                                 {
-                                    if (sou == reses.value)
+                                    if (optionIndex == reses.value)
                                     {
-                                        ak = resolution.Key;
+                                        resolutionKey = resolution.Key;
                                         break;
                                     }
-                                    sou++;
+                                    optionIndex++;
                                 }
                                 ui.stage = MainUI.Stage.ChangeRes;
-                                Main.reader.ChangeResExt(ak, -1);
+                                Main.reader.ChangeResExt(resolutionKey, -1);
                                 reader.SaveSettings();
                             }
                         });

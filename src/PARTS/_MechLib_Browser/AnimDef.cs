@@ -2170,14 +2170,14 @@ public class AnimDef
 
                     if (bounceSequence != null)
                     {
-                        RaycastHit thing;
+                        RaycastHit hitInfo;
                         bool hit = false;
                         bool activeState = common.actualNode.transform.parent.gameObject.activeInHierarchy;
                         common.actualNode.transform.parent.gameObject.SetActive(false);
-                        hit = Physics.Raycast(oldPosition, common.actualNode.transform.position - oldPosition, out thing, Vector3.Distance(common.actualNode.transform.position, oldPosition));
+                        hit = Physics.Raycast(oldPosition, common.actualNode.transform.position - oldPosition, out hitInfo, Vector3.Distance(common.actualNode.transform.position, oldPosition));
                         if (hit == true)
                         {
-                            ZNodeInstance znodeinst = thing.collider.gameObject.GetComponent<ZNodeInstance>();
+                            ZNodeInstance znodeinst = hitInfo.collider.gameObject.GetComponent<ZNodeInstance>();
                             if (znodeinst != null)
                             {
                                 if (znodeinst.zNode.object3D != null)

@@ -1142,8 +1142,8 @@ public class ParticleMachine
 
     public static GameObject QuickSizzle()
     {
-        GameObject schrap = sizzle1;
-        return schrap;
+        GameObject sizzle = sizzle1;
+        return sizzle;
     }
 
     public static GameObject QuickExplosion(bool autoDel = true)
