@@ -1136,7 +1136,7 @@ public partial class Mech : MonoBehaviour
 
                 DriveTowardsPoint(
                         mNode,
-                        task.mTarget.transform.transform.position,
+                        task.mTarget.transform.position,
                         targetFaceAngl,
                         20f,
                         20f);

@@ -308,7 +308,7 @@ public class UnitColliderPart : MonoBehaviour
                         {
                             foreach(var hitInfo in weaponHits.Values)
                             {
-                                mechOwner.Network_DamageSend(hitInfo.damage, hitInfo.knockBack, hitInfo.part, hitInfo.localizedPoint / (float)hitInfo.stack, -2);
+                                mechOwner.Network_DamageSend(hitInfo.damage, hitInfo.knockBack, hitInfo.part, hitInfo.localizedPoint / hitInfo.stack, -2);
                                 if(hitInfo.heatInflicted != 0)
                                     mechOwner.Network_InflictedHeatSend(hitInfo.heatInflicted, -2);
                             }
