@@ -2452,7 +2452,8 @@ public class NetBench : MonoBehaviour {
                     if (pdu != null) {
                         int id = (int)pdu;
                         NetBenchPersistentData Npdu = null;
-                        if (!persistentData.TryGetValue(id, out Npdu) || Npdu == null) {
+                        persistentData.TryGetValue(id, out Npdu);
+                        if (Npdu == null) {
                             break;
                         }
                         if (_localConnectionIndex == 0) {
