@@ -4418,9 +4418,22 @@ public class NetBench : MonoBehaviour {
     private BinaryFormatter localFormatter {
         get {
             if (_localFormatter == null) {
-                _localFormatter = new BinaryFormatter();
+                _localFormatter = new BinaryFormatter() { Binder = new PayloadBinder() };
             }
             return _localFormatter;
+        }
+    }
+
+    // What peers send is read back only as the values and the game's own types that its messages carry, never as other types.
+    class PayloadBinder : System.Runtime.Serialization.SerializationBinder {
+        public override Type BindToType(string assemblyName, string typeName) {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            Type element = type;
+            while (element != null && element.IsArray) element = element.GetElementType();
+            if (element == null || typeof(Delegate).IsAssignableFrom(element) || !(element.IsPrimitive || element == typeof(string) || element.Assembly == typeof(NetBench).Assembly)) {
+                throw new System.Runtime.Serialization.SerializationException("Type not allowed in a message: " + typeName);
+            }
+            return type;
         }
     }
 
