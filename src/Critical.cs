@@ -132,11 +132,6 @@ public class Critical {
 									case MechPart.ArmL: go.transform.position = this.ownerMech.larm.position; break;
 									case MechPart.ArmR: go.transform.position = this.ownerMech.rarm.position; break;
 								}
-								switch ( this.mechPart ) {
-									case MechPart.LegL: case MechPart.LegR:
-										this.ownerMech.instability += 3f;
-										break;
-								}
 								AudioSource.PlayClipAtPoint(ParticleMachine.snd_limbLoss.clip,go.transform.position,Main.reader.soundVolume);
 							}
 						} break;

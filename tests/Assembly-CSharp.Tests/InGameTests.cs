@@ -100,7 +100,7 @@ namespace AssemblyCSharp.Tests {
 		// destroy animation swaps it for its wreck (36); the heat they leave shuts the mech down until it cools. Next Enemy targets
 		// Owens, whose damage panel the HUD shows; it is on the radar (33). Held on Owens, the lasers fill a part's armour, then go
 		// into its structure and destroy a critical there (31). Betty announces the power-up, the critical heat, the shutdown and the
-		// group fire mode (35).
+		// group fire mode (35). A leg actuator destroyed unsteadies the mech once.
 		[Fact]
 		public void OwensFollowsTheNetAndThePlayersShotsBringDownTheTurretAndOwensAsBettyAnnounces() {
 			int heard = AudioSource.playLog.Count;
@@ -147,6 +147,12 @@ namespace AssemblyCSharp.Tests {
 
 				string[] betty = { "b_powerup", "b_heatcrit", "b_shutdown", "b_groupfire" };
 				Assert.Equal(betty, AudioSource.playLog.Skip(heard).Where(betty.Contains).Distinct());
+
+				// a leg actuator destroyed adds its instability once
+				Critical actuator = player.variant.criticals.First(c => c.blueprint.specificType == CriticalBlueprint.SpecificType.Actuator && c.mechPart == Critical.MechPart.LegL);
+				float instability = player.instability;
+				actuator.hits = Critical.criticalHitMultiplier;
+				Assert.Equal(instability + 3f, player.instability);
 			} finally {
 				Leave("F1", "F2");
 			}
