@@ -167,6 +167,8 @@ namespace AssemblyCSharp.Tests {
 				Mech player = Main.reader.playerMech;
 				Turret turret = Main.reader.world.nodes.Values.Select(n => n.unityOb?.GetComponent<Turret>()).Single(t => t != null);
 				Assert.True(Run(() => player.power, 600, () => turret.transform.position + Vector3.up * 0.6f));
+				// as the power comes on, both hands have turned alike from where the set-up left them
+				Assert.Equal(Quaternion.Angle(Quaternion.identity, player.rhand.localRotation), Quaternion.Angle(Quaternion.identity, player.lhand.localRotation), 1);
 				float health = turret.health;
 				int hits = 0;
 				for (int i = 0; i < 5 * 20; i++) {

@@ -183,7 +183,7 @@ public partial class Mech : MonoBehaviour {
 			lhand.localPosition = Vector3.zero;
 			lhand.localRotation = Quaternion.identity;
 		}
-		rhandRotation = lhand.localRotation;
+		lhandRotation = lhand.localRotation;
 		rarmLocPosition = rarm.localPosition;
 		larmLocPosition = larm.localPosition;
 		rHandLocPosition = rhand.localPosition;
