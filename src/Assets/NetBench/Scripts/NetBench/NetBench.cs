@@ -4430,7 +4430,7 @@ public class NetBench : MonoBehaviour {
             Type type = Type.GetType(typeName + ", " + assemblyName);
             Type element = type;
             while (element != null && element.IsArray) element = element.GetElementType();
-            if (element == null || typeof(Delegate).IsAssignableFrom(element) || !(element.IsPrimitive || element == typeof(string) || element.Assembly == typeof(NetBench).Assembly)) {
+            if (element == null || !(element.IsPrimitive || element == typeof(string) || element.Assembly == typeof(NetBench).Assembly)) {
                 throw new System.Runtime.Serialization.SerializationException("Type not allowed in a message: " + typeName);
             }
             return type;
